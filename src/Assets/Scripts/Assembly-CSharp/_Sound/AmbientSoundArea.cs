@@ -1,0 +1,118 @@
+using System.Collections;
+using UnityEngine;
+
+public class AmbientSoundArea : MonoBehaviour
+{
+	public Sound ambientBg;
+
+	public string detailSound;
+
+	public float maxPanLevel = 1f;
+
+	public float detailMinInterval = 15f;
+
+	public float detailMaxInterval = 30f;
+
+	public bool onlyStopAtForwardBound;
+
+	public bool playOnStartWhenInside;
+
+	public bool enableDetails = true;
+
+	private BoxCollider boxCollider;
+
+	private bool detailScheduled;
+
+	protected GameObject detailObject;
+
+	private void Awake()
+	{
+		ambientBg.playOnStart = false;
+		detailObject = new GameObject("AmbientDetail");
+		detailObject.transform.parent = base.transform;
+	}
+
+	protected virtual void Start()
+	{
+		boxCollider = GetComponent<BoxCollider>();
+		if (boxCollider == null)
+		{
+			Debug.LogError("BoxCollider not found!");
+			Object.Destroy(this);
+			return;
+		}
+		if (playOnStartWhenInside)
+		{
+			if (boxCollider.bounds.Contains(Player.instance.GetAudioListener().transform.position))
+			{
+				ambientBg.Play();
+			}
+			else
+			{
+				ambientBg.Stop();
+			}
+		}
+	}
+
+	public virtual void Update()
+	{
+		if (!ambientBg.IsPlaying())
+		{
+			return;
+		}
+		AudioListener audioListener = Player.instance.GetAudioListener();
+		bool flag = boxCollider.bounds.Contains(audioListener.transform.position);
+		if (!flag && onlyStopAtForwardBound)
+		{
+			Vector3 vector = base.transform.position + base.transform.forward * boxCollider.bounds.extents.z;
+			if (Vector3.Dot(audioListener.transform.position - vector, base.transform.forward) < 0f)
+			{
+				flag = true;
+			}
+		}
+		if (flag)
+		{
+			ambientBg.transform.position = audioListener.transform.position;
+			ambientBg.SetSpatialBlend(0f);
+		}
+		else
+		{
+			Vector3 vector2 = boxCollider.ClosestPointOnBounds(audioListener.transform.position);
+			float num = Vector3.Distance(audioListener.transform.position, vector2);
+			ambientBg.transform.position = vector2;
+			ambientBg.SetSpatialBlend(Mathf.Clamp01(num / 2f) * maxPanLevel);
+		}
+		if (enableDetails && !detailScheduled && detailSound != null && detailSound.Length > 0)
+		{
+			StartCoroutine(WaitAndPlayDetail(detailMinInterval + Random.value * (detailMaxInterval - detailMinInterval)));
+		}
+	}
+
+	public void Stop()
+	{
+		ambientBg.Stop();
+	}
+
+	public void Play()
+	{
+		ambientBg.Play();
+	}
+
+	private IEnumerator WaitAndPlayDetail(float waitTime)
+	{
+		detailScheduled = true;
+		yield return new WaitForSeconds(waitTime);
+		if (ambientBg.IsPlaying())
+		{
+			PlayDetail();
+		}
+		detailScheduled = false;
+	}
+
+	protected virtual void PlayDetail()
+	{
+		detailObject.transform.position = ambientBg.transform.position;
+		Sound.SoundRef soundRef = Sound.PlaySound(detailSound, detailObject);
+		soundRef.SetSpatialBlend(ambientBg.GetPanLevel());
+	}
+}

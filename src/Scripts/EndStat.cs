@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class EndStat : MonoBehaviour {
+
+	// Use this for initialization
+	void Start() {
+
+
+	}
+
+}

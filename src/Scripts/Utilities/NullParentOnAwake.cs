@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class NullParentOnAwake : MonoBehaviour {
+
+	void Awake() {
+		transform.parent = null;
+	}
+}
