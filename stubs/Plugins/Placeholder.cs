@@ -1,0 +1,2 @@
+// Placeholder of the outside-library stand-ins until they land.
+namespace Plugins { }

@@ -1,0 +1,2 @@
+// Placeholder of the engine stand-in until its types land.
+namespace UnityEngine { }

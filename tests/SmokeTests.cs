@@ -1,0 +1,8 @@
+using Xunit;
+
+public class SmokeTests {
+	[Fact]
+	public void BuildLoads() {
+		Assert.NotNull(typeof(Program));
+	}
+}
