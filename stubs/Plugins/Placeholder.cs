@@ -1,2 +1,0 @@
-// Placeholder of the outside-library stand-ins until they land.
-namespace Plugins { }

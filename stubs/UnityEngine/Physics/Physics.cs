@@ -1,0 +1,169 @@
+// Engine stand-in: Physics queries (rays, sphere casts, overlaps) against enabled colliders' world bounds, and RaycastHit.
+using System.Collections.Generic;
+
+namespace UnityEngine {
+	public struct RaycastHit {
+		internal Collider hitCollider;
+
+		public Vector3 point { get; set; }
+		public Vector3 normal { get; set; }
+		public float distance { get; set; }
+		public Collider collider => hitCollider;
+		public Rigidbody rigidbody => hitCollider != null ? hitCollider.attachedRigidbody : null;
+
+		public Transform transform {
+			get {
+				Rigidbody body = rigidbody;
+				if (body != null)
+					return body.transform;
+				return hitCollider != null ? hitCollider.transform : null;
+			}
+		}
+	}
+
+	public static class Physics {
+		public const int IgnoreRaycastLayer = 1 << 2;
+		public const int DefaultRaycastLayers = ~IgnoreRaycastLayer;
+		public const int AllLayers = ~0;
+
+		static readonly Vector3 defaultGravity = new Vector3(0f, -9.81f, 0f);
+		public static Vector3 gravity { get; set; } = defaultGravity;
+
+		static readonly bool[,] ignoredLayers = new bool[32, 32];
+		static readonly HashSet<(Collider, Collider)> ignoredPairs = new HashSet<(Collider, Collider)>();
+
+		static Physics() {
+			Host.Resetting += () => {
+				gravity = defaultGravity;
+				System.Array.Clear(ignoredLayers);
+				ignoredPairs.Clear();
+			};
+		}
+
+		public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore = true) {
+			ignoredLayers[layer1, layer2] = ignore;
+			ignoredLayers[layer2, layer1] = ignore;
+		}
+
+		public static bool GetIgnoreLayerCollision(int layer1, int layer2) => ignoredLayers[layer1, layer2];
+
+		public static void IgnoreCollision(Collider collider1, Collider collider2, bool ignore = true) {
+			if (ignore) {
+				ignoredPairs.Add((collider1, collider2));
+				ignoredPairs.Add((collider2, collider1));
+			} else {
+				ignoredPairs.Remove((collider1, collider2));
+				ignoredPairs.Remove((collider2, collider1));
+			}
+		}
+
+		// Whether contacts between the two colliders are switched off (by IgnoreCollision or the layer matrix).
+		internal static bool IsCollisionIgnored(Collider a, Collider b) =>
+			ignoredPairs.Contains((a, b)) || ignoredLayers[a.gameObject.layer, b.gameObject.layer];
+
+		public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) =>
+			Raycast(origin, direction, out _, maxDistance, layerMask);
+
+		public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) =>
+			Nearest(Cast(origin, direction, Vector3.zero, maxDistance, layerMask, false, null), out hitInfo);
+
+		public static bool Raycast(Ray ray, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) =>
+			Raycast(ray.origin, ray.direction, out _, maxDistance, layerMask);
+
+		public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) =>
+			Raycast(ray.origin, ray.direction, out hitInfo, maxDistance, layerMask);
+
+		public static bool Linecast(Vector3 start, Vector3 end, out RaycastHit hitInfo, int layerMask = DefaultRaycastLayers) {
+			Vector3 d = end - start;
+			return Raycast(start, d, out hitInfo, d.magnitude, layerMask);
+		}
+
+		public static bool SphereCast(Vector3 origin, float radius, Vector3 direction, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) =>
+			Nearest(Cast(origin, direction, Vector3.one * radius, maxDistance, layerMask, false, null), out hitInfo);
+
+		public static bool SphereCast(Ray ray, float radius, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) =>
+			SphereCast(ray.origin, radius, ray.direction, out _, maxDistance, layerMask);
+
+		public static bool SphereCast(Ray ray, float radius, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) =>
+			SphereCast(ray.origin, radius, ray.direction, out hitInfo, maxDistance, layerMask);
+
+		public static RaycastHit[] SphereCastAll(Vector3 origin, float radius, Vector3 direction, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) =>
+			Cast(origin, direction, Vector3.one * radius, maxDistance, layerMask, true, null).ToArray();
+
+		public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = AllLayers) {
+			List<Collider> result = new List<Collider>();
+			foreach (Collider c in Colliders(layerMask))
+				if ((c.bounds.ClosestPoint(position) - position).sqrMagnitude <= radius * radius)
+					result.Add(c);
+			return result.ToArray();
+		}
+
+		static IEnumerable<Collider> Colliders(int layerMask) {
+			foreach (Collider c in Object.FindObjectsOfType<Collider>())
+				if (c.enabled && c.HasShape && ((layerMask >> c.gameObject.layer) & 1) != 0)
+					yield return c;
+		}
+
+		static bool Nearest(List<RaycastHit> hits, out RaycastHit hitInfo) {
+			hitInfo = hits.Count > 0 ? hits[0] : default;
+			return hits.Count > 0;
+		}
+
+		// Sweeps a box of half size halfSize (zero for a ray) from origin along direction; nearest hits first.
+		internal static List<RaycastHit> Cast(Vector3 origin, Vector3 direction, Vector3 halfSize, float maxDistance, int layerMask, bool all, Rigidbody exclude) {
+			List<RaycastHit> hits = new List<RaycastHit>();
+			if (direction.sqrMagnitude < 1e-12f)
+				return hits;
+			Vector3 dir = direction.normalized;
+			foreach (Collider c in Colliders(layerMask)) {
+				if (exclude != null && c.attachedRigidbody == exclude)
+					continue;
+				if (CastOne(c, origin, dir, halfSize, maxDistance, all, out RaycastHit hit))
+					hits.Add(hit);
+			}
+			hits.Sort((a, b) => a.distance.CompareTo(b.distance));
+			return hits;
+		}
+
+		// A shape starting inside the collider is not hit, unless `overlapsCount` (then at distance 0, as Unity's *All casts report it).
+		internal static bool CastOne(Collider c, Vector3 origin, Vector3 dir, Vector3 halfSize, float maxDistance, bool overlapsCount, out RaycastHit hit) {
+			hit = default;
+			Bounds shape = c.bounds;
+			Bounds b = new Bounds(shape.center, shape.size + halfSize * 2f);
+			Vector3 min = b.min, max = b.max;
+			if (b.Contains(origin)) {
+				if (!overlapsCount)
+					return false;
+				hit = new RaycastHit { hitCollider = c, point = Vector3.zero, normal = -dir, distance = 0f };
+				return true;
+			}
+			float tMin = float.NegativeInfinity, tMax = float.PositiveInfinity;
+			int axis = -1;
+			for (int i = 0; i < 3; i++) {
+				if (System.Math.Abs(dir[i]) < 1e-9f) {
+					if (origin[i] < min[i] || origin[i] > max[i])
+						return false;
+					continue;
+				}
+				float t1 = (min[i] - origin[i]) / dir[i];
+				float t2 = (max[i] - origin[i]) / dir[i];
+				if (t1 > t2)
+					(t1, t2) = (t2, t1);
+				if (t1 > tMin) {
+					tMin = t1;
+					axis = i;
+				}
+				if (t2 < tMax)
+					tMax = t2;
+				if (tMin > tMax)
+					return false;
+			}
+			if (axis < 0 || tMin < 0f || tMin > maxDistance)
+				return false;
+			Vector3 normal = Vector3.zero;
+			normal[axis] = dir[axis] > 0f ? -1f : 1f;
+			hit = new RaycastHit { hitCollider = c, point = shape.ClosestPoint(origin + dir * tMin), normal = normal, distance = tMin };
+			return true;
+		}
+	}
+}

@@ -1,2 +1,0 @@
-// Placeholder of the engine stand-in until its types land.
-namespace UnityEngine { }
