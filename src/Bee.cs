@@ -162,8 +162,8 @@ public class Bee : MonoBehaviour {
 		moveAnimator.to = pos;
 		moveAnimator.duration = Vector3.Distance(transform.position, pos) * flyingSpeed + Random.value * 3f;
 		moveAnimator.smooth = true;
-		moveAnimator.startSmoothMode = Random.value < 0.33f ? SimpleAnimator.SmoothMode.START : (Random.value < 0.33f ? SimpleAnimator.SmoothMode.END : SimpleAnimator.SmoothMode.DOUBLE);
-		moveAnimator.endSmoothMode = Random.value < 0.33f ? SimpleAnimator.SmoothMode.START : (Random.value < 0.33f ? SimpleAnimator.SmoothMode.END : SimpleAnimator.SmoothMode.DOUBLE);
+		moveAnimator.startSmoothMode = Random.value < 0.33f ? SimpleAnimator.SmoothMode.QUADRATIC : (Random.value < 0.33f ? SimpleAnimator.SmoothMode.CUBIC : SimpleAnimator.SmoothMode.SINUSOIDAL);
+		moveAnimator.endSmoothMode = Random.value < 0.33f ? SimpleAnimator.SmoothMode.QUADRATIC : (Random.value < 0.33f ? SimpleAnimator.SmoothMode.CUBIC : SimpleAnimator.SmoothMode.SINUSOIDAL);
 		moveAnimator.StartAnimating();
 	}
 

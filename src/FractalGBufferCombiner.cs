@@ -37,7 +37,7 @@ public class FractalGBufferCombiner : MonoBehaviour {
     public bool disableOnHeadsets;
 
     void Start() {
-        if (disableOnHeadsets && Player.instance != null && Player.instance.GetCameraMode() != CameraMode.Normal) {
+        if (disableOnHeadsets && Player.instance != null && Player.instance.GetCameraMode() != Player.CameraMode.SCREEN_CAMERA) {
             enabled = false;
             return;
         }
@@ -64,7 +64,7 @@ public class FractalGBufferCombiner : MonoBehaviour {
     }
 
     void OnEnable() {
-        if (useHQ2X && Player.instance != null && Player.instance.GetCameraMode() == CameraMode.Normal) {
+        if (useHQ2X && Player.instance != null && Player.instance.GetCameraMode() == Player.CameraMode.SCREEN_CAMERA) {
             Shader upscaleShader = Shader.Find("Custom/Post Process/HQ2X");
             if (upscaleShader != null) {
                 Material material = new Material(upscaleShader);
@@ -195,7 +195,7 @@ public class FractalGBufferCombiner : MonoBehaviour {
 
         //HMDs often have lens distortion in camera settings
         //render into the standard camera instead, this isn't too bad :)
-        if (Player.instance.GetCameraMode() != CameraMode.Normal) {
+        if (Player.instance.GetCameraMode() != Player.CameraMode.SCREEN_CAMERA) {
             Player.instance.GetActiveCamera().depthTextureMode |= DepthTextureMode.MotionVectors;
             return;
         }

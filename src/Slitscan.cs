@@ -154,7 +154,7 @@ public class Slitscan : MonoBehaviour {
             }
         }
 
-        if (Player.instance.GetCameraMode() == CameraMode.Normal) {
+        if (Player.instance.GetCameraMode() == Player.CameraMode.SCREEN_CAMERA) {
             bodyRotator.rotationRange.y = 140f;
         }
         else {

@@ -216,7 +216,7 @@ public class FirstPersonCharacter : MonoBehaviour {
 		isSnapTurning = Settings.GetBoolDefault("pollen_snapturn", false);
 		isHandControls = Settings.GetBoolDefault("pollen_handcontrols", true);
 
-		if (Player.instance.GetCameraMode() == Player.CameraMode.MOUSELOOK_KEYBOARD) {
+		if (Player.instance.GetCameraMode() == Player.CameraMode.SCREEN_CAMERA) {
 			Settings.SetBool("pollen_teleportation", false);
 			Player.instance.SetTeleport(false);
 		}
@@ -557,7 +557,7 @@ public class FirstPersonCharacter : MonoBehaviour {
 				speedMag *= GetRunSpeedMultiplier();
 			}
 			//make ovr player move slower because in real life speed
-			if (Player.instance.GetCameraMode() != Player.CameraMode.MOUSELOOK_KEYBOARD) {
+			if (Player.instance.GetCameraMode() != Player.CameraMode.SCREEN_CAMERA) {
 				speedMag *= currentSettings.ovrSpeedMultiplier;
 			}
 
@@ -716,7 +716,7 @@ public class FirstPersonCharacter : MonoBehaviour {
 			Player.instance.PlayFootStepSoundForFoot(Player.instance.lastStepSoundWasLeft, false, 1f);
 		}
 		if (!climbingLadders && !safeLandFromLadders) {
-			if (timeInAir > 0.5f && Player.instance.GetCameraMode() == Player.CameraMode.MOUSELOOK_KEYBOARD) {
+			if (timeInAir > 0.5f && Player.instance.GetCameraMode() == Player.CameraMode.SCREEN_CAMERA) {
 				Player.instance.GetHeadBob().Land(vel.y);
 			}
 			if (timeInAir > 0.8f) {
@@ -765,7 +765,7 @@ public class FirstPersonCharacter : MonoBehaviour {
 		}
 		prevPlatform = platform;
 		
-		if (Player.instance.GetCameraMode() != Player.CameraMode.MOUSELOOK_KEYBOARD && oculusPosTrackingBodySync) {
+		if (Player.instance.GetCameraMode() != Player.CameraMode.SCREEN_CAMERA && oculusPosTrackingBodySync) {
 			OculusHeadTrackSync(); 
 		}
 	}
@@ -890,7 +890,7 @@ public class FirstPersonCharacter : MonoBehaviour {
 	}
 	
 	public float GetRunSpeedMultiplier() {
-		if (Player.instance.GetCameraMode() == Player.CameraMode.MOUSELOOK_KEYBOARD) {
+		if (Player.instance.GetCameraMode() == Player.CameraMode.SCREEN_CAMERA) {
 			return currentSettings.runSpeedMultiplier;
 		} else {
 			return currentSettings.ovrRunSpeedMultiplier;

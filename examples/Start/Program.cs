@@ -3,7 +3,7 @@ using System;
 
 public static class Program {
 	public static int Main(string[] args) {
-		Console.WriteLine("Pollen: the engine stand-in is not in place yet.");
+		System.Console.WriteLine("Pollen: the engine stand-in is not in place yet.");
 		return 0;
 	}
 }

@@ -55,7 +55,7 @@ public class CollectableSnapPosition : MonoBehaviour, IPersistent
 			bool acceptedNames = acceptedObjectNames != null && acceptedObjectNames.Count > 0;
 			if (snapSettings.acceptAllWithSameName || acceptedNames)
 			{
-				Collectable[] array = Collectable.allCollectables;
+				Collectable[] array = new List<Collectable>(Collectable.allCollectables).ToArray();
 				foreach (Collectable collectable in array)
 				{
 					if (!(collectable == null) && !list.Contains(collectable))

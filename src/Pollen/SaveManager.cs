@@ -342,7 +342,7 @@ public class SaveManager : Singleton<SaveManager> {
         string mode = string.Empty;
 
         jsonObject.GetField(ref mode, "Gravity");
-        Gravity.SetMode(((mode.Equals("e")) ? Gravity.Mode.EARTH : Gravity.Mode.TIME), false);
+        Gravity.SetMode(((mode.Equals("e")) ? Gravity.Mode.EARTH : Gravity.Mode.TITAN), false);
     }
 
     private void SaveInteractions() {
@@ -637,7 +637,7 @@ public class SaveManager : Singleton<SaveManager> {
             jsonObject.AddField(cSaveID + "_Room", collectable.GetParentRoomName());
 
             //Save dimension.
-            if (collectable.GetDimension() == DimensionManager.Dimension.UNKNOWN)
+            if (collectable.GetDimension() == DimensionManager.Dimension.UNDEFINED)
             {
                 collectable.FindParentDimension();
             }

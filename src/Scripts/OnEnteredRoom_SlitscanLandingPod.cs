@@ -38,7 +38,7 @@ public class SlitscanLandingPodCamera : MonoBehaviour
 
     void Update()
     {
-        if (Player.instance.GetCameraMode() == Player.CameraMode.VR180)
+        if (Player.instance.GetCameraMode() != Player.CameraMode.SCREEN_CAMERA)
         {
             Player.instance.SetBodyRotatorIgnoreInput(false);
             return;
@@ -76,7 +76,7 @@ public class SlitscanLandingPodCamera : MonoBehaviour
 
     void PreCull(Camera cam)
     {
-        if (Player.instance != null && transitionTime > 0 && Player.instance.GetCameraMode() == Player.CameraMode.VR180)
+        if (Player.instance != null && transitionTime > 0 && Player.instance.GetCameraMode() != Player.CameraMode.SCREEN_CAMERA)
         {
             var activeCamera = Player.instance.GetActiveCamera();
             if (cam != activeCamera)
@@ -93,7 +93,7 @@ public class SlitscanLandingPodCamera : MonoBehaviour
 
     void PostRender(Camera cam)
     {
-        if (Player.instance != null && transitionTime > 0 && Player.instance.GetCameraMode() == Player.CameraMode.VR180)
+        if (Player.instance != null && transitionTime > 0 && Player.instance.GetCameraMode() != Player.CameraMode.SCREEN_CAMERA)
         {
             var activeCamera = Player.instance.GetActiveCamera();
             if (cam != activeCamera)

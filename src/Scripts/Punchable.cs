@@ -162,7 +162,7 @@ public class Punchable : PlayerInteraction, IPersistent
 
 		if(makeParentChildConnection)
 		{
-			if(parentDimension == DimensionManager.Dimension.common)
+			if(parentDimension == DimensionManager.Dimension.UNDEFINED)
 			{
 				transform.parent = room.transform;
 			}
@@ -232,7 +232,7 @@ public class Punchable : PlayerInteraction, IPersistent
 	{
 		parentDimension = dimension;
 
-		if(dimension == DimensionManager.Dimension.common)
+		if(dimension == DimensionManager.Dimension.UNDEFINED)
 		{
 			if(parentRoom != null)
 				transform.parent = parentRoom.transform;

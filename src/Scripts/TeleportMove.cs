@@ -158,7 +158,7 @@ public class TeleportMove : Singleton<TeleportMove>
 			return;
 		}
 
-		if (Player.instance.GetCameraMode() == Player.CameraMode.FIRST_PERSON)
+		if (Player.instance.GetCameraMode() == Player.CameraMode.SCREEN_CAMERA)
 		{
 			// first-person only, disable
 			enabled = false;
@@ -235,7 +235,7 @@ public class TeleportMove : Singleton<TeleportMove>
 			// enable target arc
 			if (!targeting && Singleton<PlayerInput>.instance.GetTeleport() > 0.9f && Player.instance.HasControls() && allowTeleporting)
 			{
-				pointerDir = Player.instance.GetHandControlMode() != Player.HandControlMode.SINGLE_HAND ? Player.instance.GetLookDir() : Player.instance.rightHand.GetPointDirection();
+				pointerDir = Player.instance.GetHandControlMode() != FirstPersonCharacter.HandControlMode.teleport ? Player.instance.GetLookDir() : Player.instance.rightHand.GetPointDirection();
 				targeting = true;
 				pointerGo.SetActive(true);
 			}
@@ -281,7 +281,7 @@ public class TeleportMove : Singleton<TeleportMove>
 			Vector3 lookDir = (Player.instance.GetLookDir() * 3f);
 
 
-			if (Player.instance.GetHandControlMode() == Player.HandControlMode.SINGLE_HAND)
+			if (Player.instance.GetHandControlMode() == FirstPersonCharacter.HandControlMode.teleport)
 			{
 				startPos = Player.instance.rightHand.transform.position;
 				lookDir = Player.instance.rightHand.GetPointDirection();
@@ -457,7 +457,7 @@ public class TeleportMove : Singleton<TeleportMove>
 			Player.instance.vrRig.transform.position = new Vector3(target.x + offsetCamera.x, target.y - (capsule.GetHeight() * 0.5f) + 0.1f, target.z + offsetCamera.z);
 			translation = (Player.instance.vrRig.transform.position - previousPosition);
 
-			if (Player.instance.GetHandControlMode() != Player.HandControlMode.SINGLE_HAND)
+			if (Player.instance.GetHandControlMode() != FirstPersonCharacter.HandControlMode.teleport)
 			{
 				Player.instance.vrRig.transform.localPosition = Vector3.zero;
 			}

@@ -36,7 +36,7 @@ public class HydroFireAnimator : MonoBehaviour
         
         if(dmg > 0)
         {
-            Player.instance.TakeDamage((0.12f + 0.05f*dmg) * Time.deltaTime, knockback: true);
+            Player.instance.TakeDamage((0.12f + 0.05f*dmg) * Time.deltaTime, playDamageSound: true);
         }
     }
    

@@ -125,7 +125,7 @@ public class RoomManager : MonoBehaviour {
 				restore = false;
 			}
 			
-			if (Player.instance.GetCameraMode() == Player.CameraMode.VR) {
+			if (Player.instance.GetCameraMode() != Player.CameraMode.SCREEN_CAMERA) {
 				Player.instance.transform.position = hit.point + Vector3.up * 1;
 			} else {
 				Player.instance.transform.position = hit.point + Vector3.up * 0.5f;
@@ -142,7 +142,7 @@ public class RoomManager : MonoBehaviour {
 		Player.instance.SetCurrentRoom(room);
 
 		Singleton<Helmet>.instance.SetVisorOn(!room.earthAtmosphere, true);
-		Gravity.SetMode(room.earthAtmosphere? Gravity.Mode.NORMAL : Gravity.Mode.LOW, false);
+		Gravity.SetMode(room.earthAtmosphere? Gravity.Mode.EARTH : Gravity.Mode.TITAN, false);
 	}
 	
 	void Update() {

@@ -98,7 +98,7 @@ public class RoomPortal : MonoBehaviour {
 		return (front == null || front.IsReady()) && (back == null || back.IsReady());
 	}
 
-	public void SetOpen(bool open) {
+	public void SetOpen(bool open = true) {
 		_open = open;
 		
 		if (targetTransform == null && Player.instance != null) {

@@ -29,7 +29,7 @@ public class SceneChangeTextInitializer : MonoBehaviour {
     }
 
     IEnumerator Start() {
-        bool isVr = (Player.instance == null || Player.instance.GetCameraMode() == PlayerCameraMode.Mode3D) ? false : true;
+        bool isVr = (Player.instance == null || Player.instance.GetCameraMode() == Player.CameraMode.SCREEN_CAMERA) ? false : true;
         int layer = LayerMask.NameToLayer(isVr ? "Default" : "UI");
         Utils.TraverseHierarchy(this.canvas.transform, (Transform trans) => {
             trans.gameObject.layer = layer;

@@ -186,7 +186,7 @@ namespace Sequence
 
 			Player.instance.cameraEffects.SetVolumetricRenderers(false);
 
-			Singleton<Helmet>.instance.SetVisorOn( false, silent : true );
+			Singleton<Helmet>.instance.SetVisorOn( false, playSound : false );
 			BreathingSound.instance.minExcitement = 0;
 			BreathingSound.instance.enablePanicSounds = false;
 

@@ -74,7 +74,7 @@ public class VoiceOverManager : Singleton< VoiceOverManager >
         PlayVoiceOver(name, go, volume, allowInterrupt, allowQueue);
     }
 
-    public Sound.SoundRef PlayVoiceOver( string name, GameObject go = null, float volume = 1.0f, bool allowInterrupt = false, bool allowQueue = true, bool isHelmetRadio = false)
+    public Sound.SoundRef PlayVoiceOver( string name, GameObject go = null, float volume = 1.0f, bool allowInterrupt = false, bool allowQueue = true, bool isAISpeech = false)
     {
         if( currentVO != null && currentVO.IsPlaying() ) 
         {
@@ -101,7 +101,7 @@ public class VoiceOverManager : Singleton< VoiceOverManager >
             currentVO.SetVolume( 0.0f );
         }
 
-        if (isHelmetRadio && Singleton<Helmet>.instance != null)
+        if (isAISpeech && Singleton<Helmet>.instance != null)
         {
             Singleton<Helmet>.instance.SetTransmissionLight(true);
         }

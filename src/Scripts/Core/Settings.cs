@@ -91,7 +91,7 @@ public class Settings
 		return MegaPrefs.GetInt(key) > 0;
 	}
 
-	public static bool GetBoolDefault(string key, bool defaultValue)
+	public static bool GetBoolDefault(string key, bool defaultValue = false)
 	{
 		return (HasSetting(key)) ? GetBool(key) : defaultValue;
 	}

@@ -92,7 +92,7 @@ public class VolumeFog : MonoBehaviour
         if (quality >= Resolution.Quarter) { width >>= 1; height >>= 1; }
         if (quality >= Resolution.Eighth) { width >>= 1; height >>= 1; }
         if (quality >= Resolution.Sixteenth) { width >>= 1; height >>= 1; }
-        if (Player.instance != null && Player.instance.GetCameraMode() != Player.CameraMode.VR_CAMERA)
+        if (Player.instance != null && Player.instance.GetCameraMode() == Player.CameraMode.SCREEN_CAMERA)
         {
             width >>= 1; height >>= 1;
         }

@@ -22,7 +22,7 @@ public class GameplayMenu : Singleton<GameplayMenu> {
 
     protected override void OnAwake() {
         Debug.Log("Initialize gameplay settings...");
-        TabsMenu.InitTabMenu(transform, out optionParent, out elementPosition);
+        TabsMenu.InitTabMenu(transform, ref optionParent, ref elementPosition);
         CreateGameplayMenu();
     }
 

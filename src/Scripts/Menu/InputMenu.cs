@@ -30,7 +30,7 @@ public class InputMenu : Singleton<InputMenu> {
         Debug.Log("Initialize input settings...");
 
         wasScanning = false;
-        TabsMenu.InitTabMenu(transform, out optionParent, out elementPosition);
+        TabsMenu.InitTabMenu(transform, ref optionParent, ref elementPosition);
         CreateOptionsMenu();
     }
 

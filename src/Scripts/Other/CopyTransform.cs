@@ -46,7 +46,7 @@ public class CopyTransform : MonoBehaviour
             dest.position = srcTransform.position;
 
             if (usePositionOffset)
-                dest.position += (Player.instance.GetCameraMode() == Player.CameraModes.Normal) ? positionOffset : vrPositionOffset;
+                dest.position += (Player.instance.GetCameraMode() == Player.CameraMode.SCREEN_CAMERA) ? positionOffset : vrPositionOffset;
         }
 
         if (copyRotation)

@@ -284,7 +284,7 @@ public class OptionsMenu : Singleton<OptionsMenu>
         antialiasing = Singleton<ElementCreator>.instance.CreateMultiOption(    "Antialiasing", optionParent, ref elementPosition, "pollen_antialias", 0, new string[] { "Off", "FXAA", "SMAA", "TSMAA" },
             (int v) => {
                 IteratePlayerCameras((Camera c) => {
-                    if (Player.instance.GetCameraMode() != CameraMode.SCREEN && v >= 3)
+                    if (Player.instance.GetCameraMode() != Player.CameraMode.SCREEN_CAMERA && v >= 3)
                         v = 2;
 
                     AntialiasingAsPostEffect fxaa = c.GetComponent<AntialiasingAsPostEffect>();

@@ -344,7 +344,7 @@ public class GeneralInteraction : NaturalInteraction, IPersistent
             animateToTarget = !animateToTarget;
         }
 
-        if (!omitTriggers && this.trigger != Trigger.None)
+        if (!omitTriggers && this.trigger != Trigger.Never)
         {
             FireTrigger(Trigger.Maximum);
         }
@@ -475,7 +475,7 @@ public class GeneralInteraction : NaturalInteraction, IPersistent
             float inputRot = actionType == ActionType.LeverBoth ? (inputX + inputY) : (actionType == ActionType.LeverHorizontal ? inputX : inputY); ;
 
             float prevCumulative = cumulativeValue;
-            float newVal = Mathf.Clamp01(cumulativeValue + inputRot * speed * (Player.instance.GetCameraMode() == Player.CameraMode.FirstPerson ? 0.3f : 1f));
+            float newVal = Mathf.Clamp01(cumulativeValue + inputRot * speed * (Player.instance.GetCameraMode() == Player.CameraMode.SCREEN_CAMERA ? 0.3f : 1f));
 
             // Only apply value adjusting if the new value will differ cumulative away off the bounds.
             // This is to filter "false" sounds being played, when player tries to fetch value beyond the bounds.

@@ -28,7 +28,7 @@ public class HUDFPS : Singleton<HUDFPS> {
     void OnEnable() {
         StartCoroutine(FPS());
 
-        if (Player.instance.GetCameraMode() != CameraMode.Mode.PLAY_MODE_2D) {
+        if (Player.instance.GetCameraMode() != Player.CameraMode.SCREEN_CAMERA) {
             vrFps.SetActive(true);
         }
 

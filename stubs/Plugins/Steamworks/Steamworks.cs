@@ -101,6 +101,7 @@ namespace Steamworks {
 	public static class SteamUserStats {
 		static readonly Dictionary<string, bool> achievements = new Dictionary<string, bool>();
 		static readonly HashSet<string> unstored = new HashSet<string>();
+		static readonly Dictionary<string, int> stats = new Dictionary<string, int>();
 
 		public static bool RequestCurrentStats() {
 			if (!SteamAPI.initialized) return false;
@@ -119,6 +120,20 @@ namespace Steamworks {
 			if (!SteamAPI.initialized) return false;
 			achievements[pchName] = true;
 			unstored.Add(pchName);
+			return true;
+		}
+
+		public static bool ClearAchievement(string pchName) {
+			if (!SteamAPI.initialized) return false;
+			achievements[pchName] = false;
+			unstored.Add(pchName);
+			return true;
+		}
+
+		public static bool GetStat(string pchName, out int pData) {
+			pData = 0;
+			if (!SteamAPI.initialized) return false;
+			stats.TryGetValue(pchName, out pData);
 			return true;
 		}
 

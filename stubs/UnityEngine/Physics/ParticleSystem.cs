@@ -65,5 +65,7 @@ namespace UnityEngine {
 		public static int GetSafeCollisionEventSize(this ParticleSystem ps) => 0;
 	}
 
-	public class ParticleAnimator : Component { }
+	public class ParticleAnimator : Component {
+		public float lightAnimationDuration;
+	}
 }

@@ -9,7 +9,7 @@ namespace UnityEngine {
 		Dictionary<string, string> tags = new Dictionary<string, string>();
 		HashSet<string> keywords = new HashSet<string>();
 
-		public Material(Shader shader) { this.shader = shader; name = shader != null ? shader.name : ""; }
+		public Material(Shader shader) { this.shader = shader; }
 
 		public Material(Material source) {
 			name = source.name;

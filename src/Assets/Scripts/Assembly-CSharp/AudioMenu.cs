@@ -54,7 +54,7 @@ public class AudioMenu : Singleton<AudioMenu>
 		{
 			Singleton<ElementCreator>.instance.CreateToggle ("Debug: video capture mode", optionParent, ref elementPosition, "pollen_video_capture_mode", false, delegate (bool v) 
 			{
-				VideoCaptureMode.SetMode( v ? VideoCaptureMode.Mode.Hud : VideoCaptureMode.Mode.Normal );
+				VideoCaptureMode.SetMode( v ? VideoCaptureMode.Mode.GAMEPLAY_TRAILER_MODE : VideoCaptureMode.Mode.NORMAL );
 			});
 		}
 	}

@@ -12,7 +12,7 @@ public class Cursor3D : Singleton<Cursor3D>
     {
 		if (MainMenu.instance.isInGame && !MainMenu.instance.isPaused) return;
 			
-		if (Player.instance.GetCameraMode() == Player.CameraMode.STANDARD || Player.instance.GetHandControlMode() != FirstPersonCharacter.HandControlMode.none)
+		if (Player.instance.GetCameraMode() == Player.CameraMode.SCREEN_CAMERA || Player.instance.GetHandControlMode() != FirstPersonCharacter.HandControlMode.none)
         {
             if (cursor.gameObject.activeSelf)
             {

@@ -12,7 +12,7 @@ public class RiftItem : MonoBehaviour
 	public Renderer[] symbolRenderers;
 	public float radius = 5f;
 	private SphereCollider triggerArea;
-	private RiftCube cubeEffect;
+	private RiftMesh cubeEffect;
 	public ParticlePlayground.PlaygroundParticlesC particles;
 	public float maxDistanceFromOriginalSpot = 10f; //if player manages to move the item more than this distance away, teleport the item back near original spot
 	
@@ -84,7 +84,7 @@ public class RiftItem : MonoBehaviour
 			mainLight.enabled = false;
 		}
 		
-        cubeEffect = GetComponentInChildren<RiftCube>();
+        cubeEffect = GetComponentInChildren<RiftMesh>();
         
 		if(cubeEffect != null)
 		{

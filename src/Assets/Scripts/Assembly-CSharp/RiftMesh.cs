@@ -12,6 +12,9 @@ public class RiftMesh : MonoBehaviour
 	public float fadeDistance = 3f;
 	
 	private MeshFilter mf;
+	private float brightness = 0f;
+
+	public float GetBrightness() { return brightness; }
 
 	void Start ()
 	{
@@ -31,7 +34,7 @@ public class RiftMesh : MonoBehaviour
 			}
 		}
 
-		float brightness = 0f;
+		brightness = 0f;
 
 		if(Player.instance == null){
 			brightness = 1f;

@@ -18,7 +18,7 @@ public class SaveIcon : Singleton<SaveIcon> {
 			icon.gameObject.SetActive(true);
 		}
 
-		if (Player.instance.GetCameraMode() == VRCameraMode.NORMAL) {
+		if (Player.instance.GetCameraMode() == Player.CameraMode.SCREEN_CAMERA) {
 			icon.transform.parent = Camera.main.transform;
 			Ray ray = Camera.main.ScreenPointToRay(new Vector3(Screen.width * 0.9f, Screen.height * 0.9f, 0));
 			icon.transform.localEulerAngles = Vector3.up * 180;

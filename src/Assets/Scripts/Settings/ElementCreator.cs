@@ -252,7 +252,7 @@ public class ElementCreator : Singleton<ElementCreator>
         yield return null;
     }
 
-    public void ResetMenu(PlayerInteraction rootMenu)
+    public void ResetMenu(PlayerInteraction rootMenu = null)
     {
         prevElement = rootMenu;
     }

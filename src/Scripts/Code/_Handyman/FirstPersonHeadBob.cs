@@ -99,7 +99,7 @@ public class FirstPersonHeadBob : MonoBehaviour {
 			springPos = 0f;
 		}
 
-		currentMaxTotalHeadBobAmount = (Player.instance.GetCameraMode () == CameraMode.SCREEN) ? maxTotalHeadBobAmount : maxTotalHeadBobAmountVR;
+		currentMaxTotalHeadBobAmount = (Player.instance.GetCameraMode () == Player.CameraMode.SCREEN_CAMERA) ? maxTotalHeadBobAmount : maxTotalHeadBobAmountVR;
 
 		if (currentTotalHeadBobAmount > currentMaxTotalHeadBobAmount) {
 			currentTotalHeadBobAmount = currentMaxTotalHeadBobAmount;

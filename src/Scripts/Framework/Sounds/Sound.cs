@@ -587,7 +587,7 @@ public class Sound : MonoBehaviour {
     return pitch;
   }
 
-  public static void ApplyMixerSnapshot(AudioMixerSnapshot snapshot, float time) {
+  public static void ApplyMixerSnapshot(AudioMixerSnapshot snapshot, float time = 3f) {
     if(Singleton<MainMenu>.instance == null || !Singleton<MainMenu>.instance.IsAnyMenuShowing()) {
       Singleton<AudioConfig>.instance.masterGroup.audioMixer.TransitionToSnapshots(new AudioMixerSnapshot[] { snapshot }, new float[] { 1f }, time);
     }

@@ -475,7 +475,7 @@ public class PlayerInteraction : DynamicObject, IInteractionHighlight
 		//Get the screen using the mouse/cursor
 		Ray r = new Ray();
 		
-		if(Player.instance.GetCameraMode() != Player.CameraMode.MainCamera)
+		if(Player.instance.GetCameraMode() != Player.CameraMode.SCREEN_CAMERA)
 		{
 			r = Singleton<Cursor3D>.instance.GetCursorRay(); //use this one for tobii and oculus
 		}

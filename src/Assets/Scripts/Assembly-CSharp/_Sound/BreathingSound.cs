@@ -140,7 +140,7 @@ public class BreathingSound : MonoBehaviour
 		{
 			silentTimer -= Time.deltaTime;
 		}
-		else if (Player.instance.GetCameraMode() == CameraMode.FIRST_PERSON && breathingOn && !waiting)
+		else if (Player.instance.GetCameraMode() == Player.CameraMode.SCREEN_CAMERA && breathingOn && !waiting)
 		{
 			waiting = true;
 			StartCoroutine(WaitAndPlaySound());

@@ -119,7 +119,7 @@ public class MicrofilmReader : MonoBehaviour, IPersistent
     /// </summary>
     void UpdateIcons()
     {
-        if (Player.instance.GetCameraMode() == Player.CameraMode.VR)
+        if (Player.instance.GetCameraMode() != Player.CameraMode.SCREEN_CAMERA)
             pageWheel.useIcon = Crosshair.HandIconType.empty;
         else
             pageWheel.useIcon = Crosshair.HandIconType.handClosed;

@@ -205,7 +205,7 @@ public class Inventory : Singleton <Inventory>, IPersistent
 		Player.instance.SetMovement (false);
 		rootObject.transform.localRotation = Quaternion.identity;
 		Vector3 position = Vector3.up * (!Player.instance.IsCrouching () ? 0.5f : 0.25f) + Vector3.forward * 0.4f;
-		if (Player.instance.GetCameraMode () != Player.CameraMode.BASIC_FPS) {
+		if (Player.instance.GetCameraMode () != Player.CameraMode.SCREEN_CAMERA) {
 			position += Vector3.down * 0.3f;
 		}
 
@@ -271,7 +271,7 @@ public class Inventory : Singleton <Inventory>, IPersistent
 		coinAmount.text = numCoins <= 0 ? string.Empty : "x" + numCoins;
 		inventoryForward = transform.forward;
 
-		if (Player.instance.GetCameraMode () == Player.CameraMode.BASIC_FPS) {
+		if (Player.instance.GetCameraMode () == Player.CameraMode.SCREEN_CAMERA) {
 			Player.instance.SetBodyDirection (-grid.transform.forward);
 			Player.instance.SetHeadDirection (-grid.transform.forward);
 		}
@@ -391,7 +391,7 @@ public class Inventory : Singleton <Inventory>, IPersistent
 
 		questItem.transform.parent = rootObject.transform;
 		InventoryGroup newGroup = default (InventoryGroup);
-		if (questItem.inventoryGroup != QuestItem.InventoryGroupId.GroupId0) {
+		if (questItem.inventoryGroup != QuestItem.InventoryGroupId.NO_GROUP) {
 			for (int i = 0; i < groups.Count; i ++) {
 				if (groups [i].id == questItem.inventoryGroup) {
 					newGroup = groups [i];

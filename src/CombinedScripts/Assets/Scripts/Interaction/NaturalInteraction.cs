@@ -64,7 +64,7 @@ public class NaturalInteraction : PlayerInteraction {
             FireTrigger(Trigger.StartInteraction);
         }
 
-        if(lookAtTransform != null && Player.instance.GetCameraMode() == CameraMode.FIRST_PERSON) {
+        if(lookAtTransform != null && Player.instance.GetCameraMode() == Player.CameraMode.SCREEN_CAMERA) {
             lookDirection = lookAtTransform.position - Player.instance.GetActiveCamera().transform.position;
             targetRotation = Quaternion.LookRotation(lookDirection);
             originalCameraRotation = Player.instance.GetActiveCamera().transform.rotation;
@@ -97,7 +97,7 @@ public class NaturalInteraction : PlayerInteraction {
         
         if(GetCompletionPercentage() > interactionStartCompletion + lookAtTransformRange || GetCompletionPercentage() < interactionStartCompletion - lookAtTransformRange) {
 
-            if(lookAtTransform != null && Player.instance.GetCameraMode() == CameraMode.FIRST_PERSON) {
+            if(lookAtTransform != null && Player.instance.GetCameraMode() == Player.CameraMode.SCREEN_CAMERA) {
 
                 SlerpCameraRotation(interactionCameraLerpSpeed);
 

@@ -40,6 +40,7 @@ public class TutorialPopUp : MonoBehaviour
 
     public GameObject[] buttonAnims;
     public int[] currentButtonAnims;
+    public enum ButtonAnimType { ROTATE_OBJECT, MOUSE_MOVEMENT, INVENTORY, PERSON_READ, THROW_OBJECT, USE_OBJECT } // indices into buttonAnims
 
     void Awake()
     {

@@ -18,7 +18,7 @@ public class CameraUse : SecondaryUse
     public override void Use()
     {
         var result = polaroidCamera.TakePicture();
-        if (result == Polaroid.TakePictureResult.TOOK_PICTURE_SUCCESFULLY)
+        if (result == Polaroid.TakePictureResult.TOOK_PICTURE)
         {
             Sound.PlaySound(sound, gameObject);
         }

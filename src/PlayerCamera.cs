@@ -1,0 +1,4 @@
+// The player camera's shared switches.
+public static class PlayerCamera {
+	public static bool forceAdaptiveVRDownsample;
+}

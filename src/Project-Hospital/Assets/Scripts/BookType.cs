@@ -1,0 +1,7 @@
+// The kinds of book BookGenerator makes.
+public enum BookType {
+	NONE,
+	REGULAR,
+	RESEARCH,
+	THIN
+}
