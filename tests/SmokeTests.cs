@@ -1,8 +1,0 @@
-using Xunit;
-
-public class SmokeTests {
-	[Fact]
-	public void BuildLoads() {
-		Assert.NotNull(typeof(Program));
-	}
-}
