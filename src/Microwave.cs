@@ -43,7 +43,7 @@ public class Microwave : MonoBehaviour, IPersistent {
 	}
 
 	public void Load (Dictionary<string, string> data) {
-		timer = SaveManager.LoadPersistentInt("timer", ref data);
+		timer = SaveManager.LoadPersistentFloat("timer", ref data);
 
 		StopHeating();
 	}

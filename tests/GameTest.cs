@@ -1,9 +1,11 @@
 // Test base: each test is a fresh play session of the game: the engine reset, fresh data folders,
-// the game's static fields set back to their initial values (as Unity's domain reload does), and the log recorded.
+// the game folder as the working folder (as the player runs in its install folder), the game's and the plug-ins' static fields set back to their initial values (as Unity's domain reload does), and the log recorded.
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
+using System.Reflection.Emit;
 using UnityEngine;
 using Xunit;
 
@@ -12,20 +14,24 @@ using Xunit;
 public abstract class GameTest : IDisposable {
 	protected readonly string root;
 	protected readonly List<string> log = new List<string>();
+	readonly string workingFolder = Environment.CurrentDirectory;
 
 	protected GameTest() {
-		Host.Reset();
+		Host.Reset(true);
 		root = Path.Combine(Path.GetTempPath(), "pollen-tests", Guid.NewGuid().ToString("N"));
 		Host.DataPath = Path.Combine(root, "Pollen_Data");
 		Host.PersistentDataPath = Path.Combine(root, "Persistent");
 		Directory.CreateDirectory(Host.DataPath);
 		Directory.CreateDirectory(Host.PersistentDataPath);
+		Environment.CurrentDirectory = GameFolder;
+		Physics.queriesHitTriggers = false; // the project's physics settings, as examples/Start sets them
 		ReloadStatics();
 		Application.logMessageReceived += (message, stackTrace, type) => log.Add(message);
 	}
 
 	public virtual void Dispose() {
 		Host.Reset();
+		Environment.CurrentDirectory = workingFolder;
 		try { Directory.Delete(root, true); } catch (IOException) { }
 	}
 
@@ -34,14 +40,27 @@ public abstract class GameTest : IDisposable {
 
 	protected bool Logged(string part) => log.Exists(l => l.Contains(part));
 
+	static IEnumerable<Type> Bases(Type type) {
+		for (Type b = type.BaseType; b != null; b = b.BaseType) yield return b;
+	}
+
 	static void ReloadStatics() {
-		foreach (Type type in typeof(Player).Assembly.GetTypes()) {
+		IEnumerable<Type> types = typeof(Player).Assembly.GetTypes().Concat(typeof(cInput).Assembly.GetTypes());
+		// Closed generic bases such as Singleton<Player> hold statics too.
+		types = types.Concat(types.SelectMany(t => Bases(t)).Where(t => t.IsConstructedGenericType).Distinct().ToList());
+		foreach (Type type in types) {
 			if (type.ContainsGenericParameters) continue;
 			foreach (FieldInfo f in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)) {
 				if (f.IsLiteral || f.IsInitOnly) continue;
 				f.SetValue(null, f.FieldType.IsValueType ? Activator.CreateInstance(f.FieldType) : null);
 			}
-			try { type.TypeInitializer?.Invoke(null, null); } catch (TargetInvocationException) { }
+			if (type.TypeInitializer == null) continue;
+			// The static constructor has run already; it is called again as plain code, which .NET allows.
+			DynamicMethod rerun = new DynamicMethod("cctor", null, Type.EmptyTypes, type.Module, true);
+			ILGenerator il = rerun.GetILGenerator();
+			il.Emit(OpCodes.Call, type.TypeInitializer);
+			il.Emit(OpCodes.Ret);
+			try { ((Action)rerun.CreateDelegate(typeof(Action)))(); } catch (Exception) { }
 		}
 	}
 }

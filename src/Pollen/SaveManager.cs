@@ -1362,7 +1362,7 @@ public class SaveManager : Singleton<SaveManager> {
 
         string baseID = Utils.GetFullPathToObject(go) + Mathf.RoundToInt(position.x * 10) + "." + Mathf.RoundToInt(position.y * 10) + "." + Mathf.RoundToInt(position.z * 10);
 
-        return baseID.GetHashCode().ToString().Replace('-', '0'); //Made sure there is no minus sign in the string... just to be sure (hash code could behave in different way on some platform?)
+        return baseID.GetStableHashCode().ToString().Replace('-', '0'); //Made sure there is no minus sign in the string... just to be sure (hash code could behave in different way on some platform?)
     }
 
     private void SceneManager_sceneLoaded(Scene arg0, LoadSceneMode arg1)

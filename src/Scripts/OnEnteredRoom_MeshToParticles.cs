@@ -28,9 +28,9 @@ public class MeshToParticles
             pos3 = mesh.vertices[mesh.triangles[i + 2]];
             if (doNormals)
             {
-                n1 = mesh.vertices[mesh.triangles[i]];
-                n2 = mesh.vertices[mesh.triangles[i + 1]];
-                n3 = mesh.vertices[mesh.triangles[i + 2]];
+                n1 = mesh.normals[mesh.triangles[i]];
+                n2 = mesh.normals[mesh.triangles[i + 1]];
+                n3 = mesh.normals[mesh.triangles[i + 2]];
             }
 
             float particleCountForTri = amount * MathUtils.TriangleArea(pos1, pos2, pos3);
@@ -48,6 +48,7 @@ public class MeshToParticles
                 {
                     Vector3 finalNormal = n1 + u * (n2 - n1) + v * (n3 - n1);
                     Debug.Log("n=" + finalNormal);
+                    allNormals.Add(finalNormal);
                 }
 
                 particles.Add(Vector3.Scale(finalPos, scale));

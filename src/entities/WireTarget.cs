@@ -35,7 +35,7 @@ public class WireTarget : MonoBehaviour, IPersistent {
         GetComponent<BoxCollider>().enabled = false;
         Invoke("EnableCollisions", 3f);
 
-        saveId = "wiretarget_" + Utils.GetFullPathToObject(this.gameObject, ".").GetHashCode();
+        saveId = "wiretarget_" + Utils.GetFullPathToObject(this.gameObject, ".").GetStableHashCode();
         Singleton<SaveManager>.instance.AddPersistentObject(this);
     }
 

@@ -8,6 +8,6 @@ public class SceneInitializer : MonoBehaviour {
     }
 
     void Start() {
-        Sound.SetMasterVolume(Settings.GetFloat("pollen_general_volume") * 0.01f, true);
+        Sound.SetMasterVolume(Settings.GetFloatDefault("pollen_general_volume", 100f) * 0.01f, true);
     }
 }

@@ -8,7 +8,7 @@ namespace Sequence
 	{
 		public virtual IEnumerator Begin( GameObject caller )
 		{
-			yield break;
+			return Trigger(caller);
 		}
 		
 		public virtual IEnumerator End( GameObject caller )

@@ -72,7 +72,7 @@ public class PhysicsForceInteraction : NaturalInteraction, IPersistent {
             GetComponent<Rigidbody>().centerOfMass = Vector3.zero;
         }
 
-        saveId = "physics_force_interaction_" + Utils.GetFullPathToObject(gameObject, ".").GetHashCode();
+        saveId = "physics_force_interaction_" + Utils.GetFullPathToObject(gameObject, ".").GetStableHashCode();
 
         originalStartRotation = transform.localEulerAngles;
         if(startRotation != Vector3.zero) {

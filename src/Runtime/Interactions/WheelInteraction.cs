@@ -213,7 +213,7 @@ public class WheelInteraction : NaturalInteraction, IPersistent {
 
         UpdateMouseOnly();
 
-        float speedMultiplier = 0;
+        float speedMultiplier = 1;
         if(hand != null) {
             startInteractionPos = transform.position;
 

@@ -92,12 +92,12 @@ public class InputMenu : Singleton<InputMenu> {
 
             // Invert Y option
             Singleton<ElementCreator>.instance.CreateToggle("Invert Y", optionParent, ref elementPosition, "pollen_inverty_gamepad", false, (bool v) => {
-                Player.instance.SetInvertGamepadX(v);
+                Player.instance.SetInvertGamepadY(v);
             });
 
             // Invert X option
             Singleton<ElementCreator>.instance.CreateToggle("Invert X", optionParent, ref elementPosition, "pollen_invertx_gamepad", false, (bool v) => {
-                Player.instance.SetInvertGamepadY(v);
+                Player.instance.SetInvertGamepadX(v);
             });
 
             // Gamepad acceleration
@@ -182,8 +182,6 @@ public class InputMenu : Singleton<InputMenu> {
             Debug.Log("Init key change for " + cInput.GetText(action, 0) + inputId + " Scanning for a new key...");
             cInput.ChangeKey(action, inputId, false, true, true, true);
             label.text = LocalizationManager.GetTermTranslation("Popup: Press a key");
-            this.lastAction = string.Empty;
-            this.lastInputId = 0;
         }
     }
 
@@ -209,6 +207,7 @@ public class InputMenu : Singleton<InputMenu> {
             inputs[i].SetPrimary(cInput.GetText(inputNames[i], 1));
             inputs[i].SetSecondary(cInput.GetText(inputNames[i], 2));
         }
+        lastAction = string.Empty;
     }
 
     private void IteratePlayerCameras(System.Action<Camera> callback) {

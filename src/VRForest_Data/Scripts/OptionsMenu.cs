@@ -339,7 +339,7 @@ public class OptionsMenu : Singleton<OptionsMenu>
             Settings.SetBool("pollen_p_show_ssrr", false);
             Settings.Flush();
         }
-        if (Settings.GetBool("p_show_ssrr"))
+        if (Settings.GetBool("pollen_p_show_ssrr"))
         {
             ssrr = Singleton<ElementCreator>.instance.CreateToggle(     "Screen Space Reflections", optionParent, ref elementPosition, "pollen_ssrr", false,
                 (bool v) => {

@@ -200,6 +200,7 @@ public class GeneralInteraction : NaturalInteraction, IPersistent
         if (actionType != ActionType.Button)
         {
             float amt = SaveManager.LoadPersistentFloat("CompletionPercentage", ref data);
+            initialPos = amt;
             SetValue(amt);
         }
     }

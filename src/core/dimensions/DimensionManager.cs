@@ -45,7 +45,7 @@ public class DimensionManager : Singleton<DimensionManager>,IPersistent
 
     public Dictionary<string, string> GetSaveData() {
         Dictionary<string, string> data = new Dictionary<string, string>();
-        SaveManager.SavePersistentFloat(GetTime(), "lighttime", ref data);
+        SaveManager.SavePersistentFloat(lightTime, "lighttime", ref data);
         return data;
     }
 

@@ -31,11 +31,15 @@ namespace I2.Loc {
 			return texts[index] ?? string.Empty;
 		}
 
+		static TextAsset loaded;
+
+		// Reads the terms file, again only when another one is in its place (a new play session's).
 		static void Load() {
-			if (terms != null) return;
+			TextAsset asset = Resources.Load("I2Languages") as TextAsset;
+			if (terms != null && ReferenceEquals(asset, loaded)) return;
+			loaded = asset;
 			languages = new List<string>();
 			terms = new Dictionary<string, string[]>();
-			TextAsset asset = Resources.Load("I2Languages") as TextAsset;
 			if (asset == null) {
 				Debug.LogWarning("I2 Localization: the terms file I2Languages was not found.");
 				return;

@@ -5,6 +5,7 @@ public enum TTextAlignment { Left, Center, Right, Justified }
 
 public class TypogenicFont : Object { }
 
+[RequireComponent(typeof(MeshFilter)), RequireComponent(typeof(MeshRenderer))]
 public class TypogenicText : MonoBehaviour {
 	public TypogenicFont Font;
 	public string Text = string.Empty;

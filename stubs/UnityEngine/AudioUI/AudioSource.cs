@@ -196,6 +196,8 @@ namespace UnityEngine {
 						if (loop && length > 0f) {
 							m_Time %= length;
 							if (m_Time < 0f) m_Time += length;
+						} else if (m_Time < 0f && m_Time - dt * pitch > 0f) {
+							m_Time = 0f; // played backwards to the start: it stands there, still playing, until the next step ends it
 						} else {
 							playing = false;
 							m_Time = 0f;

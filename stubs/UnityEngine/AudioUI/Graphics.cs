@@ -7,6 +7,7 @@ namespace UnityEngine {
 }
 
 namespace UnityEngine.UI {
+	[RequireComponent(typeof(RectTransform))]
 	public abstract class Graphic : UIBehaviour {
 		Color m_Color = new Color(1f, 1f, 1f, 1f);
 

@@ -105,6 +105,7 @@ namespace UnityEngine {
 				return transformValue;
 			}
 			var c = (Component)Activator.CreateInstance(type, true);
+			Cloner.FillSerializedObjects(c, 0);
 			c.gameObject = this;
 			components.Add(c);
 			if (c is MonoBehaviour m && registered) {

@@ -26,7 +26,7 @@ namespace UnityEngine {
 		public static Vector3 mousePosition { get; set; }
 
 		// One frame: time, input, scene loading, fixed steps, Start, Update, Invoke, coroutines,
-		// LateUpdate, end-of-frame coroutines, then the objects Destroy marked are destroyed.
+		// LateUpdate, the cameras' rendering, end-of-frame coroutines, then the objects Destroy marked are destroyed.
 		public static void Step(float dt) {
 			Time.BeginFrame(dt);
 			Input.BeginFrame();
@@ -49,6 +49,7 @@ namespace UnityEngine {
 			Coroutines.Resume(Coroutines.Phase.Normal);
 			Lifecycle.Send("LateUpdate");
 			FrameStepped?.Invoke(Time.deltaTime);
+			Camera.RenderAll();
 			Coroutines.Resume(Coroutines.Phase.EndOfFrame);
 			Lifecycle.RunDestroys();
 			Lifecycle.Compact();
@@ -73,10 +74,14 @@ namespace UnityEngine {
 			Input.Reset();
 			Application.Reset();
 			PlayerPrefs.Forget();
+			Analytics.Analytics.sent.Clear();
 			mousePosition = Vector3.zero;
 			QuitRequested = false;
 			Resetting?.Invoke();
 		}
+
+		// The custom events the game sent to Unity Analytics, oldest first.
+		public static System.Collections.Generic.IReadOnlyList<System.Collections.Generic.KeyValuePair<string, System.Collections.Generic.IDictionary<string, object>>> AnalyticsEvents => Analytics.Analytics.sent;
 
 		public static void RegisterScene(string name, Action builder) => SceneManager.Register(name, builder);
 		// A GameObject registered here becomes an asset (a prefab): out of the scene, never updated, kept by scene loads.
@@ -90,5 +95,10 @@ namespace UnityEngine {
 			if (down) Input.buttonsHeld.Add(name); else Input.buttonsHeld.Remove(name);
 		}
 		public static void SetAxis(string name, float value) => Input.axes[name] = value;
+		// The engine's collision message: OnCollisionEnter to both objects, each seeing the other's collider.
+		public static void Collide(Collider a, Collider b, Vector3 relativeVelocity) {
+			a.gameObject.SendMessage("OnCollisionEnter", new Collision(b, relativeVelocity, null), SendMessageOptions.DontRequireReceiver);
+			b.gameObject.SendMessage("OnCollisionEnter", new Collision(a, relativeVelocity, null), SendMessageOptions.DontRequireReceiver);
+		}
 	}
 }

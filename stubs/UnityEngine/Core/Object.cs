@@ -3,6 +3,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 
 namespace UnityEngine {
 	[Flags]
@@ -162,20 +163,49 @@ namespace UnityEngine {
 			}
 		}
 
-		static object Map(object value, Dictionary<object, object> map) {
+		// As Unity's serializer does, a serialized field of the game's own [Serializable] class, or a serialized array or List, is never null.
+		internal static void FillSerializedObjects(object target, int depth) {
+			if (depth >= 7) return;
+			for (Type b = target.GetType(); b != null && b != typeof(object) && b.Assembly != typeof(Object).Assembly; b = b.BaseType)
+				foreach (var f in b.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)) {
+					Type t = f.FieldType;
+					Type e = t.IsArray && t.GetArrayRank() == 1 ? t.GetElementType() : t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>) ? t.GetGenericArguments()[0] : null;
+					if (e != null && f.GetValue(target) == null && !f.IsInitOnly && !f.IsNotSerialized && (f.IsPublic || f.GetCustomAttribute<SerializeField>() != null)
+						&& (e.IsPrimitive || e.IsEnum || e == typeof(string) || typeof(Object).IsAssignableFrom(e) || IsSerializedData(e) || e.IsValueType && (e.Assembly == typeof(Object).Assembly || (e.Attributes & TypeAttributes.Serializable) != 0)))
+						f.SetValue(target, t.IsArray ? Array.CreateInstance(e, 0) : Activator.CreateInstance(t));
+					if (f.GetValue(target) != null || !IsSerializedData(t) || t.IsAbstract || t.GetConstructor(Type.EmptyTypes) == null) continue;
+					if (!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null || f.IsNotSerialized) continue;
+					object value = Activator.CreateInstance(t);
+					FillSerializedObjects(value, depth + 1);
+					f.SetValue(target, value);
+				}
+		}
+
+		static bool IsSerializedData(Type t) => t.IsClass && (t.Attributes & TypeAttributes.Serializable) != 0 && !t.Assembly.GetName().Name.StartsWith("System") && !typeof(Delegate).IsAssignableFrom(t) && !typeof(Object).IsAssignableFrom(t);
+
+		static object Map(object value, Dictionary<object, object> map, int depth = 0) {
 			if (value == null) return null;
 			if (value is Object) return map.TryGetValue(value, out var m) ? m : value;
 			if (value is Array a && a.Rank == 1) {
 				var copy = (Array)a.Clone();
 				if (!a.GetType().GetElementType().IsValueType)
-					for (int i = 0; i < copy.Length; i++) copy.SetValue(Map(copy.GetValue(i), map), i);
+					for (int i = 0; i < copy.Length; i++) copy.SetValue(Map(copy.GetValue(i), map, depth), i);
 				return copy;
 			}
 			Type t = value.GetType();
 			if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) {
 				var list = (IList)Activator.CreateInstance(t);
-				foreach (var item in (IList)value) list.Add(item is Object ? Map(item, map) : item);
+				foreach (var item in (IList)value) list.Add(Map(item, map, depth));
 				return list;
+			}
+			// An instance of the game's own [Serializable] class is serialized data: the clone gets its own copy.
+			if (IsSerializedData(t)) {
+				if (depth >= 7) return null;
+				object copy = RuntimeHelpers.GetUninitializedObject(t);
+				for (Type b = t; b != null && b != typeof(object); b = b.BaseType)
+					foreach (var f in b.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+						f.SetValue(copy, Map(f.GetValue(value), map, depth + 1));
+				return copy;
 			}
 			return value;
 		}

@@ -2,6 +2,8 @@
 using System.Collections.Generic;
 
 namespace UnityEngine {
+	// Like Unity, a particle system comes with its renderer.
+	[RequireComponent(typeof(ParticleSystemRenderer))]
 	public class ParticleSystem : Component {
 		public struct Particle {
 			public Vector3 position;
@@ -14,7 +16,10 @@ namespace UnityEngine {
 
 		readonly List<Particle> particles = new List<Particle>();
 
-		public bool isPlaying { get; private set; }
+		// Like Unity's default, a system plays from its start unless playOnAwake is turned off before it is played or stopped.
+		bool? playing;
+		public bool playOnAwake { get; set; } = true;
+		public bool isPlaying { get => playing ?? playOnAwake; private set => playing = value; }
 		public bool enableEmission { get; set; } = true;
 		public bool loop { get; set; } = true;
 		public int maxParticles { get; set; } = 1000;
@@ -57,6 +62,8 @@ namespace UnityEngine {
 
 		ParticleSystem[] Systems(bool withChildren) => withChildren ? GetComponentsInChildren<ParticleSystem>() : new[] { this };
 	}
+
+	public class ParticleSystemRenderer : Renderer { }
 
 	public struct ParticleCollisionEvent { }
 

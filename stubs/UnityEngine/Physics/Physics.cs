@@ -28,6 +28,8 @@ namespace UnityEngine {
 
 		static readonly Vector3 defaultGravity = new Vector3(0f, -9.81f, 0f);
 		public static Vector3 gravity { get; set; } = defaultGravity;
+		// The project's "Queries Hit Triggers" setting: when off, rays, casts and overlaps pass through trigger colliders.
+		public static bool queriesHitTriggers { get; set; } = true;
 
 		static readonly bool[,] ignoredLayers = new bool[32, 32];
 		static readonly HashSet<(Collider, Collider)> ignoredPairs = new HashSet<(Collider, Collider)>();
@@ -35,6 +37,7 @@ namespace UnityEngine {
 		static Physics() {
 			Host.Resetting += () => {
 				gravity = defaultGravity;
+				queriesHitTriggers = true;
 				System.Array.Clear(ignoredLayers);
 				ignoredPairs.Clear();
 			};
@@ -100,7 +103,7 @@ namespace UnityEngine {
 
 		static IEnumerable<Collider> Colliders(int layerMask) {
 			foreach (Collider c in Object.FindObjectsOfType<Collider>())
-				if (c.enabled && c.HasShape && ((layerMask >> c.gameObject.layer) & 1) != 0)
+				if (c.enabled && c.HasShape && ((layerMask >> c.gameObject.layer) & 1) != 0 && (queriesHitTriggers || !c.isTrigger))
 					yield return c;
 		}
 

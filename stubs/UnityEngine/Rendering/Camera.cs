@@ -125,16 +125,59 @@ namespace UnityEngine {
 			gameObject.layer = other.gameObject.layer;
 		}
 
-		// Nothing is drawn: the camera's callbacks and its own scripts' OnPreCull/OnPreRender/OnPostRender are sent.
+		static readonly HashSet<Renderer> rendered = new HashSet<Renderer>();
+
+		// The player's rendering of a frame: every enabled camera by depth, then OnBecameVisible/OnBecameInvisible
+		// to the renderers that came into or went out of every camera's culling mask.
+		internal static void RenderAll() {
+			List<Camera> cameras = new List<Camera>();
+			foreach (Camera c in FindObjectsOfType<Camera>()) if (c.isActiveAndEnabled) cameras.Add(c);
+			cameras.Sort((a, b) => a.depth.CompareTo(b.depth));
+			rendered.Clear();
+			foreach (Camera c in cameras) c.Render();
+			foreach (Renderer r in FindObjectsOfType<Renderer>()) {
+				bool now = rendered.Contains(r);
+				if (now == r.seen) continue;
+				r.seen = now;
+				r.gameObject.SendMessage(now ? "OnBecameVisible" : "OnBecameInvisible", SendMessageOptions.DontRequireReceiver);
+			}
+		}
+
+		// Nothing is drawn: a camera rendering into a texture with a solid clear leaves its background color there.
+		// The callbacks, OnPreCull, OnWillRenderObject to the renderers in the culling mask, OnPreRender, OnPostRender,
+		// then the camera's OnRenderImage effects in order, each one's destination the next one's source, the last
+		// one's the target texture (null: the screen).
 		public void Render() {
 			Camera previous = current;
 			current = this;
+			List<(MonoBehaviour, System.Reflection.MethodInfo)> effects = new List<(MonoBehaviour, System.Reflection.MethodInfo)>();
+			foreach (MonoBehaviour mb in GetComponents<MonoBehaviour>()) {
+				System.Reflection.MethodInfo m = mb.isActiveAndEnabled ? mb.GetType().GetMethod("OnRenderImage", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic, null, new[] { typeof(RenderTexture), typeof(RenderTexture) }, null) : null;
+				if (m != null) effects.Add((mb, m));
+			}
+			RenderTexture image = effects.Count > 0 ? RenderTexture.GetTemporary(pixelWidth, pixelHeight, 24) : targetTexture;
+			if (image != null && clearFlags == CameraClearFlags.SolidColor && targetTexture != null) {
+				Color[] clear = new Color[image.width * image.height];
+				for (int i = 0; i < clear.Length; i++) clear[i] = backgroundColor;
+				image.WritePixels(clear, image.width, image.height);
+			}
 			if (onPreCull != null) onPreCull(this);
 			gameObject.SendMessage("OnPreCull", SendMessageOptions.DontRequireReceiver);
+			foreach (Renderer r in FindObjectsOfType<Renderer>()) {
+				if (!r.enabled || (cullingMask & (1 << r.gameObject.layer)) == 0) continue;
+				rendered.Add(r);
+				r.gameObject.SendMessage("OnWillRenderObject", SendMessageOptions.DontRequireReceiver);
+			}
 			if (onPreRender != null) onPreRender(this);
 			gameObject.SendMessage("OnPreRender", SendMessageOptions.DontRequireReceiver);
 			gameObject.SendMessage("OnPostRender", SendMessageOptions.DontRequireReceiver);
 			if (onPostRender != null) onPostRender(this);
+			for (int i = 0; i < effects.Count; i++) {
+				RenderTexture dest = i == effects.Count - 1 ? targetTexture : RenderTexture.GetTemporary(image.width, image.height, 24);
+				Messages.Invoke(effects[i].Item1, effects[i].Item2, new object[] { image, dest });
+				RenderTexture.ReleaseTemporary(image);
+				image = dest;
+			}
 			current = previous;
 		}
 

@@ -1,7 +1,15 @@
 // Engine stand-in: Graphics (Blit copies pixels, drawing is a no-op), GL, Gizmos, DynamicGI and ComputeBuffer.
 namespace UnityEngine {
 	public static class Graphics {
-		public static void Blit(Texture source, Material mat, int pass) { RenderTexture.active = null; }
+		static RenderBuffer[] targets;
+
+		// Draws into the active render target (every color buffer SetRenderTarget gave).
+		public static void Blit(Texture source, Material mat, int pass) {
+			RenderTexture active = RenderTexture.active;
+			if (targets == null || targets.Length == 0 || targets[0].texture != active) targets = new[] { new RenderBuffer { texture = active } };
+			foreach (RenderBuffer b in targets) Blit(source, b.texture, mat, pass);
+			RenderTexture.active = active;
+		}
 		public static void Blit(Texture source, RenderTexture dest) { Blit(source, dest, null, -1); }
 		public static void Blit(Texture source, RenderTexture dest, Material mat) { Blit(source, dest, mat, -1); }
 
@@ -19,6 +27,7 @@ namespace UnityEngine {
 
 		public static void SetRenderTarget(RenderBuffer[] colorBuffers, RenderBuffer depthBuffer) {
 			RenderTexture.active = colorBuffers != null && colorBuffers.Length > 0 ? colorBuffers[0].texture : null;
+			targets = colorBuffers == null ? null : (RenderBuffer[])colorBuffers.Clone();
 		}
 	}
 

@@ -18,6 +18,7 @@ namespace UnityEngine {
 
 	public class Font : Object { }
 
+	[RequireComponent(typeof(MeshRenderer))]
 	public class TextMesh : Component {
 		public string text = "";
 		public Font font;

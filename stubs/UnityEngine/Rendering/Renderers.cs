@@ -9,6 +9,7 @@ namespace UnityEngine {
 		Material[] shared = new Material[0];
 		bool[] instanced = new bool[0];
 		MaterialPropertyBlock propertyBlock;
+		internal bool seen;
 
 		public bool isVisible { get { return enabled && gameObject.activeInHierarchy; } }
 		public Matrix4x4 localToWorldMatrix { get { return transform.localToWorldMatrix; } }

@@ -8,7 +8,7 @@ public class BurnTree : MonoBehaviour
 		if (transform != null)
 		{
 			LighterUse component = transform.GetComponent<LighterUse>();
-			if (component != null && component.isUsing)
+			if (component != null && component.IsBurning)
 			{
 				Debug.Log("Burn baby burn");
 			}

@@ -765,12 +765,15 @@ public class Room : MonoBehaviour
 		{
 			return false;
 		}
+		foreach (IRoomObjectSynchronizer s in GetComponentsInChildren<IRoomObjectSynchronizer>(true))
+			if (!s.IsReady()) return false;
 		return true;
 	}
 
 	public void PrepareForActivation()
 	{
 		asyncActivationInProgress = true;
+		foreach (IRoomObjectSynchronizer s in GetComponentsInChildren<IRoomObjectSynchronizer>(true)) s.Prepare();
 		// Don't try to enable all the shaking lights in the same frame, split them into a few smaller parts, hence the (async) functions.
 		StartCoroutine(ActivateAsync(true));
 		StartCoroutine(AnimateLights(true));

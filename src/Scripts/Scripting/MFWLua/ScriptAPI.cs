@@ -146,7 +146,7 @@ namespace LUAScriptEngine
 
             List<string> properties = new List<string>();
 
-            foreach (PropertyInfo property in so.MemberInfoData.GetType().GetProperties(BindingFlags.Public | BindingFlags.Static | BindingFlags.Instance))
+            foreach (PropertyInfo property in so.OriginalObject.GetType().GetProperties(BindingFlags.Public | BindingFlags.Static | BindingFlags.Instance))
             {
                 properties.Add(property.Name);
             }
@@ -158,7 +158,7 @@ namespace LUAScriptEngine
         {
             ScriptObject so = ScriptEngine.GetInstace().GetScriptObject(guid);
 
-            GameObject rep = (GameObject)so.MemberInfoData;
+            GameObject rep = (GameObject)so.OriginalObject;
 
             List<string> components = new List<string>();
 

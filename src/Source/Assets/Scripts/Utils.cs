@@ -13,6 +13,13 @@ public static class Utils {
 		return Application.dataPath + "/../";
 	}
 
+	// A string's hash that is the same in every run, as the game's runtime gave it (the save IDs rest on it).
+	public static int GetStableHashCode(this string text) {
+		int hash = 17;
+		foreach (char c in text) hash = unchecked(hash * 31 + c);
+		return hash;
+	}
+
 	public static bool IsMainScene() {
 		return SceneManager.GetActiveScene().name.Contains("Main");
 	}

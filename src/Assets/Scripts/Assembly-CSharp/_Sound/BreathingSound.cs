@@ -257,7 +257,7 @@ public class BreathingSound : MonoBehaviour
 		{
 			sound = sound.Replace("breath_", "breath_suit_");
 		}
-		currentSound = Sound.PlaySound(sound, pitch);
+		currentSound = Sound.PlaySound(sound, 1f, pitch);
 		if (entityPresence > 0f)
 		{
 			AudioClip audioClip = currentSound.GetAudioClip();

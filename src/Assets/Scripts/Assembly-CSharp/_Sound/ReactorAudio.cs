@@ -109,7 +109,7 @@ public class ReactorAudio : Singleton<ReactorAudio>
 	private IEnumerator SetRodsToFullPowerMode()
 	{
 		bool resetting = true;
-		Sound.SoundRef hiss = Sound.PlaySound("small_gas_lead", center.position);
+		Sound.SoundRef hiss = Sound.PlaySound("small_gas_leak", center.position);
 		while (resetting)
 		{
 			bool allAtZero = true;

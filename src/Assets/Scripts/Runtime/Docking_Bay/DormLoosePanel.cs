@@ -78,7 +78,7 @@ public class DormLoosePanel : MonoBehaviour, IPersistent {
 
     public string GetUniqueID()
     {
-        return "loosepanel_" + Utils.GetFullPathToObject(gameObject, ".").GetHashCode();
+        return "loosepanel_" + Utils.GetFullPathToObject(gameObject, ".").GetStableHashCode();
     }
 
     public Dictionary<string, string> GetSaveData()

@@ -1,0 +1,585 @@
+// Tests of the base (issue 10): doors, rooms, dimensions, triggers, lifts, animated objects, lights and rigidbody helpers.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using DarkTonic.MasterAudio;
+using Xunit;
+
+// The base's scene parts, built as the Main scene holds them.
+static class BaseScene {
+	public static T Add<T>(string name, Transform parent = null, Vector3 position = default) where T : Component {
+		GameObject go = new GameObject(name);
+		if (parent != null) go.transform.parent = parent;
+		go.transform.position = position;
+		return go.AddComponent<T>();
+	}
+
+	// Player.instance with its character controller; its own Awake needs the whole rig (prefabs, VR cameras,
+	// HUD), so the object stays inactive and holds only what the base reads: position, tag, collider, fpc.
+	public static Player Player(Vector3 position) {
+		GameObject go = new GameObject("Player") { tag = "Player" };
+		go.SetActive(false);
+		go.transform.position = position;
+		go.AddComponent<CapsuleCollider>();
+		Player p = go.AddComponent<Player>();
+		typeof(Player).GetField("fpc", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(p, go.AddComponent<FirstPersonCharacter>());
+		typeof(Player).GetField("headbobs", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(p, new FirstPersonHeadBob[0]);
+		global::Player.instance = p;
+		GameObject helmet = new GameObject("Helmet");
+		helmet.SetActive(false);
+		Helmet h = helmet.AddComponent<Helmet>();
+		h.visorRenderer = helmet.AddComponent<MeshRenderer>();
+		h.visorRotator = helmet.AddComponent<AnimateLocalRotation>();
+		helmet.SetActive(true);
+		return p;
+	}
+
+	// MasterAudio as the scene initializer makes it: a group per sound with one variation playing a blank clip.
+	public static void Audio(params string[] groups) {
+		GameObject ma = new GameObject("MasterAudio");
+		ma.SetActive(false);
+		ma.AddComponent<MasterAudio>();
+		foreach (string name in groups) {
+			MasterAudioGroup group = Add<MasterAudioGroup>(name, ma.transform);
+			SoundGroupVariation v = Add<SoundGroupVariation>(name + "1", group.transform);
+			v.gameObject.AddComponent<AudioSource>().clip = AudioClip.Create(name, 1000, 1, 1000, false);
+		}
+		ma.SetActive(true);
+	}
+
+	public static bool Playing(string group) => GameObject.Find(group).GetComponentInChildren<AudioSource>().isPlaying;
+
+	// RoomManager, and the prefab the rooms' Lua engine instantiates.
+	public static RoomManager Manager() {
+		Host.RegisterResource("Prefabs/GUI/ScriptConsole", new GameObject("ScriptConsole"));
+		return Add<RoomManager>("RoomManager");
+	}
+
+	// A room with its spawn point, a lamp and a dynamic object.
+	public static Room Room(string name, Vector3 position) {
+		GameObject go = new GameObject(name);
+		go.SetActive(false);
+		go.transform.position = position;
+		Room room = go.AddComponent<Room>();
+		room.connectedPortals = new List<RoomPortal>();
+		Add<Transform>("Spawn", go.transform, position + Vector3.up);
+		Add<Light>("Lamp", go.transform, position);
+		Add<DynamicObject>("Crate", go.transform, position);
+		go.SetActive(true);
+		return room;
+	}
+
+	// A portal at the origin facing +z: front is the room at +z.
+	public static RoomPortal Portal(Room front, Room back) {
+		GameObject go = new GameObject("Portal");
+		go.SetActive(false);
+		RoomPortal portal = go.AddComponent<RoomPortal>();
+		portal.front = front;
+		portal.back = back;
+		portal.linkedRoomPortals = new List<RoomPortal>();
+		go.SetActive(true);
+		return portal;
+	}
+
+	public static DimensionManager Dimensions() => Add<DimensionManager>("DimensionManager");
+
+	// A scene as the game's files hold it: the start's managers and player (at `at`), the room and dimension managers,
+	// the helmet, a floor, `build`'s objects, and PersistentObjects listing the persistent ones, so the SaveManager inits them.
+	public static Player Load(Vector3 at, Action build, params string[] sounds) {
+		Scenes.RegisterPrefabs();
+		Host.RegisterScene("Base", () => {
+			Scenes.BuildManagerLoader();
+			Scenes.BuildSceneInitializer();
+			GameObject managers = Scenes.Go("RoomManager");
+			Scenes.Add<RoomManager>(managers);
+			Scenes.Add<DimensionManager>(managers);
+			GameObject helmet = Scenes.Go("Helmet");
+			Scenes.Add<Helmet>(helmet, h => {
+				h.helmetTransform = helmet.transform;
+				h.visorRenderer = Scenes.Add<MeshRenderer>(helmet);
+				h.visorRotator = Scenes.Add<AnimateLocalRotation>(helmet);
+				h.lightBattery = Scenes.Add<LedLight>(Scenes.Go("BatteryLight", helmet.transform));
+				h.lightOxygen = Scenes.Add<LedLight>(Scenes.Go("OxygenLight", helmet.transform));
+				h.lightPressure = Scenes.Add<LedLight>(Scenes.Go("PressureLight", helmet.transform));
+				h.lightTransmission = Scenes.Add<LedLight>(Scenes.Go("TransmissionLight", helmet.transform));
+			});
+			GameObject floor = Scenes.Go("Floor");
+			floor.transform.position = new Vector3(0, -0.05f, 0);
+			Scenes.Add<BoxCollider>(floor, b => b.size = new Vector3(100, 0.1f, 100));
+			Scenes.BuildPlayer(at);
+			Scenes.Add<BreathingSound>(Scenes.Go("BreathingSound"));
+			build?.Invoke();
+			Scenes.Add<PersistentObjects>(managers, p => p.peristentObjects = UnityEngine.Object.FindObjectsOfType<GameObject>().Where(g => g.GetComponents<MonoBehaviour>().Any(m => m is IPersistent)).ToList());
+		});
+		SceneManager.LoadScene("Base");
+		Transform ma = MasterAudio.Instance.transform;
+		foreach (string s in sounds) {
+			MasterAudioGroup group = Scenes.Add<MasterAudioGroup>(Scenes.Go(s, ma));
+			GameObject variation = Scenes.Go(s + "1", group.transform);
+			Scenes.Add<AudioSource>(variation, a => { a.clip = Scenes.BlankClip(s); a.playOnAwake = false; });
+			Scenes.Add<SoundGroupVariation>(variation);
+		}
+		Host.RunFrames(2);
+		return global::Player.instance;
+	}
+
+	public static bool Sounded(string group) => MasterAudio.Instance.transform.Find(group).GetComponentsInChildren<AudioSource>().Any(a => a.isPlaying);
+}
+
+public class BaseTests : GameTest {
+	static bool On(Room room) => room.GetComponentInChildren<Light>().enabled && room.GetComponentInChildren<DynamicObject>(true).gameObject.activeSelf;
+
+	[Fact]
+	public void RoomPortalActivatesBothRoomsAndClosingDeactivatesTheRoomBehind() {
+		BaseScene.Audio("helmet_visor_on", "helmet_visor_off");
+		BaseScene.Player(new Vector3(0, 0, 2));
+		RoomManager manager = BaseScene.Manager();
+		Room lab = BaseScene.Room("Lab", new Vector3(0, 0, 5));
+		Room storage = BaseScene.Room("Storage", new Vector3(0, 0, -5));
+		RoomPortal portal = BaseScene.Portal(lab, storage);
+		Host.RunFrames(3);
+		Assert.True(lab.IsActive() && On(lab));
+		Assert.False(storage.IsActive() || On(storage));
+		Assert.True(portal.gameObject.activeSelf);
+
+		portal.SetOpen(true);
+		Assert.True(storage.IsActive() && On(storage));
+		portal.SetOpen(false);
+		Assert.False(storage.IsActive() || On(storage));
+		Assert.True(lab.IsActive());
+
+		manager.TeleportToRoom("Storage");
+		Assert.True(Logged("TeleportToRoom(Storage"));
+		Assert.True(storage.IsActive());
+		Assert.False(lab.IsActive());
+		Assert.Equal(storage, Player.instance.GetCurrentRoom());
+		Assert.Equal(new Vector3(0, 1, -5), Player.instance.transform.position);
+	}
+
+	[Fact]
+	public void GenericDoorOpensOnItsTriggerAndOpensItsPortal() {
+		BaseScene.Audio("door_dormroom_open");
+		Player player = BaseScene.Player(new Vector3(0, 0, 2));
+		BaseScene.Manager();
+		BaseScene.Dimensions();
+		Room lab = BaseScene.Room("Lab", new Vector3(0, 0, 5));
+		Room storage = BaseScene.Room("Storage", new Vector3(0, 0, -5));
+		RoomPortal portal = BaseScene.Portal(lab, storage);
+		CrewCabinDoor door = BaseScene.Add<CrewCabinDoor>("Door");
+		AnimateLocalPosition slide = door.GetComponent<AnimateLocalPosition>();
+		slide.to = new Vector3(0, 3, 0);
+		door.roomPortal = portal;
+		door.soundPos = door.transform;
+		GenericDoorTrigger trigger = BaseScene.Add<GenericDoorTrigger>("DoorTrigger");
+		trigger.gameObject.AddComponent<BoxCollider>().isTrigger = true;
+		trigger.openOnEnter = true;
+		trigger.genericDoor = door;
+		Host.RunFrames(3);
+		Assert.False(storage.IsActive());
+
+		trigger.SendMessage("OnTriggerEnter", player.GetComponent<Collider>());
+		Assert.True(BaseScene.Playing("door_dormroom_open"));
+		Host.RunSeconds(2f);
+		Assert.Equal(new Vector3(0, 3, 0), door.transform.localPosition);
+		Assert.True(storage.IsActive());
+
+		trigger.SendMessage("OnTriggerExit", player.GetComponent<Collider>());
+		Host.RunSeconds(2f);
+		Assert.Equal(Vector3.zero, door.transform.localPosition);
+	}
+
+	[Fact]
+	public void DoorInteractionPlaysItsAnimationRunsItsSequenceAndAutoCloses() {
+		BaseScene.Audio("door_close");
+		Player player = BaseScene.Player(new Vector3(0, 0, 1));
+		GameObject hatch = new GameObject("Hatch");
+		hatch.SetActive(false);
+		hatch.AddComponent<BoxCollider>();
+		Animation anim = hatch.AddComponent<Animation>();
+		AnimationClip clip = new AnimationClip { name = "hatch_open" };
+		clip.SetCurve("", typeof(Transform), "localPosition.y", AnimationCurve.Linear(0, 0, 1, 1));
+		anim.AddClip(clip, "hatch_open");
+		DoorInteraction door = hatch.AddComponent<DoorInteraction>();
+		door.actionAnimation = anim;
+		door.animationName = "hatch_open";
+		door.closed = true;
+		door.autoCloseSound = "door_close";
+		door.deactivateOnOpen = new GameObject[0];
+		Sequence.ObjectTriggerer lamp = hatch.AddComponent<Sequence.ObjectTriggerer>();
+		lamp.go = new GameObject("Warning Lamp");
+		lamp.setEnabled = false;
+		door.sequenceCallbacks = new Sequence.Sequence[] { lamp };
+		hatch.SetActive(true);
+		Host.RunFrames(2);
+
+		hatch.SendMessage("PlayerInteraction");
+		Host.RunFrames(2);
+		Assert.False(door.closed);
+		Assert.False(lamp.go.activeSelf);
+		Assert.True(anim.isPlaying);
+		Host.RunSeconds(1.5f);
+		Assert.False(door.animating);
+
+		player.transform.position = new Vector3(0, 0, 10);
+		Host.RunFrames(2);
+		Assert.True(door.closed);
+		Assert.True(BaseScene.Playing("door_close"));
+	}
+
+	static LedLight Led(string name, bool on) {
+		GameObject go = new GameObject(name);
+		go.SetActive(false);
+		go.AddComponent<MeshRenderer>();
+		LedLight led = go.AddComponent<LedLight>();
+		led.randomColors = new Color[0];
+		led.isOn = on;
+		led.connectedLight = BaseScene.Add<Light>(name + " Light", go.transform);
+		led.connectedLight.intensity = 2f;
+		go.SetActive(true);
+		return led;
+	}
+
+	[Fact]
+	public void DarkDimensionSwapsItemsMaterialsLightsAndClock() {
+		DimensionManager dm = BaseScene.Dimensions();
+		DimensionItem light = BaseScene.Add<DimensionItem>("Dimension: Light", dm.transform);
+		DimensionItem dark = BaseScene.Add<DimensionItem>("Dimension: Dark", dm.transform);
+		light.existsIn = DimensionManager.Dimension.LIGHT;
+		dark.existsIn = DimensionManager.Dimension.DARK;
+		dm.InitDimensions();
+		Material inLight = new Material(Shader.Find("Standard")), inBlack = new Material(Shader.Find("Standard"));
+		GameObject wall = new GameObject("Wall");
+		wall.SetActive(false);
+		wall.AddComponent<MeshRenderer>().sharedMaterials = new[] { inLight };
+		ChangeMaterialOnDimension change = wall.AddComponent<ChangeMaterialOnDimension>();
+		change.matInLight = inLight;
+		change.matInBlack = inBlack;
+		wall.SetActive(true);
+		LedLight led = Led("Led", true);
+		led.turnOffInDark = true;
+		Host.RunSeconds(1f);
+		Assert.Equal(2f, led.connectedLight.intensity);
+
+		dm.SetActiveDimension(DimensionManager.Dimension.DARK);
+		Assert.False(light.gameObject.activeSelf);
+		Assert.True(dark.gameObject.activeSelf);
+		Assert.Same(inBlack, wall.GetComponent<MeshRenderer>().sharedMaterials[0]);
+		Assert.Equal(0f, led.connectedLight.intensity);
+		Assert.Equal(new System.DateTime(1995, 1, 18), dm.GetDate());
+		float lightTime = float.Parse(dm.GetSaveData()["lighttime"]);
+		Assert.InRange(lightTime, 37080.9f, 37081.1f);
+
+		dm.SetActiveDimension(DimensionManager.Dimension.LIGHT);
+		Assert.True(light.gameObject.activeSelf && !dark.gameObject.activeSelf);
+		Assert.Same(inLight, wall.GetComponent<MeshRenderer>().sharedMaterials[0]);
+		Assert.Equal(2f, led.connectedLight.intensity);
+	}
+
+	[Fact]
+	public void TriggerVolumesFireForThePlayerOnceAfterTheirDelay() {
+		Player player = BaseScene.Player(Vector3.zero);
+		LedLight led = Led("Led", false);
+		MessageTrigger trigger = BaseScene.Add<MessageTrigger>("LightSwitchTrigger");
+		trigger.target = led.gameObject;
+		trigger.message = "SetOn";
+		trigger.delay = 0.5f;
+		trigger.autoDestroy = TriggerBase.AutoDestroyMode.Component;
+		GravityTrigger gravity = BaseScene.Add<GravityTrigger>("Outdoor");
+		gravity.modeToSet = Gravity.Mode.TITAN;
+		Host.RunFrames(2);
+
+		trigger.SendMessage("OnTriggerEnter", new GameObject("Crate").AddComponent<BoxCollider>());
+		trigger.SendMessage("OnTriggerEnter", player.GetComponent<Collider>());
+		Host.RunSeconds(0.25f);
+		Assert.False(led.isOn);
+		Host.RunSeconds(0.5f);
+		Assert.True(led.isOn);
+		Assert.False(trigger.enabled);
+		Assert.Equal("0", trigger.GetSaveData()["isActive"]);
+
+		gravity.SendMessage("OnTriggerEnter", player.GetComponent<Collider>());
+		Assert.Equal(Gravity.TITAN_GRAVITY, Physics.gravity.y);
+		Assert.True(Logged("Setting gravity mode: TITAN"));
+	}
+
+	[Fact]
+	public void ElevatorClosesDoorsTravelsToTheFloorAndOpens() {
+		GameObject shaft = new GameObject("Elevator");
+		shaft.SetActive(false);
+		Animation doors = shaft.AddComponent<Animation>();
+		AnimationClip clip = new AnimationClip { name = "open_doors" };
+		clip.SetCurve("", typeof(Transform), "localPosition.x", AnimationCurve.Linear(0, 0, 1, 1));
+		doors.AddClip(clip, "open_doors");
+		Elevator elevator = shaft.AddComponent<Elevator>();
+		elevator.cabin = BaseScene.Add<Transform>("Cabin").gameObject;
+		elevator.floor2CabinPos = BaseScene.Add<Transform>("Floor2", null, new Vector3(0, 3, 0));
+		shaft.SetActive(true);
+		Host.RunSeconds(1.5f);
+
+		shaft.SendMessage("GoToFloor2");
+		Host.RunSeconds(2f);
+		Assert.InRange(elevator.cabin.transform.position.y, 0.5f, 2.5f);
+		Host.RunSeconds(3f);
+		Assert.Equal(new Vector3(0, 3, 0), elevator.cabin.transform.position);
+		Assert.True(doors["open_doors"].speed > 0);
+	}
+
+	[Fact]
+	public void SimpleAnimatorMovesThenCallsItsEndCallback() {
+		LedLight led = Led("Led", false);
+		GameObject panel = new GameObject("Panel");
+		panel.SetActive(false);
+		AnimateLocalPosition slide = panel.AddComponent<AnimateLocalPosition>();
+		slide.playOnStart = true;
+		slide.duration = 1f;
+		slide.to = new Vector3(2, 0, 0);
+		slide.endCallbackTarget = led.transform;
+		slide.endCallback = "SetOn";
+		panel.SetActive(true);
+		Host.RunSeconds(0.5f, 0.05f);
+		Assert.InRange(panel.transform.localPosition.x, 0.9f, 1.1f);
+		Assert.False(led.isOn);
+		Host.RunSeconds(0.6f, 0.05f);
+		Assert.Equal(new Vector3(2, 0, 0), panel.transform.localPosition);
+		Assert.True(led.isOn && !slide.IsAnimating());
+	}
+
+	[Fact]
+	public void LedLightFlickersAndFollowsItsPower() {
+		LedLight led = Led("Led", true);
+		led.isFlicker = true;
+		led.flickerTurningOffMinDelay = led.flickerTurningOffMaxDelay = 0.1f;
+		led.flickerTurningOnMinDelay = led.flickerTurningOnMaxDelay = 0.1f;
+		led.SetOn();
+		var seen = new HashSet<float>();
+		for (int i = 0; i < 20; i++) {
+			Host.Step(0.025f);
+			seen.Add(led.connectedLight.intensity);
+		}
+		Assert.Equal(new HashSet<float> { 0f, 2f }, seen);
+
+		led.SetPower(false);
+		Host.RunSeconds(0.5f);
+		Assert.Equal(0f, led.connectedLight.intensity);
+		Assert.False(led.isOn);
+		led.SetPower(true);
+		Assert.True(led.isOn);
+	}
+
+	[Fact]
+	public void LimitRigidbodyVelocityBrakesAFastBody() {
+		GameObject crate = new GameObject("Crate");
+		Rigidbody rb = crate.AddComponent<Rigidbody>();
+		rb.useGravity = false;
+		crate.AddComponent<LimitRigidbodyVelocity>().maxSpeed = 2f;
+		rb.velocity = new Vector3(10, 0, 0);
+		Host.RunSeconds(0.1f);
+		Assert.InRange(rb.velocity.magnitude, 0f, 2.01f);
+	}
+
+	// The docking bay's door: a RoomPortal with its Door, a lock panel each side, the control room's security module and override.
+	[Fact]
+	public void DockingBayDoorFollowsItsLockStatesOpensItsPortalAndClosesBehindThePlayer() {
+		Door door = null;
+		DoorSecurityModule module = null;
+		GameObject overrides = null;
+		Room bay = null, corridor = null;
+		Player player = BaseScene.Load(new Vector3(0, 0.95f, 1), () => {
+			bay = BaseScene.Room("DockingBay", new Vector3(0, 0, 5));
+			corridor = BaseScene.Room("Corridor", new Vector3(0, 0, -5));
+			RoomPortal portal = BaseScene.Portal(bay, corridor);
+			door = portal.gameObject.AddComponent<Door>();
+			door.frontState = Door.State.LOCKED;
+			door.backState = Door.State.LOCKED;
+			door.middleLightEmissionColor = Color.red;
+			door.topLightEmissionColor = Color.green;
+			door.bottomLightEmissionColor = Color.yellow;
+			door.frontPanelRenderer = BaseScene.Add<MeshRenderer>("FrontPanel", door.transform, new Vector3(0, 1, 0.5f));
+			door.backPanelRenderer = BaseScene.Add<MeshRenderer>("BackPanel", door.transform, new Vector3(0, 1, -0.5f));
+			AnimateLocalPosition slide = BaseScene.Add<AnimateLocalPosition>("Slab", door.transform);
+			slide.to = new Vector3(0, 3, 0);
+			door.animators = new[] { slide };
+			GameObject console = Scenes.Go("SecurityConsole", Scenes.Go("ControlRoom").transform);
+			module = BaseScene.Add<DoorSecurityModule>("SecurityModule", console.transform);
+			module.door = door;
+			module.frontOpen = module.frontLocked = module.backOpen = module.backLocked = Led("DoorLed", false);
+			module.frontOpenButton = module.backOpenButton = module.frontLockedButton = Led("OpenButtonLed", false);
+			module.backLockedButton = Led("LockedButtonLed", false);
+			overrides = Scenes.Go("SecurityOverride", Scenes.Go("Overrides", console.transform).transform);
+			Scenes.Add<DoorSecurityOverride>(Scenes.Go("Button", overrides.transform));
+		}, "door_pressure_denied", "door_pressure_open", "door_pressure_close", "electric_sparks");
+		Assert.Equal(Color.red, door.frontPanelRenderer.material.GetColor("_EmissionColor"));
+		Assert.True(module.backLockedButton.isOn);
+
+		door.OpenFront();
+		Assert.True(BaseScene.Sounded("door_pressure_denied"));
+		Assert.False(door.GetIsOpen() || corridor.IsActive());
+
+		module.UnlockFront();
+		Host.RunFrames(1);
+		Assert.Equal(Color.green, door.frontPanelRenderer.material.GetColor("_EmissionColor"));
+		door.OpenFront();
+		Assert.True(door.GetIsOpen());
+		Host.RunSeconds(0.2f);
+		Assert.True(BaseScene.Sounded("door_pressure_open"));
+		Host.RunSeconds(1.5f, 0.1f);
+		Assert.True(corridor.IsActive());
+		Assert.Equal(Door.State.OPEN, door.backState);
+		Assert.Equal(new Vector3(0, 3, 0), door.animators[0].transform.localPosition);
+
+		player.transform.position = new Vector3(0, 0.95f, 6);
+		Host.RunFrames(1);
+		Assert.False(door.GetIsOpen());
+		Assert.True(BaseScene.Sounded("door_pressure_close"));
+		Host.RunSeconds(1.5f, 0.1f);
+		Assert.False(corridor.IsActive());
+		Assert.True(bay.IsActive());
+
+		overrides.GetComponentInChildren<DoorSecurityOverride>().SendMessage("LockAll");
+		Assert.Equal(Door.State.LOCKED, door.frontState);
+		Assert.False(module.frontOpenButton.isOn);
+		door.backState = Door.State.BROKEN;
+		Host.RunFrames(1);
+		Assert.Equal(Door.State.BROKEN, door.frontState);
+		Assert.Equal(Color.black, door.frontPanelRenderer.material.GetColor("_EmissionColor"));
+		door.OpenBack();
+		Assert.True(BaseScene.Sounded("electric_sparks"));
+		Assert.False(door.GetIsOpen());
+	}
+
+	static T Animator<T>(string name, Transform parent, Vector3 to, float duration) where T : SimpleAnimator {
+		T a = BaseScene.Add<T>(name, parent);
+		a.duration = duration;
+		typeof(T).GetField("to").SetValue(a, to);
+		return a;
+	}
+
+	// The hydro lift (stopped by what its bottom hits, then going back), the GFC lifter and the passenger train's stopper.
+	[Fact]
+	public void LiftsGoWhereCalledRefuseWhenBusyAndTheTrainStopsAtItsStopper() {
+		HydroLiftController hydro = null;
+		HydroLiftBottom bottom = null;
+		GFCLifter lifter = null;
+		PassengerTrain train = null;
+		TrainStopper stopper = null;
+		BaseScene.Load(new Vector3(0, 0.95f, 0), () => {
+			GameObject shaft = Scenes.Go("HydroLift");
+			shaft.SetActive(false);
+			hydro = shaft.AddComponent<HydroLiftController>();
+			hydro.lift = Animator<AnimateLocalPosition>("Platform", shaft.transform, new Vector3(0, -10, 0), 2f);
+			hydro.topGate = Animator<AnimateLocalPosition>("TopGate", shaft.transform, new Vector3(0, 2, 0), 0.5f);
+			hydro.bottomGate = Animator<AnimateLocalPosition>("BottomGate", shaft.transform, new Vector3(0, 2, 0), 0.5f);
+			hydro.buttonLights = new[] { BaseScene.Add<Light>("ButtonLight", BaseScene.Add<MeshRenderer>("Button", shaft.transform).transform) };
+			bottom = BaseScene.Add<HydroLiftBottom>("Bottom", hydro.lift.transform);
+			shaft.SetActive(true);
+
+			GameObject gfc = Scenes.Go("GFCLifter");
+			gfc.SetActive(false);
+			lifter = gfc.AddComponent<GFCLifter>();
+			lifter.grabbers = Animator<AnimateLocalPosition>("Grabbers", gfc.transform, new Vector3(0, 4, 0), 1f);
+			lifter.grabbedObject = BaseScene.Add<Rigidbody>("Crate", null, new Vector3(0, 1, 0)).transform;
+			lifter.grabbedObject.GetComponent<Rigidbody>().isKinematic = true;
+			lifter.grabbedObject.gameObject.AddComponent<BoxCollider>();
+			gfc.SetActive(true);
+
+			GameObject car = Scenes.Go("PassengerTrain");
+			car.SetActive(false);
+			train = car.AddComponent<PassengerTrain>();
+			car.AddComponent<SplineWalker>();
+			AnimateLocalPositionMultiStep Door(string name) {
+				AnimateLocalPositionMultiStep d = BaseScene.Add<AnimateLocalPositionMultiStep>(name, car.transform);
+				d.steps = new List<Vector3> { Vector3.zero, new Vector3(0, 0, 0.1f), new Vector3(1, 0, 0.1f) };
+				d.duration = 1f;
+				return d;
+			}
+			train.door1 = Door("Door1"); train.door2 = Door("Door2"); train.door3 = Door("Door3"); train.door4 = Door("Door4");
+			train.doorTriggers = new[] { Scenes.Go("DoorTrigger", car.transform) };
+			train.driveLights = Scenes.Go("DriveLights", car.transform);
+			train.insideLights = Scenes.Go("InsideLights", car.transform);
+			train.driveLightsOnStart = true;
+			car.SetActive(true);
+			stopper = BaseScene.Add<TrainStopper>("Stopper");
+			stopper.train = train;
+			stopper.trainCollider = car.AddComponent<BoxCollider>();
+		}, "elevator_move_start", "elevator_move", "elevator_move_end", "elevator_call", "cargo_crate_lifter_up", "cargo_crate_lifter_down");
+
+		hydro.SendMessage("TriggerLiftDown");
+		Host.RunSeconds(1.5f, 0.1f);
+		Assert.True(hydro.lift.IsAnimating());
+		float stoppedAt = hydro.lift.transform.localPosition.y;
+		Assert.InRange(stoppedAt, -9f, -1f);
+		hydro.SendMessage("TriggerLiftDown");
+		Assert.True(hydro.lift.IsAnimating());
+		bottom.SendMessage("OnTriggerEnter", lifter.grabbedObject.GetComponent<Collider>());
+		Assert.False(hydro.lift.IsAnimating());
+		Assert.True(BaseScene.Sounded("elevator_move_end"));
+		Host.RunSeconds(5f, 0.25f);
+		Assert.Equal(stoppedAt, hydro.lift.transform.localPosition.y);
+		Host.RunSeconds(4f, 0.2f);
+		Assert.Equal(Vector3.zero, hydro.lift.transform.localPosition);
+		Assert.Equal(new Vector3(0, 2, 0), hydro.topGate.transform.localPosition);
+
+		lifter.Descend();
+		Assert.True(BaseScene.Sounded("elevator_call"));
+		lifter.Ascend();
+		Assert.True(BaseScene.Sounded("cargo_crate_lifter_up"));
+		Host.RunSeconds(1.2f, 0.2f);
+		Assert.Equal(new Vector3(0, 5, 0), lifter.grabbedObject.position);
+		lifter.Descend();
+		Host.RunSeconds(1.2f, 0.2f);
+		Assert.Equal(new Vector3(0, 1, 0), lifter.grabbedObject.position);
+
+		stopper.SendMessage("OnTriggerEnter", stopper.trainCollider);
+		Assert.True(train.stopped);
+		Assert.False(train.doorTriggers[0].activeSelf || train.driveLights.activeSelf);
+		Host.RunSeconds(1.2f, 0.2f);
+		Assert.Equal(new Vector3(1, 0, 0.1f), train.door3.transform.localPosition);
+		Assert.Equal(Vector3.zero, train.door1.transform.localPosition);
+		train.OpenDoors();
+		Host.RunSeconds(1.2f, 0.2f);
+		Assert.Equal(Vector3.zero, train.door1.transform.localPosition);
+	}
+
+	// The rift: picking up the rift item (the player prefab's triggerRiftTransitionOnPickup) starts the transition; halfway the world turns dark.
+	[Fact]
+	public void PickingUpTheRiftItemSwitchesTheDimensionHalfwayThroughTheTransition() {
+		RiftItem rift = null;
+		DimensionItem lightWorld = null, darkWorld = null;
+		Player player = BaseScene.Load(new Vector3(0, 0.95f, 0), () => {
+			DimensionManager dm = UnityEngine.Object.FindObjectOfType<DimensionManager>();
+			lightWorld = BaseScene.Add<DimensionItem>("Dimension: Light", dm.transform);
+			darkWorld = BaseScene.Add<DimensionItem>("Dimension: Dark", dm.transform);
+			lightWorld.existsIn = DimensionManager.Dimension.LIGHT;
+			darkWorld.existsIn = DimensionManager.Dimension.DARK;
+			darkWorld.gameObject.SetActive(false);
+			Room study = BaseScene.Room("Study", Vector3.zero);
+			study.transform.parent = lightWorld.transform;
+			GameObject.Find("Floor").transform.parent = study.transform;
+			GameObject flower = Scenes.Go("RiftFlower", study.transform);
+			flower.transform.position = new Vector3(0, 1f, 1f);
+			Scenes.Add<BoxCollider>(flower, b => b.size = Vector3.one * 0.2f);
+			Collectable item = Scenes.Add<Collectable>(flower, c => { c.collectableId = "riftflower"; c.boundingRadius = 0.15f; });
+			rift = Scenes.Add<RiftItem>(Scenes.Go("Rift", flower.transform), r => {
+				r.riftObject = item;
+				r.symbolRenderers = new Renderer[0];
+				r.symbolLights = new Light[0];
+				r.extraSounds = new Sound[0];
+			});
+		}, "Rift 2 hum", "rift_whispers_01", "rift_effect_start", "rift_effect_end");
+		Assert.True(lightWorld.gameObject.activeSelf && !darkWorld.gameObject.activeSelf);
+
+		player.Pickup(rift.riftObject);
+		Assert.True(player.IsRiftTransitioning());
+		Host.RunSeconds(5.5f, 0.1f);
+		Assert.Equal(DimensionManager.Dimension.LIGHT, DimensionManager.instance.currentDimension);
+		Host.RunSeconds(1f, 0.1f);
+		Assert.Equal(DimensionManager.Dimension.DARK, DimensionManager.instance.currentDimension);
+		Assert.True(darkWorld.gameObject.activeSelf && !lightWorld.gameObject.activeSelf);
+		Assert.False(Utils.IsParentInHierarchy(rift.riftObject.transform, player.transform));
+		Host.RunSeconds(6f, 0.1f);
+		Assert.False(player.IsRiftTransitioning());
+	}
+}

@@ -1,0 +1,539 @@
+// Tests of the player (issue 8): movement, ladders and stairs, health and death, camera and VR modes, flashlight, eye tracking, helmet and hazards.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using DarkTonic.MasterAudio;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+using Object = UnityEngine.Object;
+
+// The Main scene as its file holds the player: the start's managers, player and menus, a room with its floor
+// under the player, the room manager, the helmet and the breathing sound; MasterAudio with the player's sounds;
+// the project's physics setting that queries pass through triggers (the character's ground casts rely on it).
+// The player's transform is its capsule's centre (FirstPersonCharacter casts from it), the eyes 0.7 m above.
+static class PlayerScene {
+	public static readonly string[] sounds = {
+		"jump_base_comp", "jump_titan_metal_lp", "land_base_comp", "cloth_move", "walk_base_comp", "walk_titan_metal_lp", "flashlight_on", "flashlight_off",
+		"male_take_damage", "male_death_fall", "male_death_suffocation", "male_death_methane_freeze", "helmet_visor_on", "helmet_visor_off",
+		"breath_suit_slow_inhale_m", "breath_suit_slow_exhale_m", "breath_slow_inhale_m", "breath_slow_exhale_m", "breath_suit_fast_inhale_m",
+		"walk_titan_metal", "jump_titan_metal", "helmet_leak", "visor_air_leak_02", "rock_storm_visor_impact", "helmet_visor_crack", "reactor_rod_far", "amb_light_base_detail"
+	};
+
+	public static Room room;
+
+	// Loads the scene (the floor's top at y 0, the player standing on it), `build` adds to it; runs past the 10 frames the character waits.
+	public static Player Load(Action build = null) {
+		Scenes.RegisterPrefabs();
+		Scenes.Prefab("Prefabs/Audio/MasterAudio", ma => {
+			Scenes.Add<MasterAudio>(ma, m => { foreach (string bus in new[] { "SFX", "Voice" }) m.groupBuses.Add(new GroupBus { busName = bus }); });
+			foreach (string sound in sounds) {
+				var group = Scenes.Add<MasterAudioGroup>(Scenes.Go(sound, ma.transform));
+				var variation = Scenes.Go(sound + "1", group.transform);
+				Scenes.Add<AudioSource>(variation, s => { s.clip = Scenes.BlankClip(sound, 0.5f); s.playOnAwake = false; });
+				Scenes.Add<SoundGroupVariation>(variation);
+			}
+		});
+		Host.RegisterScene("Main", () => {
+			Physics.queriesHitTriggers = false;
+			Scenes.BuildManagerLoader();
+			Scenes.BuildSceneInitializer();
+			Scenes.Add<RoomManager>(Scenes.Go("RoomManager"));
+			room = Scenes.Add<Room>(Scenes.Go("Lab"), r => r.connectedPortals = new List<RoomPortal>());
+			Scenes.Go("Spawn", room.transform).transform.position = new Vector3(0, 0.95f, 0);
+			var floor = Scenes.Go("Floor", room.transform);
+			floor.transform.position = new Vector3(0, -0.05f, 0);
+			Scenes.Add<BoxCollider>(floor, b => b.size = new Vector3(40, 0.1f, 40));
+			Player player = Scenes.BuildPlayer(new Vector3(0, 0.95f, 0));
+			player.GetComponent<CapsuleCollider>().center = Vector3.zero;
+			player.cameraRoot.localPosition = new Vector3(0, 0.7f, 0);
+			player.isMortal = true;
+			Scenes.BuildMenus(player.gameObject);
+			var helmet = Scenes.Go("Helmet");
+			Scenes.Add<Helmet>(helmet, h => {
+				h.helmetTransform = helmet.transform;
+				h.visorRenderer = Scenes.Add<MeshRenderer>(helmet);
+				h.visorRotator = Scenes.Add<AnimateLocalRotation>(helmet);
+				var led = Scenes.Go("PressureLight", helmet.transform);
+				Scenes.Add<MeshRenderer>(led, r => r.material = new Material(Shader.Find("Standard")));
+				h.lightPressure = Scenes.Add<LedLight>(led, l => l.randomColors = new Color[0]);
+			});
+			Scenes.Add<BreathingSound>(Scenes.Go("BreathingSound"));
+			build?.Invoke();
+		});
+		SceneManager.LoadScene("Main");
+		Host.RunFrames(12);
+		return Player.instance;
+	}
+
+	public static void Press(KeyCode key, int frames = 1) {
+		Host.SetKey(key, true);
+		Host.RunFrames(frames);
+		Host.SetKey(key, false);
+		Host.Step(1f / 60f);
+	}
+
+	// Runs frames until the sound plays (true) or the time is up (false).
+	public static bool PlaysWithin(float seconds, string sound) {
+		for (float t = 0; t < seconds; t += 1f / 60f) {
+			if (Playing(sound)) return true;
+			Host.Step(1f / 60f);
+		}
+		return false;
+	}
+
+	public static bool Playing(string sound) => MasterAudio.Instance.transform.Find(sound).GetComponentsInChildren<AudioSource>().Any(s => s.isPlaying);
+}
+
+public class PlayerTests : GameTest {
+	static T Zone<T>(string name, Vector3 position, Vector3 size) where T : Component {
+		var go = Scenes.Go(name);
+		go.transform.position = position;
+		Scenes.Add<BoxCollider>(go, b => { b.size = size; b.isTrigger = true; });
+		return Scenes.Add<T>(go);
+	}
+
+	static void Hold(KeyCode key, float seconds) {
+		Host.SetKey(key, true);
+		Host.RunSeconds(seconds);
+		Host.SetKey(key, false);
+	}
+
+	[Fact]
+	public void WalkRunCrouchAndJumpMoveTheCapsuleWithHeadBobAndFootsteps() {
+		Player player = PlayerScene.Load();
+		FirstPersonCharacter fpc = player.GetFirstPersonCharacter();
+		Transform head = player.GetHeadBob().transform;
+		Vector3 start = player.transform.position;
+		Host.SetKey(KeyCode.W, true);
+		bool stepped = false, bobbed = false;
+		for (int i = 0; i < 90; i++) {
+			Host.Step(1f / 60f);
+			stepped |= PlayerScene.Playing("walk_base_comp");
+			bobbed |= head.localPosition.y > 0.01f;
+		}
+		Assert.Equal(1.5f, fpc.GetWalkingVelocity().z, 2);
+		Assert.True(player.transform.position.z - start.z > 1.5f);
+		Assert.True(stepped && bobbed);
+
+		Host.SetKey(KeyCode.LeftShift, true);
+		Host.RunSeconds(0.5f);
+		Assert.True(player.IsRunning());
+		Assert.Equal(1.5f * 1.6f, fpc.GetWalkingVelocity().z, 2);
+		Host.SetKey(KeyCode.LeftShift, false);
+		Host.SetKey(KeyCode.W, false);
+		Host.RunSeconds(1f);
+
+		PlayerScene.Press(KeyCode.LeftControl);
+		Assert.True(player.IsCrouching());
+		Assert.Equal(1.8f * 0.62f, player.GetPlayerCapsule().GetHeight(), 3);
+		Hold(KeyCode.W, 1f);
+		Assert.Equal(1.5f * 0.532f, fpc.GetWalkingVelocity().z, 2);
+		PlayerScene.Press(KeyCode.LeftControl);
+		Assert.False(player.IsCrouching());
+		Host.RunSeconds(1f);
+
+		float ground = player.transform.position.y, top = ground;
+		PlayerScene.Press(KeyCode.Space);
+		Assert.True(fpc.IsJumping());
+		Assert.True(PlayerScene.Playing("jump_base_comp"));
+		for (int i = 0; i < 60; i++) {
+			Host.Step(1f / 60f);
+			top = Mathf.Max(top, player.transform.position.y);
+		}
+		Host.RunSeconds(1f);
+		Assert.Equal(1f, top - ground, 1);
+		Assert.True(player.IsGrounded());
+	}
+
+	static void Stay(Component zone, Player player, int frames) {
+		for (int i = 0; i < frames; i++) {
+			zone.SendMessage("OnTriggerStay", player.GetComponent<Collider>());
+			Host.Step(1f / 60f);
+		}
+	}
+
+	[Fact]
+	public void PlatformsCarryThePlayerAndTitanGravityChangesTheJump() {
+		GameObject lift = null;
+		Player player = PlayerScene.Load(() => {
+			lift = Scenes.Go("Lift");
+			lift.transform.position = new Vector3(0, -0.02f, 0);
+			Scenes.Add<BoxCollider>(lift, b => { b.size = new Vector3(3, 0.1f, 3); b.sharedMaterial = new PhysicMaterial("Metal"); });
+		});
+		Assert.Same(lift, player.GetFirstPersonCharacter().GetPlatform());
+		for (int i = 0; i < 60; i++) {
+			lift.transform.position += new Vector3(0.02f, 0, 0);
+			Host.Step(1f / 60f);
+		}
+		Assert.Equal(1.2f, player.transform.position.x, 1);
+
+		Gravity.SetMode(Gravity.Mode.TITAN);
+		Assert.Equal(Gravity.TITAN_GRAVITY, Physics.gravity.y);
+		Assert.Same(player.GetFirstPersonCharacter().titanGravitySettings, player.GetFirstPersonCharacter().GetCurrentGravitySettings());
+		PlayerScene.Press(KeyCode.Space);
+		Assert.True(PlayerScene.Playing("jump_titan_metal_lp"));
+		Assert.InRange(player.GetFirstPersonCharacter().vel.y, 1.5f, 1.7f);
+		Host.RunSeconds(3f);
+		Assert.True(player.IsGrounded());
+	}
+
+	[Fact]
+	public void LaddersAndStairsLiftThePlayer() {
+		Ladder ladder = null;
+		LadderLandZone landing = null;
+		StairTrigger stairs = null;
+		Player player = PlayerScene.Load(() => {
+			ladder = Zone<Ladder>("Ladder", new Vector3(0, 0, 0.8f), new Vector3(1, 6, 0.2f));
+			ladder.transform.rotation = Quaternion.Euler(0, 180, 0);
+			landing = Zone<LadderLandZone>("LadderTop", new Vector3(0, 4, 0.8f), new Vector3(1, 1, 1));
+			stairs = Zone<StairTrigger>("Stairs", new Vector3(0, 0, -1.2f), new Vector3(2, 1, 2));
+		});
+		Host.SetKey(KeyCode.S, true);
+		Host.Step(1f / 60f);
+		stairs.SendMessage("OnTriggerEnter", player.GetComponent<Collider>());
+		Assert.True(player.IsClimbingStairs());
+		Assert.True(PlayerScene.Playing("walk_titan_metal_lp"));
+		float y = player.transform.position.y;
+		Stay(stairs, player, 60);
+		Assert.True(player.transform.position.y > y + 0.1f, "stairs lifted " + (player.transform.position.y - y));
+		stairs.SendMessage("OnTriggerExit", player.GetComponent<Collider>());
+		Host.SetKey(KeyCode.S, false);
+		Assert.False(player.IsClimbingStairs());
+		Host.RunSeconds(1f);
+		Host.SetKey(KeyCode.W, true);
+		Host.Step(1f / 60f);
+		ladder.SendMessage("OnTriggerStay", player.GetComponent<Collider>());
+		Assert.True(player.IsLaddering());
+		Assert.Same(ladder, player.GetLadder());
+		y = player.transform.position.y;
+		Host.RunSeconds(1f);
+		Assert.True(player.transform.position.y - y > 0.5f, "climbed " + (player.transform.position.y - y));
+		landing.SendMessage("OnTriggerEnter", player.GetComponent<Collider>());
+		Assert.False(player.IsLaddering());
+		Assert.True(player.IsLadderLanding());
+		ladder.SendMessage("OnTriggerExit", player.GetComponent<Collider>());
+		landing.SendMessage("OnTriggerExit", player.GetComponent<Collider>());
+		Host.SetKey(KeyCode.W, false);
+		Assert.False(player.IsLadderLanding());
+	}
+
+	[Fact]
+	public void DamageKillsThePlayerWithItsVoiceAndRespawnTeleportsToTheRoom() {
+		TakeDamageTrigger hazard = null;
+		HealTrigger heal = null;
+		Player player = PlayerScene.Load(() => {
+			hazard = Zone<TakeDamageTrigger>("Steam", new Vector3(0, 1, 0), new Vector3(2, 2, 2));
+			hazard.playDamageSound = true;
+			heal = Zone<HealTrigger>("MedBay", new Vector3(0, 1, 0), new Vector3(2, 2, 2));
+			heal.healTo = 0.9f;
+		});
+		player.respawnByTeleport = true;
+		player.transform.position = new Vector3(0, 5, 0);
+		Host.Step(1f / 60f);
+		for (int i = 0; i < 120 && !player.IsGrounded(); i++) Host.Step(1f / 60f);
+		Assert.True(player.GetHealth() < 0.9f, "fall damage " + player.GetHealth());
+		Assert.True(PlayerScene.Playing("male_take_damage"));
+
+		heal.SendMessage("OnTriggerEnter", player.GetComponent<Collider>());
+		Assert.Equal(0.9f, player.GetHealth(), 2);
+		Stay(hazard, player, 30);
+		Assert.True(player.GetHealth() < 0.8f, "hazard " + player.GetHealth());
+
+		player.TakeDamage(1f);
+		Assert.False(player.IsAlive());
+		Assert.True(Logged("The player died."));
+		Assert.True(PlayerScene.Playing("male_death_fall"));
+		Hold(KeyCode.W, 1f);
+		Assert.Equal(Vector3.zero, player.GetFirstPersonCharacter().GetWalkingVelocity());
+		player.transform.position = new Vector3(5, 0.95f, 5);
+		Host.RunSeconds(7f);
+		Assert.True(player.IsAlive());
+		Assert.Equal(1f, player.GetHealth());
+		Assert.True(Logged("TeleportToRoom(Lab (Room))"));
+		Assert.Equal(0f, player.transform.position.x, 2);
+	}
+
+	[Fact]
+	public void PushZonesPushSlowAndCarryThePlayer() {
+		PushPlayer push = null;
+		PushBackPlayer pushBack = null;
+		VoidPush voidPush = null;
+		PlayerMovementSpeedTrigger slow = null;
+		PlayerParentTrigger parent = null;
+		Player player = PlayerScene.Load(() => {
+			push = Zone<PushPlayer>("Wind", Vector3.zero, Vector3.one * 40);
+			push.force = new Vector3(60, 0, 0);
+			pushBack = Zone<PushBackPlayer>("Fan", new Vector3(0, 0.95f, 3), Vector3.one);
+			pushBack.power = 60;
+			voidPush = Zone<VoidPush>("Void", Vector3.zero, Vector3.one * 40);
+			slow = Zone<PlayerMovementSpeedTrigger>("Mud", Vector3.zero, Vector3.one * 40);
+			parent = Zone<PlayerParentTrigger>("Train", Vector3.zero, Vector3.one * 40);
+		});
+		push.SendMessage("OnTriggerEnter", player.GetComponent<Collider>());
+		Assert.False(FirstPersonHeadBob.useActualVel);
+		Stay(push, player, 30);
+		Assert.True(player.transform.position.x > 0.3f, "pushed " + player.transform.position);
+		push.SendMessage("OnTriggerExit", player.GetComponent<Collider>());
+		Assert.True(FirstPersonHeadBob.useActualVel);
+		Host.RunSeconds(1f);
+
+		float z = player.transform.position.z;
+		Stay(pushBack, player, 30);
+		Assert.True(player.transform.position.z < z - 0.3f, "pushed back " + (player.transform.position.z - z));
+		Host.RunSeconds(1f);
+
+		Host.SetKey(KeyCode.W, true);
+		Stay(slow, player, 60);
+		Assert.Equal(0.75f, player.GetVelocity().z, 1);
+		slow.SendMessage("OnTriggerExit", player.GetComponent<Collider>());
+		Host.RunSeconds(0.5f);
+		Host.SetKey(KeyCode.W, false);
+		Assert.Equal(1.5f, player.GetVelocity().z, 1);
+
+		parent.SendMessage("OnTriggerEnter", player.GetComponent<Collider>());
+		Assert.Same(parent.transform, player.transform.parent);
+		parent.SendMessage("OnTriggerExit", player.GetComponent<Collider>());
+		Assert.Null(player.transform.parent);
+
+		voidPush.transform.rotation = Quaternion.Euler(0, 90, 0);
+		voidPush.SendMessage("OnTriggerEnter", player.GetComponent<Collider>());
+		Assert.True(PlayerScene.Playing("reactor_rod_far"));
+		float x = player.transform.position.x;
+		Stay(voidPush, player, 30);
+		Assert.Equal(x, player.transform.position.x, 1);
+		Stay(voidPush, player, 30);
+		Assert.True(player.transform.position.x > x + 0.3f, "void push " + (player.transform.position.x - x));
+	}
+
+	[Fact]
+	public void CameraModeFallsBackToTheScreenWithoutAHeadset() {
+		File.WriteAllText(Path.Combine(GameFolder, "Pollen.cfg"), "pollen_cameramode=1\npollen_fov=75\n");
+		GameObject normal = null;
+		Player player = PlayerScene.Load(() => {
+			var rigs = Scenes.Go("CameraRigs");
+			Scenes.Add<LoadCameraMode>(rigs, l => {
+				normal = l.normalCamera = Scenes.Go("Camera", rigs.transform);
+				l.oculusRig = Scenes.Go("OVRCameraRig", rigs.transform);
+				l.steamVRRig = Scenes.Go("[CameraRig]", rigs.transform);
+			});
+		});
+		Assert.True(Logged("VR Headset:  Loading mode: -1"));
+		Assert.True(Logged("VR Mode: 0"));
+		Assert.True(normal.activeSelf && !normal.transform.parent.Find("OVRCameraRig").gameObject.activeSelf);
+		Assert.Equal(Player.CameraMode.SCREEN_CAMERA, player.GetCameraMode());
+		Assert.True(player.screenRig.activeSelf && !player.vrRig.activeSelf && !player.steamVRRig.activeSelf);
+		Assert.Same(player.screenCamera.GetComponent<Camera>(), player.GetActiveCamera());
+		Assert.Equal(75f, player.GetActiveCamera().fieldOfView, 1);
+		Assert.Contains("pollen_cameramode=0", File.ReadAllText(Path.Combine(GameFolder, "Pollen.cfg")));
+
+		player.ToggleOculus();
+		Assert.True(Logged("Can't enable VR: No VR device detected."));
+		Assert.Equal(Player.CameraMode.SCREEN_CAMERA, player.GetCameraMode());
+		Assert.False(UnityEngine.VR.VRSettings.enabled);
+		Assert.True(player.screenRig.activeSelf && !player.vrRig.activeSelf);
+
+		Settings.SetFloat("pollen_fov", 40);
+		player.SetFov();
+		Assert.Equal(60f, player.GetActiveCamera().fieldOfView);
+	}
+
+	[Fact]
+	public void VRControlsStayOffWithoutControllersAndTheDeviceFreePartsRun() {
+		Host.RegisterResource("I2Languages", new TextAsset("{\"languages\":[\"English\"],\"terms\":{\"tutorial_hand\":[\"Point at the button\"]}}"));
+		Scenes.Prefab("Prefabs/TeleportMovePointer", go => { });
+		Scenes.Prefab("Prefabs/TeleportArc", go => Scenes.Add<LineRenderer>(go));
+		HandControlTut tutorial = null;
+		ExternalCamera external = null;
+		Player player = PlayerScene.Load(() => {
+			var tut = Scenes.Go("HandControlTut");
+			tut.SetActive(false);
+			tutorial = Scenes.Add<HandControlTut>(tut, t => {
+				Player p = GameObject.Find("Player").GetComponent<Player>();
+				t.leftHand = p.leftHand;
+				t.rightHand = p.rightHand;
+				t.okButton = Scenes.Go("Ok", tut.transform);
+				t.message = Scenes.Add<UnityEngine.UI.Text>(Scenes.Go("Message", tut.transform));
+			});
+			var rig = Scenes.Go("ExternalCameraRig");
+			Scenes.Add<Camera>(Scenes.Go("ExternalCameraFar", rig.transform));
+			var near = Scenes.Go("ExternalCamera", rig.transform);
+			Scenes.Add<Camera>(near);
+			external = Scenes.Add<ExternalCamera>(near);
+		});
+		Host.RunSeconds(1f);
+		Assert.False(HandControls.instance.enabled);
+		Assert.False(player.leftHand.gameObject.activeSelf || player.rightHand.gameObject.activeSelf);
+		Assert.Equal(FirstPersonCharacter.HandControlMode.none, player.GetHandControlMode());
+		Assert.False(Settings.GetBool("pollen_handcontrols") || Settings.GetBool("pollen_teleportation"));
+
+		TeleportMove teleport = TeleportMove.instance;
+		Assert.False(player.IsTeleport());
+		Vector3 position = player.transform.position;
+		teleport.enabled = true;
+		teleport.TeleportTo(position + new Vector3(3, 0, 0));
+		Host.RunSeconds(1f);
+		Assert.False(teleport.enabled);
+		Assert.Equal(position.x, player.transform.position.x, 2);
+
+		tutorial.gameObject.SetActive(true);
+		Assert.Equal("Point at the button", tutorial.message.text);
+		Assert.False(tutorial.okButton.activeSelf);
+		player.leftHand.rayRenderer.enabled = true;
+		Host.RunSeconds(1f);
+		Assert.True(tutorial.okButton.activeSelf);
+		Assert.False(tutorial.enabled);
+
+		var wall = Scenes.Add<BoxCollider>(Scenes.Go("Wall"));
+		player.cameraCollider.SendMessage("OnTriggerEnter", wall);
+		Assert.True(player.isHeadInsideWall);
+		player.cameraCollider.SendMessage("OnTriggerExit", wall);
+		Assert.False(player.isHeadInsideWall);
+
+		Camera near = external.GetComponent<Camera>();
+		near.fieldOfView = 35;
+		Host.SetKey(KeyCode.Keypad0, true);
+		PlayerScene.Press(KeyCode.Keypad2);
+		Host.SetKey(KeyCode.Keypad0, false);
+		Assert.Contains("Fov=35", File.ReadAllText(Path.Combine(GameFolder, "Pollen.cfg")));
+		near.fieldOfView = 80;
+		PlayerScene.Press(KeyCode.Keypad2);
+		Assert.Equal(35f, near.fieldOfView);
+	}
+
+	[Fact]
+	public void FlashlightKeyTogglesTheLightsWithTheirSound() {
+		FlashLightTransform beam = null;
+		Player player = PlayerScene.Load(() => beam = Scenes.Add<FlashLightTransform>(Scenes.Go("Beam")));
+		PlayerScene.Press(KeyCode.F);
+		Assert.True(player.flashlight.GetEnabled() && player.bodylight.enabled);
+		Assert.True(PlayerScene.Playing("flashlight_on"));
+		PlayerScene.Press(KeyCode.F);
+		Assert.False(player.flashlight.GetEnabled() || player.bodylight.enabled);
+		Assert.True(PlayerScene.Playing("flashlight_off"));
+
+		player.transform.rotation = Quaternion.Euler(0, 90, 0);
+		player.screenCamera.localRotation = Quaternion.Euler(30, 0, 0);
+		Host.Step(1f / 60f);
+		Assert.True(Vector3.Angle(player.screenCamera.forward, beam.transform.forward) < 0.1f);
+	}
+
+	[Fact]
+	public void GazeSelectionRunsWithoutAnEyeTracker() {
+		File.WriteAllText(Path.Combine(GameFolder, "Pollen.cfg"), "pollen_tobiiselect=1\npollen_tobii_debug_object=1\n");
+		GameObject debug = null;
+		PlayerInteraction button = null;
+		Player player = PlayerScene.Load(() => {
+			debug = Scenes.Go("TobiiDebugObject");
+			var go = Scenes.Go("Button");
+			go.transform.position = new Vector3(0, 1.65f, 1);
+			Scenes.Add<BoxCollider>(go, b => b.size = Vector3.one * 0.2f);
+			button = Scenes.Add<PlayerInteraction>(go, p => { p.native = new PlayerInteraction.Native(); p.useNativeInterface = true; });
+		});
+		Assert.True(debug.activeSelf);
+		Assert.Same(debug, player.m_tobiiDebugObject);
+		Assert.Same(button, player.targetedInteraction);
+		Assert.False(Logged("No tobii assigned."));
+	}
+
+	[Fact]
+	public void VisorTriggersShatterAndSuffocationHurtUntilDeath() {
+		VisorTrigger off = null, on = null;
+		VisorShatter visor = null;
+		SuffocationFluidLogic suffocation = null;
+		Fluidity.Controller.Simulations.Clear();
+		Fluidity.Controller.Simulations.Add(new Fluidity.Physics.Simulation { name = "Suffocation Fluid" });
+		Player player = PlayerScene.Load(() => {
+			off = Zone<VisorTrigger>("Airlock Inside", Vector3.zero, Vector3.one);
+			off.setVisorOn = false;
+			on = Zone<VisorTrigger>("Airlock Outside", Vector3.zero, Vector3.one);
+			var glass = Scenes.Go("Visor", GameObject.Find("Helmet").transform);
+			Scenes.Add<MeshRenderer>(glass, r => r.material = new Material(Shader.Find("Standard")));
+			visor = Scenes.Add<VisorShatter>(glass);
+			var fluid = Scenes.Go("Suffocation Fluid");
+			Scenes.Add<MeshRenderer>(fluid);
+			Scenes.Add<Fluidity.Volume.FluidVolume>(fluid, f => f.SimulationIndex = 0);
+			suffocation = Scenes.Add<SuffocationFluidLogic>(fluid, l => { l.phase1Duration = 1; l.phase2Duration = 1; l.totalHealthLossDuration = 1; });
+		});
+		off.SendMessage("OnTriggerEnter", player.GetComponent<Collider>());
+		Assert.False(Helmet.instance.visorOn);
+		Assert.True(PlayerScene.Playing("helmet_visor_off"));
+		Assert.False(Sound.IsGlobalLowPassOn());
+		on.SendMessage("OnTriggerEnter", player.GetComponent<Collider>());
+		Assert.True(Helmet.instance.visorOn);
+		Assert.True(PlayerScene.Playing("helmet_visor_on"));
+		Assert.True(Sound.IsGlobalLowPassOn());
+
+		visor.AddShatter(1, true);
+		Material glassMaterial = visor.GetComponent<MeshRenderer>().material;
+		Assert.Equal(0.75f, glassMaterial.GetColor("_Color").a);
+		Assert.Equal(5f, glassMaterial.GetFloat("_BumpScale"));
+		Assert.True(PlayerScene.Playing("rock_storm_visor_impact"));
+		Host.RunSeconds(0.5f);
+		Assert.True(PlayerScene.Playing("helmet_visor_crack"));
+
+		suffocation.StartSuffocation();
+		Assert.True(Logged("StartSuffocation"));
+		Assert.True(Helmet.instance.lightPressure.isOn);
+		Assert.True(PlayerScene.Playing("helmet_leak") && PlayerScene.Playing("visor_air_leak_02"));
+		Host.RunSeconds(1.5f);
+		Assert.InRange(Fluidity.Controller.Simulations[0].emitterForce, 0.2f, 15f);
+		Assert.Equal(1f, player.GetHealth());
+		Host.RunSeconds(0.8f);
+		Assert.True(player.GetHealth() < 1f && player.IsAlive());
+		Host.RunSeconds(1f);
+		Assert.False(player.IsAlive());
+	}
+
+	[Fact]
+	public void MethaneOceanFreezesTheSinkingPlayerToDeath() {
+		GameObject water = null;
+		Player player = PlayerScene.Load(() => {
+			PlayerScene.room.earthAtmosphere = false;
+			water = Scenes.Go("Methane Sea");
+			water.transform.position = new Vector3(0, 1.6f, 0);
+			Scenes.Add<OceanManager>(Scenes.Go("OceanManager"), o => o.water = water);
+		});
+		Host.RunSeconds(1f);
+		Assert.True(player.GetPlayerCapsule().freeze, "drowning holds the capsule");
+		Assert.True(player.IsAlive());
+		for (int i = 0; i < 180 && player.IsAlive(); i++) Host.Step(1f / 60f);
+		Assert.False(player.IsAlive());
+		Assert.True(PlayerScene.Playing("male_death_methane_freeze"));
+		Assert.True(StatsTracker.dieSea);
+	}
+
+	[Fact]
+	public void BreathingFollowsTheVisorAndPausesForTheVoiceAndVapor() {
+		Fluidity.Controller.Simulations.Clear();
+		for (int i = 1; i <= 3; i++) Fluidity.Controller.Simulations.Add(new Fluidity.Physics.Simulation { name = "Breath Vapor " + i });
+		Scenes.Prefab("Prefabs/Effects/Breath Vapor", go => {
+			Scenes.Add<MeshRenderer>(go);
+			Scenes.Add<Fluidity.Volume.FluidVolume>(go);
+		});
+		BreathVapor vapor = null;
+		Player player = PlayerScene.Load(() => {
+			var cold = Scenes.Go("Cold Room");
+			Scenes.Add<BoxCollider>(cold, b => b.isTrigger = true);
+			vapor = Scenes.Add<BreathVapor>(cold);
+		});
+		Assert.True(PlayerScene.PlaysWithin(4f, "breath_suit_slow_inhale_m") && PlayerScene.PlaysWithin(4f, "breath_suit_slow_exhale_m"));
+
+		vapor.SendMessage("OnTriggerEnter", player.GetComponent<Collider>());
+		Assert.False(vapor.GetComponent<Collider>().enabled);
+		for (int i = 0; i < 300 && !vapor.GetComponentsInChildren<MeshRenderer>().Any(r => r.enabled); i++) Host.Step(1f / 60f);
+		Assert.Contains(vapor.GetComponentsInChildren<MeshRenderer>(), r => r.enabled);
+		Assert.Contains(Fluidity.Controller.Simulations, f => f.emitFluid);
+
+		BreathingSound.instance.SetEntityPresence(0.5f);
+		Assert.True(PlayerScene.PlaysWithin(4f, "breath_suit_slow_inhale_m"));
+		AudioSource breath = MasterAudio.Instance.transform.Find("breath_suit_slow_inhale_m").GetComponentsInChildren<AudioSource>().First(a => a.isPlaying);
+		Assert.Equal(0.75f, breath.pitch, 2);
+		Assert.True(breath.volume > 0.9f);
+
+		PlayerVoice.Play("male_take_damage");
+		Host.RunSeconds(0.3f);
+		Assert.DoesNotContain(MasterAudio.Instance.GetComponentsInChildren<AudioSource>(), a => a.isPlaying && a.clip.name.StartsWith("breath_"));
+	}
+}

@@ -1,0 +1,36 @@
+// Tests of the start (issue 5): Boot runs through the logos, the intro video and the async load to the menu room's main menu.
+using System;
+using System.IO;
+using DarkTonic.MasterAudio;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+using Object = UnityEngine.Object;
+
+public class StartTests : GameTest {
+	[Fact]
+	public void BootReachesTheMainMenu() {
+		File.WriteAllText(Path.Combine(GameFolder, "Pollen.cfg"), "pollen_texquality=1\n");
+		Scenes.RegisterAll();
+		SceneManager.LoadScene("Boot");
+		var boot = Object.FindObjectOfType<BootLoader>();
+		Assert.NotNull(Object.FindObjectOfType<MasterAudio>());
+		Assert.NotNull(Object.FindObjectOfType<SceneLoader>());
+		Host.RunSeconds(1f);
+		Assert.True(boot.logoMF.activeSelf);
+		for (int i = 0; i < 1200 && SceneManager.GetActiveScene().name == "Boot"; i++) Host.Step(1f / 60f);
+		Host.RunFrames(2);
+
+		Assert.Equal("TheRoom", SceneManager.GetActiveScene().name);
+		Assert.Equal(MainMenu.GameState.MainMenu, MainMenu.instance.GetGameState());
+		Assert.True(MainMenu.instance.mainMenuContainer.activeInHierarchy);
+		Assert.True(Cursor3D.instance.gameObject.activeInHierarchy);
+		Assert.True(GameObject.Find("ingame_music_menu").GetComponentInChildren<AudioSource>().isPlaying);
+		Assert.Equal(1, QualitySettings.masterTextureLimit);
+		Assert.True(Logged("Texture quality: <from options: 1>"));
+		string cfg = File.ReadAllText(Path.Combine(GameFolder, "Pollen.cfg"));
+		Assert.Contains("pollen_texquality=1", cfg);
+		Assert.Contains("pollen_language=0", cfg);
+		Assert.Contains("pollen_cameramode=0", cfg);
+	}
+}

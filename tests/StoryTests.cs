@@ -1,0 +1,450 @@
+// Tests of issue 15: story sequences, scene changes, the finale and credits, achievements, statistics, tutorials, developer tools, the Oculus entitlement check.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using DarkTonic.MasterAudio;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+using Object = UnityEngine.Object;
+
+// A story scene as its file holds it: the start's managers, player (with its breathing sound) and menus, the helmet,
+// the voice-over manager; MasterAudio with the given sound groups (blank clips of `length` seconds).
+static class StoryScene {
+	public static void RegisterMasterAudio(float length, params string[] sounds) {
+		Scenes.Prefab("Prefabs/Audio/MasterAudio", ma => {
+			Scenes.Add<MasterAudio>(ma, m => { foreach (string bus in new[] { "SFX", "Voice", "Music", "Breathing" }) m.groupBuses.Add(new GroupBus { busName = bus }); });
+			foreach (string sound in sounds) {
+				var group = Scenes.Add<MasterAudioGroup>(Scenes.Go(sound, ma.transform));
+				var variation = Scenes.Go(sound + "1", group.transform);
+				Scenes.Add<AudioSource>(variation, s => { s.clip = Scenes.BlankClip(sound, length); s.playOnAwake = false; });
+				Scenes.Add<SoundGroupVariation>(variation);
+			}
+		});
+	}
+
+	public static void BuildHelmet() {
+		var helmet = Scenes.Go("Helmet");
+		Scenes.Add<Helmet>(helmet, h => {
+			h.helmetTransform = helmet.transform;
+			h.visorRenderer = Scenes.Add<MeshRenderer>(helmet);
+			h.visorRotator = Scenes.Add<AnimateLocalRotation>(helmet);
+		});
+	}
+
+	// Registers the scene `name` (player, menus, helmet, voice-overs, then `build`) and the start's scenes; loads it and runs two frames.
+	public static Player Load(string name, Action build = null, params string[] sounds) {
+		Scenes.RegisterAll();
+		RegisterMasterAudio(60f, sounds);
+		Host.RegisterScene(name, () => {
+			Scenes.BuildManagerLoader();
+			Scenes.BuildSceneInitializer();
+			Player player = Scenes.BuildPlayer();
+			Scenes.Add<BreathingSound>(player.gameObject);
+			Scenes.BuildMenus(player.gameObject);
+			BuildHelmet();
+			Scenes.Add<VoiceOverManager>(Scenes.Go("VoiceOverManager"));
+			build?.Invoke();
+		});
+		SceneManager.LoadScene(name);
+		Host.RunFrames(2);
+		return Player.instance;
+	}
+
+	public static void Terms(params string[] termAndText) {
+		string terms = "";
+		for (int i = 0; i < termAndText.Length; i += 2) terms += (i > 0 ? "," : "") + "\"" + termAndText[i] + "\":[\"" + termAndText[i + 1] + "\"]";
+		Host.RegisterResource("I2Languages", new TextAsset("{\"languages\":[\"English\"],\"terms\":{" + terms + "}}"));
+	}
+
+	public static bool Playing(string group) => MasterAudio.Instance.transform.Find(group).GetComponentsInChildren<AudioSource>().Any(s => s.isPlaying);
+
+	public static void RunUntil(Func<bool> done, float seconds, float dt = 0.1f) {
+		for (float t = 0; t < seconds && !done(); t += dt) Host.Step(dt);
+	}
+}
+
+public class StoryTests : GameTest {
+	[Fact]
+	public void LandingPodShakesTypesTheMonitorAndLandsInMain() {
+		StoryScene.Terms("comm_station_incoming_header", "INCOMING", "comm_station_sender", "FROM", "landing_pod_monitor", "Hi", "comm_station_footer", "END");
+		TextMesh screen = null;
+		GameObject model = null;
+		Player player = StoryScene.Load("LandingPod", () => {
+			model = Scenes.Go("Pod");
+			screen = Scenes.Add<TextMesh>(Scenes.Go("Screen", model.transform));
+			var harness = Scenes.Go("Harness", model.transform);
+			Scenes.Add<LandingPod>(Scenes.Go("LandingPod"), l => { l.landingPodModel = model; l.screenTextMesh = screen; l.harnessObjects = new[] { harness }; });
+		}, "pod_rumble", "computer_screen_text", "arcade_score", "vo_landingpod");
+		Assert.False(player.GetComponent<FirstPersonCharacter>().enabled);
+		Assert.True(player.GetComponent<PlayerCapsule>().freeze);
+		Host.RunSeconds(1f, 0.1f);
+		Assert.NotEqual(Vector3.zero, model.transform.localPosition);
+		Host.RunSeconds(4f, 0.05f);
+		Assert.StartsWith("INCOMING", screen.text);
+		StoryScene.RunUntil(() => Logged("Loading scene Main"), 60f);
+		Assert.True(MasterAudio.Instance.transform.Find("vo_landingpod").GetComponentInChildren<AudioSource>().isPlaying);
+		Assert.True(Logged("Loading scene Main"));
+		StoryScene.RunUntil(() => SceneManager.GetActiveScene().name == "Main", 20f);
+		Assert.Equal("Main", SceneManager.GetActiveScene().name);
+	}
+
+	[Fact]
+	public void SceneLoaderFadesOutShowsTheTextSceneLoadsTheTargetAndFadesIn() {
+		StoryScene.Terms("loading_text", "Loading", "base_screen", "Research base");
+		SaveManager.isNewGame = true;
+		StoryScene.Load("Base");
+		SceneLoader.LoadScene("Main", 1f, "base_screen", 3f);
+		Host.RunSeconds(0.5f);
+		Assert.InRange(Shader.GetGlobalFloat("_Desaturate"), 0.4f, 0.6f);
+		StoryScene.RunUntil(() => SceneManager.GetActiveScene().name == "SceneChangeText", 2f, 1f / 60f);
+		Assert.Equal("SceneChangeText", SceneManager.GetActiveScene().name);
+		Host.RunSeconds(1f);
+		var text = Object.FindObjectOfType<SceneChangeTextInitializer>();
+		Assert.StartsWith("Res", text.text.text);
+		Assert.Contains("<color=#00000000>", text.text.text);
+		Assert.Equal("Loading", text.loadingText.text);
+		Assert.Equal(0f, text.loadingBar.fillAmount);
+		Host.RunSeconds(1.6f);
+		Assert.StartsWith("Research base", text.text.text);
+		Assert.EndsWith("_</color>", text.text.text);
+		float filled = 0f;
+		for (int i = 0; i < 600 && SceneManager.GetActiveScene().name != "Main"; i++) {
+			if (text != null) filled = Mathf.Max(filled, text.loadingBar.fillAmount);
+			Host.Step(1f / 60f);
+		}
+		Assert.Equal("Main", SceneManager.GetActiveScene().name);
+		Assert.True(filled > 0.5f, "bar " + filled);
+		Assert.InRange(Shader.GetGlobalFloat("_Desaturate"), 0.9f, 1f);
+		Host.RunSeconds(6f, 0.1f);
+		Assert.Equal(0f, Shader.GetGlobalFloat("_Desaturate"));
+		Assert.True(Player.instance.cameraEffects.enableAutomaticHealthEffects);
+	}
+
+	[Fact]
+	public void AchievementsUnlockOnlyWithTheSteamClient() {
+		var store = Scenes.Add<StoreIntegration>(Scenes.Go("StoreIntegration"), s => s.achievements = new[] { "BREAKONTHROUGH", null });
+		var manager = AchievementSystem.Managers.AchievementManager.GetInstance();
+		bool failed = false, succeeded = false;
+		manager.OnInitFail += () => failed = true;
+		manager.OnInitSuccess += () => succeeded = true;
+		manager.Initialize();
+		store.UnlockAchievement(0);
+		Host.RunFrames(2);
+		Assert.True(failed);
+		Assert.True(Logged("SteamAPI_Init() failed"));
+		Assert.True(Logged("Achievement BREAKONTHROUGH unlocked!"));
+		Assert.False(Steamworks.SteamUserStats.GetAchievement("BREAKONTHROUGH", out bool unlocked));
+		Assert.False(Host.QuitRequested);
+		store.UnlockAchievement(1);
+		Assert.True(Logged("Can't unlock achievement at index 1"));
+
+		Object.Destroy(GameObject.Find("SteamManager"));
+		Host.RunFrames(1);
+		Steamworks.SteamAPI.standInClientRunning = true;
+		try {
+			manager.Initialize();
+			Host.RunFrames(2);
+			Assert.True(succeeded);
+			Assert.Equal(28, manager.GetAchievements().Length);
+			store.UnlockAchievement(0);
+			Host.RunFrames(2);
+			Assert.True(Steamworks.SteamUserStats.GetAchievement("BREAKONTHROUGH", out unlocked) && unlocked);
+			store.UnlockAchievement(0);
+			Assert.True(Logged("User has already unlocked Steam achi BREAKONTHROUGH"));
+		} finally {
+			Steamworks.SteamAPI.standInClientRunning = false;
+		}
+	}
+
+	[Fact]
+	public void PlayTimeCountsInMainAndAnalyticsSendsOnlyWithGameplayData() {
+		StoryScene.Load("Main");
+		int start = StatsTracker.totalPlayTime;
+		Host.RunSeconds(2f);
+		Assert.InRange(StatsTracker.totalPlayTime - start, 1900, 2100);
+		AnalyticsModule.Event("baseExplosion", "playTime", StatsTracker.totalPlayTime);
+		Assert.DoesNotContain(Host.AnalyticsEvents, e => e.Key == "baseExplosion");
+		Settings.SetBool("pollen_gameplaydata", true);
+		AnalyticsModule.Event("baseExplosion", "playTime", StatsTracker.totalPlayTime);
+		var sent = Host.AnalyticsEvents.Single(e => e.Key == "baseExplosion");
+		Assert.Equal(StatsTracker.totalPlayTime, sent.Value["playTime"]);
+	}
+
+	[Fact]
+	public void OculusEntitlementCheckRefusesAndQuits() {
+		var gated = Scenes.Add<CopyTransform>(Scenes.Go("Gated"), c => c.enabled = false);
+		var check = Scenes.Add<OVRAuthCheck>(Scenes.Go("OVRAuthCheck"), c => { c.appId = "1234567890"; c.enableOnSuccess = new MonoBehaviour[] { gated }; });
+		Host.RunFrames(2);
+		Assert.True(Logged("User BAD"));
+		Assert.True(Host.QuitRequested);
+		Assert.False(gated.enabled);
+
+		var open = Scenes.Add<OVRAuthCheck>(Scenes.Go("NoAppId"), c => c.enableOnSuccess = new MonoBehaviour[] { gated });
+		Host.RunFrames(1);
+		Assert.False(open.enabled);
+		Assert.True(gated.enabled);
+	}
+
+	[Fact]
+	public void TutorialTriggerShowsThePopUpAndTheKeyHidesIt() {
+		TutorialTrigger trigger = null;
+		Player player = StoryScene.Load("Main", () => {
+			trigger = Scenes.Add<TutorialTrigger>(Scenes.Go("UseTutorial"), t => {
+				t.onlyOnce = true;
+				t.actionButton = "Use";
+				t.buttonAnims = new[] { (int)TutorialPopUp.ButtonAnimType.USE_OBJECT };
+				t.tutorialActionSprite = Scenes.BlankSprite();
+			});
+			Scenes.Add<BoxCollider>(trigger.gameObject, b => { b.isTrigger = true; b.size = Vector3.one * 2; });
+		});
+		Host.RunFrames(2);
+		TutorialPopUp popUp = player.GetComponentInChildren<TutorialPopUp>();
+		Assert.False(popUp.showing);
+		trigger.SendMessage("OnTriggerEnter", player.GetComponent<Collider>());
+		Host.RunFrames(2);
+		Assert.True(popUp.showing);
+		Assert.True(popUp.transform.GetChild(0).gameObject.activeSelf);
+		Assert.Equal("Use", popUp.buttonActionName);
+		Assert.Contains("R", popUp.transform.GetChild(0).Find("KBM").GetComponentInChildren<Text>().text, StringComparison.OrdinalIgnoreCase);
+		Host.SetKey(KeyCode.R, true);
+		Host.RunFrames(1);
+		Host.SetKey(KeyCode.R, false);
+		Host.RunSeconds(1f);
+		Assert.False(popUp.showing);
+		trigger.SendMessage("OnTriggerEnter", player.GetComponent<Collider>());
+		Host.RunFrames(2);
+		Assert.False(popUp.showing);
+
+		var selection = Scenes.Add<SelectionTutorial>(Scenes.Go("SelectionTutorial"), t => {
+			t.tutorialSprite = Scenes.Add<SpriteRenderer>(t.gameObject);
+			t.steamVRTut = Scenes.BlankSprite();
+			t.oculusTut = Scenes.BlankSprite();
+			t.hand = player.rightHand.transform;
+		});
+		player.rightHand.transform.position = new Vector3(1, 2, 3);
+		Host.RunFrames(1);
+		selection.UpdateSprite();
+		Assert.Equal(new Vector3(1, 2, 3), selection.transform.position);
+		Assert.Same(selection.steamVRTut, selection.tutorialSprite.sprite);
+	}
+
+	static HUDFPS LoadWithFpsCounter() {
+		HUDFPS fps = null;
+		StoryScene.Load("Main", () => fps = Scenes.Add<HUDFPS>(Scenes.Go("HUDFPS"), h => { h.vrFps = Scenes.Go("VR FPS"); h.vrFpsCounters = new TypogenicText[0]; }));
+		return fps;
+	}
+
+	static void Press(KeyCode key) {
+		Host.SetKey(key, true);
+		Host.Step(1f / 60f);
+		Host.SetKey(key, false);
+		Host.Step(1f / 60f);
+	}
+
+	[Fact]
+	public void DebugKeysToggleTheFpsCounterWhenTheSettingIsOn() {
+		File.WriteAllText(Path.Combine(GameFolder, "Pollen.cfg"), "pollen_p_debug_keys=1\n");
+		HUDFPS fps = LoadWithFpsCounter();
+		Assert.False(fps.enabled);
+		Assert.False(fps.vrFps.activeSelf);
+		Press(KeyCode.F5);
+		Assert.True(fps.enabled);
+		Assert.True(fps.vrFps.activeSelf);
+		Host.RunSeconds(1.1f);
+		Assert.StartsWith("60.0FPS", fps.GetFormattedFPS());
+		Press(KeyCode.F5);
+		Assert.False(fps.enabled);
+		Assert.False(fps.vrFps.activeSelf);
+	}
+
+	[Fact]
+	public void DebugKeysDoNothingWithoutTheSetting() {
+		HUDFPS fps = LoadWithFpsCounter();
+		Press(KeyCode.F5);
+		Assert.False(fps.enabled);
+		Assert.False(DebugInputManager.debugInputEnabled);
+	}
+
+	[Fact]
+	public void BaseExplosionShattersTheVisorOutsideTheSafeZoneAndStartsSuffocation() {
+		Scenes.Prefab("Prefabs/Effects/Suffocation Fluid", go => { });
+		BaseExplosion explosion = null;
+		VisorShatter visor = null;
+		StoryScene.Load("Main", () => {
+			visor = Scenes.Add<VisorShatter>(Scenes.Go("Visor"), v => Scenes.Add<MeshRenderer>(v.gameObject));
+			explosion = Scenes.Add<BaseExplosion>(Scenes.Go("BaseExplosion"), b => {
+				b.particles = Scenes.Add<ParticlePlayground.PlaygroundParticlesC>(Scenes.Go("Particles", b.transform));
+				b.windTurbines = new WindTurbine[0];
+				b.sandParticles = Scenes.Go("Sand", b.transform);
+				b.slowDownWalk = Scenes.Go("SlowDownWalk", b.transform);
+				var zone = Scenes.Go("SafeZone");
+				zone.transform.position = new Vector3(100, 0, 0);
+				b.safeZone = Scenes.Add<BoxCollider>(zone, z => z.size = Vector3.one * 10);
+			});
+		}, "rift_explosion_2D_01", "rock_storm_visor_impact", "helmet_leak");
+		Assert.False(explosion.slowDownWalk.activeSelf);
+		explosion.Explode();
+		Assert.True(explosion.HasExploded());
+		Assert.True(explosion.slowDownWalk.activeSelf);
+		Host.RunSeconds(1f, 0.1f);
+		Assert.True(StoryScene.Playing("rift_explosion_2D_01"));
+		Host.RunSeconds(15f, 0.1f);
+		Assert.True(explosion.sandParticles.activeSelf);
+		StoryScene.RunUntil(() => Logged("StartSuffocation"), 5f);
+		Assert.True(Logged("StartSuffocation"));
+		Assert.Equal(5f, visor.GetComponent<MeshRenderer>().material.GetFloat("_BumpScale"));
+		Assert.NotNull(SuffocationFluidLogic.instance);
+	}
+
+	[Fact]
+	public void EntityFlightCarriesThePlayerSetsTheEndDemoFlagAndLoadsSlitscan() {
+		CinemaDirector.Cutscene cutscene = null;
+		Host.RegisterScene("Slitscan", () => {
+			Player p = Scenes.BuildPlayer();
+			Scenes.Add<BreathingSound>(p.gameObject);
+			Scenes.BuildMenus(p.gameObject);
+			StoryScene.BuildHelmet();
+			cutscene = Scenes.Add<CinemaDirector.Cutscene>(Scenes.Go("Cutscene"), c => c.Duration = 60f);
+			Scenes.Add<Slitscan>(Scenes.Go("Slitscan"), s => { s.cutScene = cutscene; s.playerPath = Scenes.Go("PlayerPath").transform; s.landingPod = Scenes.Go("LandingPod"); });
+		});
+		EntityFly fly = null;
+		GameObject flower = null;
+		StartEntityFly start = null;
+		Player player = StoryScene.Load("Main", () => {
+			var spline = Scenes.Add<CurvySpline>(Scenes.Go("FlightPath"));
+			for (int i = 0; i < 4; i++) Scenes.Add<CurvySplineSegment>(Scenes.Go("CP" + i, spline.transform)).transform.position = new Vector3(0, 10 * i, 100 * i);
+			flower = Scenes.Go("Flower");
+			var trigger = Scenes.Go("FlyTrigger");
+			Scenes.Add<BoxCollider>(trigger, b => b.isTrigger = true);
+			Scenes.Add<SplineWalker>(trigger, w => w.Spline = spline);
+			fly = Scenes.Add<EntityFly>(trigger, f => { f.flowerExploder = Scenes.Add<MeshExploder>(Scenes.Go("Exploder", flower.transform)); f.initialWaitTime = 1f; f.flightTime = 10f; f.fadeTime = 2f; });
+			trigger.SetActive(false);
+			start = Scenes.Add<StartEntityFly>(Scenes.Go("StartEntityFly"), s => { s.flyTrigger = trigger; s.flowerRiftEffect = Scenes.Add<RiftItem>(flower); });
+		});
+		start.SendMessage("StartFly");
+		Assert.True(fly.gameObject.activeSelf);
+		Host.RunFrames(1);
+		fly.SendMessage("OnTriggerEnter", player.GetComponent<Collider>());
+		Host.RunSeconds(4f, 0.1f);
+		Assert.False(flower.activeSelf);
+		Host.RunSeconds(4f, 0.1f);
+		Assert.True(player.transform.position.z > 50f, "at " + player.transform.position);
+		Assert.False(MegaPrefs.HasKey(EndDemoButton.END_DEMO_OPTION));
+		StoryScene.RunUntil(() => SceneManager.GetActiveScene().name == "Slitscan", 10f);
+		Assert.Equal("Slitscan", SceneManager.GetActiveScene().name);
+		Assert.Equal(1, MegaPrefs.GetInt(EndDemoButton.END_DEMO_OPTION));
+		Host.RunSeconds(3f, 0.1f);
+		Assert.Equal(Object.FindObjectOfType<Slitscan>().playerPath, Player.instance.transform.parent);
+		Assert.InRange(cutscene.RunningTime, 0.3f, 1f);
+		Assert.Equal(100000f, Player.instance.screenCamera.GetComponent<Camera>().farClipPlane);
+		Object.FindObjectOfType<Slitscan>().SendMessage("DisableLandingPod");
+		Assert.False(GameObject.Find("Slitscan").GetComponent<Slitscan>().landingPod.activeSelf);
+	}
+
+	[Fact]
+	public void EndDemoButtonShowsOnTheMainMenuOnceTheFlagIsSet() {
+		EndDemoButton button = null;
+		StoryScene.Load("TheRoom", () => {
+			var menu = Object.FindObjectOfType<MainMenu>();
+			var container = Scenes.Go("EndDemo", menu.mainMenuContainer.transform);
+			var interaction = Scenes.Add<PlayerInteraction>(Scenes.Go("EndDemoButton", container.transform), p => { p.native = new PlayerInteraction.Native(); p.callbacks = new[] { menu.gameObject }; p.message = "ButtonEndDemo"; });
+			var buttons = menu.mainMenuContainer.GetComponentsInChildren<PlayerInteraction>();
+			button = Scenes.Add<EndDemoButton>(Scenes.Go("EndDemoButton"), b => { b.interaction = interaction; b.container = container; b.playButton = buttons[0]; b.optionsButton = buttons[1]; });
+		});
+		Host.RunFrames(2);
+		Assert.Equal(MainMenu.GameState.MainMenu, MainMenu.instance.GetGameState());
+		Assert.False(button.container.activeSelf);
+		MegaPrefs.SetInt(EndDemoButton.END_DEMO_OPTION, 1);
+		button.enabled = false;
+		button.enabled = true;
+		Host.RunFrames(1);
+		Assert.True(button.container.activeSelf);
+		Assert.Same(button.interaction, button.playButton.native.naviNextDown);
+	}
+
+	[Fact]
+	public void CreditsTurnEachCreditIntoParticlesAndFlyThrough() {
+		StoryScene.Terms("credits_design", "Design\\nSomeone");
+		Scenes.Prefab("FX/Credits Particles", go => {
+			Scenes.Add<CreditsParticles>(go, c => { c.m_particleBufferSize = CreditsParticlesSettings.ParticleImageSizes.Buffer256; c.m_particleMaterial = new Material(Shader.Find("GPUParticles/Particle")); });
+			Scenes.Add<AudioSource>(go, a => { a.clip = Scenes.BlankClip("credit", 1f); a.playOnAwake = false; });
+		});
+		Credits credits = null;
+		Player player = StoryScene.Load("Credits", () => credits = Scenes.Add<Credits>(Scenes.Go("Credits"), c => {
+			c.font = new TypogenicFont();
+			c.fontMaterial = new Material(Shader.Find("Typogenic/Unlit Font"));
+			c.playerRootTransform = GameObject.FindWithTag("Player").transform;
+		}));
+		Assert.True(StatsTracker.theEnd);
+		Host.RunSeconds(3f, 0.1f);
+		Assert.Equal("DESIGN\nSOMEONE", credits.GetComponentInChildren<TypogenicText>().Text);
+		Host.RunSeconds(5f, 0.1f);
+		var effects = credits.GetComponentsInChildren<CreditsParticles>();
+		Assert.Equal(2, effects.Length);
+		Assert.Contains(effects, e => e.m_particleMaterial.GetColor("_Color").a > 0f);
+		Assert.True(player.transform.position.z > 200f, "at " + player.transform.position);
+	}
+
+	[Fact]
+	public void LandingPodAnimatorStepsThroughItsStatesAsTheConsoleIsUsed() {
+		LandingPodAnimator pod = null;
+		StoryScene.Load("LandingPodDemo", () => {
+			var go = Scenes.Go("Lander");
+			Scenes.Add<Rigidbody>(go, r => r.useGravity = false);
+			pod = Scenes.Add<LandingPodAnimator>(go, a => {
+				a.naturalInteractions = new NaturalInteraction[6];
+				for (int i = 0; i < 6; i++) a.naturalInteractions[i] = Scenes.Add<NaturalInteraction>(Scenes.Go("Console " + i, go.transform), n => { n.native = new PlayerInteraction.Native(); n.trigger = NaturalInteraction.Trigger.StartInteraction; });
+				a.spotLight = Scenes.Add<Light>(Scenes.Go("Spot", go.transform));
+				a.sunLight = Scenes.Add<Light>(Scenes.Go("Sun"));
+				a.sparkleParticles = Scenes.Add<ParticleSystem>(Scenes.Go("Sparkles", go.transform));
+				a.steamParticles = Scenes.Add<ParticleSystem>(Scenes.Go("Steam", go.transform));
+				a.heatShield = Scenes.Add<MeshRenderer>(Scenes.Go("HeatShield", go.transform));
+				a.musicClip = Scenes.BlankClip("landing", 60f);
+			});
+		});
+		var fsm = pod.GetComponent<StateMachine>();
+		Assert.Equal("POWER", fsm.Current.id);
+		Assert.True(pod.naturalInteractions[0].selectable);
+		Assert.False(pod.naturalInteractions[1].selectable);
+		pod.naturalInteractions[0].StartInteraction();
+		Assert.Equal("LIGHTS", fsm.Current.id);
+		Host.RunSeconds(2f, 0.1f);
+		Assert.NotEqual(Vector3.zero, pod.GetComponent<Rigidbody>().angularVelocity);
+		Host.RunSeconds(3.5f, 0.1f);
+		Assert.True(pod.naturalInteractions[1].selectable);
+		pod.naturalInteractions[1].StartInteraction();
+		Assert.Equal("MUSIC", fsm.Current.id);
+		Host.RunSeconds(5.5f, 0.1f);
+		pod.naturalInteractions[2].StartInteraction();
+		Assert.True(pod.GetComponent<AudioSource>().isPlaying);
+		pod.naturalInteractions[3].StartInteraction();
+		Assert.Equal("APPROACH", fsm.Current.id);
+		Host.RunSeconds(11f, 0.1f);
+		Assert.True(pod.naturalInteractions[5].selectable);
+		Assert.Equal("ENGINEBREAK", fsm.Current.id);
+		pod.naturalInteractions[5].StartInteraction();
+		Assert.Equal("PARACHUTE", fsm.Current.id);
+		Host.RunSeconds(5.5f, 0.1f);
+		Assert.Equal(1f, pod.sunLight.intensity, 2);
+	}
+
+	[Fact]
+	public void LandingPodCameraAndCopyTransformFollowThePlayer() {
+		SlitscanLandingPodCamera podCamera = null;
+		CopyTransform copy = null;
+		Player player = StoryScene.Load("Slitscan", () => {
+			podCamera = Scenes.Add<SlitscanLandingPodCamera>(Scenes.Go("PodCamera"), c => { c.light1 = Scenes.Add<Light>(Scenes.Go("Light1")); c.lightIntensity = 2f; c.earthTransform = Scenes.Go("Earth").transform; });
+			copy = Scenes.Add<CopyTransform>(Scenes.Go("PlayerPath"), c => { c.usePlayerTransform = true; c.copyPosition = true; c.usePositionOffset = true; c.positionOffset = Vector3.up; });
+		});
+		player.transform.position = new Vector3(3, 0, 4);
+		Host.RunFrames(2);
+		Assert.Equal(new Vector3(3, 1, 4), copy.transform.position);
+		Assert.Equal(3f, podCamera.light1.intensity);
+		Assert.True(player.bodyRotator.ignoreInput);
+		podCamera.enabled = false;
+		Assert.False(player.bodyRotator.ignoreInput);
+	}
+}
