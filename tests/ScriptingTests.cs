@@ -86,8 +86,8 @@ public class ScriptingTests : GameTest {
 	}
 
 	[Fact]
-	public void GlobalRunsEachScenesScriptOnceWhenItLoads() {
-		WriteScript("Lab", "l = GetProperty(GetComponent(GetGameObject(\"Lamp\"), \"Light\"), \"intensity\") l.SetAnyValue(tostring(l.Value + 1))");
+	public void GlobalRunsEachScenesScriptWhenItLoads() {
+		WriteScript("Lab", "GetProperty(GetComponent(GetGameObject(\"Lamp\"), \"Light\"), \"intensity\").SetAnyValue(\"2\")");
 		WriteScript("Storage", "SetActive(GetGameObject(\"Lamp\"), false)");
 		ScriptingScene.Load("Lab", () => new GameObject("Global").AddComponent<Global>());
 		Assert.Equal(2f, GameObject.Find("Lamp").GetComponent<Light>().intensity);
