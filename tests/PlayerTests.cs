@@ -536,4 +536,91 @@ public class PlayerTests : GameTest {
 		Host.RunSeconds(0.3f);
 		Assert.DoesNotContain(MasterAudio.Instance.GetComponentsInChildren<AudioSource>(), a => a.isPlaying && a.clip.name.StartsWith("breath_"));
 	}
+
+	[Fact]
+	public void AHardHitOnTheTanksValveMakesItLeakOnce() {
+		LeakImpact tank = null;
+		Collider rock = null;
+		Player player = PlayerScene.Load(() => {
+			var go = Scenes.Go("Gas Tank");
+			go.transform.position = new Vector3(2, 0.3f, 2);
+			Scenes.Add<BoxCollider>(go, b => b.size = new Vector3(0.3f, 0.6f, 0.3f));
+			Scenes.Add<Rigidbody>(go, r => r.useGravity = false);
+			Scenes.Add<Collectable>(go, c => c.collectableId = "gas_tank");
+			var valve = Scenes.Go("Valve", go.transform);
+			valve.transform.localPosition = new Vector3(0, 0.3f, 0);
+			tank = Scenes.Add<LeakImpact>(go, l => {
+				l.leakArea = Scenes.Add<BoxCollider>(valve, b => { b.size = Vector3.one * 0.1f; b.isTrigger = true; });
+				l.leakParticles = Scenes.Add<ParticlePlayground.PlaygroundParticlesC>(Scenes.Go("Gas", valve.transform));
+				l.leakForce = 10;
+				l.leakTime = 1;
+			});
+			rock = Scenes.Add<BoxCollider>(Scenes.Go("Rock"), b => b.size = Vector3.one * 0.2f);
+			Scenes.Add<DimensionManager>(GameObject.Find("RoomManager"));
+			Scenes.Add<PersistentObjects>(GameObject.Find("RoomManager"), p => p.peristentObjects = new List<GameObject> { go });
+		});
+		Rigidbody body = tank.GetComponent<Rigidbody>();
+		Assert.False(tank.leakParticles.emit);
+		rock.transform.position = new Vector3(2.1f, 0.3f, 2.2f);
+		Host.Collide(rock, tank.GetComponent<Collider>(), new Vector3(0, 0, -8));
+		rock.transform.position = new Vector3(2, 0.69f, 2);
+		Host.Collide(rock, tank.GetComponent<Collider>(), new Vector3(0, -3, 0));
+		Host.RunSeconds(0.2f);
+		Assert.False(tank.leakParticles.emit);
+		Assert.Equal(Vector3.zero, body.velocity);
+
+		Host.Collide(rock, tank.GetComponent<Collider>(), new Vector3(0, -8, 0));
+		Assert.True(tank.leakParticles.emit);
+		Host.RunSeconds(0.5f);
+		Assert.True(body.velocity.magnitude > 1f, "thrust " + body.velocity);
+		Host.RunSeconds(0.6f);
+		Assert.False(tank.leakParticles.emit);
+		Vector3 velocity = body.velocity;
+		Host.Collide(rock, tank.GetComponent<Collider>(), new Vector3(0, -8, 0));
+		Host.RunSeconds(0.2f);
+		Assert.False(tank.leakParticles.emit);
+		Assert.Equal(velocity, body.velocity);
+		Assert.Equal("True", tank.GetSaveData()["Leaked"]);
+	}
+
+	[Fact]
+	public void VRTabOpensWithoutAHeadsetAndKeepsHandControlsOff() {
+		VRMenu vr = null;
+		PlayerInteraction vrTab = null;
+		Player player = PlayerScene.Load(() => {
+			TabsMenu tabs = Object.FindObjectOfType<TabsMenu>();
+			var pages = tabs.tabOptions.ToList();
+			var buttons = tabs.tabInteractions.ToList();
+			var sprites = tabs.tabSprites.ToList();
+			for (int i = pages.Count; i <= 6; i++) {
+				var tab = Scenes.Go("Tab " + i, tabs.transform);
+				Scenes.Add<BoxCollider>(tab);
+				sprites.Add(Scenes.Add<SpriteRenderer>(tab, r => r.sprite = Scenes.BlankSprite()));
+				buttons.Add(vrTab = Scenes.Add<PlayerInteraction>(tab, p => { p.native = new PlayerInteraction.Native(); p.useNativeInterface = true; p.callbacks = new[] { tabs.gameObject }; p.message = "ShowTab" + i; }));
+				var page = Scenes.Go("Page " + i, tabs.transform);
+				Scenes.Go("Options", page.transform);
+				if (i == 6) vr = Scenes.Add<VRMenu>(page, m => m.menuTab = vrTab);
+				pages.Add(page);
+			}
+			tabs.tabOptions = pages.ToArray();
+			tabs.tabInteractions = buttons.ToArray();
+			tabs.tabSprites = sprites.ToArray();
+		});
+		MainMenu.instance.SendMessage("ButtonOptions");
+		Host.Step(0.1f);
+		vrTab.Action();
+		Host.Step(0.1f);
+		Assert.True(vr.gameObject.activeSelf && !TabsMenu.instance.tabOptions[0].activeSelf);
+		OptionsToggle hands = vr.GetComponentsInChildren<OptionsToggle>().First(t => t.label.text == "Hand Controls");
+		OptionsMultiOption mode = vr.GetComponentsInChildren<OptionsMultiOption>().First(m => m.text.text == "Hand Control Mode");
+		Assert.False(hands.isOn);
+		Assert.Equal("None", mode.optionText.text);
+
+		hands.GetComponentInChildren<PlayerInteraction>().Action();
+		Host.Step(0.1f);
+		Assert.False(hands.isOn);
+		Assert.Equal("None", mode.optionText.text);
+		Assert.Contains("pollen_handcontrols=0", File.ReadAllText(Path.Combine(GameFolder, "Pollen.cfg")));
+		Assert.Equal(FirstPersonCharacter.HandControlMode.none, player.GetHandControlMode());
+	}
 }

@@ -19,14 +19,12 @@ static class PuzzleScene {
 		Scenes.RegisterPrefabs();
 		Host.RegisterScene("Puzzle", () => {
 			Audio(sounds);
-			GameObject managers = new GameObject("Managers");
-			managers.AddComponent<RoomManager>();
+			Scenes.BuildMain();
+			GameObject managers = GameObject.Find("Managers");
 			managers.AddComponent<Vibration>();
 			managers.AddComponent<ControlMethod>();
-			managers.AddComponent<DimensionManager>().currentDimension = dimension;
-			PersistentObjects persistent = managers.AddComponent<PersistentObjects>();
-			Scenes.BuildMain();
-			persistent.peristentObjects = new List<GameObject>(build());
+			managers.GetComponent<DimensionManager>().currentDimension = dimension;
+			managers.GetComponent<PersistentObjects>().peristentObjects = new List<GameObject>(build());
 		});
 		SceneManager.LoadScene("Puzzle");
 		Host.Step(1f / 60f);
@@ -423,7 +421,7 @@ public class PuzzleTests : GameTest {
 		GeneralInteraction power = null;
 		PuzzleScene.Load(DimensionManager.Dimension.LIGHT, () => {
 			controls = PuzzleScene.Add<DrillControls>("DrillControls");
-			controls.transform.position = new Vector3(0, 1, 1);
+			controls.transform.position = new Vector3(0, 1, -2); // behind the player: its button is not what the player looks at
 			controls.isPowered = true;
 			controls.joystick = GameObject.CreatePrimitive(PrimitiveType.Cube).AddComponent<JoystickInteraction>();
 			controls.joystick.transform.parent = controls.transform;

@@ -33,4 +33,26 @@ public class StartTests : GameTest {
 		Assert.Contains("pollen_language=0", cfg);
 		Assert.Contains("pollen_cameramode=0", cfg);
 	}
+
+	[Fact]
+	public void NewGameFromTheMainMenuLandsInMainStandingAndInControl() {
+		Scenes.RegisterAll();
+		SceneManager.LoadScene("TheRoom");
+		Host.RunFrames(2);
+		MainMenu.instance.mainMenuContainer.transform.Find("Play").GetComponent<PlayerInteraction>().Action();
+		SaveMenu.instance.optionParent.GetComponentInChildren<SaveSlot>().saveButton.Action();
+		Assert.True(Logged("New game slot 0"));
+		var scenes = new System.Collections.Generic.List<string>();
+		for (int i = 0; i < 1200 && SceneManager.GetActiveScene().name != "Main"; i++) {
+			Host.Step(0.1f);
+			if (!scenes.Contains(SceneManager.GetActiveScene().name)) scenes.Add(SceneManager.GetActiveScene().name);
+		}
+		Host.RunSeconds(6f, 0.1f); // the landing's sounds, then the controls are given back
+
+		Assert.Equal(new[] { "TheRoom", "SceneChangeText", "LandingPod", "Main" }, scenes);
+		Assert.Equal(MainMenu.GameState.InGame, MainMenu.instance.GetGameState());
+		Assert.True(Player.instance.HasControls());
+		Assert.True(Player.instance.GetComponent<FirstPersonCharacter>().grounded);
+		Assert.InRange(Player.instance.transform.position.y, 0.9f, 1f); // the feet on the floor, held up to the controller's catch radius
+	}
 }

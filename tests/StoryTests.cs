@@ -25,27 +25,12 @@ static class StoryScene {
 		});
 	}
 
-	public static void BuildHelmet() {
-		var helmet = Scenes.Go("Helmet");
-		Scenes.Add<Helmet>(helmet, h => {
-			h.helmetTransform = helmet.transform;
-			h.visorRenderer = Scenes.Add<MeshRenderer>(helmet);
-			h.visorRotator = Scenes.Add<AnimateLocalRotation>(helmet);
-		});
-	}
-
 	// Registers the scene `name` (player, menus, helmet, voice-overs, then `build`) and the start's scenes; loads it and runs two frames.
 	public static Player Load(string name, Action build = null, params string[] sounds) {
 		Scenes.RegisterAll();
 		RegisterMasterAudio(60f, sounds);
 		Host.RegisterScene(name, () => {
-			Scenes.BuildManagerLoader();
-			Scenes.BuildSceneInitializer();
-			Player player = Scenes.BuildPlayer();
-			Scenes.Add<BreathingSound>(player.gameObject);
-			Scenes.BuildMenus(player.gameObject);
-			BuildHelmet();
-			Scenes.Add<VoiceOverManager>(Scenes.Go("VoiceOverManager"));
+			Scenes.BuildGameScene(Vector3.zero);
 			build?.Invoke();
 		});
 		SceneManager.LoadScene(name);
@@ -306,7 +291,7 @@ public class StoryTests : GameTest {
 			Player p = Scenes.BuildPlayer();
 			Scenes.Add<BreathingSound>(p.gameObject);
 			Scenes.BuildMenus(p.gameObject);
-			StoryScene.BuildHelmet();
+			Scenes.BuildHelmet();
 			cutscene = Scenes.Add<CinemaDirector.Cutscene>(Scenes.Go("Cutscene"), c => c.Duration = 60f);
 			Scenes.Add<Slitscan>(Scenes.Go("Slitscan"), s => { s.cutScene = cutscene; s.playerPath = Scenes.Go("PlayerPath").transform; s.landingPod = Scenes.Go("LandingPod"); });
 		});

@@ -95,10 +95,19 @@ namespace UnityEngine {
 			if (down) Input.buttonsHeld.Add(name); else Input.buttonsHeld.Remove(name);
 		}
 		public static void SetAxis(string name, float value) => Input.axes[name] = value;
-		// The engine's collision message: OnCollisionEnter to both objects, each seeing the other's collider.
+		// The engine's collision message: OnCollisionEnter to both objects, each seeing the other's collider and the contact.
 		public static void Collide(Collider a, Collider b, Vector3 relativeVelocity) {
-			a.gameObject.SendMessage("OnCollisionEnter", new Collision(b, relativeVelocity, null), SendMessageOptions.DontRequireReceiver);
-			b.gameObject.SendMessage("OnCollisionEnter", new Collision(a, relativeVelocity, null), SendMessageOptions.DontRequireReceiver);
+			a.gameObject.SendMessage("OnCollisionEnter", new Collision(b, relativeVelocity, Contact(a, b)), SendMessageOptions.DontRequireReceiver);
+			b.gameObject.SendMessage("OnCollisionEnter", new Collision(a, relativeVelocity, Contact(b, a)), SendMessageOptions.DontRequireReceiver);
+		}
+		// The contact as `self` sees it: the middle of where the two bounds meet (their overlap, or the gap between them),
+		// the normal pointing from `other` to `self` along the axis where they overlap least.
+		static ContactPoint[] Contact(Collider self, Collider other) {
+			Bounds s = self.bounds, o = other.bounds;
+			Vector3 lo = Vector3.Max(s.min, o.min), hi = Vector3.Min(s.max, o.max), overlap = hi - lo, normal = Vector3.zero;
+			int axis = overlap.x <= overlap.y && overlap.x <= overlap.z ? 0 : overlap.y <= overlap.z ? 1 : 2;
+			normal[axis] = s.center[axis] < o.center[axis] ? -1 : 1;
+			return new[] { new ContactPoint((lo + hi) * 0.5f, normal, self, other) };
 		}
 	}
 }

@@ -158,7 +158,7 @@ namespace UnityEngine {
 			RenderTexture image = effects.Count > 0 ? RenderTexture.GetTemporary(pixelWidth, pixelHeight, 24) : targetTexture;
 			if (image != null && clearFlags == CameraClearFlags.SolidColor && targetTexture != null) {
 				Color[] clear = new Color[image.width * image.height];
-				for (int i = 0; i < clear.Length; i++) clear[i] = backgroundColor;
+				System.Array.Fill(clear, backgroundColor);
 				image.WritePixels(clear, image.width, image.height);
 			}
 			if (onPreCull != null) onPreCull(this);

@@ -61,6 +61,11 @@ namespace UnityEngine {
 			RenderTexture rt = RenderTexture.active;
 			Color[] src = rt != null ? rt.Pixels : null;
 			for (int y = 0; y < (int)source.height; y++) {
+				int sx0 = (int)source.x, sy0 = (int)source.y + y, dy = destY + y, w = (int)source.width;
+				if (src != null && sx0 >= 0 && sy0 >= 0 && sx0 + w <= rt.width && sy0 < rt.height && destX >= 0 && dy >= 0 && destX + w <= width && dy < height) {
+					System.Array.Copy(src, sy0 * rt.width + sx0, pixels, dy * width + destX, w); // the whole row lies inside both
+					continue;
+				}
 				for (int x = 0; x < (int)source.width; x++) {
 					int sx = (int)source.x + x, sy = (int)source.y + y;
 					Color c = src != null && sx >= 0 && sy >= 0 && sx < rt.width && sy < rt.height ? src[sy * rt.width + sx] : Color.black;
@@ -254,9 +259,15 @@ namespace UnityEngine {
 		internal void WritePixels(Color[] source, int sourceWidth, int sourceHeight) {
 			created = true;
 			if (pixels == null || pixels.Length != width * height) pixels = new Color[width * height];
-			for (int y = 0; y < height; y++)
-				for (int x = 0; x < width; x++)
-					pixels[y * width + x] = source[(y * sourceHeight / height) * sourceWidth + x * sourceWidth / width];
+			int[] columns = new int[width];
+			for (int x = 0; x < width; x++) columns[x] = x * sourceWidth / width;
+			for (int y = 0, last = -1; y < height; y++) {
+				int sy = y * sourceHeight / height;
+				if (sy == last) System.Array.Copy(pixels, (y - 1) * width, pixels, y * width, width); // the same source row as the row before
+				else if (sourceWidth == width) System.Array.Copy(source, sy * sourceWidth, pixels, y * width, width);
+				else for (int x = 0; x < width; x++) pixels[y * width + x] = source[sy * sourceWidth + columns[x]];
+				last = sy;
+			}
 		}
 
 		internal void Fill(Color color) {
