@@ -582,4 +582,236 @@ public class BaseTests : GameTest {
 		Host.RunSeconds(6f, 0.1f);
 		Assert.False(player.IsRiftTransitioning());
 	}
+
+	// A hatch as the airlocks hold it: a DoorInteraction playing its "Open" clip.
+	static DoorInteraction Hatch(string name, Transform parent, bool closed) {
+		GameObject hatch = Scenes.Go(name, parent);
+		hatch.SetActive(false);
+		hatch.AddComponent<BoxCollider>();
+		Animation anim = hatch.AddComponent<Animation>();
+		AnimationClip clip = new AnimationClip { name = "Open" };
+		clip.SetCurve("", typeof(Transform), "localPosition.y", AnimationCurve.Linear(0, 0, 1, 1));
+		anim.AddClip(clip, "Open");
+		DoorInteraction door = hatch.AddComponent<DoorInteraction>();
+		door.actionAnimation = anim;
+		door.animationName = "Open";
+		door.closed = closed;
+		door.deactivateOnOpen = new GameObject[0];
+		hatch.SetActive(true);
+		return door;
+	}
+
+	// The airlock: its handle opens the inner hatch, whose decontamination sequence closes the outer hatch (silencing Titan behind it),
+	// dims the lights, runs the gas through its phases, then lets the hatch open; the handle waits until the hatch is shut again.
+	[Fact]
+	public void AirlockHatchRunsTheDecontaminationThenOpensAndTheHandleWaitsForItToClose() {
+		DoorInteraction inner = null, outer = null;
+		Sequence.AirlockDecontamination deco = null;
+		AirlockHandle handle = null;
+		AmbientSoundAreaTitan titan = null;
+		Player player = BaseScene.Load(new Vector3(0, 0.95f, 0), () => {
+			Room airlock = BaseScene.Room("Airlock", Vector3.zero);
+			Room outdoor = BaseScene.Room("Outdoor", new Vector3(0, 0, 20));
+			inner = Hatch("InnerDoor", airlock.transform, true);
+			outer = Hatch("OuterDoor", airlock.transform, false);
+			outer.transform.position = new Vector3(0, 0, 5);
+			outer.autoClose = false;
+			GameObject area = Scenes.Go("TitanAmbience", outdoor.transform);
+			area.SetActive(false);
+			area.AddComponent<BoxCollider>().size = new Vector3(10, 10, 10);
+			titan = area.AddComponent<AmbientSoundAreaTitan>();
+			titan.ambientBg = Scenes.Add<Sound>(Scenes.Go("Wind", area.transform), w => w.soundToPlay = "titan_wind");
+			area.SetActive(true);
+			Scenes.Add<AirlockOuterDoor>(outer.gameObject, d => {
+				d.doorInteraction = outer;
+				d.doorAnimation = outer.actionAnimation;
+				d.titanAmbience = titan;
+				d.outsideBorder = BaseScene.Add<Transform>("Border", airlock.transform, new Vector3(0, 0, 6));
+			});
+			GameObject seq = Scenes.Go("Decontamination", airlock.transform);
+			seq.SetActive(false);
+			deco = seq.AddComponent<Sequence.AirlockDecontamination>();
+			deco.outdoor = outdoor;
+			deco.outdoorDoor = outer;
+			deco.outdoorCollider = Scenes.Go("OutdoorBlocker", airlock.transform);
+			deco.outdoorCollider.SetActive(false);
+			deco.dimLights = new[] { BaseScene.Add<Light>("Ceiling", airlock.transform) };
+			deco.dimColor = Color.red;
+			deco.phaseLights = Enumerable.Range(0, 4).Select(i => (Renderer)BaseScene.Add<MeshRenderer>("Phase" + i, airlock.transform)).ToArray();
+			deco.reflectionProbe = BaseScene.Add<ReflectionProbe>("Probe", airlock.transform);
+			Fluidity.Controller.Simulations.Add(new Fluidity.Physics.Simulation { name = "Airlock" });
+			deco.fluidVolume = BaseScene.Add<Fluidity.Volume.FluidVolume>("Fluid", airlock.transform);
+			deco.fluidVolume.SimulationIndex = 0;
+			deco.effectors = new[] { BaseScene.Add<Fluidity.Tools.Effector>("Nozzle", airlock.transform) };
+			deco.sounds = new[] { Scenes.Add<Sound>(Scenes.Go("Gas", airlock.transform), g => g.soundToPlay = "airlock_gas") };
+			seq.SetActive(true);
+			inner.sequenceCallbacks = new Sequence.Sequence[] { deco };
+			handle = BaseScene.Add<AirlockHandle>("Handle", airlock.transform);
+			handle.door = inner;
+			handle.handleInteraction = Scenes.Add<GeneralInteraction>(handle.gameObject, g => g.targetTransform = GeneralInteraction.GetButtonTransform(handle.transform));
+			Scenes.Add<MeshFilter>(handle.gameObject);
+		}, "console_access_granted_bp", "emergency_lights_on", "airlock_gas", "titan_wind");
+		titan.ambientBg.Play();
+		handle.handleInteraction.SetValue(1f);
+
+		inner.SendMessage("PlayerInteraction");
+		handle.DisableHandle();
+		Host.RunFrames(2);
+		Assert.False(inner.GetComponent<Collider>().enabled || handle.handleInteraction.selectable);
+		Assert.True(deco.outdoorCollider.activeSelf && BaseScene.Sounded("console_access_granted_bp"));
+		Host.RunSeconds(1.5f, 0.1f);
+		Assert.True(outer.closed);
+		Assert.False(titan.ambientBg.IsPlaying());
+		Assert.Equal(Color.red, deco.dimLights[0].color);
+		Host.RunSeconds(7.3f, 0.1f);
+		Assert.True(deco.fluidVolume.enabled && BaseScene.Sounded("airlock_gas"));
+		Assert.Equal(8f, deco.effectors[0].Power);
+		Assert.Equal(Color.white, deco.phaseLights[0].material.GetColor("_EmissionColor"));
+		Host.RunSeconds(15.7f, 0.1f);
+		Assert.False(deco.fluidVolume.enabled || Helmet.instance.visorOn);
+		Assert.Equal(Color.black, deco.phaseLights[0].material.GetColor("_EmissionColor"));
+		Assert.Equal(Color.white, deco.phaseLights[3].material.GetColor("_EmissionColor"));
+		Assert.Equal(Color.white, deco.dimLights[0].color);
+		Assert.False(inner.closed || handle.handleInteraction.selectable);
+		Assert.Equal(0f, handle.handleInteraction.GetCompletionPercentage());
+
+		player.transform.position = new Vector3(0, 0.95f, -10);
+		Host.RunSeconds(1.5f, 0.1f);
+		Assert.True(inner.closed && handle.handleInteraction.selectable);
+	}
+
+	// A room entered through its enabler from behind wakes its behaviours, items and state flags; in the dark dimension
+	// the airlock follows the airlock dressing room, and back in the light it is put to sleep.
+	[Fact]
+	public void RoomEnablerWakesTheRoomsBehavioursItemsAndFlagsAndTheDarkAirlockFollowsItsDressingRoom() {
+		Room lab = null, dressing = null, airlock = null;
+		RoomBehaviour fan = null;
+		RoomItem steam = null;
+		RoomEnablerTrigger enabler = null;
+		GameObject skylight = null, terrain = null;
+		Player player = BaseScene.Load(new Vector3(0, 0.95f, 0), () => {
+			RoomManager manager = UnityEngine.Object.FindObjectOfType<RoomManager>();
+			manager.skylight = skylight = Scenes.Go("Skylight");
+			manager.terrain = terrain = Scenes.Go("Terrain");
+			Scenes.Add<BoxCollider>(terrain);
+			lab = BaseScene.Room("Lab", new Vector3(0, 0, 10));
+			lab.flags = Room.StateFlags.Skylight | Room.StateFlags.Terrain;
+			BaseScene.Add<BoxCollider>("Walls", lab.transform, new Vector3(0, 0, 10));
+			fan = BaseScene.Add<RoomBehaviour>("Fan", lab.transform);
+			steam = BaseScene.Add<RoomItem>("Steam", lab.transform);
+			enabler = BaseScene.Add<RoomEnablerTrigger>("LabEnabler", null, new Vector3(0, 0, 5));
+			enabler.room = lab;
+			dressing = BaseScene.Room("Airlock Dressing Room", new Vector3(10, 0, 0));
+			airlock = BaseScene.Room("Airlock", new Vector3(20, 0, 0));
+			Scenes.Add<AirlockDressingRoom>(Scenes.Go("AirlockDressingRoom"), a => { a.airlockDressingRoom = dressing; a.airlockRoom = airlock; });
+		});
+		Assert.False(lab.IsActive() || fan.enabled || steam.gameObject.activeSelf || skylight.activeSelf || terrain.activeSelf);
+
+		enabler.SendMessage("OnTriggerEnter", player.GetComponent<Collider>());
+		Host.RunFrames(2);
+		Assert.True(lab.IsActive() && fan.enabled && steam.gameObject.activeSelf);
+		Assert.True(skylight.activeSelf && terrain.activeSelf && terrain.GetComponent<Collider>().enabled);
+		enabler.SendMessage("OnTriggerExit", player.GetComponent<Collider>());
+		Host.RunFrames(2);
+		Assert.False(lab.IsActive() || fan.enabled || steam.gameObject.activeSelf || skylight.activeSelf);
+		player.transform.position = new Vector3(0, 0.95f, 7);
+		enabler.SendMessage("OnTriggerEnter", player.GetComponent<Collider>());
+		Assert.False(lab.IsActive());
+
+		dressing.Activate(true);
+		airlock.Activate(false);
+		Host.RunFrames(1);
+		Assert.False(airlock.IsActive());
+		DimensionManager.instance.SetActiveDimension(DimensionManager.Dimension.DARK);
+		Host.RunFrames(1);
+		Assert.True(airlock.IsActive());
+		dressing.Activate(false);
+		Host.RunFrames(1);
+		Assert.False(airlock.IsActive());
+		dressing.Activate(true);
+		Host.RunFrames(1);
+		DimensionManager.instance.SetActiveDimension(DimensionManager.Dimension.LIGHT);
+		Assert.False(airlock.IsActive());
+		Assert.True(dressing.IsActive());
+	}
+
+	// The remaining trigger kinds, fired by the player (and by a crate where they take any rigidbody).
+	[Fact]
+	public void TriggerKindsSendTheirMessagesMoveFollowersParentBodiesWakeSleepersAndOpenTerrainHoles() {
+		GameObject door = null, lamp = null, follower = null;
+		MultiMessageTrigger multi = null;
+		GameObjectActivationTrigger activation = null;
+		FollowObjectTrigger follow = null;
+		RigidbodyParentTrigger platform = null;
+		ActionTriggerer action = null;
+		TerrainHole hole = null;
+		Rigidbody crate = null;
+		Player player = BaseScene.Load(new Vector3(0, 0.95f, 0), () => {
+			door = Scenes.Go("Door");
+			ActivateTriggerer toggler = Scenes.Add<ActivateTriggerer>(Scenes.Go("DoorToggler"), a => a.targetObject = door);
+			multi = Scenes.Add<MultiMessageTrigger>(Scenes.Go("MultiTrigger"), m => {
+				m.enterTargets = new[] { toggler.gameObject };
+				m.enterMessages = new[] { "SetActiveFalse" };
+				m.exitTargets = new[] { toggler.gameObject };
+				m.exitMessages = new[] { "ToggleActive" };
+			});
+			lamp = Scenes.Go("Lamp");
+			lamp.SetActive(false);
+			activation = Scenes.Add<GameObjectActivationTrigger>(Scenes.Go("LampTrigger"), g => { g.targets = new[] { lamp }; g.resetOnExit = true; });
+			follower = BaseScene.Add<Transform>("Follower", null, new Vector3(5, 5, 5)).gameObject;
+			follow = Scenes.Add<FollowObjectTrigger>(Scenes.Go("FollowTrigger"), f => { f.follower = follower; f.resetOnDisable = true; });
+			platform = Scenes.Add<RigidbodyParentTrigger>(Scenes.Go("PlatformTrigger", Scenes.Go("Platform").transform), r => r.triggerForAllObjects = true);
+			GameObject box = Scenes.Go("Crate");
+			Scenes.Add<BoxCollider>(box);
+			crate = Scenes.Add<Rigidbody>(box, r => r.useGravity = false);
+			Scenes.Add<Collectable>(box);
+			Scenes.Add<WakeUpSleepers>(Scenes.Go("Waker"), w => w.radius = 2f);
+			GameObject a = Scenes.Go("ActionTrigger");
+			Scenes.Add<BoxCollider>(a, b => b.isTrigger = true);
+			action = Scenes.Add<ActionTriggerer>(a, t => { t.script = toggler; t.methodName = "SetActiveTrue"; });
+			GameObject h = Scenes.Go("TerrainHole");
+			Scenes.Add<BoxCollider>(h, b => b.isTrigger = true);
+			hole = Scenes.Add<TerrainHole>(h, t => t.ignoredColliders = new Collider[0]);
+		});
+		Collider body = player.GetComponent<Collider>();
+
+		multi.SendMessage("OnTriggerEnter", body);
+		Assert.False(door.activeSelf);
+		action.SendMessage("OnTriggerEnter", crate.GetComponent<Collider>());
+		Host.RunFrames(1);
+		Assert.False(door.activeSelf);
+		action.SendMessage("OnTriggerEnter", body);
+		Host.RunFrames(1);
+		Assert.True(door.activeSelf);
+		multi.SendMessage("OnTriggerExit", body);
+		Assert.False(door.activeSelf);
+
+		activation.SendMessage("OnTriggerEnter", body);
+		Assert.True(lamp.activeSelf);
+		activation.SendMessage("OnTriggerExit", body);
+		Assert.False(lamp.activeSelf);
+
+		follow.SendMessage("OnTriggerEnter", body);
+		player.transform.position = new Vector3(1, 0.95f, 2);
+		Host.RunFrames(1);
+		Assert.Equal(new Vector3(1, 0.95f, 2), follower.transform.position);
+		follow.gameObject.SetActive(false);
+		Assert.Equal(new Vector3(5, 5, 5), follower.transform.position);
+
+		Assert.True(crate.IsSleeping());
+		GameObject.Find("Waker").SendMessage("WakeUp");
+		Assert.True(Logged("Crate (UnityEngine.BoxCollider) wake up!"));
+		Assert.False(crate.GetComponent<RigidbodySleep>().enabled);
+		platform.SendMessage("OnTriggerStay", crate.GetComponent<Collider>());
+		Assert.Same(platform.transform, crate.transform.parent);
+		platform.SendMessage("OnTriggerExit", crate.GetComponent<Collider>());
+		Assert.Equal("Platform", crate.transform.parent.name);
+
+		FirstPersonCharacter fpc = player.GetComponentInChildren<FirstPersonCharacter>();
+		int terrain = 1 << LayerMask.NameToLayer("Terrain");
+		hole.SendMessage("OnTriggerEnter", body);
+		Assert.Equal(0, fpc.GetPlayerCapsule().mask & terrain);
+		hole.SendMessage("OnTriggerExit", body);
+		Assert.Equal(terrain, fpc.GetPlayerCapsule().mask & terrain);
+	}
 }

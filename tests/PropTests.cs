@@ -1,4 +1,4 @@
-// Tests of the minigames and props (issue 14): arcade cabinet, darts, gym, kitchen and bathroom, Polaroid, projectors, book covers, lab.
+// Tests of the minigames and props (issue 14): arcade cabinet, darts, gym, kitchen and bathroom, Polaroid, projectors, book covers, lab, garden hose.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -767,5 +767,155 @@ public class PropGymAndKitchenTests : GameTest {
 		fridge.target.transform.localRotation = Quaternion.Euler(0, 2, 0);
 		Host.RunFrames(2, 0.1f);
 		Assert.True(fridge.target.velocity.z < 0);
+	}
+}
+
+public class PropHoseDartsAndLabTests : GameTest {
+	[Fact]
+	public void GardenHoseSpraysWhileItsNozzleIsCarriedAndAWallStopsTheWater() {
+		Scenes.Prefab("Prefabs/Effects/GardenHoseWater", go => Scenes.Add<GardenHoseWater>(go));
+		Collectable nozzle = null;
+		InteractionScene.Load(() => {
+			nozzle = InteractionScene.Item<Collectable>("Nozzle", 1f);
+			Scenes.Add<GardenHose>(Scenes.Go("GardenHose"), h => h.nozzle = nozzle.gameObject);
+			InteractionScene.Box("Wall", 4f, 2f);
+		}, "cloth_action");
+		Host.RunSeconds(0.5f);
+		Assert.Empty(UnityEngine.Object.FindObjectsOfType<GardenHoseWater>());
+
+		// Carried, the nozzle sprays a drop every 0.1 s along its aim; each drop flies until the wall's face (3 m ahead) stops it.
+		InteractionScene.Press();
+		Assert.Same(nozzle.gameObject, Player.instance.GetCarriedObject());
+		float farthest = 0;
+		int most = 0;
+		for (int i = 0; i < 150; i++) {
+			Host.Step(1f / 60f);
+			GardenHoseWater[] drops = UnityEngine.Object.FindObjectsOfType<GardenHoseWater>();
+			most = Math.Max(most, drops.Length);
+			foreach (GardenHoseWater drop in drops) farthest = Mathf.Max(farthest, drop.transform.position.z);
+		}
+		Assert.InRange(farthest, 2.5f, 3f);
+		Assert.InRange(most, 3, 8);
+
+		// Let go, it stops spraying.
+		InteractionScene.Press();
+		Assert.Null(Player.instance.GetCarriedObject());
+		Host.RunSeconds(3.1f);
+		Assert.Empty(UnityEngine.Object.FindObjectsOfType<GardenHoseWater>());
+	}
+
+	[Fact]
+	public void DartSticksInAWallWithoutScoringAndTheWallLetsGoWhenItIsPickedUp() {
+		DartBoard board = null;
+		DartSurface wall = null;
+		Dart dart = null;
+		PropScene.Load(() => {
+			board = PropScene.Add<DartBoard>("DartBoard");
+			board.gameObject.AddComponent<BoxCollider>().size = new Vector3(0.5f, 0.01f, 0.5f);
+			board.scoreText = PropScene.Add<Text>("Score", board.transform);
+			wall = PropScene.Add<DartSurface>("Wall");
+			wall.gameObject.AddComponent<BoxCollider>().size = new Vector3(2f, 2f, 0.1f);
+			wall.transform.position = new Vector3(2, 1, 0);
+			dart = PropScene.Item<Dart>("Dart");
+			dart.dartBoard = board;
+			dart.transform.position = new Vector3(2, 1, -0.1f);
+			return new[] { board.gameObject, dart.gameObject };
+		});
+		Host.RunFrames(2);
+		board.Load(new Dictionary<string, string> { ["totalScore"] = "11" });
+
+		dart.GetComponent<Rigidbody>().velocity = Vector3.forward * 5;
+		Host.Collide(dart.GetComponent<Collider>(), wall.GetComponent<Collider>(), Vector3.forward * 5);
+		Assert.False(dart.active);
+		Assert.Same(wall.transform, dart.transform.parent);
+		Assert.True(dart.GetComponent<Rigidbody>().isKinematic);
+		Assert.Equal(Vector3.zero, dart.GetComponent<Rigidbody>().velocity);
+		Assert.Equal("11", board.scoreText.text);
+
+		// Picked up: the board's score stays; the wall lets go of the dart a second later, and it can stick again.
+		dart.SendMessage("PickedUp");
+		Assert.True(dart.active);
+		Assert.Equal("11", board.scoreText.text);
+		Assert.Same(wall, dart.dartSurface);
+		Host.RunSeconds(1.1f, 0.1f);
+		Assert.Empty(wall.darts);
+		Assert.Null(dart.dartSurface);
+		Host.Collide(dart.GetComponent<Collider>(), wall.GetComponent<Collider>(), Vector3.forward * 5);
+		Assert.Same(wall, dart.dartSurface);
+		Assert.Single(wall.darts);
+	}
+
+	[Fact]
+	public void MicrofilmReaderScrollsAndKeepsItsPageLabDeviceHumsAndWallPipeMeterFollowsItsValve() {
+		LabDevice device = null;
+		WallPipe pipe = null;
+		MicrofilmReader reader = null;
+		PropScene.Load(() => {
+			new GameObject("Vibration").AddComponent<Vibration>();
+			new GameObject("MainMenu").AddComponent<MainMenu>().enabled = false;
+			device = PropScene.Add<LabDevice>("Centrifuge");
+			device.sound = "lab_hum";
+			device.leds = new[] { PropScene.Add<LedLight>("Led1", device.transform), PropScene.Add<LedLight>("Led2", device.transform) };
+			foreach (LedLight led in device.leds) led.randomColors = new Color[0];
+			pipe = PropScene.Add<WallPipe>("Pipe");
+			pipe.meterInteraction = PropScene.Lever("Valve", pipe.transform);
+			pipe.meterInteraction.SetValue(0.5f);
+			pipe.meterInteraction.trigger = NaturalInteraction.Trigger.Always;
+			pipe.meterInteraction.triggerMessages = new[] { new NaturalInteraction.TriggerMessage { go = pipe.gameObject, message = "UpdateMeter" } };
+			pipe.meterRotation = PropScene.Add<AnimateLocalRotation>("Meter", pipe.transform);
+			pipe.meterRotation.from = Quaternion.identity;
+			pipe.meterRotation.to = Quaternion.Euler(0, 0, 90);
+			reader = PropScene.Add<MicrofilmReader>("Microfilm");
+			reader.pageRenderer = PropScene.Add<MeshRenderer>("Page", reader.transform);
+			reader.reelFilm = PropScene.Add<MeshRenderer>("Film", reader.transform);
+			reader.reelLarge = new GameObject("ReelLarge").transform;
+			reader.reelSmall = new GameObject("ReelSmall").transform;
+			reader.ledSurface = PropScene.Add<LedLight>("Surface", reader.transform);
+			reader.ledSurface.randomColors = new Color[0];
+			reader.pageWheel = PropScene.Add<WheelInteraction>("PageWheel", reader.transform);
+			reader.pageWheel.gameObject.AddComponent<BoxCollider>();
+			reader.pageWheel.useOnlyMouseY = true;
+			reader.pageWheel.unlimitedRotation = true;
+			reader.pageWheel.rotationEulerAngles = Vector3.right;
+			reader.pageWheel.trigger = NaturalInteraction.Trigger.Always;
+			reader.pageWheel.triggerMessages = new[] { new NaturalInteraction.TriggerMessage { go = reader.gameObject, message = "ScrollPage" } };
+			return new[] { reader.gameObject };
+		}, "lab_hum", "newsreader_on", "newsreader_roll_pages");
+		Host.RunFrames(2);
+
+		device.ToggleLeds();
+		Assert.True(device.leds.All(l => l.isOn) && PropScene.Playing("lab_hum"));
+		device.ToggleLeds();
+		Assert.True(!device.leds.Any(l => l.isOn) && !PropScene.Playing("lab_hum"));
+
+		// The meter shows the valve's setting from the start, and follows it as it is turned.
+		Assert.Equal(45f, pipe.meterRotation.transform.localEulerAngles.z, 1);
+		pipe.meterInteraction.StartInteraction(null);
+		Host.SetAxis("Mouse Y", -2);
+		for (int i = 0; i < 3; i++) { pipe.meterInteraction.Interact(); Host.Step(0.05f); }
+		Host.SetAxis("Mouse Y", 0);
+		pipe.meterInteraction.StopInteraction();
+		Assert.True(pipe.meterInteraction.GetCompletionPercentage() < 0.5f);
+		Assert.Equal(pipe.meterInteraction.GetCompletionPercentage() * 90, pipe.meterRotation.transform.localEulerAngles.z, 1);
+
+		// Lit and scrolled: the page and the film move, the roll sounds while the wheel turns; a save keeps page and light.
+		reader.ToggleLights();
+		Assert.True(reader.ledSurface.isOn && PropScene.Playing("newsreader_on"));
+		reader.pageWheel.StartInteraction(null);
+		Host.SetAxis("Mouse Y", 2);
+		for (int i = 0; i < 10; i++) { reader.pageWheel.Interact(); Host.Step(0.05f); }
+		Host.SetAxis("Mouse Y", 0);
+		reader.pageWheel.StopInteraction();
+		Vector2 page = reader.pageRenderer.material.GetTextureOffset("_MainTex");
+		Assert.True(page.y < 0 && reader.reelFilm.material.GetTextureOffset("_MainTex").x > 0);
+		Assert.True(PropScene.Playing("newsreader_roll_pages"));
+		Host.RunSeconds(2f, 0.05f);
+		Assert.False(PropScene.Playing("newsreader_roll_pages"));
+		Dictionary<string, string> data = reader.GetSaveData();
+		reader.ToggleLights();
+		reader.pageRenderer.material.SetTextureOffset("_MainTex", Vector2.zero);
+		reader.Load(data);
+		Assert.True(reader.ledSurface.isOn);
+		Assert.Equal(page, reader.pageRenderer.material.GetTextureOffset("_MainTex"));
 	}
 }

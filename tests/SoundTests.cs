@@ -635,4 +635,223 @@ public class SoundTests : GameTest {
 		Host.RunSeconds(0.6f);
 		Assert.False(noise.isPlaying);
 	}
+
+	[Fact]
+	public void AmbientAreasRandomSoundsAndSoundTriggersFollowThePlayer() {
+		Room hub = null;
+		Sound bg = null;
+		HydroponicsAmbientSounds hydro = null;
+		SoundTrigger wind = null, calm = null, quiet = null;
+		ReverbZoneTrigger hall = null;
+		T Trigger<T>(string name, Transform parent, Action<T> init) where T : TriggerBase {
+			GameObject go = Scenes.Go(name, parent);
+			go.AddComponent<BoxCollider>().isTrigger = true;
+			return Scenes.Add(go, init);
+		}
+		Player player = SoundScene.LoadMain(managers => {
+			hub = Scenes.Add<Room>(Scenes.Go("HubHydroponics", managers), r => r.connectedPortals = new System.Collections.Generic.List<RoomPortal>());
+			Scenes.Add<BoxCollider>(Scenes.Go("Floor", hub.transform), b => b.size = new Vector3(40, 0.1f, 40));
+			GameObject amb = Scenes.Go("Ambience", hub.transform);
+			amb.transform.position = new Vector3(0, 1, 0);
+			amb.AddComponent<BoxCollider>().size = new Vector3(6, 6, 6);
+			bg = Scenes.Add<Sound>(Scenes.Go("Bg", amb.transform), s => s.soundToPlay = "amb");
+			Scenes.Add<AmbientSoundArea>(amb, a => { a.ambientBg = bg; a.detailSound = "amb_detail"; a.playOnStartWhenInside = true; a.detailMinInterval = a.detailMaxInterval = 2f; a.maxPanLevel = 0.8f; });
+			GameObject plants = Scenes.Go("Hydroponics Sounds", hub.transform);
+			plants.transform.position = new Vector3(0, 1, 6);
+			hydro = plants.AddComponent<HydroponicsAmbientSounds>();
+			hydro.soundArea = Scenes.Add<SoundArea>(plants, a => { a.areaCollider = Scenes.Add<BoxCollider>(plants, b => { b.size = new Vector3(10, 4, 10); b.isTrigger = true; }); a.fadeDistance = 4f; });
+			Scenes.Add<RandomSounds>(Scenes.Go("Drips", plants.transform), r => { r.sounds = new[] { "drip" }; r.minInterval = r.maxInterval = 1f; r.minDuration = r.maxDuration = 0.5f; });
+			wind = Trigger<SoundTrigger>("Wind", managers, t => { t.soundId = "wind"; t.volume = 0.5f; t.fadeTime = 1f; });
+			calm = Trigger<SoundTrigger>("Calm", managers, t => { t.soundId = "wind"; t.action = SoundTrigger.SoundAction.STOP; t.fadeTime = 1f; });
+			quiet = Trigger<SoundTrigger>("Quiet", managers, t => { t.soundId = "Ambience"; t.action = SoundTrigger.SoundAction.FADE_BUS_VOLUME; t.volume = 0.2f; t.fadeTime = 1f; });
+			hall = Trigger<ReverbZoneTrigger>("Hall", managers, r => r.zones = new[] { Scenes.Add<AudioReverbZone>(Scenes.Go("Zone", r.transform), z => z.enabled = false) });
+			return new GameObject[0];
+		}, 30f, "amb", "amb_detail", "amb_hydrophonics_bg", "amb_hydrophonics_machinery", "hydrophonics_humidifier_on-off", "hydrophonics_humidifier_high",
+			"hydrophonics_humidifier_low", "drip", "wind@Ambience");
+		Collider body = player.GetComponent<Collider>();
+
+		// Inside the ambient box its background plays at the listener, unpanned; its hydroponics neighbour plays at the area's volume.
+		Assert.Equal(player.GetAudioListener().transform.position, SoundScene.Playing("amb").transform.position);
+		Assert.Equal(0f, SoundScene.Playing("amb").spatialBlend);
+		Assert.Equal(0.75f, SoundScene.Playing("amb_hydrophonics_bg").volume, 2);
+		Assert.NotNull(SoundScene.Playing("hydrophonics_humidifier_high"));
+		Host.RunSeconds(1.2f);
+		Assert.NotNull(SoundScene.Playing("amb_hydrophonics_machinery"));
+		Assert.Equal(0.75f, SoundScene.Playing("drip").volume, 2);
+		Host.RunSeconds(0.9f);
+		Assert.Null(SoundScene.Playing("drip"));
+		Assert.NotNull(SoundScene.Playing("amb_detail"));
+
+		// Outside it sits at the nearest point of the box, panned by the distance; the hydroponics stop with their room.
+		player.transform.position = new Vector3(4, 0.1f, 0);
+		Host.RunFrames(1);
+		Assert.Equal(3f, SoundScene.Playing("amb").transform.position.x, 3);
+		Assert.Equal(0.4f, SoundScene.Playing("amb").spatialBlend, 3);
+		hub.Activate(false);
+		Host.RunSeconds(1.5f);
+		Assert.Null(SoundScene.Playing("amb_hydrophonics_bg"));
+		Assert.Null(SoundScene.Playing("drip"));
+
+		// Sound triggers fade a sound in and out and a bus down; the reverb zone is on while the player is inside.
+		wind.SendMessage("OnTriggerEnter", body);
+		Host.RunSeconds(0.5f);
+		Assert.Equal(0.25f, SoundScene.Playing("wind").volume, 2);
+		Host.RunSeconds(0.6f);
+		calm.SendMessage("OnTriggerEnter", body);
+		quiet.SendMessage("OnTriggerEnter", body);
+		Host.RunSeconds(1.1f);
+		Assert.Null(SoundScene.Playing("wind"));
+		Assert.Equal(0.2f, MasterAudio.Instance.groupBuses.Find(b => b.busName == "Ambience").volume, 3);
+		hall.SendMessage("OnTriggerEnter", body);
+		Assert.True(hall.zones[0].enabled);
+		hall.SendMessage("OnTriggerExit", body);
+		Assert.False(hall.zones[0].enabled);
+	}
+
+	[Fact]
+	public void ObjectSoundsFollowPushedBodiesInteractionsAnimationsAndFootsteps() {
+		Rigidbody crate = null;
+		GeneralInteraction battery = null, valve = null;
+		MoveSoundTrigger grass = null;
+		FootStepAddOnSound puddle = null;
+		DoorInteraction hatch = null;
+		Player player = BaseScene.Load(new Vector3(0, 0.95f, 0), () => {
+			crate = Scenes.Add<Rigidbody>(Scenes.Go("Crate"), r => r.useGravity = false);
+			crate.transform.position = new Vector3(0, 0.5f, 0.7f);
+			Scenes.Add<BoxCollider>(crate.gameObject, b => b.size = Vector3.one * 0.5f);
+			Scenes.Add<RigidbodySounds>(crate.gameObject, s => { s.impulseSound = "crate_push"; s.impulseLimit = 0.1f; s.angularVelSound = "crate_roll"; s.angularVelTriggerLimit = 2f; s.angularVelStopLimit = 0.5f; });
+			Transform panel = Scenes.Go("Panel").transform;
+			panel.position = new Vector3(5, 1, 0);
+			battery = PropScene.Lever("Battery", panel);
+			battery.gameObject.AddComponent<EmergencyBattery>();
+			valve = PropScene.Lever("Valve", panel);
+			Scenes.Add<NaturalInteractionMoveSound>(valve.gameObject, n => {
+				n.atMaxSound = Scenes.Add<Sound>(Scenes.Go("Max", valve.transform), s => s.soundToPlay = "valve_max");
+				n.atMinSound = Scenes.Add<Sound>(Scenes.Go("Min", valve.transform), s => s.soundToPlay = "valve_min");
+			});
+			grass = Scenes.Add<MoveSoundTrigger>(Scenes.Go("Grass"), m => m.sound = "grass");
+			puddle = Scenes.Add<FootStepAddOnSound>(Scenes.Go("Puddle"), f => { f.sound = "splash"; f.normalFootStepVolume = 0.5f; });
+			GameObject door = Scenes.Go("Hatch");
+			Animation anim = door.AddComponent<Animation>();
+			AnimationClip clip = new AnimationClip { name = "hatch_open" };
+			clip.SetCurve("", typeof(Transform), "localPosition.y", AnimationCurve.Linear(0, 0, 1, 1));
+			anim.AddClip(clip, "hatch_open");
+			Scenes.Add<AnimationSound>(door, a => a.soundToPlay = "hatch_motor");
+			hatch = Scenes.Add<DoorInteraction>(door, d => { d.actionAnimation = anim; d.animationName = "hatch_open"; d.closed = true; d.autoClose = false; d.deactivateOnOpen = new GameObject[0]; });
+		}, "crate_push", "crate_roll", "metal_collision", "grass", "splash", "walk_base_comp", "cloth_move", "valve_max", "valve_min", "switch_rotary_click_01", "hatch_motor");
+		Collider body = player.GetComponent<Collider>();
+
+		// Walking into the crate pushes it with its sound; it rolls with another until it slows down.
+		Host.SetKey(KeyCode.W, true);
+		bool pushed = false;
+		for (int i = 0; i < 60; i++) {
+			Host.Step(1f / 60f);
+			pushed |= BaseScene.Sounded("crate_push");
+		}
+		Assert.True(pushed);
+		crate.angularVelocity = new Vector3(0, 3, 0);
+		Host.RunFrames(2);
+		Assert.True(BaseScene.Sounded("crate_roll"));
+		crate.angularVelocity = new Vector3(0, 0.2f, 0);
+		Host.RunFrames(2);
+		Assert.False(BaseScene.Sounded("crate_roll"));
+
+		// Moving through the grass rustles; in the puddle each footstep splashes and the step itself is quieter.
+		grass.SendMessage("OnTriggerStay", body);
+		Assert.True(BaseScene.Sounded("grass"));
+		Host.SetKey(KeyCode.W, false);
+		puddle.SendMessage("OnTriggerEnter", body);
+		player.PlayFootStepSound(true);
+		Assert.True(BaseScene.Sounded("splash"));
+		Assert.Equal(0.5f * 0.65f, MasterAudio.Instance.transform.Find("walk_base_comp").GetComponentInChildren<AudioSource>().volume, 3);
+		puddle.SendMessage("OnTriggerExit", body);
+		Host.RunSeconds(1.1f);
+		player.PlayFootStepSound(true);
+		Assert.False(BaseScene.Sounded("splash"));
+
+		// The valve clicks as it turns and knocks at its ends; the pulled battery falls and clangs; the hatch's motor runs with its animation.
+		valve.SetValue(1f);
+		Host.RunFrames(1);
+		Assert.True(BaseScene.Sounded("valve_max") && BaseScene.Sounded("switch_rotary_click_01"));
+		valve.SetValue(0f);
+		Host.RunFrames(1);
+		Assert.True(BaseScene.Sounded("valve_min"));
+		battery.SendMessage("Move", 0.6f);
+		Host.Collide(battery.GetComponent<Collider>(), GameObject.Find("Floor").GetComponent<Collider>(), new Vector3(0, -3, 0));
+		Assert.True(BaseScene.Sounded("metal_collision"));
+		hatch.SendMessage("PlayerInteraction");
+		Host.RunFrames(1);
+		Assert.True(BaseScene.Sounded("hatch_motor"));
+	}
+
+	[Fact]
+	public void PAVoiceOversCutEachOtherTheExplosionCutsTheLastAndSyncedTracksPlayTogether() {
+		SoundScene.RegisterTerms("vo_pa_1", "One", "vo_pa_2", "Two", "vo_pa_3", "Three", "vo_tutorial3b", "Run");
+		OutdoorPA pa = null;
+		MessageTrigger explosion = null;
+		GameObject[] paTriggers = new GameObject[3];
+		Player player = SoundScene.LoadMain(managers => {
+			GameObject paGo = Scenes.Go("OutdoorPA", managers);
+			pa = paGo.AddComponent<OutdoorPA>();
+			VoiceOver[] vo = new VoiceOver[3];
+			for (int i = 0; i < 3; i++) {
+				int n = i + 1;
+				vo[i] = Scenes.Add<VoiceOver>(Scenes.Go("PA Speaker " + n, paGo.transform), s => s.soundToPlay = "vo_pa_" + n);
+				vo[i].transform.position = new Vector3(0, 5, 10 * n);
+				paTriggers[i] = Scenes.Go("PA Trigger " + n, paGo.transform);
+				paTriggers[i].AddComponent<BoxCollider>().isTrigger = true;
+				Scenes.Add<SoundTrigger>(paTriggers[i], t => t.sound = vo[n - 1]);
+				Scenes.Add<MessageTrigger>(paTriggers[i], m => { m.target = paGo; m.message = "VoiceOver" + n + "Started"; });
+			}
+			pa.voiceover1 = vo[0];
+			pa.voiceover2 = vo[1];
+			pa.voiceover3 = vo[2];
+			GameObject boom = Scenes.Go("BaseExplosion Trigger", managers);
+			boom.AddComponent<BoxCollider>().isTrigger = true;
+			pa.baseExplosionTrigger = explosion = Scenes.Add<MessageTrigger>(boom, m => { m.target = paGo; m.message = "BaseExplosionStarted"; m.delay = 3f; });
+			return new GameObject[0];
+		}, 20f, "vo_pa_1", "vo_pa_2", "vo_pa_3", "vo_tutorial3b");
+		Collider body = player.GetComponent<Collider>();
+		Text subtitle = player.GetCurrentSubtitles().GetComponentInChildren<Text>();
+
+		// Each PA voice-over cuts the one before it.
+		paTriggers[0].SendMessage("OnTriggerEnter", body);
+		Host.RunSeconds(1f);
+		Assert.Equal("One", subtitle.text);
+		paTriggers[1].SendMessage("OnTriggerEnter", body);
+		Host.RunSeconds(1f);
+		Assert.Null(SoundScene.Playing("vo_pa_1"));
+		paTriggers[2].SendMessage("OnTriggerEnter", body);
+		Host.RunSeconds(1f);
+		Assert.Null(SoundScene.Playing("vo_pa_2"));
+		Assert.Equal("Three", subtitle.text);
+
+		// The explosion (its trigger's delay) before the third is 16 s in: it is cut, and a second later its short ending plays from the same speaker.
+		explosion.SendMessage("OnTriggerEnter", body);
+		Host.RunSeconds(3.1f);
+		Assert.Null(SoundScene.Playing("vo_pa_3"));
+		Host.RunSeconds(1f);
+		Assert.Equal(pa.voiceover3.transform.position, SoundScene.Playing("vo_tutorial3b").transform.position);
+		Assert.Equal("Run", subtitle.text);
+		Assert.Equal(0f, explosion.delay); // the third over, the PA launched the explosion trigger itself
+
+		// A synced group (the wall projector's track) starts its sources together; switched off it silences or pauses them.
+		AudioSource left = Scenes.Add<AudioSource>(Scenes.Go("Left"), s => { s.clip = Scenes.BlankClip("left", 10f); s.playOnAwake = false; });
+		AudioSource right = Scenes.Add<AudioSource>(Scenes.Go("Right"), s => { s.clip = Scenes.BlankClip("right", 10f); s.playOnAwake = false; });
+		SyncedAudioGroup track = Scenes.Add<SyncedAudioGroup>(Scenes.Go("Track"), g => { g.sources = new[] { left, right }; g.volume = 0.5f; });
+		track.Play();
+		Host.RunSeconds(1f);
+		Assert.True(left.isPlaying && right.isPlaying);
+		Assert.Equal(left.time, right.time);
+		Assert.Equal(0.5f, left.volume);
+		track.gameObject.SetActive(false);
+		Assert.Equal(0f, right.volume);
+		track.gameObject.SetActive(true);
+		Assert.True(right.isPlaying && right.volume > 0f);
+		track.onDisableMode = SyncedAudioGroup.OnDisableMode.PAUSE;
+		track.gameObject.SetActive(false);
+		Assert.False(left.isPlaying);
+		track.Stop();
+		Assert.False(track.IsPlaying() || right.isPlaying);
+	}
 }

@@ -111,6 +111,7 @@ public class StoryTests : GameTest {
 	[Fact]
 	public void AchievementsUnlockOnlyWithTheSteamClient() {
 		var store = Scenes.Add<StoreIntegration>(Scenes.Go("StoreIntegration"), s => s.achievements = new[] { "BREAKONTHROUGH", null });
+		Scenes.Add<SteamProto>(Scenes.Go("SteamProto"));
 		var manager = AchievementSystem.Managers.AchievementManager.GetInstance();
 		bool failed = false, succeeded = false;
 		manager.OnInitFail += () => failed = true;
@@ -139,6 +140,13 @@ public class StoryTests : GameTest {
 			Assert.True(Steamworks.SteamUserStats.GetAchievement("BREAKONTHROUGH", out unlocked) && unlocked);
 			store.UnlockAchievement(0);
 			Assert.True(Logged("User has already unlocked Steam achi BREAKONTHROUGH"));
+			// SteamProto sets the achievement once the client's stats arrive (without the client it did nothing).
+			Assert.False(Logged("About to add achievement."));
+			Steamworks.SteamUserStats.ClearAchievement("BREAKONTHROUGH");
+			Scenes.Add<SteamProto>(Scenes.Go("SteamProto"));
+			Host.RunFrames(3);
+			Assert.True(Logged("About to add achievement."));
+			Assert.True(Steamworks.SteamUserStats.GetAchievement("BREAKONTHROUGH", out unlocked) && unlocked);
 		} finally {
 			Steamworks.SteamAPI.standInClientRunning = false;
 		}
@@ -431,5 +439,130 @@ public class StoryTests : GameTest {
 		Assert.True(player.bodyRotator.ignoreInput);
 		podCamera.enabled = false;
 		Assert.False(player.bodyRotator.ignoreInput);
+	}
+
+	[Fact]
+	public void DeveloperToolsSlowTheFramesAndShowExceptionsAndKeys() {
+		File.WriteAllText(Path.Combine(GameFolder, "Pollen.cfg"), "pollen_p_debug_keys=1\n");
+		FrameRateSlower slower = null;
+		ShowPressedKeys keys = null;
+		StoryScene.Load("Main", () => {
+			slower = Scenes.Add<FrameRateSlower>(Scenes.Go("FrameRateSlower"));
+			Scenes.Add<DebugTools>(Scenes.Go("DebugTools"), d => d.framerateLimit = DebugTools.FramerateLimiter.Fps5);
+			keys = Scenes.Add<ShowPressedKeys>(Scenes.Go("ShowPressedKeys"));
+		});
+		// DebugTools limits the frame rate only in the editor; RightCtrl+O slows each frame by 50 ms, RightCtrl+I back to normal.
+		var clock = System.Diagnostics.Stopwatch.StartNew();
+		Host.RunFrames(5);
+		Assert.True(clock.ElapsedMilliseconds < 900, clock.ElapsedMilliseconds + " ms");
+		Host.SetKey(KeyCode.RightControl, true);
+		Press(KeyCode.O);
+		Assert.Equal(FrameRateSlower.Rate.BAD, slower.rate);
+		clock.Restart();
+		Host.RunFrames(5);
+		Assert.True(clock.ElapsedMilliseconds >= 250, clock.ElapsedMilliseconds + " ms");
+		Press(KeyCode.I);
+		Press(KeyCode.I);
+		Host.SetKey(KeyCode.RightControl, false);
+		Assert.Equal(FrameRateSlower.Rate.NORMAL, slower.rate);
+		Assert.Equal(new[] { "Frame rate is now: BAD", "Frame rate is now: NORMAL" }, log.Where(l => l.StartsWith("Frame rate")));
+
+		// ShowPressedKeys lists the keys pressed in each GUI pass; its LogNotifier shows exceptions once the options stop ignoring them.
+		keys.SetOn(true);
+		Host.SetKey(KeyCode.K, true);
+		Host.Step(1f / 60f);
+		keys.SendMessage("OnGUI");
+		Host.SetKey(KeyCode.K, false);
+		Assert.Equal("K", ((List<string>)Private(keys, "lastKeys")).Last());
+		LogNotifier notifier = keys.GetComponent<LogNotifier>();
+		Debug.LogException(new InvalidOperationException("Boom"));
+		Host.RunFrames(2);
+		Assert.False((bool)Private(notifier, "showMessage"));
+		LogNotifier.ignoreMessages = false;
+		Debug.LogError("Not shown");
+		Debug.LogException(new InvalidOperationException("Boom"));
+		Host.RunFrames(2);
+		Assert.True((bool)Private(notifier, "showMessage"));
+		Assert.Contains("Boom", ((LogNotifier.Message)Private(notifier, "activeMessage")).message);
+		Host.RunSeconds(5.5f, 0.1f);
+		Assert.False((bool)Private(notifier, "showMessage"));
+	}
+
+	static object Private(object target, string field) => target.GetType().GetField(field, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(target);
+
+	[Fact]
+	public void DemoEndShowsTheGameThenTheStudioLogoAndTheStoryEffectsFollowTheirEvents() {
+		GameObject gameLogo = null, mfLogo = null, baseObject = null;
+		SlitscanEffectAnimator slitscan = null;
+		LandingPodTest podTest = null;
+		StoryScene.Load("Main", () => {
+			GameObject Logo(string name) => Scenes.Add<MeshRenderer>(Scenes.Go(name), r => r.material = new Material(Shader.Find("Standard"))).gameObject;
+			gameLogo = Logo("GameLogo");
+			mfLogo = Logo("MFLogo");
+			baseObject = Scenes.Go("Base");
+			Scenes.Add<DemoEndSequence>(Scenes.Go("DemoEndSequence"), d => { d.gameLogo = gameLogo; d.mfLogo = mfLogo; d.disableGameObjects = new[] { baseObject }; });
+			slitscan = Scenes.Add<SlitscanEffectAnimator>(Logo("SlitscanEffect"), a => a.textureList = new[] { new Texture2D(1, 1) { name = "a" }, new Texture2D(1, 1) { name = "b" } });
+			podTest = Scenes.Add<LandingPodTest>(Scenes.Go("LandingPodTest"), t => { t.oldModel = Scenes.Go("OldPod"); t.newModel = Scenes.Go("NewPod"); });
+		});
+		Assert.False(gameLogo.activeSelf || mfLogo.activeSelf);
+		GameObject.Find("DemoEndSequence").SendMessage("StartSequence");
+		Host.RunSeconds(2.5f, 0.1f);
+		Assert.True(gameLogo.activeSelf);
+		Assert.False(baseObject.activeSelf);
+		Assert.All(Object.FindObjectsOfType<Camera>(), c => Assert.Equal(1 << LayerMask.NameToLayer("Solo Render"), c.cullingMask));
+		Assert.InRange(gameLogo.GetComponent<Renderer>().material.color.a, 0.4f, 0.6f);
+		Host.RunSeconds(9.5f, 0.1f);
+		Assert.False(gameLogo.activeSelf);
+		Assert.True(mfLogo.activeSelf);
+		Host.RunSeconds(10f, 0.1f);
+		Assert.Equal(0.01f, mfLogo.GetComponent<Renderer>().material.GetFloat("_Depth"), 2);
+
+		// The slitscan effect's animation events pick its texture (wrapping around the list); Space swaps the landing pod models.
+		Material effect = slitscan.GetComponent<MeshRenderer>().material;
+		Assert.Equal(-8f, effect.GetFloat("_ZMultiplier"));
+		Assert.Equal("a", effect.GetTexture("_ColorTexture").name);
+		slitscan.SendMessage("SetTextureIndex", "3");
+		Host.Step(0.1f);
+		Assert.Equal("b", effect.GetTexture("_ColorTexture").name);
+		Assert.True(podTest.newModel.activeSelf && !podTest.oldModel.activeSelf);
+		Press(KeyCode.Space);
+		Assert.True(podTest.oldModel.activeSelf && !podTest.newModel.activeSelf);
+	}
+
+	[Fact]
+	public void MuseoTourTurnsSavingOffAndTeleportsThroughItsDestinations() {
+		Scenes.RegisterAll();
+		Scenes.Prefab("Prefabs/TeleportMovePointer", go => { });
+		Scenes.Prefab("Prefabs/TeleportArc", go => Scenes.Add<LineRenderer>(go));
+		Host.RegisterScene("Main", () => {
+			Scenes.BuildMain();
+			Scenes.Add<TeleportMove>(GameObject.Find("Player"));
+			Room lab = GameObject.Find("Lab").GetComponent<Room>();
+			Room far = Scenes.Add<Room>(Scenes.Go("Far"), r => r.connectedPortals = new List<RoomPortal>());
+			Scenes.Add<BoxCollider>(Scenes.Go("FarFloor", far.transform), b => { b.transform.position = new Vector3(100, -0.05f, 0); b.size = new Vector3(40, 0.1f, 40); });
+			Transform Spot(float x) { Transform t = Scenes.Go("Spot").transform; t.position = new Vector3(x, 1, 0); return t; }
+			Scenes.Add<MuseoTour>(Scenes.Go("MuseoTour"), t => t.destinations = new[] {
+				new MuseoTour.Destination { pos = Spot(0), room = lab, waitTime = 5f },
+				new MuseoTour.Destination { pos = Spot(100), room = far, waitTime = 5f },
+				new MuseoTour.Destination { room = lab, changeDimension = true, waitTime = 5f } });
+		});
+		SaveManager.isNewGame = true;
+		SceneManager.LoadScene("Main");
+		Host.RunSeconds(1f, 0.05f);
+		Assert.True(SaveManager.instance.disableSaves);
+		Assert.True(Logged("Teleporting into destination number 1"));
+		Assert.Equal("Far", Player.instance.GetCurrentRoom().name);
+		Assert.Equal(100f, Player.instance.transform.position.x, 1);
+		Host.RunSeconds(5f, 0.05f);
+		Assert.True(Logged("Changing dimension"));
+		Host.RunSeconds(5f, 0.05f);
+		Assert.Equal("Lab", Player.instance.GetCurrentRoom().name);
+		Assert.Equal(0f, Player.instance.transform.position.x, 1);
+		// T pauses the tour; the rift transition it started switches the dimension and its autosave is skipped.
+		Press(KeyCode.T);
+		Host.RunSeconds(6f, 0.05f);
+		Assert.Equal("Lab", Player.instance.GetCurrentRoom().name);
+		Assert.Equal(DimensionManager.Dimension.DARK, DimensionManager.instance.currentDimension);
+		Assert.True(Logged("Saves disabled - skipping Autosave save."));
 	}
 }
