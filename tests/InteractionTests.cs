@@ -254,6 +254,7 @@ public class InteractionTests : GameTest {
 		Assert.True(body.isKinematic);
 		Assert.Equal(RigidbodyConstraints.FreezePosition | RigidbodyConstraints.FreezeRotation, body.constraints);
 		Assert.Same(fuse, slot.GetSnappedbject());
+		var saved = slot.GetSaveData();
 
 		// Picked up again: released from the slot, its release message sent.
 		InteractionScene.LookAt(slot.transform.position);
@@ -262,6 +263,10 @@ public class InteractionTests : GameTest {
 		Assert.Null(slot.GetSnappedbject());
 		Assert.True(door.disabled);
 		Assert.True(Logged("Released: Fuse"));
+
+		// The save taken while it sat in the slot snaps it back in when loaded.
+		slot.Load(saved);
+		Assert.Same(fuse, slot.GetSnappedbject());
 	}
 
 	[Fact]
