@@ -96,16 +96,7 @@ static class BaseScene {
 			GameObject managers = Scenes.Go("RoomManager");
 			Scenes.Add<RoomManager>(managers);
 			Scenes.Add<DimensionManager>(managers);
-			GameObject helmet = Scenes.Go("Helmet");
-			Scenes.Add<Helmet>(helmet, h => {
-				h.helmetTransform = helmet.transform;
-				h.visorRenderer = Scenes.Add<MeshRenderer>(helmet);
-				h.visorRotator = Scenes.Add<AnimateLocalRotation>(helmet);
-				h.lightBattery = Scenes.Add<LedLight>(Scenes.Go("BatteryLight", helmet.transform));
-				h.lightOxygen = Scenes.Add<LedLight>(Scenes.Go("OxygenLight", helmet.transform));
-				h.lightPressure = Scenes.Add<LedLight>(Scenes.Go("PressureLight", helmet.transform));
-				h.lightTransmission = Scenes.Add<LedLight>(Scenes.Go("TransmissionLight", helmet.transform));
-			});
+			Scenes.BuildHelmet();
 			GameObject floor = Scenes.Go("Floor");
 			floor.transform.position = new Vector3(0, -0.05f, 0);
 			Scenes.Add<BoxCollider>(floor, b => b.size = new Vector3(100, 0.1f, 100));
@@ -682,6 +673,39 @@ public class BaseTests : GameTest {
 
 	// A room entered through its enabler from behind wakes its behaviours, items and state flags; in the dark dimension
 	// the airlock follows the airlock dressing room, and back in the light it is put to sleep.
+	[Fact]
+	public void AirlockDoorReleasesItsHingeToTheLimitAndLocksOnceItHasSwung() {
+		AirlockDoor door = null;
+		PlayerInteraction button = null;
+		BaseScene.Load(new Vector3(0, 0.9f, -5), () => {
+			door = BaseScene.Add<AirlockDoor>("AirlockDoor");
+			door.doorObject = BaseScene.Add<HingeJoint>("Door", door.transform, new Vector3(0, 1, 1));
+			door.doorObject.axis = Vector3.up;
+			door.doorObject.limits = new JointLimits { min = 0, max = 90 };
+			Scenes.Add<Rigidbody>(door.doorObject.gameObject, r => r.isKinematic = true);
+			button = BaseScene.Add<PlayerInteraction>("Button", door.transform);
+			button.SetupSingleCallback(door.gameObject, "PlayerInteraction");
+		});
+		Rigidbody body = door.doorObject.GetComponent<Rigidbody>();
+		button.Action();
+		Assert.True(door.animating && !body.isKinematic);
+		Assert.Equal(90f, door.doorObject.spring.targetPosition);
+		// It waits for the hinge's spring to swing it (the engine's part: the stand-in's joints hold their settings, so the test turns it).
+		Host.RunSeconds(3f);
+		button.Action();
+		Assert.True(door.animating && door.closed);
+		body.transform.rotation = Quaternion.Euler(0, 88, 0);
+		Host.RunSeconds(2.5f);
+		Assert.False(door.animating || door.closed);
+		Assert.True(body.isKinematic);
+
+		button.Action();
+		Assert.Equal(0f, door.doorObject.spring.targetPosition);
+		body.transform.rotation = Quaternion.Euler(0, 2, 0);
+		Host.RunSeconds(2.5f);
+		Assert.True(door.closed && body.isKinematic && !door.animating);
+	}
+
 	[Fact]
 	public void RoomEnablerWakesTheRoomsBehavioursItemsAndFlagsAndTheDarkAirlockFollowsItsDressingRoom() {
 		Room lab = null, dressing = null, airlock = null;
