@@ -51,7 +51,7 @@ public class BaseObjectTests : GameTest {
 
 		crane.TriggerMagnet();
 		Assert.True(crane.magnet.enabled && crane.magnetObjects[0].activeSelf);
-		Assert.True(BaseScene.Sounded("crane_magnet_on"));
+		Assert.True(Playing("crane_magnet_on"));
 		Host.RunSeconds(0.5f);
 		Assert.True(crate.position.y > 1.05f);
 		Assert.Equal("1", crane.magnet.GetSaveData()["pickedUpOnce"]);
@@ -61,7 +61,7 @@ public class BaseObjectTests : GameTest {
 		Host.Step(1f / 60f);
 		Host.SetAxis("Mouse X", 1f);
 		Host.RunSeconds(0.5f);
-		Assert.True(BaseScene.Sounded("crane_move_left-right"));
+		Assert.True(Playing("crane_move_left-right"));
 		Assert.True(crane.objectZ.position.z < carriage.z - 0.1f);
 		Host.SetAxis("Mouse X", 0f);
 		Host.SetKey(KeyCode.E, false);
@@ -123,7 +123,7 @@ public class BaseObjectTests : GameTest {
 		DimensionManager.instance.SetActiveDimension(DimensionManager.Dimension.DARK);
 		Assert.Equal(new[] { 16, 2 }, new[] { clock.hour, clock.minute });
 		Host.RunSeconds(1.1f);
-		Assert.True(BaseScene.Sounded("wall_clock_broken"));
+		Assert.True(Playing("wall_clock_broken"));
 		store.transform.Find("Flicker").gameObject.SetActive(true);
 		Host.RunSeconds(1f);
 		Assert.True(bulb.activeSelf);

@@ -37,21 +37,6 @@ static class BaseScene {
 		return p;
 	}
 
-	// MasterAudio as the scene initializer makes it: a group per sound with one variation playing a blank clip.
-	public static void Audio(params string[] groups) {
-		GameObject ma = new GameObject("MasterAudio");
-		ma.SetActive(false);
-		ma.AddComponent<MasterAudio>();
-		foreach (string name in groups) {
-			MasterAudioGroup group = Add<MasterAudioGroup>(name, ma.transform);
-			SoundGroupVariation v = Add<SoundGroupVariation>(name + "1", group.transform);
-			v.gameObject.AddComponent<AudioSource>().clip = AudioClip.Create(name, 1000, 1, 1000, false);
-		}
-		ma.SetActive(true);
-	}
-
-	public static bool Playing(string group) => GameObject.Find(group).GetComponentInChildren<AudioSource>().isPlaying;
-
 	// RoomManager, and the prefab the rooms' Lua engine instantiates.
 	public static RoomManager Manager() {
 		Host.RegisterResource("Prefabs/GUI/ScriptConsole", new GameObject("ScriptConsole"));
@@ -106,18 +91,10 @@ static class BaseScene {
 			Scenes.Add<PersistentObjects>(managers, p => p.peristentObjects = UnityEngine.Object.FindObjectsOfType<GameObject>().Where(g => g.GetComponents<MonoBehaviour>().Any(m => m is IPersistent)).ToList());
 		});
 		SceneManager.LoadScene("Base");
-		Transform ma = MasterAudio.Instance.transform;
-		foreach (string s in sounds) {
-			MasterAudioGroup group = Scenes.Add<MasterAudioGroup>(Scenes.Go(s, ma));
-			GameObject variation = Scenes.Go(s + "1", group.transform);
-			Scenes.Add<AudioSource>(variation, a => { a.clip = Scenes.BlankClip(s); a.playOnAwake = false; });
-			Scenes.Add<SoundGroupVariation>(variation);
-		}
+		foreach (string s in sounds) Scenes.SoundGroup(MasterAudio.Instance.transform, s, 1f);
 		Host.RunFrames(2);
 		return global::Player.instance;
 	}
-
-	public static bool Sounded(string group) => MasterAudio.Instance.transform.Find(group).GetComponentsInChildren<AudioSource>().Any(a => a.isPlaying);
 }
 
 public class BaseTests : GameTest {
@@ -125,7 +102,7 @@ public class BaseTests : GameTest {
 
 	[Fact]
 	public void RoomPortalActivatesBothRoomsAndClosingDeactivatesTheRoomBehind() {
-		BaseScene.Audio("helmet_visor_on", "helmet_visor_off");
+		Audio(1f, "helmet_visor_on", "helmet_visor_off");
 		BaseScene.Player(new Vector3(0, 0, 2));
 		RoomManager manager = BaseScene.Manager();
 		Room lab = BaseScene.Room("Lab", new Vector3(0, 0, 5));
@@ -152,7 +129,7 @@ public class BaseTests : GameTest {
 
 	[Fact]
 	public void GenericDoorOpensOnItsTriggerAndOpensItsPortal() {
-		BaseScene.Audio("door_dormroom_open");
+		Audio(1f, "door_dormroom_open");
 		Player player = BaseScene.Player(new Vector3(0, 0, 2));
 		BaseScene.Manager();
 		BaseScene.Dimensions();
@@ -172,7 +149,7 @@ public class BaseTests : GameTest {
 		Assert.False(storage.IsActive());
 
 		trigger.SendMessage("OnTriggerEnter", player.GetComponent<Collider>());
-		Assert.True(BaseScene.Playing("door_dormroom_open"));
+		Assert.True(Playing("door_dormroom_open"));
 		Host.RunSeconds(2f);
 		Assert.Equal(new Vector3(0, 3, 0), door.transform.localPosition);
 		Assert.True(storage.IsActive());
@@ -184,7 +161,7 @@ public class BaseTests : GameTest {
 
 	[Fact]
 	public void DoorInteractionPlaysItsAnimationRunsItsSequenceAndAutoCloses() {
-		BaseScene.Audio("door_close");
+		Audio(1f, "door_close");
 		Player player = BaseScene.Player(new Vector3(0, 0, 1));
 		GameObject hatch = new GameObject("Hatch");
 		hatch.SetActive(false);
@@ -217,7 +194,7 @@ public class BaseTests : GameTest {
 		player.transform.position = new Vector3(0, 0, 10);
 		Host.RunFrames(2);
 		Assert.True(door.closed);
-		Assert.True(BaseScene.Playing("door_close"));
+		Assert.True(Playing("door_close"));
 	}
 
 	static LedLight Led(string name, bool on) {
@@ -406,7 +383,7 @@ public class BaseTests : GameTest {
 		Assert.True(module.backLockedButton.isOn);
 
 		door.OpenFront();
-		Assert.True(BaseScene.Sounded("door_pressure_denied"));
+		Assert.True(Playing("door_pressure_denied"));
 		Assert.False(door.GetIsOpen() || corridor.IsActive());
 
 		module.UnlockFront();
@@ -415,7 +392,7 @@ public class BaseTests : GameTest {
 		door.OpenFront();
 		Assert.True(door.GetIsOpen());
 		Host.RunSeconds(0.2f);
-		Assert.True(BaseScene.Sounded("door_pressure_open"));
+		Assert.True(Playing("door_pressure_open"));
 		Host.RunSeconds(1.5f, 0.1f);
 		Assert.True(corridor.IsActive());
 		Assert.Equal(Door.State.OPEN, door.backState);
@@ -424,7 +401,7 @@ public class BaseTests : GameTest {
 		player.transform.position = new Vector3(0, 0.95f, 6);
 		Host.RunFrames(1);
 		Assert.False(door.GetIsOpen());
-		Assert.True(BaseScene.Sounded("door_pressure_close"));
+		Assert.True(Playing("door_pressure_close"));
 		Host.RunSeconds(1.5f, 0.1f);
 		Assert.False(corridor.IsActive());
 		Assert.True(bay.IsActive());
@@ -437,7 +414,7 @@ public class BaseTests : GameTest {
 		Assert.Equal(Door.State.BROKEN, door.frontState);
 		Assert.Equal(Color.black, door.frontPanelRenderer.material.GetColor("_EmissionColor"));
 		door.OpenBack();
-		Assert.True(BaseScene.Sounded("electric_sparks"));
+		Assert.True(Playing("electric_sparks"));
 		Assert.False(door.GetIsOpen());
 	}
 
@@ -506,7 +483,7 @@ public class BaseTests : GameTest {
 		Assert.True(hydro.lift.IsAnimating());
 		bottom.SendMessage("OnTriggerEnter", lifter.grabbedObject.GetComponent<Collider>());
 		Assert.False(hydro.lift.IsAnimating());
-		Assert.True(BaseScene.Sounded("elevator_move_end"));
+		Assert.True(Playing("elevator_move_end"));
 		Host.RunSeconds(5f, 0.25f);
 		Assert.Equal(stoppedAt, hydro.lift.transform.localPosition.y);
 		Host.RunSeconds(4f, 0.2f);
@@ -514,9 +491,9 @@ public class BaseTests : GameTest {
 		Assert.Equal(new Vector3(0, 2, 0), hydro.topGate.transform.localPosition);
 
 		lifter.Descend();
-		Assert.True(BaseScene.Sounded("elevator_call"));
+		Assert.True(Playing("elevator_call"));
 		lifter.Ascend();
-		Assert.True(BaseScene.Sounded("cargo_crate_lifter_up"));
+		Assert.True(Playing("cargo_crate_lifter_up"));
 		Host.RunSeconds(1.2f, 0.2f);
 		Assert.Equal(new Vector3(0, 5, 0), lifter.grabbedObject.position);
 		lifter.Descend();
@@ -649,13 +626,13 @@ public class BaseTests : GameTest {
 		handle.DisableHandle();
 		Host.RunFrames(2);
 		Assert.False(inner.GetComponent<Collider>().enabled || handle.handleInteraction.selectable);
-		Assert.True(deco.outdoorCollider.activeSelf && BaseScene.Sounded("console_access_granted_bp"));
+		Assert.True(deco.outdoorCollider.activeSelf && Playing("console_access_granted_bp"));
 		Host.RunSeconds(1.5f, 0.1f);
 		Assert.True(outer.closed);
 		Assert.False(titan.ambientBg.IsPlaying());
 		Assert.Equal(Color.red, deco.dimLights[0].color);
 		Host.RunSeconds(7.3f, 0.1f);
-		Assert.True(deco.fluidVolume.enabled && BaseScene.Sounded("airlock_gas"));
+		Assert.True(deco.fluidVolume.enabled && Playing("airlock_gas"));
 		Assert.Equal(8f, deco.effectors[0].Power);
 		Assert.Equal(Color.white, deco.phaseLights[0].material.GetColor("_EmissionColor"));
 		Host.RunSeconds(15.7f, 0.1f);

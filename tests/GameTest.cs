@@ -40,6 +40,19 @@ public abstract class GameTest : IDisposable {
 
 	protected bool Logged(string part) => log.Exists(l => l.Contains(part));
 
+	// MasterAudio as the scene initializer makes it: a group per sound, each with one variation playing a blank clip of `seconds`.
+	public static void Audio(float seconds, params string[] sounds) {
+		GameObject ma = new GameObject("MasterAudio");
+		ma.SetActive(false);
+		ma.AddComponent<MasterAudio>();
+		foreach (string sound in sounds) Scenes.SoundGroup(ma.transform, sound, seconds);
+		ma.SetActive(true);
+	}
+
+	// Whether a variation of MasterAudio's sound group is playing.
+	public static bool Playing(string group) =>
+		MasterAudio.Instance.transform.Find(group).GetComponentsInChildren<AudioSource>().Any(a => a.isPlaying);
+
 	static IEnumerable<Type> Bases(Type type) {
 		for (Type b = type.BaseType; b != null; b = b.BaseType) yield return b;
 	}

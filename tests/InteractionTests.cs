@@ -46,18 +46,10 @@ static class InteractionScene {
 			});
 		});
 		SceneManager.LoadScene(scene);
-		Transform ma = MasterAudio.Instance.transform;
-		foreach (string s in sounds) {
-			var group = Scenes.Add<MasterAudioGroup>(Scenes.Go(s, ma));
-			var variation = Scenes.Go(s, group.transform);
-			Scenes.Add<AudioSource>(variation, a => { a.clip = Scenes.BlankClip(s); a.playOnAwake = false; });
-			Scenes.Add<SoundGroupVariation>(variation);
-		}
+		foreach (string s in sounds) Scenes.SoundGroup(MasterAudio.Instance.transform, s, 1f);
 		Host.RunFrames(2);
 		return Player.instance;
 	}
-
-	public static bool Playing(string sound) => MasterAudio.Instance.transform.Find(sound).GetComponentsInChildren<AudioSource>().Any(a => a.isPlaying);
 
 	// An object with a box collider and a mesh at eye height `distance` ahead of the player (who looks along +z).
 	public static GameObject Box(string name, float distance, float size = 0.3f) {
@@ -157,7 +149,7 @@ public class InteractionTests : GameTest {
 
 		InteractionScene.Press();
 		Assert.False(door.disabled);
-		Assert.True(InteractionScene.Playing("button_press"));
+		Assert.True(Playing("button_press"));
 	}
 	[Fact]
 	public void PickUpCarryRotateAndThrow() {
@@ -185,7 +177,7 @@ public class InteractionTests : GameTest {
 		Rigidbody body = mug.GetComponent<Rigidbody>();
 		Assert.False(body.useGravity);
 		Assert.Equal(RigidbodyConstraints.FreezeRotation, body.constraints);
-		Assert.True(InteractionScene.Playing("plastic_pickup"));
+		Assert.True(Playing("plastic_pickup"));
 
 		// Carried: it follows the carry joint, the spoon stays where it was in the cup.
 		Host.RunSeconds(1f);
@@ -213,7 +205,7 @@ public class InteractionTests : GameTest {
 		Assert.Equal("Room", mug.transform.parent.name);
 		Assert.True(body.useGravity);
 		Assert.True(body.velocity.z > 3f);
-		Assert.True(InteractionScene.Playing("throw_medium"));
+		Assert.True(Playing("throw_medium"));
 		Assert.NotEqual(LayerMask.NameToLayer("ObjectInHands"), mug.gameObject.layer);
 	}
 
@@ -485,7 +477,7 @@ public class InteractionTests : GameTest {
 		Vector3 velocity = bag.GetComponent<Rigidbody>().velocity;
 		Assert.True(velocity.z > 5f && velocity.y > 0f, "bag " + velocity);
 		Assert.True((float)typeof(BreathingSound).GetField("excitement", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(BreathingSound.instance) > 0.5f);
-		Assert.True(InteractionScene.Playing("punch_bag_chain"));
+		Assert.True(Playing("punch_bag_chain"));
 
 		// At the feet it is kicked: along the player's facing, and higher; not within half a second of the last blow.
 		InteractionScene.LookAt(can.transform.position);

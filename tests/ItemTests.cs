@@ -63,7 +63,7 @@ public class ItemTests : GameTest {
 		ItemScene.Press(KeyCode.R);
 		Assert.True(rock.IsDefaultSecondaryUse());
 		Assert.True(rock.IsInSecondaryUse());
-		Assert.True(InteractionScene.Playing("cloth_move"));
+		Assert.True(Playing("cloth_move"));
 		Assert.True(Vibration.instance.IsVibrating());
 		Assert.NotEqual(held, rock.transform.localPosition);
 		InteractionScene.Press();
@@ -168,7 +168,7 @@ public class ItemTests : GameTest {
 		Assert.True(animate.animateLocalPos.IsAnimating());
 		var lantern = ItemScene.CarryAndUse<LanternUse>((item, u) => { u.lanternLight = ItemScene.Part<Light>(item, "Flame", l => l.enabled = false); u.sound = "lantern_on"; }, "lantern_on");
 		Assert.True(lantern.lanternLight.enabled);
-		Assert.True(InteractionScene.Playing("lantern_on"));
+		Assert.True(Playing("lantern_on"));
 
 		// A flashlight presses its button, and the beam comes on halfway through; a dart's laser dot shows.
 		var flashlight = ItemScene.CarryAndUse<FlashlightPropUse>((item, u) => {
@@ -206,10 +206,10 @@ public class ItemTests : GameTest {
 		Quaternion head = screwdriver.head.localRotation;
 		Host.RunFrames(2);
 		Assert.True(Quaternion.Angle(head, screwdriver.head.localRotation) > 1f);
-		Assert.True(InteractionScene.Playing("screwdriver_motor"));
+		Assert.True(Playing("screwdriver_motor"));
 		Assert.True(Vibration.instance.IsVibrating());
 		Host.RunSeconds(3.1f, 0.05f);
-		Assert.False(InteractionScene.Playing("screwdriver_motor"));
+		Assert.False(Playing("screwdriver_motor"));
 	}
 
 	[Fact]
@@ -225,7 +225,7 @@ public class ItemTests : GameTest {
 		// Its Start put the flame out; the first use opens the lid and lights it, with its burning sound.
 		Assert.True(lighter.IsBurning);
 		Assert.True(lighter.fireFluid.Simulation.emitFluid);
-		Assert.True(InteractionScene.Playing("lighter_burn"));
+		Assert.True(Playing("lighter_burn"));
 		Host.RunSeconds(0.5f);
 		Assert.True(lighter.fireLight.intensity > 0f);
 
@@ -237,7 +237,7 @@ public class ItemTests : GameTest {
 		ItemScene.Press(KeyCode.R);
 		Host.RunSeconds(0.5f);
 		Assert.False(lighter.IsBurning);
-		Assert.False(InteractionScene.Playing("lighter_burn"));
+		Assert.False(Playing("lighter_burn"));
 		tree.SendMessage("OnTriggerEnter", lighter.fireFluid.GetComponent<Collider>());
 		Assert.False(Logged("Burn baby burn"));
 	}
@@ -270,7 +270,7 @@ public class ItemTests : GameTest {
 		Host.RunSeconds(0.6f);
 		InteractionScene.Press();
 		Assert.True(Inventory.instance.IsStashing());
-		Assert.True(InteractionScene.Playing("coin_flip"));
+		Assert.True(Playing("coin_flip"));
 		Host.RunSeconds(1.5f);
 		Assert.False(Inventory.instance.IsStashing());
 		Assert.False(coin.gameObject.activeSelf);

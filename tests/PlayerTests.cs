@@ -28,12 +28,7 @@ static class PlayerScene {
 		Scenes.RegisterPrefabs();
 		Scenes.Prefab("Prefabs/Audio/MasterAudio", ma => {
 			Scenes.Add<MasterAudio>(ma, m => { foreach (string bus in new[] { "SFX", "Voice" }) m.groupBuses.Add(new GroupBus { busName = bus }); });
-			foreach (string sound in sounds) {
-				var group = Scenes.Add<MasterAudioGroup>(Scenes.Go(sound, ma.transform));
-				var variation = Scenes.Go(sound + "1", group.transform);
-				Scenes.Add<AudioSource>(variation, s => { s.clip = Scenes.BlankClip(sound, 0.5f); s.playOnAwake = false; });
-				Scenes.Add<SoundGroupVariation>(variation);
-			}
+			foreach (string sound in sounds) Scenes.SoundGroup(ma.transform, sound, 0.5f);
 		});
 		Host.RegisterScene("Main", () => {
 			Physics.queriesHitTriggers = false;
@@ -77,13 +72,11 @@ static class PlayerScene {
 	// Runs frames until the sound plays (true) or the time is up (false).
 	public static bool PlaysWithin(float seconds, string sound) {
 		for (float t = 0; t < seconds; t += 1f / 60f) {
-			if (Playing(sound)) return true;
+			if (GameTest.Playing(sound)) return true;
 			Host.Step(1f / 60f);
 		}
 		return false;
 	}
-
-	public static bool Playing(string sound) => MasterAudio.Instance.transform.Find(sound).GetComponentsInChildren<AudioSource>().Any(s => s.isPlaying);
 }
 
 public class PlayerTests : GameTest {
@@ -110,7 +103,7 @@ public class PlayerTests : GameTest {
 		bool stepped = false, bobbed = false;
 		for (int i = 0; i < 90; i++) {
 			Host.Step(1f / 60f);
-			stepped |= PlayerScene.Playing("walk_base_comp");
+			stepped |= Playing("walk_base_comp");
 			bobbed |= head.localPosition.y > 0.01f;
 		}
 		Assert.Equal(1.5f, fpc.GetWalkingVelocity().z, 2);
@@ -137,7 +130,7 @@ public class PlayerTests : GameTest {
 		float ground = player.transform.position.y, top = ground;
 		PlayerScene.Press(KeyCode.Space);
 		Assert.True(fpc.IsJumping());
-		Assert.True(PlayerScene.Playing("jump_base_comp"));
+		Assert.True(Playing("jump_base_comp"));
 		for (int i = 0; i < 60; i++) {
 			Host.Step(1f / 60f);
 			top = Mathf.Max(top, player.transform.position.y);
@@ -173,7 +166,7 @@ public class PlayerTests : GameTest {
 		Assert.Equal(Gravity.TITAN_GRAVITY, Physics.gravity.y);
 		Assert.Same(player.GetFirstPersonCharacter().titanGravitySettings, player.GetFirstPersonCharacter().GetCurrentGravitySettings());
 		PlayerScene.Press(KeyCode.Space);
-		Assert.True(PlayerScene.Playing("jump_titan_metal_lp"));
+		Assert.True(Playing("jump_titan_metal_lp"));
 		Assert.InRange(player.GetFirstPersonCharacter().vel.y, 1.5f, 1.7f);
 		Host.RunSeconds(3f);
 		Assert.True(player.IsGrounded());
@@ -194,7 +187,7 @@ public class PlayerTests : GameTest {
 		Host.Step(1f / 60f);
 		stairs.SendMessage("OnTriggerEnter", player.GetComponent<Collider>());
 		Assert.True(player.IsClimbingStairs());
-		Assert.True(PlayerScene.Playing("walk_titan_metal_lp"));
+		Assert.True(Playing("walk_titan_metal_lp"));
 		float y = player.transform.position.y;
 		Stay(stairs, player, 60);
 		Assert.True(player.transform.position.y > y + 0.1f, "stairs lifted " + (player.transform.position.y - y));
@@ -234,7 +227,7 @@ public class PlayerTests : GameTest {
 		Host.Step(1f / 60f);
 		for (int i = 0; i < 120 && !player.IsGrounded(); i++) Host.Step(1f / 60f);
 		Assert.True(player.GetHealth() < 0.9f, "fall damage " + player.GetHealth());
-		Assert.True(PlayerScene.Playing("male_take_damage"));
+		Assert.True(Playing("male_take_damage"));
 
 		heal.SendMessage("OnTriggerEnter", player.GetComponent<Collider>());
 		Assert.Equal(0.9f, player.GetHealth(), 2);
@@ -244,7 +237,7 @@ public class PlayerTests : GameTest {
 		player.TakeDamage(1f);
 		Assert.False(player.IsAlive());
 		Assert.True(Logged("The player died."));
-		Assert.True(PlayerScene.Playing("male_death_fall"));
+		Assert.True(Playing("male_death_fall"));
 		Hold(KeyCode.W, 1f);
 		Assert.Equal(Vector3.zero, player.GetFirstPersonCharacter().GetWalkingVelocity());
 		player.transform.position = new Vector3(5, 0.95f, 5);
@@ -299,7 +292,7 @@ public class PlayerTests : GameTest {
 
 		voidPush.transform.rotation = Quaternion.Euler(0, 90, 0);
 		voidPush.SendMessage("OnTriggerEnter", player.GetComponent<Collider>());
-		Assert.True(PlayerScene.Playing("reactor_rod_far"));
+		Assert.True(Playing("reactor_rod_far"));
 		float x = player.transform.position.x;
 		Stay(voidPush, player, 30);
 		Assert.Equal(x, player.transform.position.x, 1);
@@ -408,10 +401,10 @@ public class PlayerTests : GameTest {
 		Player player = PlayerScene.Load(() => beam = Scenes.Add<FlashLightTransform>(Scenes.Go("Beam")));
 		PlayerScene.Press(KeyCode.F);
 		Assert.True(player.flashlight.GetEnabled() && player.bodylight.enabled);
-		Assert.True(PlayerScene.Playing("flashlight_on"));
+		Assert.True(Playing("flashlight_on"));
 		PlayerScene.Press(KeyCode.F);
 		Assert.False(player.flashlight.GetEnabled() || player.bodylight.enabled);
-		Assert.True(PlayerScene.Playing("flashlight_off"));
+		Assert.True(Playing("flashlight_off"));
 
 		player.transform.rotation = Quaternion.Euler(0, 90, 0);
 		player.screenCamera.localRotation = Quaternion.Euler(30, 0, 0);
@@ -458,25 +451,25 @@ public class PlayerTests : GameTest {
 		});
 		off.SendMessage("OnTriggerEnter", player.GetComponent<Collider>());
 		Assert.False(Helmet.instance.visorOn);
-		Assert.True(PlayerScene.Playing("helmet_visor_off"));
+		Assert.True(Playing("helmet_visor_off"));
 		Assert.False(Sound.IsGlobalLowPassOn());
 		on.SendMessage("OnTriggerEnter", player.GetComponent<Collider>());
 		Assert.True(Helmet.instance.visorOn);
-		Assert.True(PlayerScene.Playing("helmet_visor_on"));
+		Assert.True(Playing("helmet_visor_on"));
 		Assert.True(Sound.IsGlobalLowPassOn());
 
 		visor.AddShatter(1, true);
 		Material glassMaterial = visor.GetComponent<MeshRenderer>().material;
 		Assert.Equal(0.75f, glassMaterial.GetColor("_Color").a);
 		Assert.Equal(5f, glassMaterial.GetFloat("_BumpScale"));
-		Assert.True(PlayerScene.Playing("rock_storm_visor_impact"));
+		Assert.True(Playing("rock_storm_visor_impact"));
 		Host.RunSeconds(0.5f);
-		Assert.True(PlayerScene.Playing("helmet_visor_crack"));
+		Assert.True(Playing("helmet_visor_crack"));
 
 		suffocation.StartSuffocation();
 		Assert.True(Logged("StartSuffocation"));
 		Assert.True(Helmet.instance.lightPressure.isOn);
-		Assert.True(PlayerScene.Playing("helmet_leak") && PlayerScene.Playing("visor_air_leak_02"));
+		Assert.True(Playing("helmet_leak") && Playing("visor_air_leak_02"));
 		Host.RunSeconds(1.5f);
 		Assert.InRange(Fluidity.Controller.Simulations[0].emitterForce, 0.2f, 15f);
 		Assert.Equal(1f, player.GetHealth());
@@ -500,7 +493,7 @@ public class PlayerTests : GameTest {
 		Assert.True(player.IsAlive());
 		for (int i = 0; i < 180 && player.IsAlive(); i++) Host.Step(1f / 60f);
 		Assert.False(player.IsAlive());
-		Assert.True(PlayerScene.Playing("male_death_methane_freeze"));
+		Assert.True(Playing("male_death_methane_freeze"));
 		Assert.True(StatsTracker.dieSea);
 	}
 

@@ -22,7 +22,7 @@ static class PropScene {
 			managers.AddComponent<DimensionManager>();
 			PersistentObjects list = managers.AddComponent<PersistentObjects>();
 			managers.AddComponent<SaveManager>();
-			Audio(sounds);
+			GameTest.Audio(1f, sounds);
 			Player();
 			list.peristentObjects = new List<GameObject>(build());
 		});
@@ -46,28 +46,6 @@ static class PropScene {
 		p.screenCamera.parent = go.transform;
 		global::Player.instance = p;
 		return p;
-	}
-
-	// MasterAudio with one group (one variation with a blank clip) per sound name.
-	public static void Audio(params string[] sounds) {
-		GameObject ma = new GameObject("MasterAudio");
-		ma.AddComponent<MasterAudio>();
-		foreach (string s in sounds) {
-			GameObject group = new GameObject(s);
-			group.transform.parent = ma.transform;
-			group.AddComponent<MasterAudioGroup>();
-			GameObject variation = new GameObject(s + "1");
-			variation.transform.parent = group.transform;
-			AudioSource source = variation.AddComponent<AudioSource>();
-			source.clip = AudioClip.Create(s, 44100, 1, 44100, false);
-			source.playOnAwake = false;
-			variation.AddComponent<SoundGroupVariation>();
-		}
-	}
-
-	public static bool Playing(string sound) {
-		Transform group = GameObject.Find("MasterAudio").transform.Find(sound);
-		return group.GetComponentsInChildren<AudioSource>().Any(a => a.isPlaying);
 	}
 
 	public static T Add<T>(string name, Transform parent = null) where T : Component {
@@ -156,7 +134,7 @@ public class PropTests : GameTest {
 		UnityEngine.Random.InitState(4);
 		button.StartInteraction();
 		Assert.Equal(ArcadeGame.ArcadeGameState.game, game.gameState);
-		Assert.True(PropScene.Playing("arcade_background"));
+		Assert.True(Playing("arcade_background"));
 		for (int i = 0; i < 2000 && game.gameState == ArcadeGame.ArcadeGameState.game; i++) Host.Step(0.05f);
 		Assert.Equal(ArcadeGame.ArcadeGameState.gameOver, game.gameState);
 		Assert.True(StatsTracker.riesaPoints > 0);
@@ -272,7 +250,7 @@ public class PropTests : GameTest {
 
 		machine.SendMessage("BuyItem1");
 		Assert.Equal("0", machine.creditsText.Text);
-		Assert.True(PropScene.Playing("vending_machine_pusher"));
+		Assert.True(Playing("vending_machine_pusher"));
 		Assert.False(machine.itemLights[0].activeSelf);
 		machine.SendMessage("BuyItem1");
 		Assert.Equal("0", machine.creditsText.Text);
@@ -354,7 +332,7 @@ public class PropTests : GameTest {
 		Assert.Equal("24.12.84 10:18", GameObject.Find("PolaroidDateText").GetComponent<TextMesh>().text);
 
 		polaroid.GetComponent<CameraUse>().Use();
-		Assert.True(PropScene.Playing("camera_shutter"));
+		Assert.True(Playing("camera_shutter"));
 		Assert.Equal(1, Polaroid.picturesTaken);
 		Assert.Equal(Polaroid.TakePictureResult.PICTURE_IN_PROGRESS, polaroid.TakePicture());
 		PolaroidPhoto photo = UnityEngine.Object.FindObjectOfType<PolaroidPhoto>();
@@ -492,7 +470,7 @@ public class PropTests : GameTest {
 
 		bay.SendMessage("PressEject");
 		Assert.True(bay.isOpen);
-		Assert.True(PropScene.Playing("diaroom_machine_open"));
+		Assert.True(Playing("diaroom_machine_open"));
 		Host.RunSeconds(1.5f, 0.1f);
 		projector.SetScreenOne();
 		Assert.Same(slides[0], projector.screenLeft.material.GetTexture("_EmissionMap"));
@@ -529,16 +507,16 @@ public class PropTests : GameTest {
 		mixer.SendMessage("Toggle");
 		Host.RunSeconds(0.5f, 0.02f);
 		Assert.Equal(45f, mixer.transform.eulerAngles.y, 0);
-		Assert.True(PropScene.Playing("test_tube_machine_on"));
+		Assert.True(Playing("test_tube_machine_on"));
 		mixer.SendMessage("Toggle");
-		Assert.False(PropScene.Playing("test_tube_machine_on"));
-		Assert.True(PropScene.Playing("test_tube_machine_stop"));
+		Assert.False(Playing("test_tube_machine_on"));
+		Assert.True(Playing("test_tube_machine_stop"));
 
 		mri.SendMessage("Toggle");
 		Assert.True(mri.lights[0].enabled);
-		Assert.True(PropScene.Playing("amb_generic_electronics_05"));
+		Assert.True(Playing("amb_generic_electronics_05"));
 		mri.SendMessage("Toggle");
-		Assert.False(PropScene.Playing("amb_generic_electronics_05"));
+		Assert.False(Playing("amb_generic_electronics_05"));
 
 		xray.SendMessage("Toggle");
 		Assert.False(xray.isOn);
@@ -597,7 +575,7 @@ public class PropGymAndKitchenTests : GameTest {
 		PropScene.Enter(bottom, ball);
 		Assert.Equal("1", hoop.counter.text);
 		Assert.Equal(1, StatsTracker.hoops);
-		Assert.True(PropScene.Playing("basketball_score"));
+		Assert.True(Playing("basketball_score"));
 		Host.RunSeconds(0.5f, 0.1f);
 		PropScene.Enter(bottom, ball);
 		Assert.Equal("1", hoop.counter.text);
@@ -617,7 +595,7 @@ public class PropGymAndKitchenTests : GameTest {
 		bar.StopInteraction();
 		Host.RunSeconds(0.3f, 0.05f);
 		Assert.Equal(0f, bar.GetCompletionPercentage());
-		Assert.True(PropScene.Playing("big_weight_put_down"));
+		Assert.True(Playing("big_weight_put_down"));
 
 		// The motivator: music and a dimmed, beating ceiling; motivated again while playing, it stops and restores the lights.
 		motivator.SendMessage("Motivate");
@@ -715,7 +693,7 @@ public class PropGymAndKitchenTests : GameTest {
 		Host.SetAxis("Mouse Y", 0);
 		Host.RunSeconds(2.1f, 0.1f);
 		Assert.True(unit.purgeLed.isOn);
-		Assert.True(PropScene.Playing("trash_compactor_on"));
+		Assert.True(Playing("trash_compactor_on"));
 		Host.RunSeconds(0.6f, 0.1f);
 		Assert.False(bonsai.gameObject.activeSelf);
 		Assert.Same(unit.purgedObjectsParent, bonsai.transform.parent);
@@ -738,15 +716,15 @@ public class PropGymAndKitchenTests : GameTest {
 		Host.Step(0.1f);
 		Assert.True(faucet.faucetWater.gameObject.activeSelf);
 		Assert.Equal(0.6f, faucet.faucetWater.power);
-		Assert.True(PropScene.Playing("faucet_water"));
+		Assert.True(Playing("faucet_water"));
 		faucet.faucet.SetValue(0);
 		Host.Step(0.1f);
 		Assert.False(faucet.faucetWater.gameObject.activeSelf);
-		Assert.False(PropScene.Playing("faucet_water"));
+		Assert.False(Playing("faucet_water"));
 		toggle.SendMessage("ToggleWater");
 		Host.Step(0.1f);
 		Assert.True(toggle.waterFlow.activeSelf);
-		Assert.True(PropScene.Playing("toilet_tap_running"));
+		Assert.True(Playing("toilet_tap_running"));
 		Host.RunSeconds(4.5f, 0.1f);
 		Assert.False(toggle.waterFlow.activeSelf);
 		Assert.False(toggle.waterQuadRenderer.gameObject.activeSelf);
@@ -884,9 +862,9 @@ public class PropHoseDartsAndLabTests : GameTest {
 		Host.RunFrames(2);
 
 		device.ToggleLeds();
-		Assert.True(device.leds.All(l => l.isOn) && PropScene.Playing("lab_hum"));
+		Assert.True(device.leds.All(l => l.isOn) && Playing("lab_hum"));
 		device.ToggleLeds();
-		Assert.True(!device.leds.Any(l => l.isOn) && !PropScene.Playing("lab_hum"));
+		Assert.True(!device.leds.Any(l => l.isOn) && !Playing("lab_hum"));
 
 		// The meter shows the valve's setting from the start, and follows it as it is turned.
 		Assert.Equal(45f, pipe.meterRotation.transform.localEulerAngles.z, 1);
@@ -900,7 +878,7 @@ public class PropHoseDartsAndLabTests : GameTest {
 
 		// Lit and scrolled: the page and the film move, the roll sounds while the wheel turns; a save keeps page and light.
 		reader.ToggleLights();
-		Assert.True(reader.ledSurface.isOn && PropScene.Playing("newsreader_on"));
+		Assert.True(reader.ledSurface.isOn && Playing("newsreader_on"));
 		reader.pageWheel.StartInteraction(null);
 		Host.SetAxis("Mouse Y", 2);
 		for (int i = 0; i < 10; i++) { reader.pageWheel.Interact(); Host.Step(0.05f); }
@@ -908,9 +886,9 @@ public class PropHoseDartsAndLabTests : GameTest {
 		reader.pageWheel.StopInteraction();
 		Vector2 page = reader.pageRenderer.material.GetTextureOffset("_MainTex");
 		Assert.True(page.y < 0 && reader.reelFilm.material.GetTextureOffset("_MainTex").x > 0);
-		Assert.True(PropScene.Playing("newsreader_roll_pages"));
+		Assert.True(Playing("newsreader_roll_pages"));
 		Host.RunSeconds(2f, 0.05f);
-		Assert.False(PropScene.Playing("newsreader_roll_pages"));
+		Assert.False(Playing("newsreader_roll_pages"));
 		Dictionary<string, string> data = reader.GetSaveData();
 		reader.ToggleLights();
 		reader.pageRenderer.material.SetTextureOffset("_MainTex", Vector2.zero);

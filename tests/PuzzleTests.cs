@@ -18,7 +18,7 @@ static class PuzzleScene {
 		Settings.SetBool(Settings.OPTION_DISABLE_SAVES, true);
 		Scenes.RegisterPrefabs();
 		Host.RegisterScene("Puzzle", () => {
-			Audio(sounds);
+			GameTest.Audio(4f, sounds);
 			Scenes.BuildMain();
 			GameObject managers = GameObject.Find("Managers");
 			managers.AddComponent<Vibration>();
@@ -29,26 +29,6 @@ static class PuzzleScene {
 		SceneManager.LoadScene("Puzzle");
 		Host.Step(1f / 60f);
 	}
-
-	// MasterAudio with one group (one variation with a blank clip) per sound name.
-	public static void Audio(params string[] sounds) {
-		GameObject ma = new GameObject("MasterAudio");
-		ma.AddComponent<MasterAudio>();
-		foreach (string s in sounds) {
-			GameObject group = new GameObject(s);
-			group.transform.parent = ma.transform;
-			group.AddComponent<MasterAudioGroup>();
-			GameObject variation = new GameObject(s + "1");
-			variation.transform.parent = group.transform;
-			AudioSource source = variation.AddComponent<AudioSource>();
-			source.clip = AudioClip.Create(s, 44100 * 4, 1, 44100, false);
-			source.playOnAwake = false;
-			variation.AddComponent<SoundGroupVariation>();
-		}
-	}
-
-	public static bool Playing(string sound) =>
-		GameObject.Find("MasterAudio").transform.Find(sound).GetComponentsInChildren<AudioSource>().Any(a => a.isPlaying);
 
 	public static T Add<T>(string name, Transform parent = null) where T : Component {
 		GameObject go = new GameObject(name);
@@ -183,12 +163,12 @@ public class PuzzleTests : GameTest {
 			keys["enter"].Action();
 		}
 		Type("plut");
-		Assert.True(PuzzleScene.Playing("typewriter_press"));
+		Assert.True(Playing("typewriter_press"));
 		Host.RunSeconds(0.7f);
-		Assert.False(PuzzleScene.Playing("the_room_psych_test_jingle"));
+		Assert.False(Playing("the_room_psych_test_jingle"));
 		Type("ppluto");
 		Host.RunSeconds(0.7f);
-		Assert.True(PuzzleScene.Playing("the_room_psych_test_jingle"));
+		Assert.True(Playing("the_room_psych_test_jingle"));
 		Assert.True(NoExceptions("TypeWriter", "GeneralInteraction", "NaturalInteraction", "PlayerInteraction"));
 	}
 
@@ -273,7 +253,7 @@ public class PuzzleTests : GameTest {
 		Host.SetKey(KeyCode.E, false);
 		Host.RunFrames(2);
 		Assert.True(targets[0].IsReserved());
-		Assert.True(PuzzleScene.Playing("wire_puzzle_plug_cord"));
+		Assert.True(Playing("wire_puzzle_plug_cord"));
 		Assert.True(door.GetIsOpen());
 		Assert.True(StatsTracker.doorRewired);
 		Assert.True(Logged("Saves disabled - skipping Autosave save."));
@@ -537,7 +517,7 @@ public class PuzzleTests : GameTest {
 		}, "weather_station_machinery", "weather_station_power_down");
 		Host.RunFrames(2);
 		Assert.True(atmos.aparatus1.IsAnimating());
-		Assert.True(PuzzleScene.Playing("weather_station_machinery"));
+		Assert.True(Playing("weather_station_machinery"));
 		Player.instance.StartNaturalInteraction(atmos.wheelInteraction);
 		Host.SetKey(KeyCode.E, true);
 		Host.SetAxis("Mouse X", 1f);
@@ -554,8 +534,8 @@ public class PuzzleTests : GameTest {
 		Assert.False(atmos.aparatus1.IsAnimating());
 		Assert.False(atmos.aparatus2.enabled);
 		Assert.False(atmos.warningLed.isOn);
-		Assert.True(PuzzleScene.Playing("weather_station_power_down"));
-		Assert.False(PuzzleScene.Playing("weather_station_machinery"));
+		Assert.True(Playing("weather_station_power_down"));
+		Assert.False(Playing("weather_station_machinery"));
 
 		Assert.Equal(Color.green, slave.meshRenderer.materials[1].GetColor("_EmissionColor"));
 		switches[1].Action();
@@ -604,11 +584,11 @@ public class PuzzleTests : GameTest {
 		BuildHydroponics(DimensionManager.Dimension.LIGHT, out Hydroponics hydro, out NutrientPump pump, out GeneralInteraction start, out Collectable[] tanks);
 		Host.RunSeconds(7f, 0.1f);
 		Assert.True(hydro.electricity.ElectricityOn());
-		Assert.True(PuzzleScene.Playing("electric_sparks"));
+		Assert.True(Playing("electric_sparks"));
 		start.Action();
 		Host.RunSeconds(1.1f);
 		Assert.False(pump.running);
-		Assert.True(PuzzleScene.Playing("elevator_call"));
+		Assert.True(Playing("elevator_call"));
 		foreach (int i in new[] { 0, 1 }) {
 			Player.instance.Pickup(tanks[i]);
 			Host.RunFrames(2);
@@ -618,7 +598,7 @@ public class PuzzleTests : GameTest {
 		start.Action();
 		Host.RunFrames(2);
 		Assert.True(pump.running);
-		Assert.True(PuzzleScene.Playing("nutrient_pump_loop"));
+		Assert.True(Playing("nutrient_pump_loop"));
 		Assert.False(hydro.electricity.ElectricityOn());
 		Assert.False(hydro.electricity.disableObjects[0].activeSelf);
 		Assert.False(hydro.electricity.GetComponent<BoxCollider>().enabled);
@@ -803,7 +783,7 @@ public class PuzzleTests : GameTest {
 		Assert.Same(control.monitor.monitorCamera.GetTexture(), control.monitor.leftEye.material.GetTexture("_EmissionMap"));
 		Assert.False(control.monitor.rightEye.enabled);
 		Assert.True(powerLed.gameObject.activeSelf && !offLed.gameObject.activeSelf);
-		Assert.True(PuzzleScene.Playing("reactor_power_on"));
+		Assert.True(Playing("reactor_power_on"));
 		Assert.True(Logged("Saves disabled - skipping Autosave save."));
 
 		PuzzleScene.Reload(PuzzleScene.Save());
@@ -847,7 +827,7 @@ public class PuzzleTests : GameTest {
 
 		pit.SendMessage("OnTriggerEnter", battery.GetComponent<Collider>());
 		Host.RunSeconds(0.3f);
-		Assert.True(PuzzleScene.Playing("gravity_gun_rotation"));
+		Assert.True(Playing("gravity_gun_rotation"));
 		Assert.True(pit.flashingLight.enabled && pit.flashingLight.intensity == 8f);
 		Host.RunSeconds(1.5f);
 		Assert.False(pit.flashingLight.enabled);
@@ -873,7 +853,7 @@ public class PuzzleTests : GameTest {
 		storage.SendMessage("OnTriggerEnter", Player.instance.GetComponent<Collider>());
 		Assert.True(storage.LightsOff());
 		Assert.False(roomLight.gameObject.activeSelf);
-		Assert.True(PuzzleScene.Playing("big_lights_off"));
+		Assert.True(Playing("big_lights_off"));
 		PuzzleScene.Reload(PuzzleScene.Save());
 		Assert.True(storage.LightsOff());
 		Assert.True(control.electricityOn);
@@ -978,7 +958,7 @@ public class PuzzleTests : GameTest {
 		Assert.True(lab.sparks.activeSelf);
 		Assert.False(lab.playerBlocker.activeSelf);
 		Assert.True(StatsTracker.fanRemoved);
-		Assert.True(PuzzleScene.Playing("big_fan_move_heavy"));
+		Assert.True(Playing("big_fan_move_heavy"));
 		Assert.True(Logged("Saves disabled - skipping Autosave save."));
 		Assert.False(lab.darkDimensionGravityGun.gunEnabled);
 		Host.RunSeconds(3f);
@@ -1186,7 +1166,7 @@ public class PuzzleTests : GameTest {
 		Assert.True(door.lowerHatches[0].hatchPressure.Simulation.emitFluid);
 		Host.RunSeconds(3.5f, 0.05f);
 		Assert.True(door.lowerHatches[1].hatch.IsAnimating());
-		Assert.True(PuzzleScene.Playing("lab_door_sidebolt"));
+		Assert.True(Playing("lab_door_sidebolt"));
 
 		Turn(keys.doorLever, "Mouse Y");
 		Assert.False(keys.doorLever.selectable);

@@ -41,21 +41,6 @@ static class EffectScene {
 		return player;
 	}
 
-	// MasterAudio with one group (one variation with a blank clip) per sound name.
-	public static void Audio(params string[] sounds) {
-		GameObject ma = new GameObject("MasterAudio");
-		ma.AddComponent<MasterAudio>();
-		foreach (string s in sounds) {
-			GameObject group = new GameObject(s);
-			group.transform.parent = ma.transform;
-			group.AddComponent<DarkTonic.MasterAudio.MasterAudioGroup>();
-			GameObject variation = new GameObject(s + "1");
-			variation.transform.parent = group.transform;
-			variation.AddComponent<AudioSource>().clip = AudioClip.Create(s, 44100, 1, 44100, false);
-			variation.AddComponent<DarkTonic.MasterAudio.SoundGroupVariation>();
-		}
-	}
-
 	public static Mesh Quad() {
 		return new Mesh {
 			vertices = new[] { new Vector3(-0.5f, -0.5f, 0f), new Vector3(0.5f, -0.5f, 0f), new Vector3(0.5f, 0.5f, 0f), new Vector3(-0.5f, 0.5f, 0f) },
@@ -131,10 +116,6 @@ static class EffectScene {
 		water.m_splashEffect = splash;
 		go.SetActive(true);
 		return water;
-	}
-
-	public static bool Playing(string sound) {
-		return GameObject.Find("MasterAudio").transform.Find(sound).GetComponentsInChildren<AudioSource>().Any(a => a.isPlaying);
 	}
 
 	public static Color Pixel(RenderTexture rt) {
@@ -361,7 +342,7 @@ public class RenderingTests : GameTest {
 
 	[Fact]
 	public void FractalWorldsAnimateTheirMaterials() {
-		EffectScene.Audio("Space and Time");
+		Audio(1f, "Space and Time");
 		Camera cam = EffectScene.Camera("Main Camera", Red);
 		MeshRenderer fade = EffectScene.Mesh("FadeIn", "Custom/Raymarchers/Fractal");
 		fade.gameObject.AddComponent<FractalFadeIn>();
@@ -376,7 +357,7 @@ public class RenderingTests : GameTest {
 		kinect.gameObject.SetActive(true);
 		Host.RunFrames(1, 0.25f);
 		Material fadeMat = fade.GetComponent<FractalFadeIn>().mat;
-		Assert.True(EffectScene.Playing("Space and Time"));
+		Assert.True(Playing("Space and Time"));
 		Assert.True(fadeMat.GetFloat("_MyTime") > 0f);
 		Assert.True(fadeMat.GetVector("_Offset").x > 5.9f);
 		Assert.Equal(0f, menger.sharedMaterial.GetFloat("_MyTime"));

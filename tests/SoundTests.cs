@@ -746,42 +746,42 @@ public class SoundTests : GameTest {
 		bool pushed = false;
 		for (int i = 0; i < 60; i++) {
 			Host.Step(1f / 60f);
-			pushed |= BaseScene.Sounded("crate_push");
+			pushed |= Playing("crate_push");
 		}
 		Assert.True(pushed);
 		crate.angularVelocity = new Vector3(0, 3, 0);
 		Host.RunFrames(2);
-		Assert.True(BaseScene.Sounded("crate_roll"));
+		Assert.True(Playing("crate_roll"));
 		crate.angularVelocity = new Vector3(0, 0.2f, 0);
 		Host.RunFrames(2);
-		Assert.False(BaseScene.Sounded("crate_roll"));
+		Assert.False(Playing("crate_roll"));
 
 		// Moving through the grass rustles; in the puddle each footstep splashes and the step itself is quieter.
 		grass.SendMessage("OnTriggerStay", body);
-		Assert.True(BaseScene.Sounded("grass"));
+		Assert.True(Playing("grass"));
 		Host.SetKey(KeyCode.W, false);
 		puddle.SendMessage("OnTriggerEnter", body);
 		player.PlayFootStepSound(true);
-		Assert.True(BaseScene.Sounded("splash"));
+		Assert.True(Playing("splash"));
 		Assert.Equal(0.5f * 0.65f, MasterAudio.Instance.transform.Find("walk_base_comp").GetComponentInChildren<AudioSource>().volume, 3);
 		puddle.SendMessage("OnTriggerExit", body);
 		Host.RunSeconds(1.1f);
 		player.PlayFootStepSound(true);
-		Assert.False(BaseScene.Sounded("splash"));
+		Assert.False(Playing("splash"));
 
 		// The valve clicks as it turns and knocks at its ends; the pulled battery falls and clangs; the hatch's motor runs with its animation.
 		valve.SetValue(1f);
 		Host.RunFrames(1);
-		Assert.True(BaseScene.Sounded("valve_max") && BaseScene.Sounded("switch_rotary_click_01"));
+		Assert.True(Playing("valve_max") && Playing("switch_rotary_click_01"));
 		valve.SetValue(0f);
 		Host.RunFrames(1);
-		Assert.True(BaseScene.Sounded("valve_min"));
+		Assert.True(Playing("valve_min"));
 		battery.SendMessage("Move", 0.6f);
 		Host.Collide(battery.GetComponent<Collider>(), GameObject.Find("Floor").GetComponent<Collider>(), new Vector3(0, -3, 0));
-		Assert.True(BaseScene.Sounded("metal_collision"));
+		Assert.True(Playing("metal_collision"));
 		hatch.SendMessage("PlayerInteraction");
 		Host.RunFrames(1);
-		Assert.True(BaseScene.Sounded("hatch_motor"));
+		Assert.True(Playing("hatch_motor"));
 	}
 
 	[Fact]

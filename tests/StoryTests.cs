@@ -16,12 +16,7 @@ static class StoryScene {
 	public static void RegisterMasterAudio(float length, params string[] sounds) {
 		Scenes.Prefab("Prefabs/Audio/MasterAudio", ma => {
 			Scenes.Add<MasterAudio>(ma, m => { foreach (string bus in new[] { "SFX", "Voice", "Music", "Breathing" }) m.groupBuses.Add(new GroupBus { busName = bus }); });
-			foreach (string sound in sounds) {
-				var group = Scenes.Add<MasterAudioGroup>(Scenes.Go(sound, ma.transform));
-				var variation = Scenes.Go(sound + "1", group.transform);
-				Scenes.Add<AudioSource>(variation, s => { s.clip = Scenes.BlankClip(sound, length); s.playOnAwake = false; });
-				Scenes.Add<SoundGroupVariation>(variation);
-			}
+			foreach (string sound in sounds) Scenes.SoundGroup(ma.transform, sound, length);
 		});
 	}
 
@@ -43,8 +38,6 @@ static class StoryScene {
 		for (int i = 0; i < termAndText.Length; i += 2) terms += (i > 0 ? "," : "") + "\"" + termAndText[i] + "\":[\"" + termAndText[i + 1] + "\"]";
 		Host.RegisterResource("I2Languages", new TextAsset("{\"languages\":[\"English\"],\"terms\":{" + terms + "}}"));
 	}
-
-	public static bool Playing(string group) => MasterAudio.Instance.transform.Find(group).GetComponentsInChildren<AudioSource>().Any(s => s.isPlaying);
 
 	public static void RunUntil(Func<bool> done, float seconds, float dt = 0.1f) {
 		for (float t = 0; t < seconds && !done(); t += dt) Host.Step(dt);
@@ -283,7 +276,7 @@ public class StoryTests : GameTest {
 		Assert.True(explosion.HasExploded());
 		Assert.True(explosion.slowDownWalk.activeSelf);
 		Host.RunSeconds(1f, 0.1f);
-		Assert.True(StoryScene.Playing("rift_explosion_2D_01"));
+		Assert.True(Playing("rift_explosion_2D_01"));
 		Host.RunSeconds(15f, 0.1f);
 		Assert.True(explosion.sandParticles.activeSelf);
 		StoryScene.RunUntil(() => Logged("StartSuffocation"), 5f);
