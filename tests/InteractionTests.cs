@@ -27,12 +27,7 @@ static class InteractionScene {
 			var floor = Scenes.Go("Floor", room.transform);
 			floor.transform.position = new Vector3(0, -0.05f, 0);
 			Scenes.Add<BoxCollider>(floor, b => b.size = new Vector3(50, 0.1f, 50));
-			var helmet = Scenes.Go("Helmet");
-			Scenes.Add<Helmet>(helmet, h => {
-				h.helmetTransform = helmet.transform;
-				h.visorRenderer = Scenes.Add<MeshRenderer>(helmet);
-				h.visorRotator = Scenes.Add<AnimateLocalRotation>(helmet);
-			});
+			Scenes.BuildHelmet();
 			var player = Scenes.BuildPlayer(new Vector3(0, 0.95f, 0));
 			Scenes.Add<BreathingSound>(Scenes.Go("BreathingSound"));
 			build?.Invoke();

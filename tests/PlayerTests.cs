@@ -45,15 +45,7 @@ static class PlayerScene {
 			player.cameraRoot.localPosition = new Vector3(0, 0.7f, 0);
 			player.isMortal = true;
 			Scenes.BuildMenus(player.gameObject);
-			var helmet = Scenes.Go("Helmet");
-			Scenes.Add<Helmet>(helmet, h => {
-				h.helmetTransform = helmet.transform;
-				h.visorRenderer = Scenes.Add<MeshRenderer>(helmet);
-				h.visorRotator = Scenes.Add<AnimateLocalRotation>(helmet);
-				var led = Scenes.Go("PressureLight", helmet.transform);
-				Scenes.Add<MeshRenderer>(led, r => r.material = new Material(Shader.Find("Standard")));
-				h.lightPressure = Scenes.Add<LedLight>(led, l => l.randomColors = new Color[0]);
-			});
+			Scenes.BuildHelmet();
 			Scenes.Add<BreathingSound>(Scenes.Go("BreathingSound"));
 			build?.Invoke();
 		});

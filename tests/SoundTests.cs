@@ -106,12 +106,7 @@ static class SoundScene {
 			Scenes.BuildMenus(player.gameObject);
 			new GameObject("VoiceOverManager").AddComponent<VoiceOverManager>();
 			new GameObject("BreathingSound").AddComponent<BreathingSound>();
-			GameObject helmet = new GameObject("Helmet");
-			Scenes.Add<Helmet>(helmet, h => {
-				h.helmetTransform = helmet.transform;
-				h.visorRenderer = helmet.AddComponent<MeshRenderer>();
-				h.visorRotator = helmet.AddComponent<AnimateLocalRotation>();
-			});
+			Scenes.BuildHelmet();
 			persistent.peristentObjects = new System.Collections.Generic.List<GameObject>(build(managers.transform));
 		});
 		SceneManager.LoadScene("Main");
