@@ -160,6 +160,36 @@ public class BaseTests : GameTest {
 	}
 
 	[Fact]
+	public void CrewCabinDoorClosingBehindThePlayerDeactivatesTheCabinAndClosesItsPortal() {
+		Scenes.RegisterAll();
+		CrewCabinDoor door = null;
+		RoomPortal portal = null;
+		Room cabin = null;
+		Host.RegisterScene("Main", () => {
+			// The cabin ahead (+z) of its door's portal; the player stands in the Lab behind it.
+			cabin = BaseScene.Room("Cabin", new Vector3(0, 0, 6));
+			portal = BaseScene.Portal(cabin, null);
+			portal.transform.position = new Vector3(0, 0, 3);
+			door = BaseScene.Add<CrewCabinDoor>("Door");
+			door.roomPortal = portal;
+			door.soundPos = door.transform;
+			Scenes.BuildMain();
+			portal.back = GameObject.Find("Lab").GetComponent<Room>();
+		});
+		SceneManager.LoadScene("Main");
+		Host.RunFrames(2);
+		door.Open();
+		Host.RunSeconds(1.5f);
+		Assert.True(portal.IsOpen() && cabin.IsActive());
+
+		door.Close();
+		Assert.True(portal.IsOpen());
+		Host.RunSeconds(1.5f);
+		Assert.False(portal.IsOpen() || cabin.IsActive() || On(cabin));
+		Assert.True(portal.back.IsActive());
+	}
+
+	[Fact]
 	public void DoorInteractionPlaysItsAnimationRunsItsSequenceAndAutoCloses() {
 		Audio(1f, "door_close");
 		Player player = BaseScene.Player(new Vector3(0, 0, 1));

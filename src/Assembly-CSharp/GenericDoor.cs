@@ -47,6 +47,7 @@ public class GenericDoor : MonoBehaviour, IPersistent
 	public void InitPersistent()
 	{
 		positionAnimator = GetComponent<AnimateLocalPosition>();
+		positionAnimator.SetAnimationDoneDelegate(animator => { if (!isOpen) ClosePortal(); });
 		if (roomPortal != null && (bool)roomPortal.GetComponent<Renderer>())
 		{
 			roomPortal.GetComponent<Renderer>().enabled = true;
