@@ -36,6 +36,7 @@ public class StartTests : GameTest {
 
 	[Fact]
 	public void NewGameFromTheMainMenuLandsInMainStandingAndInControl() {
+		File.WriteAllText(Path.Combine(GameFolder, "Pollen.cfg"), "pollen_general_volume=80\n");
 		Scenes.RegisterAll();
 		SceneManager.LoadScene("TheRoom");
 		Host.RunFrames(2);
@@ -54,5 +55,7 @@ public class StartTests : GameTest {
 		Assert.True(Player.instance.HasControls());
 		Assert.True(Player.instance.GetComponent<FirstPersonCharacter>().grounded);
 		Assert.InRange(Player.instance.transform.position.y, 0.9f, 1f); // the feet on the floor, held up to the controller's catch radius
+		AudioConfig.instance.masterGroup.audioMixer.GetFloat("MasterVolume", out float master);
+		Assert.Equal(Sound.ToMixerVol(0.8f), master, 3); // the set volume, not lowered by the scene changes' fades
 	}
 }

@@ -35,9 +35,13 @@ public class AudioConfig : Singleton<AudioConfig>
 
 	public float musicVolume;
 
+	private static float mixerDefault = float.NaN;
+
 	protected override void OnAwake()
 	{
-		masterGroup.audioMixer.GetFloat("MasterVolume", out defaultMasterVolume);
+		// The mixer's own default, read once: scene changes lower the mixer's volume afterwards
+		if (float.IsNaN(mixerDefault)) masterGroup.audioMixer.GetFloat("MasterVolume", out mixerDefault);
+		defaultMasterVolume = mixerDefault;
 		Sound.SetMasterVolume(Settings.GetFloatDefault("pollen_general_volume", 100f) * 0.01f, true);
 		musicVolume = Settings.GetFloatDefault("pollen_music_volume", 100f) * 0.01f;
 		Sound.SetMute(Settings.GetBoolDefault("pollen_mute", false));
