@@ -146,6 +146,26 @@ public class StoryTests : GameTest {
 	}
 
 	[Fact]
+	public void SteamStartsTheAchievementManagerAndTheDebugKeyClearsTheAchievements() {
+		File.WriteAllText(Path.Combine(GameFolder, "Pollen.cfg"), "pollen_p_debug_keys=1\n");
+		Steamworks.SteamAPI.standInClientRunning = true;
+		Scenes.RegisterAll();
+		SceneManager.LoadScene("Boot");
+		Host.RunFrames(2);
+		SceneManager.LoadScene("Main");
+		Host.RunFrames(2);
+		var achievements = AchievementSystem.Managers.AchievementManager.GetInstance().GetAchievements();
+		Assert.Equal(28, achievements.Length);
+		achievements[0].Unlock();
+		Assert.True(Steamworks.SteamUserStats.GetAchievement("BREAKONTHROUGH", out bool unlocked) && unlocked);
+
+		Host.SetKey(KeyCode.RightShift, true);
+		Press(KeyCode.N);
+		Assert.False(achievements[0].Unlocked);
+		Assert.True(Steamworks.SteamUserStats.GetAchievement("BREAKONTHROUGH", out unlocked) && !unlocked);
+	}
+
+	[Fact]
 	public void PlayTimeCountsInMainAndAnalyticsSendsOnlyWithGameplayData() {
 		StoryScene.Load("Main");
 		int start = StatsTracker.totalPlayTime;

@@ -82,6 +82,7 @@ class SteamManager : MonoBehaviour
 
 			return;
 		}
+		AchievementSystem.Managers.AchievementManager.GetInstance().Initialize();
 	}
 
 	// OnEnable is called when the Object is enabled, right after Awake().
