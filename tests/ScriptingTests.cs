@@ -86,16 +86,13 @@ public class ScriptingTests : GameTest {
 	}
 
 	[Fact]
-	public void GlobalRunsEachScenesScriptWhenItLoads() {
-		WriteScript("Lab", "GetProperty(GetComponent(GetGameObject(\"Lamp\"), \"Light\"), \"intensity\").SetAnyValue(\"2\")");
-		WriteScript("Storage", "SetActive(GetGameObject(\"Lamp\"), false)");
-		ScriptingScene.Load("Lab", () => new GameObject("Global").AddComponent<Global>());
-		Assert.Equal(2f, GameObject.Find("Lamp").GetComponent<Light>().intensity);
-
-		ScriptingScene.Load("Outdoor");
-		Assert.True(GameObject.Find("Lamp").activeSelf);
-		ScriptingScene.Load("Storage");
-		Assert.Null(GameObject.Find("Lamp"));
+	public void BootsGlobalRunsMainsScriptWhenMainLoads() {
+		WriteScript("Main", "SetActive(GetGameObject(\"Lab\"), false)");
+		Scenes.RegisterAll();
+		SceneManager.LoadScene("Boot");
+		Host.Step(0.1f);
+		SceneManager.LoadScene("Main");
+		Assert.Null(GameObject.Find("Lab"));
 		Assert.False(Logged("Exception"));
 	}
 

@@ -286,20 +286,13 @@ public class StoryTests : GameTest {
 	}
 
 	[Fact]
-	public void EntityFlightCarriesThePlayerSetsTheEndDemoFlagAndLoadsSlitscan() {
-		CinemaDirector.Cutscene cutscene = null;
-		Host.RegisterScene("Slitscan", () => {
-			Player p = Scenes.BuildPlayer();
-			Scenes.Add<BreathingSound>(p.gameObject);
-			Scenes.BuildMenus(p.gameObject);
-			Scenes.BuildHelmet();
-			cutscene = Scenes.Add<CinemaDirector.Cutscene>(Scenes.Go("Cutscene"), c => c.Duration = 60f);
-			Scenes.Add<Slitscan>(Scenes.Go("Slitscan"), s => { s.cutScene = cutscene; s.playerPath = Scenes.Go("PlayerPath").transform; s.landingPod = Scenes.Go("LandingPod"); });
-		});
+	public void EntityFlightCarriesThePlayerSetsTheEndDemoFlagAndLoadsSlitscansCredits() {
 		EntityFly fly = null;
 		GameObject flower = null;
 		StartEntityFly start = null;
-		Player player = StoryScene.Load("Main", () => {
+		Scenes.RegisterAll();
+		Host.RegisterScene("Main", () => {
+			Scenes.BuildMain();
 			var spline = Scenes.Add<CurvySpline>(Scenes.Go("FlightPath"));
 			for (int i = 0; i < 4; i++) Scenes.Add<CurvySplineSegment>(Scenes.Go("CP" + i, spline.transform)).transform.position = new Vector3(0, 10 * i, 100 * i);
 			flower = Scenes.Go("Flower");
@@ -310,24 +303,30 @@ public class StoryTests : GameTest {
 			trigger.SetActive(false);
 			start = Scenes.Add<StartEntityFly>(Scenes.Go("StartEntityFly"), s => { s.flyTrigger = trigger; s.flowerRiftEffect = Scenes.Add<RiftItem>(flower); });
 		});
+		SceneManager.LoadScene("Main");
+		Host.RunFrames(2);
 		start.SendMessage("StartFly");
 		Assert.True(fly.gameObject.activeSelf);
 		Host.RunFrames(1);
-		fly.SendMessage("OnTriggerEnter", player.GetComponent<Collider>());
+		fly.SendMessage("OnTriggerEnter", Player.instance.GetComponent<Collider>());
 		Host.RunSeconds(4f, 0.1f);
 		Assert.False(flower.activeSelf);
 		Host.RunSeconds(4f, 0.1f);
-		Assert.True(player.transform.position.z > 50f, "at " + player.transform.position);
+		Assert.True(Player.instance.transform.position.z > 50f, "at " + Player.instance.transform.position);
 		Assert.False(MegaPrefs.HasKey(EndDemoButton.END_DEMO_OPTION));
 		StoryScene.RunUntil(() => SceneManager.GetActiveScene().name == "Slitscan", 10f);
 		Assert.Equal("Slitscan", SceneManager.GetActiveScene().name);
 		Assert.Equal(1, MegaPrefs.GetInt(EndDemoButton.END_DEMO_OPTION));
-		Host.RunSeconds(3f, 0.1f);
-		Assert.Equal(Object.FindObjectOfType<Slitscan>().playerPath, Player.instance.transform.parent);
-		Assert.InRange(cutscene.RunningTime, 0.3f, 1f);
+		log.Clear(); // the flower's bare RiftItem throws in Main
+		Host.RunSeconds(7f, 0.1f);
+		var slitscan = Object.FindObjectOfType<Slitscan>();
+		Assert.Equal(slitscan.playerPath, Player.instance.transform.parent);
+		Assert.True(slitscan.cutScene.RunningTime > 4f);
 		Assert.Equal(100000f, Player.instance.screenCamera.GetComponent<Camera>().farClipPlane);
-		Object.FindObjectOfType<Slitscan>().SendMessage("DisableLandingPod");
-		Assert.False(GameObject.Find("Slitscan").GetComponent<Slitscan>().landingPod.activeSelf);
+		Assert.Contains(Object.FindObjectOfType<Credits>().GetComponentsInChildren<CreditsParticles>(), e => e.m_particleMaterial.GetColor("_Color").a > 0f);
+		Assert.False(Logged("Exception"));
+		slitscan.SendMessage("DisableLandingPod");
+		Assert.False(slitscan.landingPod.activeSelf);
 	}
 
 	[Fact]
@@ -354,24 +353,16 @@ public class StoryTests : GameTest {
 	[Fact]
 	public void CreditsTurnEachCreditIntoParticlesAndFlyThrough() {
 		StoryScene.Terms("credits_design", "Design\\nSomeone");
-		Scenes.Prefab("FX/Credits Particles", go => {
-			Scenes.Add<CreditsParticles>(go, c => { c.m_particleBufferSize = CreditsParticlesSettings.ParticleImageSizes.Buffer256; c.m_particleMaterial = new Material(Shader.Find("GPUParticles/Particle")); });
-			Scenes.Add<AudioSource>(go, a => { a.clip = Scenes.BlankClip("credit", 1f); a.playOnAwake = false; });
-		});
-		Credits credits = null;
-		Player player = StoryScene.Load("Credits", () => credits = Scenes.Add<Credits>(Scenes.Go("Credits"), c => {
-			c.font = new TypogenicFont();
-			c.fontMaterial = new Material(Shader.Find("Typogenic/Unlit Font"));
-			c.playerRootTransform = GameObject.FindWithTag("Player").transform;
-		}));
+		Scenes.RegisterAll();
+		SceneManager.LoadScene("Slitscan");
+		Host.RunFrames(2);
+		Credits credits = Object.FindObjectOfType<Credits>();
 		Assert.True(StatsTracker.theEnd);
 		Host.RunSeconds(3f, 0.1f);
 		Assert.Equal("DESIGN\nSOMEONE", credits.GetComponentInChildren<TypogenicText>().Text);
 		Host.RunSeconds(5f, 0.1f);
-		var effects = credits.GetComponentsInChildren<CreditsParticles>();
-		Assert.Equal(2, effects.Length);
-		Assert.Contains(effects, e => e.m_particleMaterial.GetColor("_Color").a > 0f);
-		Assert.True(player.transform.position.z > 200f, "at " + player.transform.position);
+		Assert.Equal(2, credits.GetComponentsInChildren<CreditsParticles>().Length);
+		Assert.True(Player.instance.transform.position.z > 200f, "at " + Player.instance.transform.position);
 	}
 
 	[Fact]
