@@ -43,6 +43,12 @@ namespace UnityEngine {
 			return files[key] = new TextAsset(File.ReadAllBytes(file), Path.GetFileName(key));
 		}
 
+		// The registered assets of the type under the folder `path` (MoonSharp's Unity script loader asks for its scripts so).
+		public static Object[] LoadAll(string path, Type systemTypeInstance) {
+			string folder = Normalize(path) + "/";
+			return registered.Where(r => r.Key.StartsWith(folder, StringComparison.OrdinalIgnoreCase) && systemTypeInstance.IsInstanceOfType(r.Value)).Select(r => r.Value).ToArray();
+		}
+
 		public static AsyncOperation UnloadUnusedAssets() => new AsyncOperation { progress = 1f, isDone = true };
 
 		// A GameObject registered here becomes an asset: out of the loaded objects, not updated, not destroyed by loads.
