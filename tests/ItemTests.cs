@@ -3,6 +3,7 @@ using System;
 using System.Linq;
 using DarkTonic.MasterAudio;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using Xunit;
 using Object = UnityEngine.Object;
 
@@ -153,6 +154,20 @@ public class ItemTests : GameTest {
 		Host.RunSeconds(1f);
 		Assert.Equal(0f, label.text.color.a, 3);
 		Assert.False(label.text.enabled);
+	}
+
+	[Fact]
+	public void ReadTheMagazineShowsItsName() {
+		Scenes.RegisterAll();
+		SceneManager.LoadScene("Main");
+		Host.RunFrames(2);
+		Collectable magazine = InteractionScene.Item<Collectable>("Magazine", 1f);
+		magazine.collectableType = COLLECTABLETYPE.MAGAZINE;
+		Scenes.Add<LocalizeObject>(magazine.gameObject, l => l.key = "PROP_magazine_games");
+		InteractionScene.Press();
+		Assert.Same(magazine.gameObject, Player.instance.GetCarriedObject());
+		ItemScene.Press(KeyCode.Q);
+		Assert.Equal("Games magazine", Object.FindObjectOfType<ObjectLocalizationAnim>().text.text);
 	}
 
 	[Fact]

@@ -470,7 +470,6 @@ public class SoundTests : GameTest {
 
 	[Fact]
 	public void TapeRecorderPlaysRewindsAndFastForwardsTheInsertedTapeAndSavesItsPosition() {
-		SoundScene.RegisterTerms("vo_cassette_1", "Day one of the expedition");
 		TapeRecorder recorder = null;
 		Player player = SoundScene.LoadMain(managers => new[] { (recorder = SoundScene.BuildTapeRecorder(managers)).gameObject }, 20f,
 			"vo_cassette_1", "cassette_recorder_play", "cassette_recorder_rewind", "cassette_recorder_button", "cloth_action");
@@ -491,7 +490,7 @@ public class SoundTests : GameTest {
 		recorder.playButton.Action();
 		Host.RunSeconds(2f, 0.05f);
 		AudioSource voice = SoundScene.Playing("vo_cassette_1");
-		Assert.Equal("Day one of the expedition", subtitle.text);
+		Assert.Equal("Cassette 1.", subtitle.text);
 		Assert.True(subtitle.enabled);
 		Assert.True(StatsTracker.audio_tape_dark_1);
 		Assert.True(recorder.playButton.disabled);
@@ -781,7 +780,6 @@ public class SoundTests : GameTest {
 
 	[Fact]
 	public void PAVoiceOversCutEachOtherTheExplosionCutsTheLastAndSyncedTracksPlayTogether() {
-		SoundScene.RegisterTerms("vo_pa_1", "One", "vo_pa_2", "Two", "vo_pa_3", "Three", "vo_tutorial3b", "Run");
 		OutdoorPA pa = null;
 		MessageTrigger explosion = null;
 		GameObject[] paTriggers = new GameObject[3];
@@ -812,14 +810,14 @@ public class SoundTests : GameTest {
 		// Each PA voice-over cuts the one before it.
 		paTriggers[0].SendMessage("OnTriggerEnter", body);
 		Host.RunSeconds(1f);
-		Assert.Equal("One", subtitle.text);
+		Assert.Equal("PA announcement 1.", subtitle.text);
 		paTriggers[1].SendMessage("OnTriggerEnter", body);
 		Host.RunSeconds(1f);
 		Assert.Null(SoundScene.Playing("vo_pa_1"));
 		paTriggers[2].SendMessage("OnTriggerEnter", body);
 		Host.RunSeconds(1f);
 		Assert.Null(SoundScene.Playing("vo_pa_2"));
-		Assert.Equal("Three", subtitle.text);
+		Assert.Equal("PA announcement 3.", subtitle.text);
 
 		// The explosion (its trigger's delay) before the third is 16 s in: it is cut, and a second later its short ending plays from the same speaker.
 		explosion.SendMessage("OnTriggerEnter", body);
@@ -827,7 +825,7 @@ public class SoundTests : GameTest {
 		Assert.Null(SoundScene.Playing("vo_pa_3"));
 		Host.RunSeconds(1f);
 		Assert.Equal(pa.voiceover3.transform.position, SoundScene.Playing("vo_tutorial3b").transform.position);
-		Assert.Equal("Run", subtitle.text);
+		Assert.Equal("Tutorial transmission 3b.", subtitle.text);
 		Assert.Equal(0f, explosion.delay); // the third over, the PA launched the explosion trigger itself
 
 		// A synced group (the wall projector's track) starts its sources together; switched off it silences or pauses them.

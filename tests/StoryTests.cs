@@ -33,12 +33,6 @@ static class StoryScene {
 		return Player.instance;
 	}
 
-	public static void Terms(params string[] termAndText) {
-		string terms = "";
-		for (int i = 0; i < termAndText.Length; i += 2) terms += (i > 0 ? "," : "") + "\"" + termAndText[i] + "\":[\"" + termAndText[i + 1] + "\"]";
-		Host.RegisterResource("I2Languages", new TextAsset("{\"languages\":[\"English\"],\"terms\":{" + terms + "}}"));
-	}
-
 	public static void RunUntil(Func<bool> done, float seconds, float dt = 0.1f) {
 		for (float t = 0; t < seconds && !done(); t += dt) Host.Step(dt);
 	}
@@ -47,46 +41,50 @@ static class StoryScene {
 public class StoryTests : GameTest {
 	[Fact]
 	public void LandingPodShakesTypesTheMonitorAndLandsInMain() {
-		StoryScene.Terms("comm_station_incoming_header", "INCOMING", "comm_station_sender", "FROM", "landing_pod_monitor", "Hi", "comm_station_footer", "END");
-		TextMesh screen = null;
-		GameObject model = null;
-		Player player = StoryScene.Load("LandingPod", () => {
-			model = Scenes.Go("Pod");
-			screen = Scenes.Add<TextMesh>(Scenes.Go("Screen", model.transform));
-			var harness = Scenes.Go("Harness", model.transform);
-			Scenes.Add<LandingPod>(Scenes.Go("LandingPod"), l => { l.landingPodModel = model; l.screenTextMesh = screen; l.harnessObjects = new[] { harness }; });
-		}, "pod_rumble", "computer_screen_text", "arcade_score", "vo_landingpod");
+		Scenes.RegisterAll();
+		SceneManager.LoadScene("LandingPod");
+		Host.RunFrames(2);
+		Player player = Player.instance;
+		GameObject model = GameObject.Find("Pod");
+		TextMesh screen = model.GetComponentInChildren<TextMesh>();
 		Assert.False(player.GetComponent<FirstPersonCharacter>().enabled);
 		Assert.True(player.GetComponent<PlayerCapsule>().freeze);
 		Host.RunSeconds(1f, 0.1f);
 		Assert.NotEqual(Vector3.zero, model.transform.localPosition);
 		Host.RunSeconds(4f, 0.05f);
-		Assert.StartsWith("INCOMING", screen.text);
+		Assert.StartsWith("Incoming message", screen.text);
+		// Typed out, the monitor gives way to the voice-over, with its subtitle.
+		StoryScene.RunUntil(() => Playing("vo_landingpod"), 20f);
+		Text subtitle = player.GetCurrentSubtitles().GetComponentInChildren<Text>();
+		Assert.Equal("Landing pod transmission.", subtitle.text);
+		Assert.True(subtitle.enabled);
 		StoryScene.RunUntil(() => Logged("Loading scene Main"), 60f);
-		Assert.True(MasterAudio.Instance.transform.Find("vo_landingpod").GetComponentInChildren<AudioSource>().isPlaying);
 		Assert.True(Logged("Loading scene Main"));
+		// In between, the scene change text reads the comm station's line.
+		StoryScene.RunUntil(() => SceneManager.GetActiveScene().name == "SceneChangeText", 10f);
+		Host.RunSeconds(3f, 0.1f);
+		Assert.StartsWith("Comm station", Object.FindObjectOfType<SceneChangeTextInitializer>().text.text);
 		StoryScene.RunUntil(() => SceneManager.GetActiveScene().name == "Main", 20f);
 		Assert.Equal("Main", SceneManager.GetActiveScene().name);
 	}
 
 	[Fact]
 	public void SceneLoaderFadesOutShowsTheTextSceneLoadsTheTargetAndFadesIn() {
-		StoryScene.Terms("loading_text", "Loading", "base_screen", "Research base");
 		SaveManager.isNewGame = true;
 		StoryScene.Load("Base");
-		SceneLoader.LoadScene("Main", 1f, "base_screen", 3f);
+		SceneLoader.LoadScene("Main", 1f, "comm_station_screen", 3f);
 		Host.RunSeconds(0.5f);
 		Assert.InRange(Shader.GetGlobalFloat("_Desaturate"), 0.4f, 0.6f);
 		StoryScene.RunUntil(() => SceneManager.GetActiveScene().name == "SceneChangeText", 2f, 1f / 60f);
 		Assert.Equal("SceneChangeText", SceneManager.GetActiveScene().name);
 		Host.RunSeconds(1f);
 		var text = Object.FindObjectOfType<SceneChangeTextInitializer>();
-		Assert.StartsWith("Res", text.text.text);
+		Assert.StartsWith("Com", text.text.text);
 		Assert.Contains("<color=#00000000>", text.text.text);
-		Assert.Equal("Loading", text.loadingText.text);
+		Assert.Equal("Loading...", text.loadingText.text);
 		Assert.Equal(0f, text.loadingBar.fillAmount);
 		Host.RunSeconds(1.6f);
-		Assert.StartsWith("Research base", text.text.text);
+		Assert.StartsWith("Comm station", text.text.text);
 		Assert.EndsWith("_</color>", text.text.text);
 		float filled = 0f;
 		for (int i = 0; i < 600 && SceneManager.GetActiveScene().name != "Main"; i++) {
@@ -353,7 +351,6 @@ public class StoryTests : GameTest {
 
 	[Fact]
 	public void CreditsTurnEachCreditIntoParticlesAndFlyThrough() {
-		StoryScene.Terms("credits_design", "Design\\nSomeone");
 		Scenes.Prefab("FX/Credits Particles", go => {
 			Scenes.Add<CreditsParticles>(go, c => { c.m_particleBufferSize = CreditsParticlesSettings.ParticleImageSizes.Buffer256; c.m_particleMaterial = new Material(Shader.Find("GPUParticles/Particle")); });
 			Scenes.Add<AudioSource>(go, a => { a.clip = Scenes.BlankClip("credit", 1f); a.playOnAwake = false; });
@@ -366,12 +363,21 @@ public class StoryTests : GameTest {
 		}));
 		Assert.True(StatsTracker.theEnd);
 		Host.RunSeconds(3f, 0.1f);
-		Assert.Equal("DESIGN\nSOMEONE", credits.GetComponentInChildren<TypogenicText>().Text);
+		Assert.Equal("DESIGN", credits.GetComponentInChildren<TypogenicText>().Text);
 		Host.RunSeconds(5f, 0.1f);
 		var effects = credits.GetComponentsInChildren<CreditsParticles>();
 		Assert.Equal(2, effects.Length);
+		// The particle positions are worked out on a worker thread: waited for in real time.
+		for (int i = 0; i < 500 && !effects.Any(e => e.m_particleMaterial.GetColor("_Color").a > 0f); i++) {
+			System.Threading.Thread.Sleep(10);
+			Host.Step(0.001f);
+		}
 		Assert.Contains(effects, e => e.m_particleMaterial.GetColor("_Color").a > 0f);
 		Assert.True(player.transform.position.z > 200f, "at " + player.transform.position);
+		// Each credit has its text, translated from its term.
+		var texts = (string[])typeof(Credits).GetField("credits", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(credits);
+		Assert.Equal(40, texts.Length);
+		Assert.DoesNotContain("", texts);
 	}
 
 	[Fact]
