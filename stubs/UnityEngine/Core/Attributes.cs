@@ -41,5 +41,11 @@ namespace UnityEngine {
 		public RequireComponent(Type requiredComponent) => m_Type0 = requiredComponent;
 	}
 	[AttributeUsage(AttributeTargets.Class)] public sealed class ExecuteInEditMode : Attribute { }
+	// The script execution order of a class: scripts of a higher order get their event functions after the others.
+	[AttributeUsage(AttributeTargets.Class)]
+	public class DefaultExecutionOrder : Attribute {
+		public int order { get; }
+		public DefaultExecutionOrder(int order) => this.order = order;
+	}
 	[AttributeUsage(AttributeTargets.Method)] public sealed class ImageEffectOpaque : Attribute { }
 }

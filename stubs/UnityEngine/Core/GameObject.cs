@@ -34,7 +34,7 @@ namespace UnityEngine {
 			if (go.registered) return;
 			go.registered = true;
 			Live.Add(go);
-			foreach (var c in go.components) if (c is MonoBehaviour m) Lifecycle.behaviours.Add(m);
+			foreach (var c in go.components) if (c is MonoBehaviour m) Lifecycle.Add(m);
 		}
 
 		public bool activeSelf => activeSelfValue;
@@ -109,7 +109,7 @@ namespace UnityEngine {
 			c.gameObject = this;
 			components.Add(c);
 			if (c is MonoBehaviour m && registered) {
-				Lifecycle.behaviours.Add(m);
+				Lifecycle.Add(m);
 				m.Refresh();
 			}
 			return c;

@@ -66,6 +66,19 @@ namespace UnityEngine {
 
 	static class Lifecycle {
 		internal static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
+		static readonly Dictionary<Type, int> orders = new Dictionary<Type, int>();
+
+		// A script joins the list after those of its execution order or a lower one (DefaultExecutionOrder).
+		internal static void Add(MonoBehaviour m) {
+			int order = Order(m.GetType()), i = behaviours.Count;
+			while (i > 0 && Order(behaviours[i - 1].GetType()) > order) i--;
+			behaviours.Insert(i, m);
+		}
+		static int Order(Type type) {
+			if (!orders.TryGetValue(type, out int order))
+				orders[type] = order = type.GetCustomAttribute<DefaultExecutionOrder>(true)?.order ?? 0;
+			return order;
+		}
 		// Set while a scene builder runs: Awake/OnEnable wait until the whole scene stands.
 		internal static bool deferActivation;
 		static readonly List<(Object obj, double time)> pendingDestroy = new List<(Object, double)>();

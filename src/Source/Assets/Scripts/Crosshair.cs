@@ -1,6 +1,7 @@
 // The crosshair: shows, for the frame, the plain crosshair or the hand icon that the interactions ask for.
 using UnityEngine;
 
+[DefaultExecutionOrder(100)] // after the player and the interactions, which ask for the icon in their LateUpdate
 public class Crosshair : MonoBehaviour {
 
 	// none, undefined, defaultCrosshair and normal are the one "no icon override" value the interactions test for.
