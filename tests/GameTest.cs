@@ -40,6 +40,14 @@ public abstract class GameTest : IDisposable {
 
 	protected bool Logged(string part) => log.Exists(l => l.Contains(part));
 
+	// The start's Main (its scenes registered), loaded and run past the frames the character waits.
+	protected static Player LoadMain() {
+		Scenes.RegisterAll();
+		UnityEngine.SceneManagement.SceneManager.LoadScene("Main");
+		Host.RunFrames(12);
+		return Player.instance;
+	}
+
 	// MasterAudio as the scene initializer makes it: a group per sound, each with one variation playing a blank clip of `seconds`.
 	public static void Audio(float seconds, params string[] sounds) {
 		GameObject ma = new GameObject("MasterAudio");

@@ -9,7 +9,7 @@ using UnityEngine.UI;
 using Xunit;
 using Object = UnityEngine.Object;
 
-// The scene the interaction jobs run in: the start's managers and player, a room with its floor, the helmet, the crosshair, `build`'s objects,
+// The scene the interaction jobs run in: the start's managers and player (with its crosshair), a room with its floor, the helmet, `build`'s objects,
 // and PersistentObjects listing the persistent ones (so the SaveManager inits them).
 static class InteractionScene {
 	public static Player Load(Action build = null, params string[] sounds) => Load("Interaction", build, sounds);
@@ -28,17 +28,11 @@ static class InteractionScene {
 			floor.transform.position = new Vector3(0, -0.05f, 0);
 			Scenes.Add<BoxCollider>(floor, b => b.size = new Vector3(50, 0.1f, 50));
 			Scenes.BuildHelmet();
-			var player = Scenes.BuildPlayer(new Vector3(0, 0.95f, 0));
+			Scenes.BuildPlayer(new Vector3(0, 0.95f, 0));
 			Scenes.Add<BreathingSound>(Scenes.Go("BreathingSound"));
 			build?.Invoke();
 			// The scene's list of persistent objects, as the editor generates it: every object holding an IPersistent.
 			Scenes.Add<PersistentObjects>(managers, p => p.peristentObjects = Object.FindObjectsOfType<GameObject>().Where(g => g.GetComponents<MonoBehaviour>().Any(m => m is IPersistent)).ToList());
-			// Last, so its LateUpdate reads the icon the interactions set this frame.
-			var crosshair = Scenes.Go("Crosshair", player.screenCamera);
-			Scenes.Add<Crosshair>(crosshair, c => {
-				c.icons = Enumerable.Range(0, 16).Select(i => (Texture)new Texture2D(4, 4) { name = ((Crosshair.HandIconType)i).ToString() }).ToArray();
-				c.iconRenderer = Scenes.Add<MeshRenderer>(crosshair, r => r.material = new Material(Shader.Find("Unlit/Transparent")));
-			});
 		});
 		SceneManager.LoadScene(scene);
 		foreach (string s in sounds) Scenes.SoundGroup(MasterAudio.Instance.transform, s, 1f);
@@ -73,8 +67,8 @@ static class InteractionScene {
 		}
 	}
 
-	// The menus (GeneralInteraction asks them whether the game is paused), off to the side where the player's rays don't reach them.
-	public static void Menus() => Scenes.BuildMenus(GameObject.Find("Player")).transform.root.position = new Vector3(0, 0, -100);
+	// The menus (GeneralInteraction asks them whether the game is paused).
+	public static void Menus() => Scenes.BuildMenus(GameObject.Find("Player"));
 
 	// A hold-and-drag control: looked at, Interact held, `input(frame)` set on each of `frames` frames, then all let go.
 	public static void Drag(PlayerInteraction control, int frames, Action<int> input) {

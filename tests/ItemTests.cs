@@ -32,9 +32,6 @@ static class ItemScene {
 	// The game's Main scene (the inventory shows only there): InteractionScene's, with the menus, and `build`'s objects.
 	public static Player LoadMain(Action build, params string[] sounds) => InteractionScene.Load("Main", () => {
 		Scenes.BuildMenus(Object.FindObjectOfType<Player>().gameObject);
-		var inventory = Object.FindObjectOfType<Inventory>();
-		inventory.resetRiftButton = Scenes.Go("ResetRift", inventory.transform);
-		inventory.pauseButton = Scenes.Go("Pause", inventory.transform);
 		build();
 	}, sounds);
 
@@ -75,13 +72,19 @@ public class ItemTests : GameTest {
 	}
 
 	[Fact]
+	public void TabShowsTheInventoryInMain() {
+		LoadMain();
+		InteractionScene.Press(KeyCode.Tab);
+		Assert.True(Inventory.instance.IsShowing());
+		Assert.False(Logged("Exception"));
+	}
+
+	[Fact]
 	public void InventoryAndQuestItems() {
 		QuestItem key = null;
-		InventorySlot slot = null;
 		AnimateLocalPosition door = null;
 		Player player = ItemScene.LoadMain(() => {
 			key = ItemScene.Quest("Key", 1f, QuestItem.ID.LAB_KEY_1, QuestItem.InventoryGroupId.LAB_KEYS);
-			slot = Scenes.Add<InventorySlot>(Scenes.Go("Slot", Inventory.instance.grid.transform), s => s.questItem = QuestItem.ID.LAB_KEY_1);
 			door = Scenes.Add<AnimateLocalPosition>(Scenes.Go("LabDoor"), a => a.to = Vector3.up);
 			Scenes.Add<QuestItemTarget>(InteractionScene.Box("KeyLock", 1.6f), t => {
 				t.validQuestItems = new[] { QuestItem.ID.LAB_KEY_1 };
@@ -110,7 +113,7 @@ public class ItemTests : GameTest {
 		Assert.True(inventory.IsShowing());
 		Assert.True(inventory.grid.activeSelf);
 		Assert.True(key.gameObject.activeSelf);
-		Assert.Same(slot.transform, key.transform.parent);
+		Assert.Equal(QuestItem.ID.LAB_KEY_1, key.transform.parent.GetComponent<InventorySlot>().questItem);
 		InteractionScene.Press(KeyCode.Tab);
 		Assert.False(inventory.IsShowing());
 		Assert.False(key.gameObject.activeSelf);

@@ -9,8 +9,8 @@ using UnityEngine.SceneManagement;
 using Xunit;
 using Object = UnityEngine.Object;
 
-// The Main scene as its file holds the player: the start's managers, player and menus, a room with its floor
-// under the player, the room manager, the helmet and the breathing sound; MasterAudio with the player's sounds;
+// The Main scene as its file holds the player: the start's game scene (managers, helmet, player with its breathing, menus),
+// a room without air (the visor stays on) with its floor under the player, the room manager; MasterAudio with the player's sounds;
 // the project's physics setting that queries pass through triggers (the character's ground casts rely on it).
 // The player's transform is its capsule's centre (FirstPersonCharacter casts from it), the eyes 0.7 m above.
 static class PlayerScene {
@@ -32,21 +32,15 @@ static class PlayerScene {
 		});
 		Host.RegisterScene("Main", () => {
 			Physics.queriesHitTriggers = false;
-			Scenes.BuildManagerLoader();
-			Scenes.BuildSceneInitializer();
+			Player player = Scenes.BuildGameScene(new Vector3(0, 0.95f, 0));
+			player.GetComponent<CapsuleCollider>().center = Vector3.zero;
+			player.cameraRoot.localPosition = new Vector3(0, 0.7f, 0);
 			Scenes.Add<RoomManager>(Scenes.Go("RoomManager"));
-			room = Scenes.Add<Room>(Scenes.Go("Lab"), r => r.connectedPortals = new List<RoomPortal>());
+			room = Scenes.Add<Room>(Scenes.Go("Lab"), r => { r.connectedPortals = new List<RoomPortal>(); r.earthAtmosphere = false; });
 			Scenes.Go("Spawn", room.transform).transform.position = new Vector3(0, 0.95f, 0);
 			var floor = Scenes.Go("Floor", room.transform);
 			floor.transform.position = new Vector3(0, -0.05f, 0);
 			Scenes.Add<BoxCollider>(floor, b => b.size = new Vector3(40, 0.1f, 40));
-			Player player = Scenes.BuildPlayer(new Vector3(0, 0.95f, 0));
-			player.GetComponent<CapsuleCollider>().center = Vector3.zero;
-			player.cameraRoot.localPosition = new Vector3(0, 0.7f, 0);
-			player.isMortal = true;
-			Scenes.BuildMenus(player.gameObject);
-			Scenes.BuildHelmet();
-			Scenes.Add<BreathingSound>(Scenes.Go("BreathingSound"));
 			build?.Invoke();
 		});
 		SceneManager.LoadScene("Main");
@@ -241,6 +235,21 @@ public class PlayerTests : GameTest {
 	}
 
 	[Fact]
+	public void InMainDamageKillsThePlayerWhoRespawns() {
+		Player player = LoadMain();
+		player.TakeDamage(1f);
+		Assert.False(player.IsAlive());
+		Host.RunSeconds(7.5f, 0.1f);
+		Assert.True(player.IsAlive());
+		Assert.Equal(1f, player.GetHealth());
+		// From the last save: Main again.
+		for (int i = 0; i < 300 && (Player.instance == player || SceneManager.GetActiveScene().name != "Main"); i++) Host.Step(0.1f);
+		Assert.Equal("Main", SceneManager.GetActiveScene().name);
+		Assert.True(Player.instance.IsAlive());
+		Assert.False(Logged("Exception"));
+	}
+
+	[Fact]
 	public void PushZonesPushSlowAndCarryThePlayer() {
 		PushPlayer push = null;
 		PushBackPlayer pushBack = null;
@@ -423,9 +432,16 @@ public class PlayerTests : GameTest {
 	}
 
 	[Fact]
+	public void TobiiEyeSelectingOnInMainThrowsNothing() {
+		File.WriteAllText(Path.Combine(GameFolder, "Pollen.cfg"), "pollen_tobiiselect=1\n");
+		LoadMain();
+		Assert.True(GameplayMenu.useEyeSelect);
+		Assert.False(Logged("Exception"));
+	}
+
+	[Fact]
 	public void VisorTriggersShatterAndSuffocationHurtUntilDeath() {
 		VisorTrigger off = null, on = null;
-		VisorShatter visor = null;
 		SuffocationFluidLogic suffocation = null;
 		Fluidity.Controller.Simulations.Clear();
 		Fluidity.Controller.Simulations.Add(new Fluidity.Physics.Simulation { name = "Suffocation Fluid" });
@@ -433,9 +449,6 @@ public class PlayerTests : GameTest {
 			off = Zone<VisorTrigger>("Airlock Inside", Vector3.zero, Vector3.one);
 			off.setVisorOn = false;
 			on = Zone<VisorTrigger>("Airlock Outside", Vector3.zero, Vector3.one);
-			var glass = Scenes.Go("Visor", GameObject.Find("Helmet").transform);
-			Scenes.Add<MeshRenderer>(glass, r => r.material = new Material(Shader.Find("Standard")));
-			visor = Scenes.Add<VisorShatter>(glass);
 			var fluid = Scenes.Go("Suffocation Fluid");
 			Scenes.Add<MeshRenderer>(fluid);
 			Scenes.Add<Fluidity.Volume.FluidVolume>(fluid, f => f.SimulationIndex = 0);
@@ -450,6 +463,7 @@ public class PlayerTests : GameTest {
 		Assert.True(Playing("helmet_visor_on"));
 		Assert.True(Sound.IsGlobalLowPassOn());
 
+		VisorShatter visor = VisorShatter.instance;
 		visor.AddShatter(1, true);
 		Material glassMaterial = visor.GetComponent<MeshRenderer>().material;
 		Assert.Equal(0.75f, glassMaterial.GetColor("_Color").a);
@@ -570,27 +584,9 @@ public class PlayerTests : GameTest {
 
 	[Fact]
 	public void VRTabOpensWithoutAHeadsetAndKeepsHandControlsOff() {
-		VRMenu vr = null;
-		PlayerInteraction vrTab = null;
-		Player player = PlayerScene.Load(() => {
-			TabsMenu tabs = Object.FindObjectOfType<TabsMenu>();
-			var pages = tabs.tabOptions.ToList();
-			var buttons = tabs.tabInteractions.ToList();
-			var sprites = tabs.tabSprites.ToList();
-			for (int i = pages.Count; i <= 6; i++) {
-				var tab = Scenes.Go("Tab " + i, tabs.transform);
-				Scenes.Add<BoxCollider>(tab);
-				sprites.Add(Scenes.Add<SpriteRenderer>(tab, r => r.sprite = Scenes.BlankSprite()));
-				buttons.Add(vrTab = Scenes.Add<PlayerInteraction>(tab, p => { p.native = new PlayerInteraction.Native(); p.useNativeInterface = true; p.callbacks = new[] { tabs.gameObject }; p.message = "ShowTab" + i; }));
-				var page = Scenes.Go("Page " + i, tabs.transform);
-				Scenes.Go("Options", page.transform);
-				if (i == 6) vr = Scenes.Add<VRMenu>(page, m => m.menuTab = vrTab);
-				pages.Add(page);
-			}
-			tabs.tabOptions = pages.ToArray();
-			tabs.tabInteractions = buttons.ToArray();
-			tabs.tabSprites = sprites.ToArray();
-		});
+		Player player = PlayerScene.Load();
+		PlayerInteraction vrTab = TabsMenu.instance.tabInteractions[6];
+		VRMenu vr = TabsMenu.instance.tabOptions[6].GetComponent<VRMenu>();
 		MainMenu.instance.SendMessage("ButtonOptions");
 		Host.Step(0.1f);
 		vrTab.Action();

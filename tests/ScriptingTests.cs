@@ -163,6 +163,16 @@ public class ScriptingTests : GameTest {
 	}
 
 	[Fact]
+	public void ConsoleOpensInMainWithItsInputFocused() {
+		File.WriteAllText(Path.Combine(GameFolder, "Pollen.cfg"), "pollen_p_script_console=1\n");
+		LoadMain();
+		ScriptEngine.GetInstace(); // as Global makes it in Boot: it brings the console
+		PressKey(KeyCode.Backslash);
+		Assert.True(ConsoleController.instance.m_console.m_scriptInput.isFocused);
+		Assert.False(Logged("Exception"));
+	}
+
+	[Fact]
 	public void ConsoleQueriesReadAndSetMembers() {
 		Console console = OpenConsole();
 		Light lamp = GameObject.Find("Lamp").GetComponent<Light>();

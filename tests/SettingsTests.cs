@@ -180,7 +180,6 @@ static class SettingsScene {
 				cam.AddComponent<ColorCorrection>().lut = new Texture2D(1, 1) { name = "Pollen" };
 			}
 			new GameObject("Vibration").AddComponent<Vibration>();
-			new GameObject("ShowPressedKeys").AddComponent<ShowPressedKeys>();
 			new GameObject("CustomLightRenderer").AddComponent<CustomLightRenderer>();
 			new GameObject("Fluidity").AddComponent<Fluidity.Controller>();
 			GameObject menu = new GameObject("MainMenu");
@@ -574,6 +573,16 @@ public class SettingsTests : GameTest {
 		string cfg = SettingsScene.Cfg(GameFolder);
 		foreach (string line in new[] { "pollen_language=2", "pollen_subtitles=0", "pollen_aim_assist=0", "pollen_gamepadvibration=0", "pollen_crouch_toggle=0", "pollen_tutorials=0", "pollen_hints=0", "pollen_gameplaydata=1", "pollen_headbobamount=30", "pollen_tobiiselect=1", "pollen_debug_inputstring=1", "pollen_debug_showexception=1" })
 			Assert.Contains(line, cfg);
+	}
+
+	[Fact]
+	public void DebugOptionsInMainFindTheKeyDisplayTheLogNotifierAndTheBuses() {
+		File.WriteAllText(CfgPath, "pollen_p_debug_options=1\npollen_debug_inputstring=1\npollen_debug_showexception=1\n");
+		LoadMain();
+		Assert.False(LogNotifier.ignoreMessages);
+		Assert.NotNull(ShowPressedKeys.instance.GetComponent<LogNotifier>());
+		Assert.Equal(1f, Sound.GetBusVolume("Music"));
+		Assert.False(Logged("Exception"));
 	}
 
 	[Fact]

@@ -38,9 +38,9 @@ static class SoundScene {
 		return ma;
 	}
 
-	// A scene's SceneInitializer (it makes MasterAudio from the prefab) and AudioConfig with the mixer's groups and snapshots.
+	// A scene's SceneInitializer (it makes MasterAudio from the prefab; SoundBuses beside it) and AudioConfig with the mixer's groups and snapshots.
 	public static AudioConfig BuildAudioSetup() {
-		new GameObject("SceneInitializer").AddComponent<SceneInitializer>();
+		Scenes.BuildSceneInitializer();
 		AudioMixer mixer = new AudioMixer();
 		mixer.SetFloat("MasterVolume", 0f);
 		GameObject go = new GameObject("AudioConfig");
@@ -420,7 +420,6 @@ public class SoundTests : GameTest {
 			source.volume = 0.8f;
 			music = trigger.AddComponent<MusicTrigger>();
 			new GameObject("Outdoor").AddComponent<Outdoor>().outdoorMusic = music;
-			new GameObject("SoundBuses").AddComponent<SoundBuses>();
 			GameObject area = new GameObject("Hum Area");
 			area.transform.position = new Vector3(10, 0.7f, 0);
 			hum = area.AddComponent<Sound>();

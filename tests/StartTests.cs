@@ -54,5 +54,8 @@ public class StartTests : GameTest {
 		Assert.True(Player.instance.HasControls());
 		Assert.True(Player.instance.GetComponent<FirstPersonCharacter>().grounded);
 		Assert.InRange(Player.instance.transform.position.y, 0.9f, 1f); // the feet on the floor, held up to the controller's catch radius
+		// The ray down from the player finds the room's floor: the player's room is awake.
+		Assert.True(Logged("Player: the current room is Lab"));
+		Assert.True(Player.instance.GetCurrentRoom().IsActive());
 	}
 }

@@ -258,9 +258,7 @@ public class StoryTests : GameTest {
 	public void BaseExplosionShattersTheVisorOutsideTheSafeZoneAndStartsSuffocation() {
 		Scenes.Prefab("Prefabs/Effects/Suffocation Fluid", go => { });
 		BaseExplosion explosion = null;
-		VisorShatter visor = null;
 		StoryScene.Load("Main", () => {
-			visor = Scenes.Add<VisorShatter>(Scenes.Go("Visor"), v => Scenes.Add<MeshRenderer>(v.gameObject));
 			explosion = Scenes.Add<BaseExplosion>(Scenes.Go("BaseExplosion"), b => {
 				b.particles = Scenes.Add<ParticlePlayground.PlaygroundParticlesC>(Scenes.Go("Particles", b.transform));
 				b.windTurbines = new WindTurbine[0];
@@ -281,7 +279,7 @@ public class StoryTests : GameTest {
 		Assert.True(explosion.sandParticles.activeSelf);
 		StoryScene.RunUntil(() => Logged("StartSuffocation"), 5f);
 		Assert.True(Logged("StartSuffocation"));
-		Assert.Equal(5f, visor.GetComponent<MeshRenderer>().material.GetFloat("_BumpScale"));
+		Assert.Equal(5f, VisorShatter.instance.GetComponent<MeshRenderer>().material.GetFloat("_BumpScale"));
 		Assert.NotNull(SuffocationFluidLogic.instance);
 	}
 
@@ -438,11 +436,9 @@ public class StoryTests : GameTest {
 	public void DeveloperToolsSlowTheFramesAndShowExceptionsAndKeys() {
 		File.WriteAllText(Path.Combine(GameFolder, "Pollen.cfg"), "pollen_p_debug_keys=1\n");
 		FrameRateSlower slower = null;
-		ShowPressedKeys keys = null;
 		StoryScene.Load("Main", () => {
 			slower = Scenes.Add<FrameRateSlower>(Scenes.Go("FrameRateSlower"));
 			Scenes.Add<DebugTools>(Scenes.Go("DebugTools"), d => d.framerateLimit = DebugTools.FramerateLimiter.Fps5);
-			keys = Scenes.Add<ShowPressedKeys>(Scenes.Go("ShowPressedKeys"));
 		});
 		// DebugTools limits the frame rate only in the editor; RightCtrl+O slows each frame by 50 ms, RightCtrl+I back to normal.
 		var clock = System.Diagnostics.Stopwatch.StartNew();
@@ -461,6 +457,7 @@ public class StoryTests : GameTest {
 		Assert.Equal(new[] { "Frame rate is now: BAD", "Frame rate is now: NORMAL" }, log.Where(l => l.StartsWith("Frame rate")));
 
 		// ShowPressedKeys lists the keys pressed in each GUI pass; its LogNotifier shows exceptions once the options stop ignoring them.
+		ShowPressedKeys keys = ShowPressedKeys.instance;
 		keys.SetOn(true);
 		Host.SetKey(KeyCode.K, true);
 		Host.Step(1f / 60f);
