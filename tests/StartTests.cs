@@ -57,5 +57,8 @@ public class StartTests : GameTest {
 		Assert.InRange(Player.instance.transform.position.y, 0.9f, 1f); // the feet on the floor, held up to the controller's catch radius
 		AudioConfig.instance.masterGroup.audioMixer.GetFloat("MasterVolume", out float master);
 		Assert.Equal(Sound.ToMixerVol(0.8f), master, 3); // the set volume, not lowered by the scene changes' fades
+		// The ray down from the player finds the room's floor: the player's room is awake.
+		Assert.True(Logged("Player: the current room is Lab"));
+		Assert.True(Player.instance.GetCurrentRoom().IsActive());
 	}
 }
