@@ -13,7 +13,6 @@ public class BaseObjectTests : GameTest {
 		Rigidbody crate = null;
 		Room hall = null;
 		CaveLift lift = null;
-		Scenes.Prefab("Prefabs/Effects/Cave Rock Particles", go => go.AddComponent<PlaygroundParticlesC>());
 		BaseScene.Load(new Vector3(0, 0.95f, 0), () => {
 			hall = BaseScene.Room("CraneHall", Vector3.zero);
 			GameObject.Find("Floor").transform.parent = hall.transform;
@@ -47,7 +46,7 @@ public class BaseObjectTests : GameTest {
 			lift = Scenes.Add<CaveLift>(pod, l => { l.liftButton = PropScene.Lever("LiftButton", pod.transform); l.fallKill = Scenes.Go("FallKill"); l.lab = hall; l.liftPush = Scenes.Go("LiftPush", pod.transform); });
 			lift.liftPush.SetActive(false);
 			Scenes.Add<AnimateLocalPosition>(pod, a => { a.to = new Vector3(0, -10, 0); a.duration = 6f; });
-		}, "crane_magnet_on", "crane_move_left-right");
+		});
 
 		crane.TriggerMagnet();
 		Assert.True(crane.magnet.enabled && crane.magnetObjects[0].activeSelf);
@@ -118,7 +117,7 @@ public class BaseObjectTests : GameTest {
 			Scenes.Add<CopyLightToCustomLight>(copy.gameObject, c => c.rangeMultiplier = 2f);
 			far = BaseScene.Add<Light>("ButtonLight", null, new Vector3(0, 0.95f, 4.5f));
 			far.gameObject.AddComponent<LightDistanceFade>();
-		}, "wall_clock_tick", "wall_clock_broken");
+		});
 		Assert.Equal((int)DimensionManager.instance.GetTime(), clock.hour * 3600 + clock.minute * 60 + clock.second);
 		DimensionManager.instance.SetActiveDimension(DimensionManager.Dimension.DARK);
 		Assert.Equal(new[] { 16, 2 }, new[] { clock.hour, clock.minute });

@@ -378,7 +378,7 @@ public class BaseTests : GameTest {
 			module.backLockedButton = Led("LockedButtonLed", false);
 			overrides = Scenes.Go("SecurityOverride", Scenes.Go("Overrides", console.transform).transform);
 			Scenes.Add<DoorSecurityOverride>(Scenes.Go("Button", overrides.transform));
-		}, "door_pressure_denied", "door_pressure_open", "door_pressure_close", "electric_sparks");
+		});
 		Assert.Equal(Color.red, door.frontPanelRenderer.material.GetColor("_EmissionColor"));
 		Assert.True(module.backLockedButton.isOn);
 
@@ -472,7 +472,7 @@ public class BaseTests : GameTest {
 			stopper = BaseScene.Add<TrainStopper>("Stopper");
 			stopper.train = train;
 			stopper.trainCollider = car.AddComponent<BoxCollider>();
-		}, "elevator_move_start", "elevator_move", "elevator_move_end", "elevator_call", "cargo_crate_lifter_up", "cargo_crate_lifter_down");
+		});
 
 		hydro.SendMessage("TriggerLiftDown");
 		Host.RunSeconds(1.5f, 0.1f);
@@ -536,7 +536,7 @@ public class BaseTests : GameTest {
 				r.symbolLights = new Light[0];
 				r.extraSounds = new Sound[0];
 			});
-		}, "Rift 2 hum", "rift_whispers_01", "rift_effect_start", "rift_effect_end");
+		});
 		Assert.True(lightWorld.gameObject.activeSelf && !darkWorld.gameObject.activeSelf);
 
 		player.Pickup(rift.riftObject);
@@ -618,7 +618,7 @@ public class BaseTests : GameTest {
 			handle.door = inner;
 			handle.handleInteraction = Scenes.Add<GeneralInteraction>(handle.gameObject, g => g.targetTransform = GeneralInteraction.GetButtonTransform(handle.transform));
 			Scenes.Add<MeshFilter>(handle.gameObject);
-		}, "console_access_granted_bp", "emergency_lights_on", "airlock_gas", "titan_wind");
+		}, "airlock_gas", "titan_wind");
 		titan.ambientBg.Play();
 		handle.handleInteraction.SetValue(1f);
 

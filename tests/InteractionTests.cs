@@ -160,7 +160,7 @@ public class InteractionTests : GameTest {
 			spoonGo.transform.position = mug.transform.position + new Vector3(0, 0.05f, 0);
 			Scenes.Add<BoxCollider>(spoonGo, b => b.size = Vector3.one * 0.05f);
 			spoon = Scenes.Add<Rigidbody>(spoonGo, r => r.useGravity = false);
-		}, "plastic_pickup", "throw_medium", "cloth_action");
+		});
 		// The spoon falls into the cup: the engine tells the cup's trigger.
 		mug.transform.Find("Cup").SendMessage("OnTriggerEnter", spoon.GetComponent<Collider>());
 		Vector3 spoonInMug = mug.transform.InverseTransformPoint(spoon.transform.position);
@@ -222,7 +222,7 @@ public class InteractionTests : GameTest {
 				s.acceptedObjects = new[] { fuse };
 				s.messages = new[] { new CollectableSnapPosition.SnapMessage { target = door.gameObject, message = "ToggleInteraction", sendOnRelease = true } };
 			});
-		}, "plastic_pickup", "plastic_drop");
+		}, "plastic_drop");
 		InteractionScene.Press();
 		Assert.Same(fuse.gameObject, player.GetCarriedObject());
 		Host.RunSeconds(0.5f);
@@ -463,7 +463,7 @@ public class InteractionTests : GameTest {
 			bag.callbacks = new[] { bag.gameObject };
 			bag.message = "Punch";
 			can = InteractionScene.Punchable("Can", new Vector3(0.3f, 0.05f, 1.2f), 0.1f);
-		}, "punch_bag_chain");
+		});
 
 		// Above the player's feet it is punched: pushed along the look, its bag swings away, the player breathes harder.
 		InteractionScene.LookAt(bag.transform.position);

@@ -14,7 +14,7 @@ static class ItemScene {
 		InteractionScene.Load(() => {
 			var item = InteractionScene.Item<Collectable>(typeof(U).Name, 1f);
 			use = Scenes.Add<U>(item.gameObject, u => setup?.Invoke(item.gameObject, u));
-		}, sounds.Concat(new[] { "cloth_action" }).ToArray());
+		}, sounds);
 		InteractionScene.Press();
 		Assert.Same(use.gameObject, Player.instance.GetCarriedObject());
 		Press(KeyCode.R);
@@ -53,7 +53,7 @@ public class ItemTests : GameTest {
 	[Fact]
 	public void UseACarriedItem() {
 		Collectable rock = null;
-		Player player = InteractionScene.Load(() => rock = InteractionScene.Item<Collectable>("Rock", 1f), "cloth_move", "cloth_action");
+		Player player = InteractionScene.Load(() => rock = InteractionScene.Item<Collectable>("Rock", 1f));
 		InteractionScene.Press();
 		Assert.Same(rock.gameObject, player.GetCarriedObject());
 		Host.RunSeconds(3f);
@@ -88,7 +88,7 @@ public class ItemTests : GameTest {
 				t.callbacks = new[] { door.gameObject };
 				t.message = "StartAnimating";
 			});
-		}, "cloth_action");
+		});
 		Inventory inventory = Inventory.instance;
 
 		// Picked up, the key is in the inventory; let go, it is stashed away (turned, then put in the pocket).
@@ -132,7 +132,7 @@ public class ItemTests : GameTest {
 			monitor.GetComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Standard"));
 			Scenes.Add<CollectableItemHighlight>(monitor.gameObject, h => h.m_questItemHighlightFade = AnimationCurve.Linear(0, 0, 1, 1));
 			Object.FindObjectOfType<Player>().screenCamera.gameObject.layer = LayerMask.NameToLayer("Player");
-		}, "cloth_action");
+		});
 		// Aimed at, it is highlighted; seen by the player's camera, its highlight fades in along the curve.
 		Assert.Contains(monitor.GetComponent<HighlightObject>(), Highlight.highlightObjects);
 		Host.RunSeconds(0.5f);
@@ -202,7 +202,7 @@ public class ItemTests : GameTest {
 		var screwdriver = ItemScene.CarryAndUse<ScrewDriverUse>((item, u) => {
 			u.head = Scenes.Go("Head", item.transform).transform;
 			u.button = ItemScene.Part<AnimateLocalRotation>(item, "Button", a => a.duration = 0.2f);
-		}, "screwdriver_motor");
+		});
 		Quaternion head = screwdriver.head.localRotation;
 		Host.RunFrames(2);
 		Assert.True(Quaternion.Angle(head, screwdriver.head.localRotation) > 1f);
@@ -263,7 +263,7 @@ public class ItemTests : GameTest {
 				q.callbacks = new[] { door.gameObject };
 				q.message = "StartAnimating";
 			});
-		}, "cloth_action", "coin_flip");
+		});
 
 		// A token is stashed with a coin toss.
 		InteractionScene.Press();

@@ -3,33 +3,21 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using DarkTonic.MasterAudio;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
 using Object = UnityEngine.Object;
 
 // The Main scene as its file holds the player: the start's managers, player and menus, a room with its floor
-// under the player, the room manager, the helmet and the breathing sound; MasterAudio with the player's sounds;
+// under the player, the room manager, the helmet and the breathing sound; the start's MasterAudio;
 // the project's physics setting that queries pass through triggers (the character's ground casts rely on it).
 // The player's transform is its capsule's centre (FirstPersonCharacter casts from it), the eyes 0.7 m above.
 static class PlayerScene {
-	public static readonly string[] sounds = {
-		"jump_base_comp", "jump_titan_metal_lp", "land_base_comp", "cloth_move", "walk_base_comp", "walk_titan_metal_lp", "flashlight_on", "flashlight_off",
-		"male_take_damage", "male_death_fall", "male_death_suffocation", "male_death_methane_freeze", "helmet_visor_on", "helmet_visor_off",
-		"breath_suit_slow_inhale_m", "breath_suit_slow_exhale_m", "breath_slow_inhale_m", "breath_slow_exhale_m", "breath_suit_fast_inhale_m",
-		"walk_titan_metal", "jump_titan_metal", "helmet_leak", "visor_air_leak_02", "rock_storm_visor_impact", "helmet_visor_crack", "reactor_rod_far", "amb_light_base_detail"
-	};
-
 	public static Room room;
 
 	// Loads the scene (the floor's top at y 0, the player standing on it), `build` adds to it; runs past the 10 frames the character waits.
 	public static Player Load(Action build = null) {
 		Scenes.RegisterPrefabs();
-		Scenes.Prefab("Prefabs/Audio/MasterAudio", ma => {
-			Scenes.Add<MasterAudio>(ma, m => { foreach (string bus in new[] { "SFX", "Voice" }) m.groupBuses.Add(new GroupBus { busName = bus }); });
-			foreach (string sound in sounds) Scenes.SoundGroup(ma.transform, sound, 0.5f);
-		});
 		Host.RegisterScene("Main", () => {
 			Physics.queriesHitTriggers = false;
 			Scenes.BuildManagerLoader();
@@ -327,8 +315,6 @@ public class PlayerTests : GameTest {
 	[Fact]
 	public void VRControlsStayOffWithoutControllersAndTheDeviceFreePartsRun() {
 		Host.RegisterResource("I2Languages", new TextAsset("{\"languages\":[\"English\"],\"terms\":{\"tutorial_hand\":[\"Point at the button\"]}}"));
-		Scenes.Prefab("Prefabs/TeleportMovePointer", go => { });
-		Scenes.Prefab("Prefabs/TeleportArc", go => Scenes.Add<LineRenderer>(go));
 		HandControlTut tutorial = null;
 		ExternalCamera external = null;
 		Player player = PlayerScene.Load(() => {
@@ -407,17 +393,15 @@ public class PlayerTests : GameTest {
 	[Fact]
 	public void GazeSelectionRunsWithoutAnEyeTracker() {
 		File.WriteAllText(Path.Combine(GameFolder, "Pollen.cfg"), "pollen_tobiiselect=1\npollen_tobii_debug_object=1\n");
-		GameObject debug = null;
 		PlayerInteraction button = null;
 		Player player = PlayerScene.Load(() => {
-			debug = Scenes.Go("TobiiDebugObject");
 			var go = Scenes.Go("Button");
 			go.transform.position = new Vector3(0, 1.65f, 1);
 			Scenes.Add<BoxCollider>(go, b => b.size = Vector3.one * 0.2f);
 			button = Scenes.Add<PlayerInteraction>(go, p => { p.native = new PlayerInteraction.Native(); p.useNativeInterface = true; });
 		});
-		Assert.True(debug.activeSelf);
-		Assert.Same(debug, player.m_tobiiDebugObject);
+		Assert.True(player.m_tobiiDebugObject.activeSelf);
+		Assert.Equal("TobiiDebugObject(Clone)", player.m_tobiiDebugObject.name);
 		Assert.Same(button, player.targetedInteraction);
 		Assert.False(Logged("No tobii assigned."));
 	}
@@ -493,10 +477,6 @@ public class PlayerTests : GameTest {
 	public void BreathingFollowsTheVisorAndPausesForTheVoiceAndVapor() {
 		Fluidity.Controller.Simulations.Clear();
 		for (int i = 1; i <= 3; i++) Fluidity.Controller.Simulations.Add(new Fluidity.Physics.Simulation { name = "Breath Vapor " + i });
-		Scenes.Prefab("Prefabs/Effects/Breath Vapor", go => {
-			Scenes.Add<MeshRenderer>(go);
-			Scenes.Add<Fluidity.Volume.FluidVolume>(go);
-		});
 		BreathVapor vapor = null;
 		Player player = PlayerScene.Load(() => {
 			var cold = Scenes.Go("Cold Room");
@@ -515,7 +495,7 @@ public class PlayerTests : GameTest {
 		Assert.True(PlayerScene.PlaysWithin(4f, "breath_suit_slow_inhale_m"));
 		AudioSource breath = MasterAudio.Instance.transform.Find("breath_suit_slow_inhale_m").GetComponentsInChildren<AudioSource>().First(a => a.isPlaying);
 		Assert.Equal(0.75f, breath.pitch, 2);
-		Assert.True(breath.volume > 0.9f);
+		Assert.Equal(0.3f, breath.volume, 2); // the Breathing bus, as the entity's presence sets it
 
 		PlayerVoice.Play("male_take_damage");
 		Host.RunSeconds(0.3f);

@@ -12,10 +12,11 @@ using Xunit;
 
 // Scene parts the props stand in, built as the game's scene files hold them.
 static class PropScene {
-	// Loads a scene: `build` makes the props and returns the persistent ones; the save system the game's
+	// Loads a scene with the start's resources: `build` makes the props and returns the persistent ones; the save system the game's
 	// scenes carry (RoomManager, DimensionManager, PersistentObjects listing them, SaveManager) inits them.
 	// The managers wake first, as the Manager Loader's do.
 	public static void Load(Func<GameObject[]> build, params string[] sounds) {
+		Scenes.RegisterPrefabs();
 		Host.RegisterScene("Props", () => {
 			GameObject managers = new GameObject("Managers");
 			managers.AddComponent<RoomManager>();
@@ -78,14 +79,6 @@ static class PropScene {
 		go.AddComponent<MeshRenderer>();
 		go.AddComponent<Collectable>().collectableId = name;
 		return go.GetComponent<T>() ?? go.AddComponent<T>();
-	}
-
-	// The "Prefabs/Objects/Polaroid Photo" prefab: a collectable photo with its two picture renderers.
-	public static GameObject PolaroidPhoto() {
-		PolaroidPhoto photo = Item<PolaroidPhoto>("Polaroid Photo");
-		photo.rendererLeft = Add<MeshRenderer>("Left", photo.transform);
-		photo.rendererRight = Add<MeshRenderer>("Right", photo.transform);
-		return photo.gameObject;
 	}
 
 	public static ArcadeGame Arcade() {
@@ -311,7 +304,6 @@ public class PropTests : GameTest {
 
 	[Fact]
 	public void PolaroidPrintsADatedPhotoSavedAsPngBesideTheSave() {
-		Host.RegisterResource("Prefabs/Objects/Polaroid Photo", PropScene.PolaroidPhoto());
 		Polaroid polaroid = null;
 		PolaroidDateText dateText = null;
 		PropScene.Load(() => {
@@ -615,10 +607,10 @@ public class PropGymAndKitchenTests : GameTest {
 	}
 
 	[Fact]
-	public void KitchenDisposalPurgesHotplateHeatsTapsRunAndTheAshtrayTipsOut() {
+	public void KitchenDisposalPurgesHotplateHeatsAndSteamsTapsRunAndTheAshtrayTipsOut() {
 		GarbageDisposalUnit unit = null;
 		GeneralInteraction handle = null;
-		Collectable bonsai = null;
+		Collectable bonsai = null, pan = null;
 		Hotplate plate = null;
 		FaucetPower faucet = null;
 		FaucetToggle toggle = null;
@@ -652,6 +644,9 @@ public class PropGymAndKitchenTests : GameTest {
 			plate.stirKnob = plate.transform.Find("StirKnob").GetComponent<WheelInteraction>();
 			plate.heatEmission = PropScene.Add<MeshRenderer>("Plate", plate.transform);
 			plate.heatEmission.material.SetColor("_EmissionColor", Color.red);
+			pan = PropScene.Item<Collectable>("Pan");
+			pan.transform.position = Vector3.right * 5;
+			pan.GetComponent<Rigidbody>().isKinematic = true;
 
 			faucet = PropScene.Add<FaucetPower>("Faucet", kitchen);
 			faucet.faucet = PropScene.Lever("Tap", faucet.transform);
@@ -703,13 +698,15 @@ public class PropGymAndKitchenTests : GameTest {
 		Assert.False(unit.purgeLed.isOn);
 		Assert.Equal("0", unit.GetSaveData()["isOpen"]);
 
-		// The hotplate glows only while both its heat and its stir knob are turned up.
+		// The hotplate glows only while both its heat and its stir knob are turned up; the pan on it steams.
+		PropScene.Enter(plate.contentsTracker, pan);
 		plate.heatKnob.SetValue(0.8f);
 		Host.RunSeconds(0.5f, 0.1f);
 		Assert.Equal(0f, plate.heatEmission.material.GetColor("_EmissionColor").r);
 		plate.stirKnob.SetValue(0.5f);
 		Host.RunSeconds(0.5f, 0.1f);
 		Assert.True(plate.heatEmission.material.GetColor("_EmissionColor").r > 0.3f);
+		Assert.NotNull(pan.transform.Find("Microwave Steam(Clone)").GetComponent<ParticleSystem>());
 
 		// The kitchen tap runs water while turned open; the washbasin tap runs for its flow time.
 		faucet.faucet.SetValue(0.6f);
@@ -751,13 +748,12 @@ public class PropGymAndKitchenTests : GameTest {
 public class PropHoseDartsAndLabTests : GameTest {
 	[Fact]
 	public void GardenHoseSpraysWhileItsNozzleIsCarriedAndAWallStopsTheWater() {
-		Scenes.Prefab("Prefabs/Effects/GardenHoseWater", go => Scenes.Add<GardenHoseWater>(go));
 		Collectable nozzle = null;
 		InteractionScene.Load(() => {
 			nozzle = InteractionScene.Item<Collectable>("Nozzle", 1f);
 			Scenes.Add<GardenHose>(Scenes.Go("GardenHose"), h => h.nozzle = nozzle.gameObject);
 			InteractionScene.Box("Wall", 4f, 2f);
-		}, "cloth_action");
+		});
 		Host.RunSeconds(0.5f);
 		Assert.Empty(UnityEngine.Object.FindObjectsOfType<GardenHoseWater>());
 

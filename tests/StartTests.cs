@@ -54,5 +54,7 @@ public class StartTests : GameTest {
 		Assert.True(Player.instance.HasControls());
 		Assert.True(Player.instance.GetComponent<FirstPersonCharacter>().grounded);
 		Assert.InRange(Player.instance.transform.position.y, 0.9f, 1f); // the feet on the floor, held up to the controller's catch radius
+		// Every sound, variation and bus the game's code asked for on the way stands in the start's MasterAudio.
+		Assert.DoesNotContain(log, l => l.Contains("could not find sound") || l.Contains("Could not find bus") || l.Contains("Could not find variation"));
 	}
 }

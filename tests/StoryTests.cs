@@ -3,27 +3,18 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using DarkTonic.MasterAudio;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 using Object = UnityEngine.Object;
 
-// A story scene as its file holds it: the start's managers, player (with its breathing sound) and menus, the helmet,
-// the voice-over manager; MasterAudio with the given sound groups (blank clips of `length` seconds).
+// A story scene as its file holds it: the start's managers (MasterAudio among them), player (with its breathing sound)
+// and menus, the helmet, the voice-over manager.
 static class StoryScene {
-	public static void RegisterMasterAudio(float length, params string[] sounds) {
-		Scenes.Prefab("Prefabs/Audio/MasterAudio", ma => {
-			Scenes.Add<MasterAudio>(ma, m => { foreach (string bus in new[] { "SFX", "Voice", "Music", "Breathing" }) m.groupBuses.Add(new GroupBus { busName = bus }); });
-			foreach (string sound in sounds) Scenes.SoundGroup(ma.transform, sound, length);
-		});
-	}
-
 	// Registers the scene `name` (player, menus, helmet, voice-overs, then `build`) and the start's scenes; loads it and runs two frames.
-	public static Player Load(string name, Action build = null, params string[] sounds) {
+	public static Player Load(string name, Action build = null) {
 		Scenes.RegisterAll();
-		RegisterMasterAudio(60f, sounds);
 		Host.RegisterScene(name, () => {
 			Scenes.BuildGameScene(Vector3.zero);
 			build?.Invoke();
@@ -55,7 +46,7 @@ public class StoryTests : GameTest {
 			screen = Scenes.Add<TextMesh>(Scenes.Go("Screen", model.transform));
 			var harness = Scenes.Go("Harness", model.transform);
 			Scenes.Add<LandingPod>(Scenes.Go("LandingPod"), l => { l.landingPodModel = model; l.screenTextMesh = screen; l.harnessObjects = new[] { harness }; });
-		}, "pod_rumble", "computer_screen_text", "arcade_score", "vo_landingpod");
+		});
 		Assert.False(player.GetComponent<FirstPersonCharacter>().enabled);
 		Assert.True(player.GetComponent<PlayerCapsule>().freeze);
 		Host.RunSeconds(1f, 0.1f);
@@ -256,7 +247,6 @@ public class StoryTests : GameTest {
 
 	[Fact]
 	public void BaseExplosionShattersTheVisorOutsideTheSafeZoneAndStartsSuffocation() {
-		Scenes.Prefab("Prefabs/Effects/Suffocation Fluid", go => { });
 		BaseExplosion explosion = null;
 		VisorShatter visor = null;
 		StoryScene.Load("Main", () => {
@@ -270,17 +260,18 @@ public class StoryTests : GameTest {
 				zone.transform.position = new Vector3(100, 0, 0);
 				b.safeZone = Scenes.Add<BoxCollider>(zone, z => z.size = Vector3.one * 10);
 			});
-		}, "rift_explosion_2D_01", "rock_storm_visor_impact", "helmet_leak");
+		});
 		Assert.False(explosion.slowDownWalk.activeSelf);
 		explosion.Explode();
 		Assert.True(explosion.HasExploded());
 		Assert.True(explosion.slowDownWalk.activeSelf);
-		Host.RunSeconds(1f, 0.1f);
+		Host.RunSeconds(0.7f, 0.1f);
 		Assert.True(Playing("rift_explosion_2D_01"));
 		Host.RunSeconds(15f, 0.1f);
 		Assert.True(explosion.sandParticles.activeSelf);
 		StoryScene.RunUntil(() => Logged("StartSuffocation"), 5f);
 		Assert.True(Logged("StartSuffocation"));
+		Assert.False(Logged("couldn't find the fluid"));
 		Assert.Equal(5f, visor.GetComponent<MeshRenderer>().material.GetFloat("_BumpScale"));
 		Assert.NotNull(SuffocationFluidLogic.instance);
 	}
@@ -525,8 +516,6 @@ public class StoryTests : GameTest {
 	[Fact]
 	public void MuseoTourTurnsSavingOffAndTeleportsThroughItsDestinations() {
 		Scenes.RegisterAll();
-		Scenes.Prefab("Prefabs/TeleportMovePointer", go => { });
-		Scenes.Prefab("Prefabs/TeleportArc", go => Scenes.Add<LineRenderer>(go));
 		Host.RegisterScene("Main", () => {
 			Scenes.BuildMain();
 			Scenes.Add<TeleportMove>(GameObject.Find("Player"));
