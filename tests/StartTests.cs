@@ -60,5 +60,7 @@ public class StartTests : GameTest {
 		// The ray down from the player finds the room's floor: the player's room is awake.
 		Assert.True(Logged("Player: the current room is Lab"));
 		Assert.True(Player.instance.GetCurrentRoom().IsActive());
+		// Every sound, variation and bus the game's code asked for on the way stands in the start's MasterAudio.
+		Assert.DoesNotContain(log, l => l.Contains("could not find sound") || l.Contains("Could not find bus") || l.Contains("Could not find variation"));
 	}
 }
