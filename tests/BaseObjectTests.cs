@@ -39,6 +39,7 @@ public class BaseObjectTests : GameTest {
 			crane.magnetButtonEmission.renderer.sharedMaterial = new Material(Shader.Find("Standard"));
 			InteractionScene.Menus();
 			GameObject stick = InteractionScene.Box("CraneJoystick", 1.1f);
+			stick.transform.position += Vector3.left; // out of the way of the crate the magnet pulls
 			stick.transform.SetParent(root.transform, true);
 			crane.controlJoysticks = new[] { Scenes.Add<JoystickInteraction>(stick, j => { j.xRange = 30; j.zRange = 30; }) };
 			root.SetActive(true);
@@ -197,7 +198,8 @@ public class BaseObjectTests : GameTest {
 		Assert.Equal(RigidbodyConstraints.FreezePositionY, rb.constraints);
 		weldable.Weld();
 		Assert.True(weldable.welded && rb.freezeRotation);
-		PropScene.Enter(PropScene.Add<StopRigidbodyFall>("FallStop"), rb);
+		Zone<StopRigidbodyFall>("FallStop", crate.transform.position, Vector3.one);
+		Host.RunFrames(2);
 		Assert.True(rb.isKinematic);
 
 		locker.SendMessage("Release");

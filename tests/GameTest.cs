@@ -49,6 +49,20 @@ public abstract class GameTest : IDisposable {
 		ma.SetActive(true);
 	}
 
+	// A trigger volume with `T`; `on` false: its collider starts off (Switch turns it on).
+	public static T Zone<T>(string name, Vector3 position, Vector3 size, bool on = true) where T : Component {
+		var go = Scenes.Go(name);
+		go.transform.position = position;
+		Scenes.Add<BoxCollider>(go, b => { b.size = size; b.isTrigger = true; b.enabled = on; });
+		return Scenes.Add<T>(go);
+	}
+
+	// Turns a trigger volume's collider on or off and runs two frames (a fixed step): the engine sends Enter or Exit.
+	public static void Switch(Component zone, bool on) {
+		zone.GetComponent<Collider>().enabled = on;
+		Host.RunFrames(2);
+	}
+
 	// Whether a variation of MasterAudio's sound group is playing.
 	public static bool Playing(string group) =>
 		MasterAudio.Instance.transform.Find(group).GetComponentsInChildren<AudioSource>().Any(a => a.isPlaying);

@@ -161,9 +161,8 @@ public class InteractionTests : GameTest {
 			Scenes.Add<BoxCollider>(spoonGo, b => b.size = Vector3.one * 0.05f);
 			spoon = Scenes.Add<Rigidbody>(spoonGo, r => r.useGravity = false);
 		}, "plastic_pickup", "throw_medium", "cloth_action");
-		// The spoon falls into the cup: the engine tells the cup's trigger.
-		mug.transform.Find("Cup").SendMessage("OnTriggerEnter", spoon.GetComponent<Collider>());
-		Vector3 spoonInMug = mug.transform.InverseTransformPoint(spoon.transform.position);
+		// The spoon lies in the cup: the engine told the cup's trigger.
+		Assert.Contains(spoon.gameObject, mug.GetComponentInChildren<Cup>().gameObjects);
 
 		InteractionScene.Press();
 		Assert.Same(mug.gameObject, player.GetCarriedObject());
@@ -174,12 +173,12 @@ public class InteractionTests : GameTest {
 		Assert.Equal(RigidbodyConstraints.FreezeRotation, body.constraints);
 		Assert.True(Playing("plastic_pickup"));
 
-		// Carried: it follows the carry joint, the spoon stays where it was in the cup.
+		// Carried: it follows the carry joint, the spoon stays where it is in the cup.
 		Host.RunSeconds(1f);
 		Assert.True(Vector3.Distance(mug.transform.position, player.objectCarryJoint.transform.position) < 0.1f);
-		Assert.True(Vector3.Distance(spoonInMug, mug.transform.InverseTransformPoint(spoon.transform.position)) < 0.01f);
+		Vector3 spoonInMug = mug.transform.InverseTransformPoint(spoon.transform.position);
 
-		// Holding Rotate (right mouse) the mouse turns the object, not the view.
+		// Holding Rotate (right mouse) the mouse turns the object (the spoon with it), not the view.
 		Quaternion before = mug.transform.rotation;
 		Vector3 look = player.GetLookDir();
 		Host.SetMouseButton(1, true);
@@ -188,6 +187,7 @@ public class InteractionTests : GameTest {
 		Host.SetMouseButton(1, false);
 		Host.SetAxis("Mouse X", 0f);
 		Assert.True(Quaternion.Angle(before, mug.transform.rotation) > 5f);
+		Assert.True(Vector3.Distance(spoonInMug, mug.transform.InverseTransformPoint(spoon.transform.position)) < 0.01f);
 		Assert.True(Vector3.Angle(look, player.GetLookDir()) < 0.01f);
 
 		// Held Interact for most of a second, released: thrown forward with its sound, back into the room.
@@ -351,7 +351,7 @@ public class InteractionTests : GameTest {
 				g.targetTransform.position += Vector3.right * 0.2f;
 			});
 			Scenes.Add<AutoMoveGeneral>(sliderGo);
-			var doorGo = InteractionScene.Control("CabinetDoor", 20);
+			var doorGo = InteractionScene.Control("CabinetDoor", 80);
 			Scenes.Add<Rigidbody>(doorGo, r => r.useGravity = false);
 			Scenes.Add<HingeJoint>(doorGo, h => h.limits = new JointLimits { min = 3, max = 90 });
 			var handleGo = Scenes.Go("Handle", doorGo.transform);
@@ -378,7 +378,7 @@ public class InteractionTests : GameTest {
 			var crateGo = InteractionScene.Control("Crate", 60);
 			Scenes.Add<Rigidbody>(crateGo, r => r.useGravity = false);
 			crate = Scenes.Add<PhysicsForceInteraction>(crateGo, p => p.forceMultiplier = 20);
-			cart = Scenes.Add<Draggable>(InteractionScene.Control("Cart", 80), d => d.letGoDistance = 3);
+			cart = Scenes.Add<Draggable>(InteractionScene.Control("Cart", 20), d => d.letGoDistance = 3);
 			Scenes.Add<Rigidbody>(cart.gameObject, r => r.useGravity = false);
 		});
 

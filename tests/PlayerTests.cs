@@ -72,13 +72,6 @@ static class PlayerScene {
 }
 
 public class PlayerTests : GameTest {
-	static T Zone<T>(string name, Vector3 position, Vector3 size) where T : Component {
-		var go = Scenes.Go(name);
-		go.transform.position = position;
-		Scenes.Add<BoxCollider>(go, b => { b.size = size; b.isTrigger = true; });
-		return Scenes.Add<T>(go);
-	}
-
 	static void Hold(KeyCode key, float seconds) {
 		Host.SetKey(key, true);
 		Host.RunSeconds(seconds);
@@ -132,12 +125,6 @@ public class PlayerTests : GameTest {
 		Assert.True(player.IsGrounded());
 	}
 
-	static void Stay(Component zone, Player player, int frames) {
-		for (int i = 0; i < frames; i++) {
-			zone.SendMessage("OnTriggerStay", player.GetComponent<Collider>());
-			Host.Step(1f / 60f);
-		}
-	}
 
 	[Fact]
 	public void PlatformsCarryThePlayerAndTitanGravityChangesTheJump() {
@@ -173,33 +160,33 @@ public class PlayerTests : GameTest {
 			ladder = Zone<Ladder>("Ladder", new Vector3(0, 0, 0.8f), new Vector3(1, 6, 0.2f));
 			ladder.transform.rotation = Quaternion.Euler(0, 180, 0);
 			landing = Zone<LadderLandZone>("LadderTop", new Vector3(0, 4, 0.8f), new Vector3(1, 1, 1));
-			stairs = Zone<StairTrigger>("Stairs", new Vector3(0, 0, -1.2f), new Vector3(2, 1, 2));
+			stairs = Zone<StairTrigger>("Stairs", new Vector3(0, 0, -1.5f), new Vector3(2, 1, 2));
 		});
+		// Walking backwards onto the stairs, then up them.
 		Host.SetKey(KeyCode.S, true);
-		Host.Step(1f / 60f);
-		stairs.SendMessage("OnTriggerEnter", player.GetComponent<Collider>());
+		for (int i = 0; i < 60 && !player.IsClimbingStairs(); i++) Host.Step(1f / 60f);
 		Assert.True(player.IsClimbingStairs());
 		Assert.True(Playing("walk_titan_metal_lp"));
 		float y = player.transform.position.y;
-		Stay(stairs, player, 60);
+		Host.RunFrames(60);
 		Assert.True(player.transform.position.y > y + 0.1f, "stairs lifted " + (player.transform.position.y - y));
-		stairs.SendMessage("OnTriggerExit", player.GetComponent<Collider>());
+		Switch(stairs, false);
 		Host.SetKey(KeyCode.S, false);
 		Assert.False(player.IsClimbingStairs());
 		Host.RunSeconds(1f);
+		// Walking forward into the ladder, then up it to its landing.
 		Host.SetKey(KeyCode.W, true);
-		Host.Step(1f / 60f);
-		ladder.SendMessage("OnTriggerStay", player.GetComponent<Collider>());
+		for (int i = 0; i < 180 && !player.IsLaddering(); i++) Host.Step(1f / 60f);
 		Assert.True(player.IsLaddering());
 		Assert.Same(ladder, player.GetLadder());
 		y = player.transform.position.y;
 		Host.RunSeconds(1f);
 		Assert.True(player.transform.position.y - y > 0.5f, "climbed " + (player.transform.position.y - y));
-		landing.SendMessage("OnTriggerEnter", player.GetComponent<Collider>());
+		for (int i = 0; i < 120 && !player.IsLadderLanding(); i++) Host.Step(1f / 60f);
 		Assert.False(player.IsLaddering());
 		Assert.True(player.IsLadderLanding());
-		ladder.SendMessage("OnTriggerExit", player.GetComponent<Collider>());
-		landing.SendMessage("OnTriggerExit", player.GetComponent<Collider>());
+		Switch(ladder, false);
+		Switch(landing, false);
 		Host.SetKey(KeyCode.W, false);
 		Assert.False(player.IsLadderLanding());
 	}
@@ -209,9 +196,9 @@ public class PlayerTests : GameTest {
 		TakeDamageTrigger hazard = null;
 		HealTrigger heal = null;
 		Player player = PlayerScene.Load(() => {
-			hazard = Zone<TakeDamageTrigger>("Steam", new Vector3(0, 1, 0), new Vector3(2, 2, 2));
+			hazard = Zone<TakeDamageTrigger>("Steam", new Vector3(0, 1, 0), new Vector3(2, 2, 2), false);
 			hazard.playDamageSound = true;
-			heal = Zone<HealTrigger>("MedBay", new Vector3(0, 1, 0), new Vector3(2, 2, 2));
+			heal = Zone<HealTrigger>("MedBay", new Vector3(0, 1, 0), new Vector3(2, 2, 2), false);
 			heal.healTo = 0.9f;
 		});
 		player.respawnByTeleport = true;
@@ -221,10 +208,12 @@ public class PlayerTests : GameTest {
 		Assert.True(player.GetHealth() < 0.9f, "fall damage " + player.GetHealth());
 		Assert.True(Playing("male_take_damage"));
 
-		heal.SendMessage("OnTriggerEnter", player.GetComponent<Collider>());
+		Switch(heal, true);
 		Assert.Equal(0.9f, player.GetHealth(), 2);
-		Stay(hazard, player, 30);
+		Switch(hazard, true);
+		Host.RunFrames(30);
 		Assert.True(player.GetHealth() < 0.8f, "hazard " + player.GetHealth());
+		Switch(hazard, false);
 
 		player.TakeDamage(1f);
 		Assert.False(player.IsAlive());
@@ -248,47 +237,52 @@ public class PlayerTests : GameTest {
 		PlayerMovementSpeedTrigger slow = null;
 		PlayerParentTrigger parent = null;
 		Player player = PlayerScene.Load(() => {
-			push = Zone<PushPlayer>("Wind", Vector3.zero, Vector3.one * 40);
+			push = Zone<PushPlayer>("Wind", Vector3.zero, Vector3.one * 40, false);
 			push.force = new Vector3(60, 0, 0);
-			pushBack = Zone<PushBackPlayer>("Fan", new Vector3(0, 0.95f, 3), Vector3.one);
+			pushBack = Zone<PushBackPlayer>("Fan", Vector3.zero, Vector3.one * 3, false);
 			pushBack.power = 60;
-			voidPush = Zone<VoidPush>("Void", Vector3.zero, Vector3.one * 40);
-			slow = Zone<PlayerMovementSpeedTrigger>("Mud", Vector3.zero, Vector3.one * 40);
-			parent = Zone<PlayerParentTrigger>("Train", Vector3.zero, Vector3.one * 40);
+			voidPush = Zone<VoidPush>("Void", Vector3.zero, Vector3.one * 40, false);
+			slow = Zone<PlayerMovementSpeedTrigger>("Mud", Vector3.zero, Vector3.one * 40, false);
+			parent = Zone<PlayerParentTrigger>("Train", Vector3.zero, Vector3.one * 40, false);
 		});
-		push.SendMessage("OnTriggerEnter", player.GetComponent<Collider>());
+		Switch(push, true);
 		Assert.False(FirstPersonHeadBob.useActualVel);
-		Stay(push, player, 30);
+		Host.RunFrames(30);
 		Assert.True(player.transform.position.x > 0.3f, "pushed " + player.transform.position);
-		push.SendMessage("OnTriggerExit", player.GetComponent<Collider>());
+		Switch(push, false);
 		Assert.True(FirstPersonHeadBob.useActualVel);
 		Host.RunSeconds(1f);
 
+		// The fan a metre ahead blows the player back until out of its reach.
 		float z = player.transform.position.z;
-		Stay(pushBack, player, 30);
+		pushBack.transform.position = player.transform.position + Vector3.forward;
+		Switch(pushBack, true);
+		Host.RunFrames(28);
 		Assert.True(player.transform.position.z < z - 0.3f, "pushed back " + (player.transform.position.z - z));
+		Switch(pushBack, false);
 		Host.RunSeconds(1f);
 
 		Host.SetKey(KeyCode.W, true);
-		Stay(slow, player, 60);
+		Switch(slow, true);
+		Host.RunFrames(60);
 		Assert.Equal(0.75f, player.GetVelocity().z, 1);
-		slow.SendMessage("OnTriggerExit", player.GetComponent<Collider>());
+		Switch(slow, false);
 		Host.RunSeconds(0.5f);
 		Host.SetKey(KeyCode.W, false);
 		Assert.Equal(1.5f, player.GetVelocity().z, 1);
 
-		parent.SendMessage("OnTriggerEnter", player.GetComponent<Collider>());
+		Switch(parent, true);
 		Assert.Same(parent.transform, player.transform.parent);
-		parent.SendMessage("OnTriggerExit", player.GetComponent<Collider>());
+		Switch(parent, false);
 		Assert.Null(player.transform.parent);
 
 		voidPush.transform.rotation = Quaternion.Euler(0, 90, 0);
-		voidPush.SendMessage("OnTriggerEnter", player.GetComponent<Collider>());
+		Switch(voidPush, true);
 		Assert.True(Playing("reactor_rod_far"));
 		float x = player.transform.position.x;
-		Stay(voidPush, player, 30);
+		Host.RunFrames(28);
 		Assert.Equal(x, player.transform.position.x, 1);
-		Stay(voidPush, player, 30);
+		Host.RunFrames(30);
 		Assert.True(player.transform.position.x > x + 0.3f, "void push " + (player.transform.position.x - x));
 	}
 
@@ -430,9 +424,9 @@ public class PlayerTests : GameTest {
 		Fluidity.Controller.Simulations.Clear();
 		Fluidity.Controller.Simulations.Add(new Fluidity.Physics.Simulation { name = "Suffocation Fluid" });
 		Player player = PlayerScene.Load(() => {
-			off = Zone<VisorTrigger>("Airlock Inside", Vector3.zero, Vector3.one);
+			off = Zone<VisorTrigger>("Airlock Inside", Vector3.zero, Vector3.one, false);
 			off.setVisorOn = false;
-			on = Zone<VisorTrigger>("Airlock Outside", Vector3.zero, Vector3.one);
+			on = Zone<VisorTrigger>("Airlock Outside", Vector3.zero, Vector3.one, false);
 			var glass = Scenes.Go("Visor", GameObject.Find("Helmet").transform);
 			Scenes.Add<MeshRenderer>(glass, r => r.material = new Material(Shader.Find("Standard")));
 			visor = Scenes.Add<VisorShatter>(glass);
@@ -441,11 +435,11 @@ public class PlayerTests : GameTest {
 			Scenes.Add<Fluidity.Volume.FluidVolume>(fluid, f => f.SimulationIndex = 0);
 			suffocation = Scenes.Add<SuffocationFluidLogic>(fluid, l => { l.phase1Duration = 1; l.phase2Duration = 1; l.totalHealthLossDuration = 1; });
 		});
-		off.SendMessage("OnTriggerEnter", player.GetComponent<Collider>());
+		Switch(off, true);
 		Assert.False(Helmet.instance.visorOn);
 		Assert.True(Playing("helmet_visor_off"));
 		Assert.False(Sound.IsGlobalLowPassOn());
-		on.SendMessage("OnTriggerEnter", player.GetComponent<Collider>());
+		Switch(on, true);
 		Assert.True(Helmet.instance.visorOn);
 		Assert.True(Playing("helmet_visor_on"));
 		Assert.True(Sound.IsGlobalLowPassOn());
@@ -499,13 +493,11 @@ public class PlayerTests : GameTest {
 		});
 		BreathVapor vapor = null;
 		Player player = PlayerScene.Load(() => {
-			var cold = Scenes.Go("Cold Room");
-			Scenes.Add<BoxCollider>(cold, b => b.isTrigger = true);
-			vapor = Scenes.Add<BreathVapor>(cold);
+			vapor = Zone<BreathVapor>("Cold Room", Vector3.zero, Vector3.one, false);
 		});
 		Assert.True(PlayerScene.PlaysWithin(4f, "breath_suit_slow_inhale_m") && PlayerScene.PlaysWithin(4f, "breath_suit_slow_exhale_m"));
 
-		vapor.SendMessage("OnTriggerEnter", player.GetComponent<Collider>());
+		Switch(vapor, true);
 		Assert.False(vapor.GetComponent<Collider>().enabled);
 		for (int i = 0; i < 300 && !vapor.GetComponentsInChildren<MeshRenderer>().Any(r => r.enabled); i++) Host.Step(1f / 60f);
 		Assert.Contains(vapor.GetComponentsInChildren<MeshRenderer>(), r => r.enabled);
@@ -525,10 +517,10 @@ public class PlayerTests : GameTest {
 	[Fact]
 	public void AHardHitOnTheTanksValveMakesItLeakOnce() {
 		LeakImpact tank = null;
-		Collider rock = null;
+		Rigidbody rock = null;
 		Player player = PlayerScene.Load(() => {
 			var go = Scenes.Go("Gas Tank");
-			go.transform.position = new Vector3(2, 0.3f, 2);
+			go.transform.position = new Vector3(2, 3, 2);
 			Scenes.Add<BoxCollider>(go, b => b.size = new Vector3(0.3f, 0.6f, 0.3f));
 			Scenes.Add<Rigidbody>(go, r => r.useGravity = false);
 			Scenes.Add<Collectable>(go, c => c.collectableId = "gas_tank");
@@ -540,31 +532,39 @@ public class PlayerTests : GameTest {
 				l.leakForce = 10;
 				l.leakTime = 1;
 			});
-			rock = Scenes.Add<BoxCollider>(Scenes.Go("Rock"), b => b.size = Vector3.one * 0.2f);
+			var stone = Scenes.Go("Rock");
+			stone.transform.position = new Vector3(5, 3, 5);
+			Scenes.Add<BoxCollider>(stone, b => b.size = Vector3.one * 0.2f);
+			rock = Scenes.Add<Rigidbody>(stone, r => r.useGravity = false);
 			Scenes.Add<DimensionManager>(GameObject.Find("RoomManager"));
 			Scenes.Add<PersistentObjects>(GameObject.Find("RoomManager"), p => p.peristentObjects = new List<GameObject> { go });
 		});
+		// The rock thrown at the tank from 5 cm away.
+		void Throw(Vector3 from, Vector3 velocity) {
+			rock.transform.position = tank.transform.position + from;
+			rock.velocity = velocity;
+			Host.RunFrames(2);
+		}
 		Rigidbody body = tank.GetComponent<Rigidbody>();
 		Assert.False(tank.leakParticles.emit);
-		rock.transform.position = new Vector3(2.1f, 0.3f, 2.2f);
-		Host.Collide(rock, tank.GetComponent<Collider>(), new Vector3(0, 0, -8));
-		rock.transform.position = new Vector3(2, 0.69f, 2);
-		Host.Collide(rock, tank.GetComponent<Collider>(), new Vector3(0, -3, 0));
+		Throw(new Vector3(0.1f, 0, 0.3f), new Vector3(0, 0, -8));
+		Throw(new Vector3(0, 0.45f, 0), new Vector3(0, -3, 0));
 		Host.RunSeconds(0.2f);
 		Assert.False(tank.leakParticles.emit);
 		Assert.Equal(Vector3.zero, body.velocity);
 
-		Host.Collide(rock, tank.GetComponent<Collider>(), new Vector3(0, -8, 0));
+		Throw(new Vector3(0, 0.45f, 0), new Vector3(0, -8, 0));
 		Assert.True(tank.leakParticles.emit);
 		Host.RunSeconds(0.5f);
 		Assert.True(body.velocity.magnitude > 1f, "thrust " + body.velocity);
 		Host.RunSeconds(0.6f);
 		Assert.False(tank.leakParticles.emit);
-		Vector3 velocity = body.velocity;
-		Host.Collide(rock, tank.GetComponent<Collider>(), new Vector3(0, -8, 0));
+		body.velocity = body.angularVelocity = Vector3.zero;
+		tank.transform.rotation = Quaternion.identity;
+		Throw(new Vector3(0, 0.45f, 0), new Vector3(0, -8, 0));
 		Host.RunSeconds(0.2f);
 		Assert.False(tank.leakParticles.emit);
-		Assert.Equal(velocity, body.velocity);
+		Assert.Equal(Vector3.zero, body.velocity);
 		Assert.Equal("True", tank.GetSaveData()["Leaked"]);
 	}
 

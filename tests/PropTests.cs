@@ -65,9 +65,6 @@ static class PropScene {
 		return lever;
 	}
 
-	// The engine's trigger message: `other` entered `trigger`.
-	public static void Enter(Component trigger, Component other) => trigger.SendMessage("OnTriggerEnter", other.GetComponent<Collider>());
-
 	// A collectable prop (a Rigidbody, a box collider and a mesh), as the game's pick-up items are built.
 	public static T Item<T>(string name, Transform parent = null) where T : Component {
 		GameObject go = new GameObject(name);
@@ -159,22 +156,31 @@ public class PropTests : GameTest {
 	}
 
 	[Fact]
-	public void DartSticksInTheBoardScoresAndIsTakenBack() {
+	public void DartThrownAtTheBoardSticksScoresAndIsTakenBack() {
 		DartBoard board = null;
 		Dart dart = null;
-		PropScene.Load(() => {
+		Scenes.RegisterAll();
+		Host.RegisterScene("Main", () => {
+			Scenes.BuildMain();
 			board = PropScene.Add<DartBoard>("DartBoard");
+			board.transform.position = new Vector3(0, 1, 2);
 			board.gameObject.AddComponent<BoxCollider>().size = new Vector3(0.5f, 0.01f, 0.5f);
 			board.scoreText = PropScene.Add<Text>("Score", board.transform);
 			dart = PropScene.Item<Dart>("Dart");
 			dart.dartBoard = board;
-			dart.transform.position = new Vector3(0.15f, 0.1f, 0);
+			dart.transform.position = new Vector3(1, 0.5f, 2);
 			dart.transform.rotation = Quaternion.Euler(-90, 0, 0);
-			return new[] { board.gameObject, dart.gameObject };
+			UnityEngine.Object.FindObjectOfType<PersistentObjects>().peristentObjects.AddRange(new[] { board.gameObject, dart.gameObject });
 		});
+		SceneManager.LoadScene("Main");
 		Host.RunFrames(2);
 
-		Host.Collide(dart.GetComponent<Collider>(), board.GetComponent<Collider>(), Vector3.down * 5);
+		// Thrown at the board lying 1 m up: from 10 cm above it, at 5 m/s.
+		dart.transform.position = new Vector3(0.15f, 1.6f, 2);
+		dart.GetComponent<Rigidbody>().velocity = Vector3.down * 5;
+		Host.RunFrames(2);
+		Assert.Equal(new Vector3(0.15f, 1.505f, 2), dart.transform.position);
+		Assert.True(dart.GetComponent<Rigidbody>().IsSleeping());
 		Assert.Equal(11, dart.myScore);
 		Assert.Equal("11", board.scoreText.text);
 		Assert.False(dart.active);
@@ -529,7 +535,6 @@ public class PropGymAndKitchenTests : GameTest {
 	public void GymHoopCountsQuickDropsTheWeightFallsBackAndTheMotivatorStops() {
 		BasketballHoop hoop = null;
 		Collectable ball = null;
-		MessageTrigger top = null, bottom = null;
 		GeneralInteraction bar = null;
 		GymMotivator motivator = null;
 		SpinningChair chair = null;
@@ -542,17 +547,18 @@ public class PropGymAndKitchenTests : GameTest {
 			hoop = PropScene.Add<BasketballHoop>("Hoop", gym);
 			hoop.counter = PropScene.Add<Text>("Counter", hoop.transform);
 			ball = PropScene.Item<Collectable>("Basketball");
+			ball.GetComponent<BoxCollider>().size = Vector3.one * 0.24f;
 			hoop.basketballs = new[] { ball.gameObject };
-			MessageTrigger Zone(string message) {
+			void Zone(string message, float height) {
 				MessageTrigger zone = PropScene.Add<MessageTrigger>(message, hoop.transform);
-				zone.gameObject.AddComponent<BoxCollider>().isTrigger = true;
+				zone.transform.localPosition = new Vector3(0, height, 0);
+				Scenes.Add<BoxCollider>(zone.gameObject, b => { b.isTrigger = true; b.size = new Vector3(0.5f, 0.1f, 0.5f); });
 				zone.target = hoop.gameObject;
 				zone.message = message;
 				zone.triggerObjects.Add(ball.gameObject);
-				return zone;
 			}
-			top = Zone("TopTrigger");
-			bottom = Zone("BottomTrigger");
+			Zone("TopTrigger", 3f);
+			Zone("BottomTrigger", 2.7f);
 			bar = PropScene.Lever("BenchBar", gym);
 			bar.gameObject.AddComponent<BenchPressWeight>();
 			bar.trigger = NaturalInteraction.Trigger.StopAndMax;
@@ -569,21 +575,23 @@ public class PropGymAndKitchenTests : GameTest {
 		}, "basketball_score", "basketball_through_hoop", "basketball_crowd_cheer", "big_weight_put_down", "gym_music");
 		Host.RunFrames(2);
 
+		// The ball let go at `height` falling at 3 m/s, through what is below it: the top zone (2.95-3.05 m up), then the bottom one (2.65-2.75 m).
+		void Drop(float height) {
+			ball.transform.position = new Vector3(0, height, 0);
+			ball.GetComponent<Rigidbody>().velocity = Vector3.down * 3;
+			Host.RunSeconds(0.5f);
+		}
 		// Through the hoop: the bottom zone within 0.3 s of the top one counts; the bottom one alone does not.
-		PropScene.Enter(top, ball);
-		Host.Step(0.1f);
-		PropScene.Enter(bottom, ball);
+		Drop(3.5f);
 		Assert.Equal("1", hoop.counter.text);
 		Assert.Equal(1, StatsTracker.hoops);
 		Assert.True(Playing("basketball_score"));
-		Host.RunSeconds(0.5f, 0.1f);
-		PropScene.Enter(bottom, ball);
+		Drop(2.7f);
 		Assert.Equal("1", hoop.counter.text);
 		// A broken counter, as saved, counts no more.
 		hoop.Load(new Dictionary<string, string> { ["hoops"] = "5", ["broken"] = "1" });
 		Assert.Equal("-1/12", hoop.counter.text);
-		PropScene.Enter(top, ball);
-		PropScene.Enter(bottom, ball);
+		Drop(3.5f);
 		Assert.Equal("5", hoop.GetSaveData()["hoops"]);
 
 		// The bench press: pushed up with the mouse, let go, it falls back and thuds.
@@ -680,8 +688,7 @@ public class PropGymAndKitchenTests : GameTest {
 		}, "trash_compactor_on", "faucet_water", "toilet_tap_running");
 		Host.RunFrames(2);
 
-		// The disposal: the bonsai drops in; the handle pulled opens the hatch, pushed back closes it and burns what is inside.
-		PropScene.Enter(unit, bonsai);
+		// The disposal: the handle pulled opens the hatch, its trigger takes in the bonsai lying there; pushed back it closes and burns what is inside.
 		handle.StartInteraction(null);
 		Host.SetAxis("Mouse Y", 2);
 		for (int i = 0; i < 3; i++) handle.Interact();
@@ -796,18 +803,23 @@ public class PropHoseDartsAndLabTests : GameTest {
 			wall.transform.position = new Vector3(2, 1, 0);
 			dart = PropScene.Item<Dart>("Dart");
 			dart.dartBoard = board;
-			dart.transform.position = new Vector3(2, 1, -0.1f);
 			return new[] { board.gameObject, dart.gameObject };
 		});
 		Host.RunFrames(2);
 		board.Load(new Dictionary<string, string> { ["totalScore"] = "11" });
+		Rigidbody body = dart.GetComponent<Rigidbody>();
+		// Thrown at the wall (its face at z -0.05) from 5 cm before it.
+		void Throw() {
+			dart.transform.position = new Vector3(2, 1, -0.6f);
+			body.velocity = Vector3.forward * 5;
+			Host.RunFrames(2);
+		}
 
-		dart.GetComponent<Rigidbody>().velocity = Vector3.forward * 5;
-		Host.Collide(dart.GetComponent<Collider>(), wall.GetComponent<Collider>(), Vector3.forward * 5);
+		Throw();
 		Assert.False(dart.active);
 		Assert.Same(wall.transform, dart.transform.parent);
-		Assert.True(dart.GetComponent<Rigidbody>().isKinematic);
-		Assert.Equal(Vector3.zero, dart.GetComponent<Rigidbody>().velocity);
+		Assert.True(body.isKinematic);
+		Assert.Equal(Vector3.zero, body.velocity);
 		Assert.Equal("11", board.scoreText.text);
 
 		// Picked up: the board's score stays; the wall lets go of the dart a second later, and it can stick again.
@@ -818,7 +830,8 @@ public class PropHoseDartsAndLabTests : GameTest {
 		Host.RunSeconds(1.1f, 0.1f);
 		Assert.Empty(wall.darts);
 		Assert.Null(dart.dartSurface);
-		Host.Collide(dart.GetComponent<Collider>(), wall.GetComponent<Collider>(), Vector3.forward * 5);
+		body.isKinematic = false;
+		Throw();
 		Assert.Same(wall, dart.dartSurface);
 		Assert.Single(wall.darts);
 	}

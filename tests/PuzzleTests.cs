@@ -218,7 +218,7 @@ public class PuzzleTests : GameTest {
 			for (int i = 0; i < 2; i++) {
 				targets[i] = PuzzleScene.Add<WireTarget>("Socket" + i, panel.transform);
 				targets[i].transform.localPosition = new Vector3(0.2f * i, 0.3f, 0);
-				targets[i].gameObject.AddComponent<BoxCollider>().isTrigger = true;
+				Scenes.Add<BoxCollider>(targets[i].gameObject, b => { b.isTrigger = true; b.size = new Vector3(0.15f, 0.5f, 0.15f); });
 				targets[i].targetPosition = targets[i].transform;
 				targets[i].messageObject = panel.gameObject;
 				targets[i].message = "CheckAllCombinations";
@@ -248,7 +248,6 @@ public class PuzzleTests : GameTest {
 		Host.SetAxis("Mouse Y", 1f);
 		Host.RunSeconds(0.5f);
 		Assert.True(wire.transform.position.y > start.y + 0.2f);
-		targets[0].SendMessage("OnTriggerStay", wire.GetComponent<Collider>());
 		Host.SetAxis("Mouse Y", 0f);
 		Host.SetKey(KeyCode.E, false);
 		Host.RunFrames(2);
@@ -260,11 +259,10 @@ public class PuzzleTests : GameTest {
 		Host.RunSeconds(0.5f);
 		Assert.Equal(targets[0].transform.position, wire.transform.position);
 
+		// Loaded, the wire is back in its socket; the sockets' colliders come on again and the door's combination stays done.
 		PuzzleScene.Reload(PuzzleScene.Save());
 		Assert.True(door.GetIsOpen());
-		targets[1].SendMessage("OnTriggerStay", wire.GetComponent<Collider>());
-		targets[1].SendMessage("OnTriggerExit", wire.GetComponent<Collider>());
-		Host.RunFrames(2);
+		Host.RunSeconds(3.5f, 0.1f);
 		Assert.Equal(1, log.Count(l => l.StartsWith("Saves disabled")));
 		Assert.True(NoExceptions("WireBoxPanelPuzzle", "WireTarget", "WireInteraction", "Door", "NaturalInteraction"));
 	}

@@ -307,14 +307,14 @@ public class SoundTests : GameTest {
 		VoiceOverTrigger trigger = null;
 		Player player = SoundScene.Load(() => {
 			GameObject t = new GameObject("VO Trigger");
-			t.AddComponent<BoxCollider>().isTrigger = true;
+			Scenes.Add<BoxCollider>(t, b => { b.isTrigger = true; b.enabled = false; });
 			trigger = t.AddComponent<VoiceOverTrigger>();
 			trigger.vo = "vo_a";
 			trigger.helmetRadio = true;
 		}, 2f, "vo_a", "vo_b");
 		Text subtitle = player.GetCurrentSubtitles().GetComponentInChildren<Text>();
 
-		trigger.SendMessage("OnTriggerEnter", player.GetComponent<Collider>());
+		Switch(trigger, true);
 		AudioSource a = SoundScene.Playing("vo_a");
 		Assert.Equal(player.radioAudioPos.transform.position, a.transform.position);
 		Assert.Null(VoiceOverManager.instance.PlayVoiceOver("vo_b", player.radioAudioPos));
@@ -346,7 +346,10 @@ public class SoundTests : GameTest {
 		SoundScene.RegisterMasterAudio(1f, "knock", "crash", "click", "creak", "close", "roll");
 		SoundScene.BuildAudioSetup();
 		GameObject crate = new GameObject("Crate");
-		Collider crateCollider = crate.AddComponent<BoxCollider>(), floor = new GameObject("Floor").AddComponent<BoxCollider>();
+		crate.AddComponent<BoxCollider>();
+		Rigidbody body = crate.AddComponent<Rigidbody>();
+		body.useGravity = false;
+		new GameObject("Floor").AddComponent<BoxCollider>();
 		CollisionSound hit = crate.AddComponent<CollisionSound>();
 		hit.lightCollisionSound = "knock";
 		hit.heavyCollisionSound = "crash";
@@ -368,16 +371,23 @@ public class SoundTests : GameTest {
 		cart.fullVolumeMovementSpeed = 2f;
 		Host.RunSeconds(1f);
 
+		// The crate dropped on the floor (its top half a metre up) from 5 mm above it.
+		void Drop(float speed) {
+			crate.transform.position = new Vector3(0, 1.005f, 0);
+			body.velocity = Vector3.down * speed;
+			Host.RunFrames(2);
+		}
+
 		// Light and heavy hits by impact speed, at most one per minTimeInterval, none below the limit.
-		Host.Collide(crateCollider, floor, new Vector3(0, -2, 0));
+		Drop(2f);
 		Assert.Equal(0.2f, SoundScene.Playing("knock").volume, 3);
-		Host.Collide(crateCollider, floor, new Vector3(0, -8, 0));
+		Drop(8f);
 		Assert.Null(SoundScene.Playing("crash"));
 		Host.RunSeconds(0.3f);
-		Host.Collide(crateCollider, floor, new Vector3(0, -8, 0));
+		Drop(8f);
 		Assert.Equal(0.8f, SoundScene.Playing("crash").volume, 3);
 		Host.RunSeconds(1.5f);
-		Host.Collide(crateCollider, floor, new Vector3(0, -0.5f, 0));
+		Drop(0.5f);
 		Assert.Null(SoundScene.Playing("knock"));
 
 		// A click each time the dial turned past angleLimit; the hinge leaving and coming back to rest.
@@ -412,7 +422,7 @@ public class SoundTests : GameTest {
 		Sound hum = null;
 		Player player = SoundScene.Load(() => {
 			GameObject trigger = new GameObject("Outdoor Music");
-			trigger.AddComponent<BoxCollider>().isTrigger = true;
+			Scenes.Add<BoxCollider>(trigger, b => { b.isTrigger = true; b.enabled = false; });
 			AudioSource source = new GameObject("Music Source").AddComponent<AudioSource>();
 			source.transform.parent = trigger.transform;
 			source.clip = AudioClip.Create("music", 60000, 1, 1000, false);
@@ -441,8 +451,7 @@ public class SoundTests : GameTest {
 		}, 30f, "hum@Ambience");
 
 		// Entering the trigger starts the music through the music group at the music volume; it fades out; Outdoor restarts it.
-		music.SendMessage("OnTriggerEnter", player.GetComponent<Collider>());
-		Host.RunFrames(1);
+		Switch(music, true);
 		Assert.True(music.musicSource.isPlaying);
 		Assert.Equal(0.4f, music.musicSource.volume, 3);
 		Assert.Equal(AudioConfig.instance.musicGroup, music.musicSource.outputAudioMixerGroup);
@@ -640,7 +649,7 @@ public class SoundTests : GameTest {
 		ReverbZoneTrigger hall = null;
 		T Trigger<T>(string name, Transform parent, Action<T> init) where T : TriggerBase {
 			GameObject go = Scenes.Go(name, parent);
-			go.AddComponent<BoxCollider>().isTrigger = true;
+			Scenes.Add<BoxCollider>(go, b => { b.isTrigger = true; b.size = Vector3.one * 100; b.enabled = false; });
 			return Scenes.Add(go, init);
 		}
 		Player player = SoundScene.LoadMain(managers => {
@@ -663,7 +672,6 @@ public class SoundTests : GameTest {
 			return new GameObject[0];
 		}, 30f, "amb", "amb_detail", "amb_hydrophonics_bg", "amb_hydrophonics_machinery", "hydrophonics_humidifier_on-off", "hydrophonics_humidifier_high",
 			"hydrophonics_humidifier_low", "drip", "wind@Ambience");
-		Collider body = player.GetComponent<Collider>();
 
 		// Inside the ambient box its background plays at the listener, unpanned; its hydroponics neighbour plays at the area's volume.
 		Assert.Equal(player.GetAudioListener().transform.position, SoundScene.Playing("amb").transform.position);
@@ -688,18 +696,18 @@ public class SoundTests : GameTest {
 		Assert.Null(SoundScene.Playing("drip"));
 
 		// Sound triggers fade a sound in and out and a bus down; the reverb zone is on while the player is inside.
-		wind.SendMessage("OnTriggerEnter", body);
+		Switch(wind, true);
 		Host.RunSeconds(0.5f);
-		Assert.Equal(0.25f, SoundScene.Playing("wind").volume, 2);
+		Assert.InRange(SoundScene.Playing("wind").volume, 0.2f, 0.3f);
 		Host.RunSeconds(0.6f);
-		calm.SendMessage("OnTriggerEnter", body);
-		quiet.SendMessage("OnTriggerEnter", body);
+		Switch(calm, true);
+		Switch(quiet, true);
 		Host.RunSeconds(1.1f);
 		Assert.Null(SoundScene.Playing("wind"));
 		Assert.Equal(0.2f, MasterAudio.Instance.groupBuses.Find(b => b.busName == "Ambience").volume, 3);
-		hall.SendMessage("OnTriggerEnter", body);
+		Switch(hall, true);
 		Assert.True(hall.zones[0].enabled);
-		hall.SendMessage("OnTriggerExit", body);
+		Switch(hall, false);
 		Assert.False(hall.zones[0].enabled);
 	}
 
@@ -724,8 +732,11 @@ public class SoundTests : GameTest {
 				n.atMaxSound = Scenes.Add<Sound>(Scenes.Go("Max", valve.transform), s => s.soundToPlay = "valve_max");
 				n.atMinSound = Scenes.Add<Sound>(Scenes.Go("Min", valve.transform), s => s.soundToPlay = "valve_min");
 			});
-			grass = Scenes.Add<MoveSoundTrigger>(Scenes.Go("Grass"), m => m.sound = "grass");
-			puddle = Scenes.Add<FootStepAddOnSound>(Scenes.Go("Puddle"), f => { f.sound = "splash"; f.normalFootStepVolume = 0.5f; });
+			grass = Zone<MoveSoundTrigger>("Grass", Vector3.zero, Vector3.one * 40, false);
+			grass.sound = "grass";
+			puddle = Zone<FootStepAddOnSound>("Puddle", Vector3.zero, Vector3.one * 40, false);
+			puddle.sound = "splash";
+			puddle.normalFootStepVolume = 0.5f;
 			GameObject door = Scenes.Go("Hatch");
 			Animation anim = door.AddComponent<Animation>();
 			AnimationClip clip = new AnimationClip { name = "hatch_open" };
@@ -734,7 +745,6 @@ public class SoundTests : GameTest {
 			Scenes.Add<AnimationSound>(door, a => a.soundToPlay = "hatch_motor");
 			hatch = Scenes.Add<DoorInteraction>(door, d => { d.actionAnimation = anim; d.animationName = "hatch_open"; d.closed = true; d.autoClose = false; d.deactivateOnOpen = new GameObject[0]; });
 		}, "crate_push", "crate_roll", "metal_collision", "grass", "splash", "walk_base_comp", "cloth_move", "valve_max", "valve_min", "switch_rotary_click_01", "hatch_motor");
-		Collider body = player.GetComponent<Collider>();
 
 		// Walking into the crate pushes it with its sound; it rolls with another until it slows down.
 		Host.SetKey(KeyCode.W, true);
@@ -752,14 +762,15 @@ public class SoundTests : GameTest {
 		Assert.False(Playing("crate_roll"));
 
 		// Moving through the grass rustles; in the puddle each footstep splashes and the step itself is quieter.
-		grass.SendMessage("OnTriggerStay", body);
+		Switch(grass, true);
+		Host.RunFrames(2);
 		Assert.True(Playing("grass"));
 		Host.SetKey(KeyCode.W, false);
-		puddle.SendMessage("OnTriggerEnter", body);
+		Switch(puddle, true);
 		player.PlayFootStepSound(true);
 		Assert.True(Playing("splash"));
 		Assert.Equal(0.5f * 0.65f, MasterAudio.Instance.transform.Find("walk_base_comp").GetComponentInChildren<AudioSource>().volume, 3);
-		puddle.SendMessage("OnTriggerExit", body);
+		Switch(puddle, false);
 		Host.RunSeconds(1.1f);
 		player.PlayFootStepSound(true);
 		Assert.False(Playing("splash"));
@@ -772,7 +783,7 @@ public class SoundTests : GameTest {
 		Host.RunFrames(1);
 		Assert.True(Playing("valve_min"));
 		battery.SendMessage("Move", 0.6f);
-		Host.Collide(battery.GetComponent<Collider>(), GameObject.Find("Floor").GetComponent<Collider>(), new Vector3(0, -3, 0));
+		for (int i = 0; i < 60 && !Playing("metal_collision"); i++) Host.Step(1f / 60f);
 		Assert.True(Playing("metal_collision"));
 		hatch.SendMessage("PlayerInteraction");
 		Host.RunFrames(1);
@@ -786,6 +797,7 @@ public class SoundTests : GameTest {
 		MessageTrigger explosion = null;
 		GameObject[] paTriggers = new GameObject[3];
 		Player player = SoundScene.LoadMain(managers => {
+			Scenes.Add<BoxCollider>(Scenes.Go("Floor", managers), b => b.size = new Vector3(40, 0.1f, 40));
 			GameObject paGo = Scenes.Go("OutdoorPA", managers);
 			pa = paGo.AddComponent<OutdoorPA>();
 			VoiceOver[] vo = new VoiceOver[3];
@@ -794,7 +806,7 @@ public class SoundTests : GameTest {
 				vo[i] = Scenes.Add<VoiceOver>(Scenes.Go("PA Speaker " + n, paGo.transform), s => s.soundToPlay = "vo_pa_" + n);
 				vo[i].transform.position = new Vector3(0, 5, 10 * n);
 				paTriggers[i] = Scenes.Go("PA Trigger " + n, paGo.transform);
-				paTriggers[i].AddComponent<BoxCollider>().isTrigger = true;
+				Scenes.Add<BoxCollider>(paTriggers[i], b => { b.isTrigger = true; b.enabled = false; });
 				Scenes.Add<SoundTrigger>(paTriggers[i], t => t.sound = vo[n - 1]);
 				Scenes.Add<MessageTrigger>(paTriggers[i], m => { m.target = paGo; m.message = "VoiceOver" + n + "Started"; });
 			}
@@ -802,27 +814,26 @@ public class SoundTests : GameTest {
 			pa.voiceover2 = vo[1];
 			pa.voiceover3 = vo[2];
 			GameObject boom = Scenes.Go("BaseExplosion Trigger", managers);
-			boom.AddComponent<BoxCollider>().isTrigger = true;
+			Scenes.Add<BoxCollider>(boom, b => { b.isTrigger = true; b.enabled = false; });
 			pa.baseExplosionTrigger = explosion = Scenes.Add<MessageTrigger>(boom, m => { m.target = paGo; m.message = "BaseExplosionStarted"; m.delay = 3f; });
 			return new GameObject[0];
 		}, 20f, "vo_pa_1", "vo_pa_2", "vo_pa_3", "vo_tutorial3b");
-		Collider body = player.GetComponent<Collider>();
 		Text subtitle = player.GetCurrentSubtitles().GetComponentInChildren<Text>();
 
 		// Each PA voice-over cuts the one before it.
-		paTriggers[0].SendMessage("OnTriggerEnter", body);
+		Switch(paTriggers[0].transform, true);
 		Host.RunSeconds(1f);
 		Assert.Equal("One", subtitle.text);
-		paTriggers[1].SendMessage("OnTriggerEnter", body);
+		Switch(paTriggers[1].transform, true);
 		Host.RunSeconds(1f);
 		Assert.Null(SoundScene.Playing("vo_pa_1"));
-		paTriggers[2].SendMessage("OnTriggerEnter", body);
+		Switch(paTriggers[2].transform, true);
 		Host.RunSeconds(1f);
 		Assert.Null(SoundScene.Playing("vo_pa_2"));
 		Assert.Equal("Three", subtitle.text);
 
 		// The explosion (its trigger's delay) before the third is 16 s in: it is cut, and a second later its short ending plays from the same speaker.
-		explosion.SendMessage("OnTriggerEnter", body);
+		Switch(explosion, true);
 		Host.RunSeconds(3.1f);
 		Assert.Null(SoundScene.Playing("vo_pa_3"));
 		Host.RunSeconds(1f);

@@ -184,13 +184,12 @@ public class StoryTests : GameTest {
 				t.buttonAnims = new[] { (int)TutorialPopUp.ButtonAnimType.USE_OBJECT };
 				t.tutorialActionSprite = Scenes.BlankSprite();
 			});
-			Scenes.Add<BoxCollider>(trigger.gameObject, b => { b.isTrigger = true; b.size = Vector3.one * 2; });
+			Scenes.Add<BoxCollider>(trigger.gameObject, b => { b.isTrigger = true; b.size = Vector3.one * 2; b.enabled = false; });
 		});
 		Host.RunFrames(2);
 		TutorialPopUp popUp = player.GetComponentInChildren<TutorialPopUp>();
 		Assert.False(popUp.showing);
-		trigger.SendMessage("OnTriggerEnter", player.GetComponent<Collider>());
-		Host.RunFrames(2);
+		Switch(trigger, true);
 		Assert.True(popUp.showing);
 		Assert.True(popUp.transform.GetChild(0).gameObject.activeSelf);
 		Assert.Equal("Use", popUp.buttonActionName);
@@ -200,8 +199,8 @@ public class StoryTests : GameTest {
 		Host.SetKey(KeyCode.R, false);
 		Host.RunSeconds(1f);
 		Assert.False(popUp.showing);
-		trigger.SendMessage("OnTriggerEnter", player.GetComponent<Collider>());
-		Host.RunFrames(2);
+		Switch(trigger, false);
+		Switch(trigger, true);
 		Assert.False(popUp.showing);
 
 		var selection = Scenes.Add<SelectionTutorial>(Scenes.Go("SelectionTutorial"), t => {
@@ -312,8 +311,7 @@ public class StoryTests : GameTest {
 		});
 		start.SendMessage("StartFly");
 		Assert.True(fly.gameObject.activeSelf);
-		Host.RunFrames(1);
-		fly.SendMessage("OnTriggerEnter", player.GetComponent<Collider>());
+		Host.RunFrames(2);
 		Host.RunSeconds(4f, 0.1f);
 		Assert.False(flower.activeSelf);
 		Host.RunSeconds(4f, 0.1f);

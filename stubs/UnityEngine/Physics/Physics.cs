@@ -1,4 +1,5 @@
-// Engine stand-in: Physics queries (rays, sphere casts, overlaps) against enabled colliders' world bounds, and RaycastHit.
+// Engine stand-in: Physics queries (rays, sphere casts, overlaps) against enabled colliders' world bounds, the fixed step's
+// contacts and trigger messages from those bounds, and RaycastHit.
 using System.Collections.Generic;
 
 namespace UnityEngine {
@@ -33,6 +34,11 @@ namespace UnityEngine {
 
 		static readonly bool[,] ignoredLayers = new bool[32, 32];
 		static readonly HashSet<(Collider, Collider)> ignoredPairs = new HashSet<(Collider, Collider)>();
+		// Trigger pairs that overlapped at the last fixed step, and solid pairs touching since they met (keyed by instance ids).
+		static Dictionary<(int, int), (Collider, Collider)> triggerPairs = new Dictionary<(int, int), (Collider, Collider)>();
+		static readonly Dictionary<(int, int), (Collider, Collider)> contacts = new Dictionary<(int, int), (Collider, Collider)>();
+		// How far bounds may overlap and still count as only touching.
+		const float Skin = 1e-4f;
 
 		static Physics() {
 			Host.Resetting += () => {
@@ -40,6 +46,8 @@ namespace UnityEngine {
 				queriesHitTriggers = true;
 				System.Array.Clear(ignoredLayers);
 				ignoredPairs.Clear();
+				triggerPairs.Clear();
+				contacts.Clear();
 			};
 		}
 
@@ -99,6 +107,130 @@ namespace UnityEngine {
 				if ((c.bounds.ClosestPoint(position) - position).sqrMagnitude <= radius * radius)
 					result.Add(c);
 			return result.ToArray();
+		}
+
+		// The fixed step: bodies move and stop at the solid colliders in their way, then the trigger messages are sent.
+		internal static void Simulate(float dt) {
+			List<Collider> live = Live();
+			foreach (var pair in new List<(int, int)>(contacts.Keys)) {
+				(Collider a, Collider b) = contacts[pair];
+				if (!live.Contains(a) || !live.Contains(b) || !Touch(a.bounds, b.bounds))
+					contacts.Remove(pair);
+			}
+			foreach (Rigidbody body in Object.FindObjectsOfType<Rigidbody>())
+				body.Integrate(dt, live);
+			SendTriggers(Live());
+		}
+
+		// Enabled colliders with a shape, on active objects.
+		static List<Collider> Live() {
+			List<Collider> live = new List<Collider>();
+			foreach (Collider c in Object.FindObjectsOfType<Collider>())
+				if (c.enabled && c.HasShape)
+					live.Add(c);
+			return live;
+		}
+
+		static (int, int) Key(Collider a, Collider b) =>
+			a.GetInstanceID() < b.GetInstanceID() ? (a.GetInstanceID(), b.GetInstanceID()) : (b.GetInstanceID(), a.GetInstanceID());
+
+		static bool Touch(Bounds a, Bounds b) {
+			for (int i = 0; i < 3; i++)
+				if (a.min[i] > b.max[i] + Skin || b.min[i] > a.max[i] + Skin)
+					return false;
+			return true;
+		}
+
+		// The part of `delta` a body moves before one of its solid colliders meets a solid collider in its way, on `axis`
+		// (not one it is already inside of); -1 when none is.
+		internal static float Sweep(Rigidbody body, List<Collider> live, Vector3 delta, out Collider own, out Collider other, out int axis) {
+			own = other = null;
+			axis = -1;
+			float first = float.PositiveInfinity;
+			foreach (Collider c in live) {
+				if (c.isTrigger || c.attachedRigidbody != body)
+					continue;
+				Bounds box = c.bounds;
+				foreach (Collider o in live) {
+					Rigidbody b = o.attachedRigidbody;
+					if (o.isTrigger || b == body || (b != null && !b.detectCollisions) || IsCollisionIgnored(c, o))
+						continue;
+					float t = Impact(box, delta, o.bounds, out int i);
+					if (t >= 0f && t < first) {
+						first = t;
+						own = c;
+						other = o;
+						axis = i;
+					}
+				}
+			}
+			return other != null ? first : -1f;
+		}
+
+		static float Impact(Bounds box, Vector3 delta, Bounds other, out int axis) {
+			float enter = float.NegativeInfinity, exit = float.PositiveInfinity, depth = 0f;
+			axis = -1;
+			for (int i = 0; i < 3; i++) {
+				float lo = other.min[i] - box.max[i], hi = other.max[i] - box.min[i];
+				if (System.Math.Abs(delta[i]) < 1e-9f) {
+					if (lo > -Skin || hi < Skin)
+						return -1f;
+					continue;
+				}
+				float t1 = lo / delta[i], t2 = hi / delta[i];
+				if (t1 > t2)
+					(t1, t2) = (t2, t1);
+				if (t1 > enter) {
+					enter = t1;
+					depth = t1 * System.Math.Abs(delta[i]);
+					axis = i;
+				}
+				exit = System.Math.Min(exit, t2);
+			}
+			if (enter > exit || enter > 1f || exit <= 0f || depth < -Skin)
+				return -1f;
+			return System.Math.Max(enter, 0f);
+		}
+
+		// A body's collider met another: OnCollisionEnter to both on the first step of their contact.
+		internal static void Hit(Collider own, Collider other, Vector3 relativeVelocity) {
+			if (contacts.TryAdd(Key(own, other), (own, other)))
+				Host.Collide(own, other, relativeVelocity);
+		}
+
+		// Enter on the first step a trigger and another collider overlap (one of them with a Rigidbody), Stay while they do,
+		// Exit once they don't or one is gone; to both, each with the other's collider.
+		static void SendTriggers(List<Collider> live) {
+			int n = live.Count;
+			Bounds[] bounds = new Bounds[n];
+			Rigidbody[] bodies = new Rigidbody[n];
+			for (int i = 0; i < n; i++) {
+				bounds[i] = live[i].bounds;
+				bodies[i] = live[i].attachedRigidbody;
+			}
+			var now = new Dictionary<(int, int), (Collider, Collider)>();
+			for (int i = 0; i < n; i++) {
+				if (!live[i].isTrigger)
+					continue;
+				for (int j = 0; j < n; j++) {
+					if (j == i || (live[j].isTrigger && j < i) || (bodies[i] == null && bodies[j] == null) || bodies[i] == bodies[j])
+						continue;
+					if (bounds[i].Intersects(bounds[j]) && !IsCollisionIgnored(live[i], live[j]))
+						now[Key(live[i], live[j])] = (live[i], live[j]);
+				}
+			}
+			var before = triggerPairs;
+			triggerPairs = now;
+			foreach (var pair in now)
+				Send(pair.Value, before.ContainsKey(pair.Key) ? "OnTriggerStay" : "OnTriggerEnter");
+			foreach (var pair in before)
+				if (!now.ContainsKey(pair.Key))
+					Send(pair.Value, "OnTriggerExit");
+		}
+
+		static void Send((Collider a, Collider b) pair, string message) {
+			pair.a.gameObject.SendMessage(message, pair.b, SendMessageOptions.DontRequireReceiver);
+			pair.b.gameObject.SendMessage(message, pair.a, SendMessageOptions.DontRequireReceiver);
 		}
 
 		static IEnumerable<Collider> Colliders(int layerMask) {

@@ -1,4 +1,4 @@
-// Engine stand-in: Rigidbody, integrated each fixed step (gravity, forces, drag; no collision response), and its enums.
+// Engine stand-in: Rigidbody, integrated each fixed step (gravity, forces, drag; stopped at the solid colliders in its way), and its enums.
 using System.Collections.Generic;
 
 namespace UnityEngine {
@@ -47,10 +47,7 @@ namespace UnityEngine {
 		public Vector3 centerOfMass { get; set; }
 
 		static Rigidbody() {
-			Host.FixedStepped += dt => {
-				foreach (Rigidbody body in Object.FindObjectsOfType<Rigidbody>())
-					body.Integrate(dt);
-			};
+			Host.FixedStepped += Physics.Simulate;
 		}
 
 		public Vector3 velocity {
@@ -166,7 +163,8 @@ namespace UnityEngine {
 			return all;
 		}
 
-		void Integrate(float dt) {
+		// A moving body that detects collisions stops where it meets a solid collider (live: the step's colliders).
+		internal void Integrate(float dt, List<Collider> live) {
 			if (kinematic || sleeping) {
 				acceleration = velocityChange = angularAcceleration = angularVelocityChange = Vector3.zero;
 				return;
@@ -189,8 +187,31 @@ namespace UnityEngine {
 			if ((k & RigidbodyConstraints.FreezeRotationZ) != 0) w.z = 0f;
 			linearVelocity = v;
 			spin = w;
-			if (v.sqrMagnitude > 0f)
-				transform.position += v * dt;
+			// Meeting a solid collider it stops moving into it and turning, and goes on along it.
+			float left = dt;
+			for (int i = 0; i < 3 && left > 0f && v.sqrMagnitude > 0f; i++) {
+				Vector3 delta = v * left;
+				Collider own = null, other = null;
+				int axis = 0;
+				float t = detectCollisions ? Physics.Sweep(this, live, delta, out own, out other, out axis) : -1f;
+				if (t < 0f) {
+					transform.position += delta;
+					break;
+				}
+				transform.position += delta * t;
+				left *= 1f - t;
+				Rigidbody otherBody = other.attachedRigidbody;
+				Vector3 relative = (otherBody != null ? otherBody.linearVelocity : Vector3.zero) - v;
+				v[axis] = 0f;
+				w = Vector3.zero;
+				linearVelocity = v;
+				spin = w;
+				Physics.Hit(own, other, relative);
+				if (kinematic || sleeping)
+					break;
+				v = linearVelocity;
+				w = spin;
+			}
 			float radians = w.magnitude * dt;
 			if (radians > 0f)
 				transform.rotation = Quaternion.AngleAxis(radians * (180f / (float)System.Math.PI), w / w.magnitude) * transform.rotation;
