@@ -162,6 +162,21 @@ public class BaseObjectTests : GameTest {
 		Assert.False(far.enabled);
 	}
 
+	// From the start's Main: a crate let go 1.75 m above the floor falls, lands on it and stays there, asleep.
+	[Fact]
+	public void CrateLetGoAboveTheFloorLandsOnItAndStays() {
+		Rigidbody crate = null;
+		LoadStartMain(() => {
+			crate = BaseScene.Add<Rigidbody>("Crate", null, new Vector3(2, 2, 2));
+			crate.gameObject.AddComponent<BoxCollider>().size = Vector3.one * 0.5f;
+		});
+		Host.RunSeconds(1f);
+		Assert.Equal(0.25f, crate.position.y, 3);
+		Host.RunSeconds(2f);
+		Assert.Equal(0.25f, crate.position.y, 3);
+		Assert.True(crate.IsSleeping());
+	}
+
 	// A crate's rigidbody helpers: taken away and given back with its settings, its speed tracked, frozen when it falls asleep, welded,
 	// stopped by a trigger; the GFC interlocker's clamps let go of their joints, and a saved release is released again on load.
 	[Fact]

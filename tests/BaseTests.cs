@@ -129,32 +129,30 @@ public class BaseTests : GameTest {
 
 	[Fact]
 	public void GenericDoorOpensOnItsTriggerAndOpensItsPortal() {
-		Audio(1f, "door_dormroom_open");
-		Player player = BaseScene.Player(new Vector3(0, 0, 2));
-		BaseScene.Manager();
-		BaseScene.Dimensions();
-		Room lab = BaseScene.Room("Lab", new Vector3(0, 0, 5));
-		Room storage = BaseScene.Room("Storage", new Vector3(0, 0, -5));
-		RoomPortal portal = BaseScene.Portal(lab, storage);
-		CrewCabinDoor door = BaseScene.Add<CrewCabinDoor>("Door");
-		AnimateLocalPosition slide = door.GetComponent<AnimateLocalPosition>();
-		slide.to = new Vector3(0, 3, 0);
-		door.roomPortal = portal;
-		door.soundPos = door.transform;
-		GenericDoorTrigger trigger = BaseScene.Add<GenericDoorTrigger>("DoorTrigger");
-		trigger.gameObject.AddComponent<BoxCollider>().isTrigger = true;
-		trigger.openOnEnter = true;
-		trigger.genericDoor = door;
+		Room storage = null;
+		CrewCabinDoor door = null;
+		GenericDoorTrigger trigger = null;
+		BaseScene.Load(new Vector3(0, 0.95f, 2), () => {
+			Room lab = BaseScene.Room("Lab", new Vector3(0, 0, 5));
+			storage = BaseScene.Room("Storage", new Vector3(0, 0, -5));
+			door = BaseScene.Add<CrewCabinDoor>("Door");
+			door.GetComponent<AnimateLocalPosition>().to = new Vector3(0, 3, 0);
+			door.roomPortal = BaseScene.Portal(lab, storage);
+			door.soundPos = door.transform;
+			trigger = Zone<GenericDoorTrigger>("DoorTrigger", new Vector3(0, 1, 2), Vector3.one * 2, false);
+			trigger.openOnEnter = true;
+			trigger.genericDoor = door;
+		}, "door_dormroom_open");
 		Host.RunFrames(3);
 		Assert.False(storage.IsActive());
 
-		trigger.SendMessage("OnTriggerEnter", player.GetComponent<Collider>());
+		Switch(trigger, true);
 		Assert.True(Playing("door_dormroom_open"));
 		Host.RunSeconds(2f);
 		Assert.Equal(new Vector3(0, 3, 0), door.transform.localPosition);
 		Assert.True(storage.IsActive());
 
-		trigger.SendMessage("OnTriggerExit", player.GetComponent<Collider>());
+		Switch(trigger, false);
 		Host.RunSeconds(2f);
 		Assert.Equal(Vector3.zero, door.transform.localPosition);
 	}
@@ -246,29 +244,45 @@ public class BaseTests : GameTest {
 		Assert.Equal(2f, led.connectedLight.intensity);
 	}
 
+	// From the start's Main: walking (W) into a trigger volume fires it for the player once, after its delay (not for the crate lying in it);
+	// walking out sends its exit; the gravity trigger further on sets Titan's gravity.
 	[Fact]
-	public void TriggerVolumesFireForThePlayerOnceAfterTheirDelay() {
-		Player player = BaseScene.Player(Vector3.zero);
-		LedLight led = Led("Led", false);
-		MessageTrigger trigger = BaseScene.Add<MessageTrigger>("LightSwitchTrigger");
-		trigger.target = led.gameObject;
-		trigger.message = "SetOn";
-		trigger.delay = 0.5f;
-		trigger.autoDestroy = TriggerBase.AutoDestroyMode.Component;
-		GravityTrigger gravity = BaseScene.Add<GravityTrigger>("Outdoor");
-		gravity.modeToSet = Gravity.Mode.TITAN;
-		Host.RunFrames(2);
+	public void TriggerVolumesFireForThePlayerWalkingThroughOnceAfterTheirDelay() {
+		LedLight led = null;
+		MessageTrigger trigger = null;
+		LoadStartMain(() => {
+			led = Led("Led", false);
+			trigger = Zone<MessageTrigger>("LightSwitchTrigger", new Vector3(0, 1, 2), new Vector3(2, 2, 1));
+			trigger.target = led.gameObject;
+			trigger.message = "Toggle";
+			trigger.delay = 0.5f;
+			trigger.autoDestroy = TriggerBase.AutoDestroyMode.Component;
+			Scenes.Add<MessageTrigger>(trigger.gameObject, m => { m.target = led.gameObject; m.message = "SetOff"; m.triggerOnExit = true; });
+			Zone<GravityTrigger>("Outdoor", new Vector3(0, 1, 4), new Vector3(2, 2, 1)).modeToSet = Gravity.Mode.TITAN;
+			GameObject crate = BaseScene.Add<BoxCollider>("Crate", null, new Vector3(0.7f, 0.25f, 2)).gameObject;
+			crate.GetComponent<BoxCollider>().size = Vector3.one * 0.5f;
+			crate.AddComponent<Rigidbody>();
+		});
+		Host.RunFrames(12);
+		Transform player = Player.instance.transform;
+		// Walks on until the capsule's centre is at `z` (its front 0.3 m ahead), then two more frames.
+		void WalkTo(float z) {
+			for (int i = 0; i < 300 && player.position.z < z; i++) Host.Step(1f / 60f);
+			Host.RunFrames(2);
+		}
 
-		trigger.SendMessage("OnTriggerEnter", new GameObject("Crate").AddComponent<BoxCollider>());
-		trigger.SendMessage("OnTriggerEnter", player.GetComponent<Collider>());
-		Host.RunSeconds(0.25f);
+		Host.SetKey(KeyCode.W, true);
+		WalkTo(1.2f);
 		Assert.False(led.isOn);
 		Host.RunSeconds(0.5f);
 		Assert.True(led.isOn);
 		Assert.False(trigger.enabled);
 		Assert.Equal("0", trigger.GetSaveData()["isActive"]);
-
-		gravity.SendMessage("OnTriggerEnter", player.GetComponent<Collider>());
+		Host.RunSeconds(0.2f);
+		Assert.True(led.isOn);
+		WalkTo(2.8f);
+		Assert.False(led.isOn);
+		WalkTo(3.2f);
 		Assert.Equal(Gravity.TITAN_GRAVITY, Physics.gravity.y);
 		Assert.True(Logged("Setting gravity mode: TITAN"));
 	}
@@ -433,6 +447,7 @@ public class BaseTests : GameTest {
 		GFCLifter lifter = null;
 		PassengerTrain train = null;
 		TrainStopper stopper = null;
+		GameObject rock = null;
 		BaseScene.Load(new Vector3(0, 0.95f, 0), () => {
 			GameObject shaft = Scenes.Go("HydroLift");
 			shaft.SetActive(false);
@@ -442,7 +457,11 @@ public class BaseTests : GameTest {
 			hydro.bottomGate = Animator<AnimateLocalPosition>("BottomGate", shaft.transform, new Vector3(0, 2, 0), 0.5f);
 			hydro.buttonLights = new[] { BaseScene.Add<Light>("ButtonLight", BaseScene.Add<MeshRenderer>("Button", shaft.transform).transform) };
 			bottom = BaseScene.Add<HydroLiftBottom>("Bottom", hydro.lift.transform);
+			Scenes.Add<BoxCollider>(bottom.gameObject, b => { b.isTrigger = true; b.center = new Vector3(0, -0.6f, 0); b.size = new Vector3(1, 0.2f, 1); });
 			shaft.SetActive(true);
+			rock = BaseScene.Add<BoxCollider>("Rock").gameObject;
+			rock.AddComponent<Rigidbody>().isKinematic = true;
+			rock.SetActive(false);
 
 			GameObject gfc = Scenes.Go("GFCLifter");
 			gfc.SetActive(false);
@@ -468,21 +487,26 @@ public class BaseTests : GameTest {
 			train.driveLights = Scenes.Go("DriveLights", car.transform);
 			train.insideLights = Scenes.Go("InsideLights", car.transform);
 			train.driveLightsOnStart = true;
+			car.transform.position = new Vector3(5, 0, 0);
 			car.SetActive(true);
-			stopper = BaseScene.Add<TrainStopper>("Stopper");
+			stopper = Zone<TrainStopper>("Stopper", car.transform.position, Vector3.one, false);
 			stopper.train = train;
 			stopper.trainCollider = car.AddComponent<BoxCollider>();
+			car.AddComponent<Rigidbody>().isKinematic = true;
 		}, "elevator_move_start", "elevator_move", "elevator_move_end", "elevator_call", "cargo_crate_lifter_up", "cargo_crate_lifter_down");
 
 		hydro.SendMessage("TriggerLiftDown");
 		Host.RunSeconds(1.5f, 0.1f);
 		Assert.True(hydro.lift.IsAnimating());
-		float stoppedAt = hydro.lift.transform.localPosition.y;
-		Assert.InRange(stoppedAt, -9f, -1f);
 		hydro.SendMessage("TriggerLiftDown");
 		Assert.True(hydro.lift.IsAnimating());
-		bottom.SendMessage("OnTriggerEnter", lifter.grabbedObject.GetComponent<Collider>());
+		// A body in the shaft under the descending lift stops it.
+		rock.transform.position = bottom.transform.position + Vector3.down;
+		rock.SetActive(true);
+		Host.RunFrames(2);
 		Assert.False(hydro.lift.IsAnimating());
+		float stoppedAt = hydro.lift.transform.localPosition.y;
+		Assert.InRange(stoppedAt, -9f, -1f);
 		Assert.True(Playing("elevator_move_end"));
 		Host.RunSeconds(5f, 0.25f);
 		Assert.Equal(stoppedAt, hydro.lift.transform.localPosition.y);
@@ -500,7 +524,7 @@ public class BaseTests : GameTest {
 		Host.RunSeconds(1.2f, 0.2f);
 		Assert.Equal(new Vector3(0, 1, 0), lifter.grabbedObject.position);
 
-		stopper.SendMessage("OnTriggerEnter", stopper.trainCollider);
+		Switch(stopper, true);
 		Assert.True(train.stopped);
 		Assert.False(train.doorTriggers[0].activeSelf || train.driveLights.activeSelf);
 		Host.RunSeconds(1.2f, 0.2f);
@@ -700,7 +724,7 @@ public class BaseTests : GameTest {
 			BaseScene.Add<BoxCollider>("Walls", lab.transform, new Vector3(0, 0, 10));
 			fan = BaseScene.Add<RoomBehaviour>("Fan", lab.transform);
 			steam = BaseScene.Add<RoomItem>("Steam", lab.transform);
-			enabler = BaseScene.Add<RoomEnablerTrigger>("LabEnabler", null, new Vector3(0, 0, 5));
+			enabler = Zone<RoomEnablerTrigger>("LabEnabler", new Vector3(0, 1, 5), new Vector3(4, 2, 1));
 			enabler.room = lab;
 			dressing = BaseScene.Room("Airlock Dressing Room", new Vector3(10, 0, 0));
 			airlock = BaseScene.Room("Airlock", new Vector3(20, 0, 0));
@@ -708,15 +732,16 @@ public class BaseTests : GameTest {
 		});
 		Assert.False(lab.IsActive() || fan.enabled || steam.gameObject.activeSelf || skylight.activeSelf || terrain.activeSelf);
 
-		enabler.SendMessage("OnTriggerEnter", player.GetComponent<Collider>());
-		Host.RunFrames(2);
+		// In and out of the enabler (4.5-5.5 m ahead) from behind it, then into it from its front.
+		player.transform.position = new Vector3(0, 0.95f, 4.5f);
+		Host.RunFrames(4);
 		Assert.True(lab.IsActive() && fan.enabled && steam.gameObject.activeSelf);
 		Assert.True(skylight.activeSelf && terrain.activeSelf && terrain.GetComponent<Collider>().enabled);
-		enabler.SendMessage("OnTriggerExit", player.GetComponent<Collider>());
-		Host.RunFrames(2);
+		player.transform.position = new Vector3(0, 0.95f, 0);
+		Host.RunFrames(4);
 		Assert.False(lab.IsActive() || fan.enabled || steam.gameObject.activeSelf || skylight.activeSelf);
-		player.transform.position = new Vector3(0, 0.95f, 7);
-		enabler.SendMessage("OnTriggerEnter", player.GetComponent<Collider>());
+		player.transform.position = new Vector3(0, 0.95f, 5.6f);
+		Host.RunFrames(4);
 		Assert.False(lab.IsActive());
 
 		dressing.Activate(true);
@@ -736,7 +761,8 @@ public class BaseTests : GameTest {
 		Assert.True(dressing.IsActive());
 	}
 
-	// The remaining trigger kinds, fired by the player (and by a crate where they take any rigidbody).
+	// The remaining trigger kinds, fired by the player (and by a crate where they take any rigidbody); each volume's collider is
+	// turned on where the player (or the crate) stands.
 	[Fact]
 	public void TriggerKindsSendTheirMessagesMoveFollowersParentBodiesWakeSleepersAndOpenTerrainHoles() {
 		GameObject door = null, lamp = null, follower = null;
@@ -747,55 +773,57 @@ public class BaseTests : GameTest {
 		ActionTriggerer action = null;
 		TerrainHole hole = null;
 		Rigidbody crate = null;
+		Vector3 crateAt = new Vector3(2, 1, 0);
 		Player player = BaseScene.Load(new Vector3(0, 0.95f, 0), () => {
 			door = Scenes.Go("Door");
 			ActivateTriggerer toggler = Scenes.Add<ActivateTriggerer>(Scenes.Go("DoorToggler"), a => a.targetObject = door);
-			multi = Scenes.Add<MultiMessageTrigger>(Scenes.Go("MultiTrigger"), m => {
-				m.enterTargets = new[] { toggler.gameObject };
-				m.enterMessages = new[] { "SetActiveFalse" };
-				m.exitTargets = new[] { toggler.gameObject };
-				m.exitMessages = new[] { "ToggleActive" };
-			});
+			multi = Zone<MultiMessageTrigger>("MultiTrigger", Vector3.up, Vector3.one, false);
+			multi.enterTargets = new[] { toggler.gameObject };
+			multi.enterMessages = new[] { "SetActiveFalse" };
+			multi.exitTargets = new[] { toggler.gameObject };
+			multi.exitMessages = new[] { "ToggleActive" };
 			lamp = Scenes.Go("Lamp");
 			lamp.SetActive(false);
-			activation = Scenes.Add<GameObjectActivationTrigger>(Scenes.Go("LampTrigger"), g => { g.targets = new[] { lamp }; g.resetOnExit = true; });
+			activation = Zone<GameObjectActivationTrigger>("LampTrigger", Vector3.up, Vector3.one, false);
+			activation.targets = new[] { lamp };
+			activation.resetOnExit = true;
 			follower = BaseScene.Add<Transform>("Follower", null, new Vector3(5, 5, 5)).gameObject;
-			follow = Scenes.Add<FollowObjectTrigger>(Scenes.Go("FollowTrigger"), f => { f.follower = follower; f.resetOnDisable = true; });
-			platform = Scenes.Add<RigidbodyParentTrigger>(Scenes.Go("PlatformTrigger", Scenes.Go("Platform").transform), r => r.triggerForAllObjects = true);
-			GameObject box = Scenes.Go("Crate");
-			Scenes.Add<BoxCollider>(box);
+			follow = Zone<FollowObjectTrigger>("FollowTrigger", Vector3.up, Vector3.one * 10, false);
+			follow.follower = follower;
+			follow.resetOnDisable = true;
+			platform = Zone<RigidbodyParentTrigger>("PlatformTrigger", crateAt, Vector3.one, false);
+			platform.transform.SetParent(Scenes.Go("Platform").transform, true);
+			platform.triggerForAllObjects = true;
+			GameObject box = BaseScene.Add<BoxCollider>("Crate", null, crateAt).gameObject;
 			crate = Scenes.Add<Rigidbody>(box, r => r.useGravity = false);
 			Scenes.Add<Collectable>(box);
 			Scenes.Add<WakeUpSleepers>(Scenes.Go("Waker"), w => w.radius = 2f);
-			GameObject a = Scenes.Go("ActionTrigger");
-			Scenes.Add<BoxCollider>(a, b => b.isTrigger = true);
-			action = Scenes.Add<ActionTriggerer>(a, t => { t.script = toggler; t.methodName = "SetActiveTrue"; });
-			GameObject h = Scenes.Go("TerrainHole");
-			Scenes.Add<BoxCollider>(h, b => b.isTrigger = true);
-			hole = Scenes.Add<TerrainHole>(h, t => t.ignoredColliders = new Collider[0]);
+			action = Zone<ActionTriggerer>("ActionTrigger", crateAt, Vector3.one, false);
+			action.script = toggler;
+			action.methodName = "SetActiveTrue";
+			hole = Zone<TerrainHole>("TerrainHole", Vector3.up, Vector3.one * 10, false);
+			hole.ignoredColliders = new Collider[0];
 		});
-		Collider body = player.GetComponent<Collider>();
 
-		multi.SendMessage("OnTriggerEnter", body);
+		Switch(multi, true);
 		Assert.False(door.activeSelf);
-		action.SendMessage("OnTriggerEnter", crate.GetComponent<Collider>());
-		Host.RunFrames(1);
+		Switch(action, true);
 		Assert.False(door.activeSelf);
-		action.SendMessage("OnTriggerEnter", body);
-		Host.RunFrames(1);
+		action.transform.position = Vector3.up;
+		Host.RunFrames(2);
 		Assert.True(door.activeSelf);
-		multi.SendMessage("OnTriggerExit", body);
+		Switch(multi, false);
 		Assert.False(door.activeSelf);
 
-		activation.SendMessage("OnTriggerEnter", body);
+		Switch(activation, true);
 		Assert.True(lamp.activeSelf);
-		activation.SendMessage("OnTriggerExit", body);
+		Switch(activation, false);
 		Assert.False(lamp.activeSelf);
 
-		follow.SendMessage("OnTriggerEnter", body);
+		Switch(follow, true);
 		player.transform.position = new Vector3(1, 0.95f, 2);
 		Host.RunFrames(1);
-		Assert.Equal(new Vector3(1, 0.95f, 2), follower.transform.position);
+		Assert.Equal(player.transform.position, follower.transform.position);
 		follow.gameObject.SetActive(false);
 		Assert.Equal(new Vector3(5, 5, 5), follower.transform.position);
 
@@ -803,16 +831,17 @@ public class BaseTests : GameTest {
 		GameObject.Find("Waker").SendMessage("WakeUp");
 		Assert.True(Logged("Crate (UnityEngine.BoxCollider) wake up!"));
 		Assert.False(crate.GetComponent<RigidbodySleep>().enabled);
-		platform.SendMessage("OnTriggerStay", crate.GetComponent<Collider>());
+		Switch(platform, true);
+		Host.RunFrames(2);
 		Assert.Same(platform.transform, crate.transform.parent);
-		platform.SendMessage("OnTriggerExit", crate.GetComponent<Collider>());
+		Switch(platform, false);
 		Assert.Equal("Platform", crate.transform.parent.name);
 
 		FirstPersonCharacter fpc = player.GetComponentInChildren<FirstPersonCharacter>();
 		int terrain = 1 << LayerMask.NameToLayer("Terrain");
-		hole.SendMessage("OnTriggerEnter", body);
+		Switch(hole, true);
 		Assert.Equal(0, fpc.GetPlayerCapsule().mask & terrain);
-		hole.SendMessage("OnTriggerExit", body);
+		Switch(hole, false);
 		Assert.Equal(terrain, fpc.GetPlayerCapsule().mask & terrain);
 	}
 }

@@ -49,6 +49,16 @@ public abstract class GameTest : IDisposable {
 		ma.SetActive(true);
 	}
 
+	// Loads the start's Main with the level objects `build` adds to it.
+	public static void LoadStartMain(Action build) {
+		Scenes.RegisterAll();
+		Host.RegisterScene("Main", () => {
+			Scenes.BuildMain();
+			build();
+		});
+		UnityEngine.SceneManagement.SceneManager.LoadScene("Main");
+	}
+
 	// A trigger volume with `T`; `on` false: its collider starts off (Switch turns it on).
 	public static T Zone<T>(string name, Vector3 position, Vector3 size, bool on = true) where T : Component {
 		var go = Scenes.Go(name);

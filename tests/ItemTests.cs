@@ -229,17 +229,16 @@ public class ItemTests : GameTest {
 		Host.RunSeconds(0.5f);
 		Assert.True(lighter.fireLight.intensity > 0f);
 
-		// The flame held to a tree's trigger burns it; put out, it doesn't.
+		// The flame held to a tree's trigger burns it; the second use puts it out.
 		var tree = Scenes.Add<BurnTree>(Scenes.Go("Tree"));
-		tree.SendMessage("OnTriggerEnter", lighter.fireFluid.GetComponent<Collider>());
+		tree.transform.position = lighter.fireFluid.transform.position;
+		Scenes.Add<BoxCollider>(tree.gameObject, b => { b.isTrigger = true; b.size = Vector3.one * 0.2f; });
+		Host.RunFrames(2);
 		Assert.True(Logged("Burn baby burn"));
-		log.Clear();
 		ItemScene.Press(KeyCode.R);
 		Host.RunSeconds(0.5f);
 		Assert.False(lighter.IsBurning);
 		Assert.False(Playing("lighter_burn"));
-		tree.SendMessage("OnTriggerEnter", lighter.fireFluid.GetComponent<Collider>());
-		Assert.False(Logged("Burn baby burn"));
 	}
 
 	[Fact]

@@ -364,6 +364,7 @@ public class PlayerTests : GameTest {
 		Assert.True(tutorial.okButton.activeSelf);
 		Assert.False(tutorial.enabled);
 
+		// The head in a wall (sent by hand: the start's camera sphere is no trigger, so the engine sends it no trigger message).
 		var wall = Scenes.Add<BoxCollider>(Scenes.Go("Wall"));
 		player.cameraCollider.SendMessage("OnTriggerEnter", wall);
 		Assert.True(player.isHeadInsideWall);

@@ -159,9 +159,7 @@ public class PropTests : GameTest {
 	public void DartThrownAtTheBoardSticksScoresAndIsTakenBack() {
 		DartBoard board = null;
 		Dart dart = null;
-		Scenes.RegisterAll();
-		Host.RegisterScene("Main", () => {
-			Scenes.BuildMain();
+		LoadStartMain(() => {
 			board = PropScene.Add<DartBoard>("DartBoard");
 			board.transform.position = new Vector3(0, 1, 2);
 			board.gameObject.AddComponent<BoxCollider>().size = new Vector3(0.5f, 0.01f, 0.5f);
@@ -172,7 +170,6 @@ public class PropTests : GameTest {
 			dart.transform.rotation = Quaternion.Euler(-90, 0, 0);
 			UnityEngine.Object.FindObjectOfType<PersistentObjects>().peristentObjects.AddRange(new[] { board.gameObject, dart.gameObject });
 		});
-		SceneManager.LoadScene("Main");
 		Host.RunFrames(2);
 
 		// Thrown at the board lying 1 m up: from 10 cm above it, at 5 m/s.

@@ -803,33 +803,26 @@ public class PuzzleTests : GameTest {
 		PuzzleScene.Load(DimensionManager.Dimension.LIGHT, () => {
 			control = BuildControlRoom(out roomLight, out GeneralInteraction securityButton);
 			control.electricityOn = true;
-			pit = PuzzleScene.Add<ReactorPit>("ReactorPit");
-			pit.gameObject.AddComponent<BoxCollider>().isTrigger = true;
+			pit = Zone<ReactorPit>("ReactorPit", new Vector3(0, 0.5f, 2), new Vector3(2, 1, 2));
 			pit.flashingLight = PuzzleScene.Add<Light>("PitLight", pit.transform);
 			pit.flashingLight.enabled = false;
 			pit.flashingLight.intensity = 0f;
 			GameObject holder = new GameObject("BatteryHolder");
+			holder.transform.position = new Vector3(0, 2, 2);
 			batteryLever = PuzzleScene.Button("EmergencyBattery", holder.transform, NaturalInteraction.Trigger.Always, null, null, GeneralInteraction.ActionType.LeverVertical);
 			batteryLever.triggerMessages = new[] { new NaturalInteraction.TriggerMessage { go = batteryLever.gameObject, message = "Move", passCompletionPercentage = true } };
 			battery = batteryLever.gameObject.AddComponent<EmergencyBattery>();
-			storage = PuzzleScene.Add<StorageDarkness>("StorageDarkness");
-			storage.gameObject.AddComponent<BoxCollider>().isTrigger = true;
+			storage = Zone<StorageDarkness>("StorageDarkness", Vector3.up, Vector3.one, false);
 			storage.soundPos = storage.transform;
 			key = GameObject.CreatePrimitive(PrimitiveType.Cube).AddComponent<QuestItem>();
 			key.name = "LabKey1";
 			key.collectableId = "LabKey1";
 			key.questItemID = QuestItem.ID.LAB_KEY_1;
-			key.transform.position = new Vector3(0, 0.5f, 1);
+			key.transform.position = new Vector3(3, 0.5f, 0);
 			return new[] { control.gameObject, storage.gameObject };
 		}, "gravity_gun_rotation", "big_lights_off");
 
-		pit.SendMessage("OnTriggerEnter", battery.GetComponent<Collider>());
-		Host.RunSeconds(0.3f);
-		Assert.True(Playing("gravity_gun_rotation"));
-		Assert.True(pit.flashingLight.enabled && pit.flashingLight.intensity == 8f);
-		Host.RunSeconds(1.5f);
-		Assert.False(pit.flashingLight.enabled);
-
+		// Pulled out, the battery falls into the pit below it, which flashes.
 		Player.instance.StartNaturalInteraction(batteryLever);
 		Host.SetKey(KeyCode.E, true);
 		Host.SetAxis("Mouse Y", 1f);
@@ -841,14 +834,21 @@ public class PuzzleTests : GameTest {
 		Assert.NotNull(fallen);
 		Assert.Equal(9f, fallen.mass);
 		Assert.False(batteryLever.selectable);
-		Host.RunSeconds(1.1f);
+		for (int i = 0; i < 60 && !pit.flashingLight.enabled; i++) Host.Step(1f / 60f);
+		Host.RunSeconds(0.3f);
+		Assert.True(Playing("gravity_gun_rotation"));
+		Assert.True(pit.flashingLight.enabled && pit.flashingLight.intensity == 8f);
+		Host.RunSeconds(1.5f);
+		Assert.False(pit.flashingLight.enabled);
 		Assert.False(battery.enabled || batteryLever.enabled);
 
-		storage.SendMessage("OnTriggerEnter", Player.instance.GetComponent<Collider>());
+		// Into the storage without the lab key, then with it.
+		Switch(storage, true);
 		Assert.False(storage.LightsOff());
+		Switch(storage, false);
 		Inventory.instance.AddItem(key);
 		Host.RunSeconds(0.5f);
-		storage.SendMessage("OnTriggerEnter", Player.instance.GetComponent<Collider>());
+		Switch(storage, true);
 		Assert.True(storage.LightsOff());
 		Assert.False(roomLight.gameObject.activeSelf);
 		Assert.True(Playing("big_lights_off"));
@@ -1034,7 +1034,7 @@ public class PuzzleTests : GameTest {
 			entity = PuzzleScene.Add<LabEntityPuzzle>("LabEntity");
 			entity.transform.position = new Vector3(0, 1.5f, 6);
 			entity.labPuzzle = lab;
-			entity.entityCollider = entity.gameObject.AddComponent<BoxCollider>();
+			entity.entityCollider = Scenes.Add<BoxCollider>(entity.gameObject, b => b.size = Vector3.one * 0.5f);
 			entity.cubeRoot = GameObject.CreatePrimitive(PrimitiveType.Cube);
 			entity.cubeRoot.transform.SetParent(entity.transform, false);
 			spinner = entity.cubeRoot.AddComponent<LabEntity>();
@@ -1043,7 +1043,11 @@ public class PuzzleTests : GameTest {
 		}, "big_fan_move_heavy");
 		Assert.False(entity.fanLight.enabled);
 		Quaternion still = spinner.transform.rotation;
-		Host.Collide(entity.cubeRoot.GetComponent<Collider>(), lab.darkWorldExhaustFan.GetComponent<Collider>(), Vector3.one);
+		// A stone thrown at the entity's cube (its face at z 5.5) from 5 cm before it.
+		GameObject stone = GameObject.CreatePrimitive(PrimitiveType.Cube);
+		stone.transform.localScale = Vector3.one * 0.2f;
+		stone.transform.position = new Vector3(0, 1.5f, 5.35f);
+		Scenes.Add<Rigidbody>(stone, r => { r.useGravity = false; r.velocity = Vector3.forward * 5; });
 		Host.RunSeconds(0.5f);
 		Assert.NotEqual(still, spinner.transform.rotation);
 

@@ -588,14 +588,15 @@ public class RenderingTests : GameTest {
 		Host.RunFrames(2, 0.05f);
 		Assert.All(mesh.vertices, v => Assert.Equal(0f, v.z));
 
+		// A ball falling at 3 m/s into the water, from 5 cm above it.
 		GameObject ball = new GameObject("Ball");
+		ball.transform.position = new Vector3(0f, 0.15f, 0f);
 		Rigidbody body = ball.AddComponent<Rigidbody>();
 		body.useGravity = false;
 		body.mass = 2f;
 		body.velocity = new Vector3(0f, -3f, 0f);
 		SphereCollider collider = EffectScene.Add<SphereCollider>("BallCollider", ball.transform);
 		collider.radius = 0.1f;
-		water.gameObject.SendMessage("OnTriggerEnter", collider);
 		EffectScene.RunUntil(() => mesh.vertices[12].z != 0f);
 		Assert.Equal(0.09f, mesh.vertices[12].z, 4);
 		Assert.Equal(0f, mesh.vertices[11].z);
@@ -681,21 +682,18 @@ public class RenderingTests : GameTest {
 		InsideCave cave = null;
 		Player player = EffectScene.Load(Vector3.zero, p => {
 			sky = new GameObject("Sky");
-			cave = EffectScene.Add<InsideCave>("Cave");
-			BoxCollider box = cave.gameObject.AddComponent<BoxCollider>();
-			box.isTrigger = true;
+			cave = Zone<InsideCave>("Cave", Vector3.zero, Vector3.one, false);
 			cave.sky = sky;
 			cave.fogColor = Color.gray;
 			cave.fogDensity = 0.05f;
 		});
-		Collider body = player.GetComponent<Collider>();
-		cave.SendMessage("OnTriggerEnter", body);
+		Switch(cave, true);
 		Assert.True(RenderSettings.fog);
 		Assert.Equal(Color.gray, RenderSettings.fogColor);
 		Assert.Equal(0.05f, RenderSettings.fogDensity);
 		Assert.False(sky.activeSelf);
 
-		cave.SendMessage("OnTriggerExit", body);
+		Switch(cave, false);
 		Assert.True(sky.activeSelf);
 		Host.RunSeconds(0.15f, 0.05f);
 		Assert.Equal(0.0375f, RenderSettings.fogDensity, 5);

@@ -790,6 +790,27 @@ public class SoundTests : GameTest {
 		Assert.True(Playing("hatch_motor"));
 	}
 
+	// From the start's Main: a mug lifted 1 m off the floor and let go falls and plays its collision sound as it lands there.
+	[Fact]
+	public void MugDroppedOnTheFloorPlaysItsCollisionSound() {
+		Collectable mug = null;
+		LoadStartMain(() => {
+			GameObject go = Scenes.Go("Mug");
+			go.transform.position = new Vector3(0, 0.05f, 1);
+			Scenes.Add<BoxCollider>(go, b => b.size = Vector3.one * 0.1f);
+			mug = Scenes.Add<Collectable>(go);
+		});
+		Scenes.SoundGroup(MasterAudio.Instance.transform, "plastic_collision", 1f); // not yet in the start's MasterAudio
+		Host.RunFrames(12);
+		// Lifted and let go: the body wakes, and in the next fixed step its sleep helper sees it moved and stops holding it.
+		mug.transform.position = new Vector3(0, 1.05f, 1);
+		mug.GetComponent<Rigidbody>().WakeUp();
+		Host.Step(Time.fixedDeltaTime);
+		for (int i = 0; i < 60 && !Playing("plastic_collision"); i++) Host.Step(1f / 60f);
+		Assert.True(Playing("plastic_collision"));
+		Assert.Equal(0.05f, mug.transform.position.y, 3);
+	}
+
 	[Fact]
 	public void PAVoiceOversCutEachOtherTheExplosionCutsTheLastAndSyncedTracksPlayTogether() {
 		SoundScene.RegisterTerms("vo_pa_1", "One", "vo_pa_2", "Two", "vo_pa_3", "Three", "vo_tutorial3b", "Run");
