@@ -38,6 +38,7 @@ public class BaseObjectTests : GameTest {
 			crane.magnetButtonEmission.renderer.sharedMaterial = new Material(Shader.Find("Standard"));
 			InteractionScene.Menus();
 			GameObject stick = InteractionScene.Box("CraneJoystick", 1.1f);
+			stick.transform.position += Vector3.left; // out of the way of the crate the magnet pulls
 			stick.transform.SetParent(root.transform, true);
 			crane.controlJoysticks = new[] { Scenes.Add<JoystickInteraction>(stick, j => { j.xRange = 30; j.zRange = 30; }) };
 			root.SetActive(true);
@@ -160,6 +161,21 @@ public class BaseObjectTests : GameTest {
 		Assert.False(far.enabled);
 	}
 
+	// From the start's Main: a crate let go 1.75 m above the floor falls, lands on it and stays there, asleep.
+	[Fact]
+	public void CrateLetGoAboveTheFloorLandsOnItAndStays() {
+		Rigidbody crate = null;
+		LoadStartMain(() => {
+			crate = BaseScene.Add<Rigidbody>("Crate", null, new Vector3(2, 2, 2));
+			crate.gameObject.AddComponent<BoxCollider>().size = Vector3.one * 0.5f;
+		});
+		Host.RunSeconds(1f);
+		Assert.Equal(0.25f, crate.position.y, 3);
+		Host.RunSeconds(2f);
+		Assert.Equal(0.25f, crate.position.y, 3);
+		Assert.True(crate.IsSleeping());
+	}
+
 	// A crate's rigidbody helpers: taken away and given back with its settings, its speed tracked, frozen when it falls asleep, welded,
 	// stopped by a trigger; the GFC interlocker's clamps let go of their joints, and a saved release is released again on load.
 	[Fact]
@@ -196,7 +212,8 @@ public class BaseObjectTests : GameTest {
 		Assert.Equal(RigidbodyConstraints.FreezePositionY, rb.constraints);
 		weldable.Weld();
 		Assert.True(weldable.welded && rb.freezeRotation);
-		PropScene.Enter(PropScene.Add<StopRigidbodyFall>("FallStop"), rb);
+		Zone<StopRigidbodyFall>("FallStop", crate.transform.position, Vector3.one);
+		Host.RunFrames(2);
 		Assert.True(rb.isKinematic);
 
 		locker.SendMessage("Release");
