@@ -359,11 +359,13 @@ public class PlayerTests : GameTest {
 		Assert.True(tutorial.okButton.activeSelf);
 		Assert.False(tutorial.enabled);
 
-		// The head in a wall (sent by hand: the start's camera sphere is no trigger, so the engine sends it no trigger message).
+		// The head in a wall: the camera's trigger sphere is told of it, and of leaving it.
 		var wall = Scenes.Add<BoxCollider>(Scenes.Go("Wall"));
-		player.cameraCollider.SendMessage("OnTriggerEnter", wall);
+		wall.transform.position = player.cameraCollider.transform.position;
+		Host.Step(Time.fixedDeltaTime);
 		Assert.True(player.isHeadInsideWall);
-		player.cameraCollider.SendMessage("OnTriggerExit", wall);
+		wall.enabled = false;
+		Host.Step(Time.fixedDeltaTime);
 		Assert.False(player.isHeadInsideWall);
 
 		Camera near = external.GetComponent<Camera>();
