@@ -165,7 +165,7 @@ public class BaseObjectTests : GameTest {
 	[Fact]
 	public void CrateLetGoAboveTheFloorLandsOnItAndStays() {
 		Rigidbody crate = null;
-		LoadStartMain(() => {
+		LoadMain(() => {
 			crate = BaseScene.Add<Rigidbody>("Crate", null, new Vector3(2, 2, 2));
 			crate.gameObject.AddComponent<BoxCollider>().size = Vector3.one * 0.5f;
 		});

@@ -280,7 +280,7 @@ public class BaseTests : GameTest {
 	public void TriggerVolumesFireForThePlayerWalkingThroughOnceAfterTheirDelay() {
 		LedLight led = null;
 		MessageTrigger trigger = null;
-		LoadStartMain(() => {
+		LoadMain(() => {
 			led = Led("Led", false);
 			trigger = Zone<MessageTrigger>("LightSwitchTrigger", new Vector3(0, 1, 2), new Vector3(2, 2, 1));
 			trigger.target = led.gameObject;
@@ -293,7 +293,6 @@ public class BaseTests : GameTest {
 			crate.GetComponent<BoxCollider>().size = Vector3.one * 0.5f;
 			crate.AddComponent<Rigidbody>();
 		});
-		Host.RunFrames(12);
 		Transform player = Player.instance.transform;
 		// Walks on until the capsule's centre is at `z` (its front 0.3 m ahead), then two more frames.
 		void WalkTo(float z) {

@@ -40,9 +40,13 @@ public abstract class GameTest : IDisposable {
 
 	protected bool Logged(string part) => log.Exists(l => l.Contains(part));
 
-	// The start's Main (its scenes registered), loaded and run past the frames the character waits.
-	protected static Player LoadMain() {
+	// The start's Main (its scenes registered) with the level objects `build` adds to it, loaded and run past the frames the character waits.
+	protected static Player LoadMain(Action build = null) {
 		Scenes.RegisterAll();
+		if (build != null) Host.RegisterScene("Main", () => {
+			Scenes.BuildMain();
+			build();
+		});
 		UnityEngine.SceneManagement.SceneManager.LoadScene("Main");
 		Host.RunFrames(12);
 		return Player.instance;
@@ -55,16 +59,6 @@ public abstract class GameTest : IDisposable {
 		ma.AddComponent<MasterAudio>();
 		foreach (string sound in sounds) Scenes.SoundGroup(ma.transform, sound, seconds);
 		ma.SetActive(true);
-	}
-
-	// Loads the start's Main with the level objects `build` adds to it.
-	public static void LoadStartMain(Action build) {
-		Scenes.RegisterAll();
-		Host.RegisterScene("Main", () => {
-			Scenes.BuildMain();
-			build();
-		});
-		UnityEngine.SceneManagement.SceneManager.LoadScene("Main");
 	}
 
 	// A trigger volume with `T`; `on` false: its collider starts off (Switch turns it on).

@@ -152,7 +152,7 @@ public class PropTests : GameTest {
 	public void DartThrownAtTheBoardSticksScoresAndIsTakenBack() {
 		DartBoard board = null;
 		Dart dart = null;
-		LoadStartMain(() => {
+		LoadMain(() => {
 			board = PropScene.Add<DartBoard>("DartBoard");
 			board.transform.position = new Vector3(0, 1, 2);
 			board.gameObject.AddComponent<BoxCollider>().size = new Vector3(0.5f, 0.01f, 0.5f);

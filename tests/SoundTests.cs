@@ -792,13 +792,12 @@ public class SoundTests : GameTest {
 	[Fact]
 	public void MugDroppedOnTheFloorPlaysItsCollisionSound() {
 		Collectable mug = null;
-		LoadStartMain(() => {
+		LoadMain(() => {
 			GameObject go = Scenes.Go("Mug");
 			go.transform.position = new Vector3(0, 0.05f, 1);
 			Scenes.Add<BoxCollider>(go, b => b.size = Vector3.one * 0.1f);
 			mug = Scenes.Add<Collectable>(go);
 		});
-		Host.RunFrames(12);
 		// Lifted and let go: the body wakes, and in the next fixed step its sleep helper sees it moved and stops holding it.
 		mug.transform.position = new Vector3(0, 1.05f, 1);
 		mug.GetComponent<Rigidbody>().WakeUp();
