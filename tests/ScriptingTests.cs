@@ -162,8 +162,11 @@ public class ScriptingTests : GameTest {
 	[Fact]
 	public void ConsoleOpensInMainWithItsInputFocused() {
 		File.WriteAllText(Path.Combine(GameFolder, "Pollen.cfg"), "pollen_p_script_console=1\n");
-		LoadMain();
-		ScriptEngine.GetInstace(); // as Global makes it in Boot: it brings the console
+		Scenes.RegisterAll();
+		SceneManager.LoadScene("Boot"); // Global's script engine brings the console
+		Host.Step(0.1f);
+		SceneManager.LoadScene("Main");
+		Host.RunFrames(12);
 		PressKey(KeyCode.Backslash);
 		Assert.True(ConsoleController.instance.m_console.m_scriptInput.isFocused);
 		Assert.False(Logged("Exception"));
