@@ -191,31 +191,20 @@ public class BaseTests : GameTest {
 	public void DoorInteractionPlaysItsAnimationRunsItsSequenceAndAutoCloses() {
 		Audio(1f, "door_close");
 		Player player = BaseScene.Player(new Vector3(0, 0, 1));
-		GameObject hatch = new GameObject("Hatch");
-		hatch.SetActive(false);
-		hatch.AddComponent<BoxCollider>();
-		Animation anim = hatch.AddComponent<Animation>();
-		AnimationClip clip = new AnimationClip { name = "hatch_open" };
-		clip.SetCurve("", typeof(Transform), "localPosition.y", AnimationCurve.Linear(0, 0, 1, 1));
-		anim.AddClip(clip, "hatch_open");
-		DoorInteraction door = hatch.AddComponent<DoorInteraction>();
-		door.actionAnimation = anim;
-		door.animationName = "hatch_open";
-		door.closed = true;
+		DoorInteraction door = Hatch("Hatch", null, true);
+		GameObject hatch = door.gameObject;
 		door.autoCloseSound = "door_close";
-		door.deactivateOnOpen = new GameObject[0];
 		Sequence.ObjectTriggerer lamp = hatch.AddComponent<Sequence.ObjectTriggerer>();
 		lamp.go = new GameObject("Warning Lamp");
 		lamp.setEnabled = false;
 		door.sequenceCallbacks = new Sequence.Sequence[] { lamp };
-		hatch.SetActive(true);
 		Host.RunFrames(2);
 
 		hatch.SendMessage("PlayerInteraction");
 		Host.RunFrames(2);
 		Assert.False(door.closed);
 		Assert.False(lamp.go.activeSelf);
-		Assert.True(anim.isPlaying);
+		Assert.True(door.actionAnimation.isPlaying);
 		Host.RunSeconds(1.5f);
 		Assert.False(door.animating);
 
