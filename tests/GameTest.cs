@@ -69,10 +69,16 @@ public abstract class GameTest : IDisposable {
 		return Scenes.Add<T>(go);
 	}
 
-	// Turns a trigger volume's collider on or off and runs two frames (a fixed step): the engine sends Enter or Exit.
+	// Turns a trigger volume's collider on, or off after moving its box away (the engine sends Exit only to pairs that part while
+	// both stay on); runs two frames (a fixed step) in between: the engine sends Enter or Exit.
 	public static void Switch(Component zone, bool on) {
-		zone.GetComponent<Collider>().enabled = on;
+		BoxCollider box = zone.GetComponent<BoxCollider>();
+		Vector3 away = on ? Vector3.zero : Vector3.up * 10000f;
+		box.enabled |= on;
+		box.center += away;
 		Host.RunFrames(2);
+		box.center -= away;
+		box.enabled &= on;
 	}
 
 	// Whether a variation of MasterAudio's sound group is playing.

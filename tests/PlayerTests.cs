@@ -364,7 +364,7 @@ public class PlayerTests : GameTest {
 		wall.transform.position = player.cameraCollider.transform.position;
 		Host.Step(Time.fixedDeltaTime);
 		Assert.True(player.isHeadInsideWall);
-		wall.enabled = false;
+		wall.transform.position += Vector3.up * 10f;
 		Host.Step(Time.fixedDeltaTime);
 		Assert.False(player.isHeadInsideWall);
 
@@ -418,6 +418,28 @@ public class PlayerTests : GameTest {
 		LoadMain();
 		Assert.True(GameplayMenu.useEyeSelect);
 		Assert.False(Logged("Exception"));
+	}
+
+	[Fact]
+	public void TriggersDestroyedOrTurnedOffAroundThePlayerSendNoExit() {
+		GameObject gas = null;
+		MessageTrigger exit = null;
+		AnimateLocalPosition door = null;
+		LoadMain(() => {
+			gas = Scenes.Go("Gas");
+			gas.transform.position = new Vector3(0, 1.6f, 0);
+			Scenes.Add<BoxCollider>(gas, b => b.isTrigger = true);
+			door = Scenes.Add<AnimateLocalPosition>(Scenes.Go("Door"), a => a.to = Vector3.up);
+			exit = Zone<MessageTrigger>("Exit", Vector3.zero, Vector3.one * 4);
+			exit.target = door.gameObject;
+			exit.message = "StartAnimating";
+			exit.triggerOnExit = true;
+		});
+		Object.Destroy(gas);
+		exit.GetComponent<Collider>().enabled = false;
+		Host.RunFrames(4);
+		Assert.False(Logged("Exception"));
+		Assert.False(door.IsAnimating());
 	}
 
 	[Fact]

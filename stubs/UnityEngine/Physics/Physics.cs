@@ -199,7 +199,8 @@ namespace UnityEngine {
 		}
 
 		// Enter on the first step a trigger and another collider overlap (one of them with a Rigidbody), Stay while they do,
-		// Exit once they don't or one is gone; to both, each with the other's collider.
+		// Exit once they part while both stay enabled and active (none when one is disabled, deactivated or destroyed, as in Unity);
+		// to both, each with the other's collider.
 		static void SendTriggers(List<Collider> live) {
 			int n = live.Count;
 			Bounds[] bounds = new Bounds[n];
@@ -224,7 +225,7 @@ namespace UnityEngine {
 			foreach (var pair in now)
 				Send(pair.Value, before.ContainsKey(pair.Key) ? "OnTriggerStay" : "OnTriggerEnter");
 			foreach (var pair in before)
-				if (!now.ContainsKey(pair.Key))
+				if (!now.ContainsKey(pair.Key) && live.Contains(pair.Value.Item1) && live.Contains(pair.Value.Item2))
 					Send(pair.Value, "OnTriggerExit");
 		}
 
