@@ -446,16 +446,12 @@ public class PlayerTests : GameTest {
 	public void VisorTriggersShatterAndSuffocationHurtUntilDeath() {
 		VisorTrigger off = null, on = null;
 		SuffocationFluidLogic suffocation = null;
-		Fluidity.Controller.Simulations.Clear();
-		Fluidity.Controller.Simulations.Add(new Fluidity.Physics.Simulation { name = "Suffocation Fluid" });
 		Player player = PlayerScene.Load(() => {
 			off = Zone<VisorTrigger>("Airlock Inside", Vector3.zero, Vector3.one, false);
 			off.setVisorOn = false;
 			on = Zone<VisorTrigger>("Airlock Outside", Vector3.zero, Vector3.one, false);
-			var fluid = Scenes.Go("Suffocation Fluid");
-			Scenes.Add<MeshRenderer>(fluid);
-			Scenes.Add<Fluidity.Volume.FluidVolume>(fluid, f => f.SimulationIndex = 0);
-			suffocation = Scenes.Add<SuffocationFluidLogic>(fluid, l => { l.phase1Duration = 1; l.phase2Duration = 1; l.totalHealthLossDuration = 1; });
+			suffocation = Object.Instantiate(Resources.Load<GameObject>("Prefabs/Effects/Suffocation Fluid")).GetComponent<SuffocationFluidLogic>();
+			suffocation.phase1Duration = suffocation.phase2Duration = suffocation.totalHealthLossDuration = 1;
 		});
 		Switch(off, true);
 		Assert.False(Helmet.instance.visorOn);
@@ -480,7 +476,7 @@ public class PlayerTests : GameTest {
 		Assert.True(Helmet.instance.lightPressure.isOn);
 		Assert.True(Playing("helmet_leak") && Playing("visor_air_leak_02"));
 		Host.RunSeconds(1.5f);
-		Assert.InRange(Fluidity.Controller.Simulations[0].emitterForce, 0.2f, 15f);
+		Assert.InRange(suffocation.GetComponent<Fluidity.Volume.FluidVolume>().Simulation.emitterForce, 0.2f, 15f);
 		Assert.Equal(1f, player.GetHealth());
 		Host.RunSeconds(0.8f);
 		Assert.True(player.GetHealth() < 1f && player.IsAlive());
@@ -508,8 +504,6 @@ public class PlayerTests : GameTest {
 
 	[Fact]
 	public void BreathingFollowsTheVisorAndPausesForTheVoiceAndVapor() {
-		Fluidity.Controller.Simulations.Clear();
-		for (int i = 1; i <= 3; i++) Fluidity.Controller.Simulations.Add(new Fluidity.Physics.Simulation { name = "Breath Vapor " + i });
 		BreathVapor vapor = null;
 		Player player = PlayerScene.Load(() => {
 			vapor = Zone<BreathVapor>("Cold Room", Vector3.zero, Vector3.one, false);

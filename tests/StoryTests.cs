@@ -226,9 +226,8 @@ public class StoryTests : GameTest {
 	}
 
 	static HUDFPS LoadWithFpsCounter() {
-		HUDFPS fps = null;
-		StoryScene.Load("Main", () => fps = Scenes.Add<HUDFPS>(Scenes.Go("HUDFPS"), h => { h.vrFps = Scenes.Go("VR FPS"); h.vrFpsCounters = new TypogenicText[0]; }));
-		return fps;
+		LoadMain();
+		return Object.FindObjectOfType<HUDFPS>();
 	}
 
 	static void Press(KeyCode key) {
@@ -263,9 +262,9 @@ public class StoryTests : GameTest {
 	}
 
 	[Fact]
-	public void BaseExplosionShattersTheVisorOutsideTheSafeZoneAndStartsSuffocation() {
+	public void BaseExplosionShattersTheVisorOutsideTheSafeZoneAndSuffocatesThePlayer() {
 		BaseExplosion explosion = null;
-		StoryScene.Load("Main", () => {
+		LoadMain(() => {
 			explosion = Scenes.Add<BaseExplosion>(Scenes.Go("BaseExplosion"), b => {
 				b.particles = Scenes.Add<ParticlePlayground.PlaygroundParticlesC>(Scenes.Go("Particles", b.transform));
 				b.windTurbines = new WindTurbine[0];
@@ -288,7 +287,10 @@ public class StoryTests : GameTest {
 		Assert.True(Logged("StartSuffocation"));
 		Assert.False(Logged("couldn't find the fluid"));
 		Assert.Equal(5f, VisorShatter.instance.GetComponent<MeshRenderer>().material.GetFloat("_BumpScale"));
-		Assert.NotNull(SuffocationFluidLogic.instance);
+		// The fluid fills the helmet (phases of 50 and 40 s), then the health drains until the player dies.
+		Assert.Equal("Suffocation Fluid", SuffocationFluidLogic.instance.GetComponent<Fluidity.Volume.FluidVolume>().Simulation.name);
+		StoryScene.RunUntil(() => !Player.instance.IsAlive(), 200f, 0.2f);
+		Assert.False(Player.instance.IsAlive());
 	}
 
 	[Fact]

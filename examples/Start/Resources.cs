@@ -50,6 +50,9 @@ public static partial class Scenes {
 		}
 	};
 
+	// The fluid simulations of the game scenes' Fluidity controller: the breath vapour's three and the suffocation fluid's.
+	static readonly string[] fluidSimulations = { "Breath Vapor 1", "Breath Vapor 2", "Breath Vapor 3", "Suffocation Fluid" };
+
 	// The group of `entry` on `bus`, with the variations it names.
 	static void BuildSoundGroup(Transform parent, string entry, string bus) {
 		string[] parts = entry.Split('*');
@@ -75,7 +78,7 @@ public static partial class Scenes {
 		Prefab("Prefabs/Effects/Microwave Steam", go => Add<ParticleSystem>(go));
 		Prefab("Prefabs/Effects/Suffocation Fluid", go => {
 			Add<MeshRenderer>(go);
-			Add<FluidVolume>(go);
+			Add<FluidVolume>(go, f => f.SimulationIndex = System.Array.IndexOf(fluidSimulations, "Suffocation Fluid")); // in the game scenes' Fluidity controller
 			Add<SuffocationFluidLogic>(go);
 		});
 		Prefab("Prefabs/Effects/Breath Vapor", go => {

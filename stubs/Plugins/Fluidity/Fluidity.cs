@@ -21,6 +21,13 @@ namespace Fluidity {
 
 		public static QualitySettings GlobalRenderQuality = QualitySettings.Medium;
 		public static List<Fluidity.Physics.Simulation> Simulations = new List<Fluidity.Physics.Simulation>();
+
+		// The scene's simulations (set in the inspector), the ones its volumes reach from its Awake on.
+		public List<Fluidity.Physics.Simulation> simulations = new List<Fluidity.Physics.Simulation>();
+
+		void Awake() {
+			Simulations = simulations;
+		}
 	}
 }
 
