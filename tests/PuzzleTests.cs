@@ -18,7 +18,7 @@ static class PuzzleScene {
 		Settings.SetBool(Settings.OPTION_DISABLE_SAVES, true);
 		Scenes.RegisterPrefabs();
 		Host.RegisterScene("Puzzle", () => {
-			GameTest.Audio(4f, sounds);
+			if (sounds.Length > 0) GameTest.Audio(4f, sounds); // else the start's MasterAudio
 			Scenes.BuildMain();
 			GameObject managers = GameObject.Find("Managers");
 			managers.AddComponent<Vibration>();
@@ -154,7 +154,7 @@ public class PuzzleTests : GameTest {
 			foreach (GeneralInteraction key in keys.Values) key.transitionTime = 0.15f;
 			writer.buttons = keys.Values.ToArray();
 			return new GameObject[0];
-		}, "typewriter_press", "the_room_psych_test_jingle");
+		});
 		void Type(string text) {
 			foreach (char c in text) {
 				keys[c.ToString()].Action();

@@ -27,7 +27,7 @@ public static partial class Scenes {
 			"ui_question", "ui_toggle_01", "ui_new_game_add-on_01", "ui_new_game_add-on_02", "ui_select_01", "ui_select_02", "ui_select_03", "ui_select_04",
 			"ui_select_05", "ui_select_06", "ui_select_07", "ui_select_08", "pod_rumble", "pod_stress_light*7", "pod_stress_heavy*7", "pod_turbulence*4",
 			"pod_attitude_exhaust*3", "pod_landing_exhaust*6", "computer_screen_text", "arcade_score", "arcade_background", "arcade_game_over",
-			"arcade_game_start", "arcade_high_score", "arcade_start_jingle", "basketball_collision_backboard", "basketball_crowd_cheer", "basketball_score",
+			"arcade_game_start", "arcade_high_score", "arcade_start_jingle", "the_room_psych_test_jingle", "weather_station_machinery", "basketball_beep", "basketball_collision_backboard", "basketball_crowd_cheer", "basketball_score",
 			"basketball_through_hoop", "big_fan_move_heavy", "big_lights_off", "big_weight_put_down", "camera_pickup", "can_full_collision", "cargo_crate_lifter_down",
 			"cargo_crate_lifter_up", "cassette_recorder_button", "cassette_recorder_play", "cassette_recorder_rewind", "cloth_action", "cloth_move", "coin_flip",
 			"comm_station_beep", "comm_station_light_spark", "console_access_granted", "console_access_granted_bp", "console_broken", "crane_magnet_off",
