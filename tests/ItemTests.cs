@@ -81,6 +81,18 @@ public class ItemTests : GameTest {
 	}
 
 	[Fact]
+	public void FirstPickupInMainShowsTheRotateTutorialWithItsIcon() {
+		Collectable mug = null;
+		Player player = LoadMain(() => mug = InteractionScene.Item<Collectable>("Mug", 1f));
+		InteractionScene.LookAt(mug.transform.position);
+		InteractionScene.Press();
+		Assert.Same(mug.gameObject, player.GetCarriedObject());
+		Assert.False(Logged("Null sprites"));
+		Transform popUp = player.GetComponentInChildren<TutorialPopUp>().transform;
+		Assert.Same(player.tutorialRotateAction, popUp.Find("Container/KBM/TutorialImage").GetComponent<SpriteRenderer>().sprite);
+	}
+
+	[Fact]
 	public void InventoryAndQuestItems() {
 		QuestItem key = null;
 		AnimateLocalPosition door = null;
