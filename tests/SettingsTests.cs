@@ -292,19 +292,13 @@ public class SettingsTests : GameTest {
 
 	[Fact]
 	public void ResetAllDeletesThePreferencesAndReloadsSceneZero() {
-		Host.Reset(true);
-		Host.RegisterScene("Boot", () => new GameObject("BootLoader"));
-		Host.RegisterScene("TheRoom", () => {
-			GameObject reset = new GameObject("ResetAll");
-			reset.AddComponent<ResetAll>();
-			SettingsScene.Interaction(new GameObject("Reset Button"), reset, "Reset");
-		});
+		Scenes.RegisterAll();
 		Settings.SetBool(Settings.OPTION_MUTE, true);
 		Settings.Flush();
 		SceneManager.LoadScene("TheRoom");
 		Host.Step(0.1f);
 
-		GameObject.Find("Reset Button").GetComponent<PlayerInteraction>().Action();
+		GameObject.Find("Reset All").GetComponent<PlayerInteraction>().Action();
 		Host.Step(0.1f);
 		Assert.Equal("", SettingsScene.Cfg(GameFolder));
 		Assert.False(Settings.HasSetting(Settings.OPTION_MUTE));
