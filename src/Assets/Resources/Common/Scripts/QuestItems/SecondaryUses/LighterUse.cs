@@ -18,6 +18,7 @@ public class LighterUse : SecondaryUse
     private Sound.SoundRef burnSoundRef = null;
 
     private IEnumerator lightFade = null;
+    private int closeCount = 0;
 
     public bool IsBurning { get { return fireFluid.gameObject.activeSelf; } }
 
@@ -122,7 +123,7 @@ public class LighterUse : SecondaryUse
 
             StartCoroutine(lightFade = LightFade(0.1f));
             PlayStartSound();
-            if (burnSound != null && burnSound.Length > 0)
+            if (burnSoundRef == null && burnSound != null && burnSound.Length > 0)
             {
                 burnSoundRef = Sound.PlaySound(burnSound, gameObject);
             }
@@ -133,7 +134,12 @@ public class LighterUse : SecondaryUse
 
         if (!open)
         {
+            var closeId = ++closeCount;
             yield return new WaitForSeconds(0.35f);
+            if (open || closeId != closeCount)
+            {
+                yield break;
+            }
             fireFluid.gameObject.SetActive(false);
             fireFluid.IsTranslatingFixedGrid = false;
             PlayStopSound();
