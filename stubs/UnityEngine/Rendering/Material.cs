@@ -70,6 +70,7 @@ namespace UnityEngine {
 		public float GetFloat(string name) { object v; return props.TryGetValue(name, out v) && v is float ? (float)v : 0f; }
 		public void SetColor(string name, Color value) { props[name] = value; }
 		public Color GetColor(string name) { object v; return props.TryGetValue(name, out v) && v is Color ? (Color)v : new Color(0f, 0f, 0f, 0f); }
+		public void SetMatrix(string name, Matrix4x4 value) { props[name] = value; }
 		public bool isEmpty { get { return props.Count == 0; } }
 
 		internal MaterialPropertyBlock Copy() { MaterialPropertyBlock b = new MaterialPropertyBlock(); b.CopyFrom(this); return b; }

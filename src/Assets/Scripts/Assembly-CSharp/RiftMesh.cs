@@ -13,12 +13,14 @@ public class RiftMesh : MonoBehaviour
 	
 	private MeshFilter mf;
 	private float brightness = 0f;
+	private MaterialPropertyBlock props;
 
 	public float GetBrightness() { return brightness; }
 
 	void Start ()
 	{
 		mf = GetComponent<MeshFilter>();
+		props = new MaterialPropertyBlock();
 	}
 
 	void LateUpdate()
@@ -47,7 +49,7 @@ public class RiftMesh : MonoBehaviour
 			}
 		}
 
-		Camera c = Camera.current;
+		Camera c = Camera.current != null ? Camera.current : Camera.main;
 		if (c != null)
 		{
 			Matrix4x4 v = c.worldToCameraMatrix;
@@ -57,14 +59,14 @@ public class RiftMesh : MonoBehaviour
 
 			Matrix4x4 vpInv = vp.inverse;
 
-			material.SetMatrix("_VP_INV", vpInv);
-			material.SetFloat("_Brightness", brightness);
+			props.SetMatrix("_VP_INV", vpInv);
+			props.SetFloat("_Brightness", brightness);
 
 			Matrix4x4 vpInvR = (c.GetStereoProjectionMatrix(Camera.StereoscopicEye.Right)*c.worldToCameraMatrix).inverse;
-			material.SetMatrix("_VP_INV_R", vpInvR);
+			props.SetMatrix("_VP_INV_R", vpInvR);
 		}
 
-		Graphics.DrawMesh(mf.sharedMesh, transform.localToWorldMatrix, material, 0);
+		Graphics.DrawMesh(mf.sharedMesh, transform.localToWorldMatrix, material, 0, null, 0, props);
 
 	}
 }
