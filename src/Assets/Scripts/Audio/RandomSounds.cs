@@ -56,7 +56,7 @@ public class RandomSounds : MonoBehaviour
 
     private void OnDisable()
     {
-        StopCoroutine("WaitAndPlaySound");
+        StopAllCoroutines();
         if (currentSound != null && currentSound.IsPlaying())
         {
             currentSound.Stop();
