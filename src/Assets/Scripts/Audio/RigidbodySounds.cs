@@ -39,8 +39,8 @@ public class RigidbodySounds : MonoBehaviour
         {
             if(impulseVelocityLimit != 0f)
             {
-                Vector3 vel = GetComponent<Rigidbody>().velocity;
-                if (Vector3.Dot(vel.normalized, impulseForce.normalized) * GetComponent<Rigidbody>().velocity.magnitude <= impulseVelocityLimit)
+                Vector3 vel = sourceRigidbody.velocity;
+                if (Vector3.Dot(vel.normalized, impulseForce.normalized) * sourceRigidbody.velocity.magnitude <= impulseVelocityLimit)
                     return;
             }
 
