@@ -146,13 +146,13 @@ public class MenuNavigation : Singleton<MenuNavigation> {
 				if(up) {
 					keyFocus = keyFocus.native.naviNextUp ?? keyFocus;
 					for(int i = 0; i < 3; ++i) {
-						if(!keyFocus.selectable) keyFocus = keyFocus.native.naviNextUp;
+						if(!keyFocus.selectable) keyFocus = keyFocus.native.naviNextUp ?? keyFocus;
 					}
 				}
 				if(down) {
 					keyFocus = keyFocus.native.naviNextDown ?? keyFocus;
 					for(int i = 0; i < 3; ++i) {
-						if(!keyFocus.selectable) keyFocus = keyFocus.native.naviNextDown;
+						if(!keyFocus.selectable) keyFocus = keyFocus.native.naviNextDown ?? keyFocus;
 					}
 				}
 				if(left) {
