@@ -585,6 +585,7 @@ public class Room : MonoBehaviour
 		yield return null;
 		if (!ActivationSetup(active))
 		{
+			asyncActivationInProgress = false;
 			yield break;
 		}
 
@@ -594,7 +595,7 @@ public class Room : MonoBehaviour
 		yield return StartCoroutine(Utils.AsyncLoop(roomElements.Count, 0.005f, (i) => 
 		{
 			RoomElement element = roomElements[i];
-			if (element == null)
+			if (element.element == null)
 			{
 				nullElements.Add(element);
 			}
@@ -679,6 +680,18 @@ public class Room : MonoBehaviour
 		foreach (ReflectionProbe p in probes)
 		{
 			RemoveElement(p);
+		}
+
+		CustomLight[] customLights = go.GetComponentsInChildren<CustomLight>();
+		foreach (CustomLight cl in customLights)
+		{
+			RemoveElement(cl);
+		}
+
+		Sound[] sounds = go.GetComponentsInChildren<Sound>();
+		foreach (Sound s in sounds)
+		{
+			RemoveElement(s);
 		}
 	}
 
