@@ -13,6 +13,7 @@ public class InsideCave : MonoBehaviour
     {
         if (other.tag == "Player" && !Player.instance.IsUpdatingPhysicsMatrix())
         {
+            StopAllCoroutines();
             RenderSettings.fog = true;
             RenderSettings.fogColor = fogColor;
             RenderSettings.fogDensity = fogDensity;
