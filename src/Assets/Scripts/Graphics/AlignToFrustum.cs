@@ -26,7 +26,7 @@ public class AlignToFrustum : MonoBehaviour {
   void PositionObject(Camera cam) {
     if (cam == null) return;
     if (!originalPosition.HasValue) originalPosition = transform.position;
-    if (!disableAlign && disableAlignForVr && !steamVRRig.activeSelf && !ovrRig.activeSelf) {
+    if (!disableAlign && disableAlignForVr && (steamVRRig.activeSelf || ovrRig.activeSelf)) {
       Debug.Log("!");
       transform.position = originalPosition.Value;
     } else if (!disableAlign) {
