@@ -7,7 +7,7 @@ public class BlitTexture : MonoBehaviour {
   public Texture blitTexture;
 
   void OnRenderImage(RenderTexture src, RenderTexture dest) {
-    if (blitTexture == null || blitMaterial == null) {
+    if (blitTexture == null || blendMaterial == null) {
       Graphics.Blit(src, dest);
       return;
     }
