@@ -44,7 +44,7 @@ public class BlitWithMaterial : MonoBehaviour {
         src2 = dest2;
         dest2 = temp;
       }
-      Graphics.Blit(src2, dest);
+      Graphics.Blit(src2, dest, blitMaterial);
       RenderTexture.ReleaseTemporary(tempTexture);
     }
   }
