@@ -17,7 +17,9 @@ public class DirtyFlares : MonoBehaviour {
 			if (mat != null) {
 				mat.SetTexture ("_PrevTexture", src);
 				Graphics.Blit (src, dest, mat);
+				return;
 			}
 		}
+		Graphics.Blit (src, dest);
 	}
 }
