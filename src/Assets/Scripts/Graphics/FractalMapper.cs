@@ -9,8 +9,10 @@ public class FractalMapper : MonoBehaviour {
     if (material != null) {
       material = MaterialManager.instance.GetMaterialInstance(material);
     }
-    if (fmShader == null && material == null) {
-      fmShader = Shader.Find("Custom/Post Process/Fractal Mapper");
+    if (material == null) {
+      if (fmShader == null) {
+        fmShader = Shader.Find("Custom/Post Process/Fractal Mapper");
+      }
       Debug.Log("fmShader = " + fmShader);
       if (fmShader != null) {
         material = new Material(fmShader);
