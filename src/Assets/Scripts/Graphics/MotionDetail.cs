@@ -35,12 +35,18 @@ public class MotionDetail : MonoBehaviour {
     material.SetTexture("_MainTex", source);
     material.SetTexture("_HistoryTex", historyTexture);
 
-    MRT[0] = destination.colorBuffer;
+    var target = destination != null ? destination : RenderTexture.GetTemporary(source.width, source.height, 0, source.format);
+    MRT[0] = target.colorBuffer;
     MRT[1] = resultTexture.colorBuffer;
 
     Graphics.SetRenderTarget(MRT, source.depthBuffer);
 
     Graphics.Blit(source, material, 0);
+
+    if (destination == null) {
+      Graphics.Blit(target, destination);
+      RenderTexture.ReleaseTemporary(target);
+    }
 
     RenderTexture.ReleaseTemporary(historyTexture);
     historyTexture = resultTexture;
