@@ -116,6 +116,7 @@ public class SandParticles : RoomItem
         if (halfRadius == 0) halfRadius = 0.01f;
 
         float moveSpeed = globalParticleSpeed * Time.deltaTime;
+        if (moveSpeed == 0) return;
 
         // move particles
         for (int i = 0, len = particles.Length; i < len; i++)
@@ -153,7 +154,7 @@ public class SandParticles : RoomItem
 
             while (particle.spawnPlayerPosition.z + particle.position.z > zLimit)
             {
-                particle.position.z -= radius;
+                particle.position.z -= halfRadius * 2f;
             }
 
             bool outOfBounds = false;
