@@ -120,8 +120,8 @@ public static class PositionTexture
 						Vector3 normal = Vector3.zero;
 
 						int x1, y1;
-						x1 = System.Convert.ToInt32(Mathf.Floor(PositionTexture.ConvertToRange(p.x, -1, 1, 0, 1) * size));
-						y1 = System.Convert.ToInt32(Mathf.Floor(PositionTexture.ConvertToRange(p.y, -1, 1, 0, 1) * size));
+						x1 = System.Convert.ToInt32(Mathf.Floor(PositionTexture.ConvertToRange(p.x / scale, -1, 1, 0, 1) * size));
+						y1 = System.Convert.ToInt32(Mathf.Floor(PositionTexture.ConvertToRange(p.y / scale, -1, 1, 0, 1) * size));
 						normal = GetNormalFromPixel(pixels, x1, y1, false, size);
 
 						nrms[flY * size + flX] = new Color(normal.x, normal.y, normal.z, 1f);
