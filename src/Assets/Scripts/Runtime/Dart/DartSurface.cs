@@ -7,6 +7,7 @@ public class DartSurface : MonoBehaviour
     private Collider myCol;
     public List<Dart> darts = new List<Dart>();
     private int dartToRemove;
+    private Queue<Dart> dartsToRemove = new Queue<Dart>();
 
     void Start()
     {
@@ -56,14 +57,17 @@ public class DartSurface : MonoBehaviour
         SetDartCollision(dart, true);
         dart.active = true;
         dart.myScore = 0;
-        dartToRemove = this.darts.IndexOf(dart);
+        dartsToRemove.Enqueue(dart);
         Invoke("RemoveLastDart", 1);
     }
 
     void RemoveLastDart()
     {
-        this.darts[dartToRemove].dartSurface = null;
-        this.darts.RemoveAt(dartToRemove);
+        Dart dart = dartsToRemove.Dequeue();
+        if (this.darts.Remove(dart))
+        {
+            dart.dartSurface = null;
+        }
     }
 
     void SetDartCollision(Dart dart, bool isColliding)
