@@ -71,7 +71,8 @@ public class EntityFly : MonoBehaviour
         Singleton<HandControls>.instance.SetHandcontols(false);
 
         // Turn off the whole flower, bye!
-        flowerExploder.transform.parent.gameObject.SetActive(false);
+        if (flowerExploder != null)
+            flowerExploder.transform.parent.gameObject.SetActive(false);
         
         Vector3 origPosition = Player.instance.transform.position;
         for (float t = 0; t < flightTime; )
