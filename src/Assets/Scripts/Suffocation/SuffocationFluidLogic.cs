@@ -24,10 +24,10 @@ public class SuffocationFluidLogic : Singleton<SuffocationFluidLogic>
         if (Helmet.instance != null)
         {
             Helmet.instance.SetPressureLight(true);
-        }
 
-        hissSound1 = Sound.PlaySound("helmet_leak", Helmet.instance.gameObject, 0.3f, 0.5f);
-        hissSound2 = Sound.PlaySound("visor_air_leak_02", Helmet.instance.gameObject, 0.3f, 0.5f);
+            hissSound1 = Sound.PlaySound("helmet_leak", Helmet.instance.gameObject, 0.3f, 0.5f);
+            hissSound2 = Sound.PlaySound("visor_air_leak_02", Helmet.instance.gameObject, 0.3f, 0.5f);
+        }
 
         BreathingSound.instance.enablePanicSounds = true;
         BreathingSound.instance.minExcitement = 4.1f;
@@ -86,7 +86,11 @@ public class SuffocationFluidLogic : Singleton<SuffocationFluidLogic>
 
     IEnumerator SuffocationLogic()
     {
-        fluidVolume = GetComponent<FluidVolume>() ?? GetComponentInChildren<FluidVolume>();
+        fluidVolume = GetComponent<FluidVolume>();
+        if (fluidVolume == null)
+        {
+            fluidVolume = GetComponentInChildren<FluidVolume>();
+        }
         if (fluidVolume == null)
         {
             Debug.LogError("SuffocationFluidLogic couldn't find the fluid.");
