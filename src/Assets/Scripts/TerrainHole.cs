@@ -25,7 +25,7 @@ public class TerrainHole : MonoBehaviour {
 	void SetCollision(bool isTrue, Collider other) {
 		for(int i = 0 ; i < ignoredColliders.Length ; i++) {
 			if(other == ignoredColliders[i]) {
-				Physics.IgnoreCollision(other, ignoredColliders[i], isTrue);
+				Physics.IgnoreCollision(other, terrainCollider, !isTrue);
 			}
 		}
 	}
