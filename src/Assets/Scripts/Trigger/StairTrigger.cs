@@ -40,6 +40,13 @@ public class StairTrigger : TriggerBase
 
     public override void TriggerStay(Collider collider)
     {
+        // Claim climbing if no stair currently holds it
+        if (highestActiveStair == null)
+        {
+            highestActiveStair = this;
+            Player.instance.SetClimbingStairs(true);
+        }
+
         // Only climb the highest stair
         if (highestActiveStair != this)
             return;
