@@ -77,13 +77,13 @@ namespace WaterRipple
         private Vector3[] m_wsVertices;
         private float[] m_heights;
         private bool m_quit;
-        private bool m_ready = false;
+        private volatile bool m_ready = false;
         private float m_currentTime;
 
         private float m_dampening = 0.95f;
         private float m_updateTimeStart;
         private float m_updateTimeStep;
-        private bool m_newFrameRequested = true;
+        private volatile bool m_newFrameRequested = true;
 
         public WaterSimulation(Vector3[] wsVertices, string connectionData, float dampening, float updateTimeStep)
         {
@@ -200,6 +200,7 @@ namespace WaterRipple
                     {
 
                         float t = (float)elapsed / m_updateTimeStep;
+                        m_newFrameRequested = false;
 
                         for (int i = 0; i < m_waterVertices.Length; i++)
                         {
