@@ -81,12 +81,17 @@ namespace WaterRipple
 
         void OnEnable()
         {
+            if (m_wsVertices != null)
+            {
+                m_water = null;
+            }
             CreateWaterSimulation();
         }
 
         void OnDisable()
         {
             m_water.StopSimulation();
+            StopAllCoroutines();
             m_playerInteraction.OnAddRipple -= m_playerInteraction_OnAddRipple;
         }
 
