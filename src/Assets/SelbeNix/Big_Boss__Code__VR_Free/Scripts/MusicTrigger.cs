@@ -58,7 +58,10 @@ public class MusicTrigger : TriggerBase
             {
                 musicSource.volume = Mathf.Max(0, 1 - (Time.time - fadeoutTime) / fadeoutLength) * fadeoutStartVolume;
                 if (musicSource.volume == 0)
+                {
                     musicSource.Stop();
+                    fadeoutTime = 0;
+                }
             }
             else
             {
