@@ -18,9 +18,13 @@ public class OculusCameraCollider : Singleton<OculusCameraCollider> {
 
 	void OnDisable ()
 	{
+		bool darkened = Player.instance.isHeadInsideWall;
 		Player.instance.isHeadInsideWall = false;
 		collisionRefCount = 0;
 		brightness = 1f;
+		if (darkened) {
+			Player.instance.cameraEffects.SetDesaturate(0f, 1f);
+		}
 	}
 
 	bool IsCollidingWithValidLayer (int layer)
