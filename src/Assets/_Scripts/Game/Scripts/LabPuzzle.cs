@@ -325,6 +325,7 @@ public class LabPuzzle : MonoBehaviour, IPersistent
 			}
 			
 			sparks.SetActive(false);
+			playerBlocker.SetActive(true);
 		}
 
 		if(SaveManager.LoadPersistentBool("smallclang", ref data))
