@@ -33,14 +33,14 @@ public class OutdoorRadioTalk : Singleton<OutdoorRadioTalk>, IPersistent
 		{
 			if (BaseExplosion.instance.HasExploded())
 			{
-				if (currentVO.IsPlaying())
+				if (currentVO != null && currentVO.IsPlaying())
 				{
 					currentVO.Fadeout(0.5f);
 					Player.instance.GetCurrentSubtitles().Clear();
 				}
 				state = State.FINISHED;
 			}
-			else if (!currentVO.IsPlaying())
+			else if (currentVO == null || !currentVO.IsPlaying())
 			{
 				baseExplosionTrigger.delay = 0.0f;
 				baseExplosionTrigger.LaunchTriggerEnterNow();
