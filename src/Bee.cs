@@ -81,7 +81,7 @@ public class Bee : MonoBehaviour {
 
 				targetPos = ApplyFlyAreaToPos(targetPos);
 				
-				Vector3 moveDir = (targetPos - transform.position).normalized;
+				Vector3 moveDir = targetPos - transform.position;
 				
 				RaycastHit hit = new RaycastHit();
 				
@@ -90,7 +90,7 @@ public class Bee : MonoBehaviour {
 				}
 
 				moveAnimator.StopAnimating();
-				StopCoroutine("WaitAndFlyToPos");
+				StopAllCoroutines();
 				StartCoroutine(WaitAndFlyToPos(targetPos, 0f));
 				waiting = true;
 				fleeing = true;
