@@ -191,7 +191,9 @@ public class NaturalInteraction : PlayerInteraction {
 		if (disableWhenDone) {
 			selectable = false;
             smoothCameraDisable = true;
-			StopInteraction();
+			if (!stopped) {
+				StopInteraction();
+			}
 		}
 
         if(triggerMessages != null) {
@@ -266,7 +268,7 @@ public class NaturalInteraction : PlayerInteraction {
 	}
 
 	public void OnCollisionStay(Collision collision) {
-		if(disableWhenHitCollider) {
+		if(disableWhenHitCollider && !stopped) {
 			StopInteraction();
 		}
 	}
