@@ -125,6 +125,13 @@ public class CraneController : RoomBehaviour, IPersistent
 		}
 
 		if (controlJoysticks != null) {
+			prevXForce = 0f;
+			prevZForce = 0f;
+			bool anyMoving = false;
+			foreach(var c in controlJoysticks)
+			{
+				if (c != null && Mathf.Abs(c.GetHorizontal()) + Mathf.Abs(c.GetVertical()) > 0f) anyMoving = true;
+			}
 			foreach(var j in controlJoysticks)
 			{
 				if (j == null) continue;
@@ -145,7 +152,7 @@ public class CraneController : RoomBehaviour, IPersistent
 					horizontalMoveSound.SetVolume(Mathf.MoveTowards(horizontalMoveSound.GetVolume(), 1f, Time.deltaTime * 3f));
 					horizontalMoveSound.SetPitch(Mathf.MoveTowards(horizontalMoveSound.GetPitch(), pitchMod, Time.deltaTime * 3f));
 				}
-				else if (horizontalMoveSound != null && horizontalMoveSound.IsPlaying())
+				else if (!anyMoving && horizontalMoveSound != null && horizontalMoveSound.IsPlaying())
 				{
 					horizontalMoveSound.SetVolume(Mathf.MoveTowards(horizontalMoveSound.GetVolume(), 0f, Time.deltaTime * 3f));
 					horizontalMoveSound.SetPitch (Mathf.MoveTowards (horizontalMoveSound.GetPitch (), 0.75f, Time.deltaTime * 0.75f));
@@ -154,20 +161,26 @@ public class CraneController : RoomBehaviour, IPersistent
 					}
 				}
 
-				prevXForce = objectXForce * vertical;
-				prevZForce = objectZForce * horizontal;
+				prevXForce += objectXForce * vertical;
+				prevZForce += objectZForce * horizontal;
 
-				objectX.AddRelativeForce(prevXForce * Vector3.right, ForceMode.VelocityChange);
-				objectZ.AddRelativeForce(prevZForce * Vector3.forward, ForceMode.VelocityChange);
+				objectX.AddRelativeForce(objectXForce * vertical * Vector3.right, ForceMode.VelocityChange);
+				objectZ.AddRelativeForce(objectZForce * horizontal * Vector3.forward, ForceMode.VelocityChange);
 			}
 		}
 
 		if (verticalJoysticks != null) {
+			prevExtendForce = 0f;
+			bool anyExtending = false;
+			foreach(var c in verticalJoysticks)
+			{
+				if (c != null && c.GetVertical() != 0f) anyExtending = true;
+			}
 			foreach(var j in verticalJoysticks) {
 				if (j == null) continue;
 				var verticalAxis = j.GetVertical();
 
-				prevExtendForce = ropeExtendSpeed * verticalAxis * Time.fixedDeltaTime;
+				prevExtendForce += ropeExtendSpeed * verticalAxis * Time.fixedDeltaTime;
 
 				if (verticalAxis != 0f){
 					if (verticalMoveSound == null)
@@ -182,7 +195,7 @@ public class CraneController : RoomBehaviour, IPersistent
 					verticalMoveSound.SetVolume(Mathf.MoveTowards(verticalMoveSound.GetVolume(), 1f, Time.deltaTime * 3f));
 
 					rope.ExtendRope(UltimateRope.ERopeExtensionMode.CoilRotationIncrement, ropeExtendSpeed * verticalAxis * Time.fixedDeltaTime);
-				} else if (verticalMoveSound != null && verticalMoveSound.IsPlaying())
+				} else if (!anyExtending && verticalMoveSound != null && verticalMoveSound.IsPlaying())
 				{
 					verticalMoveSound.SetVolume(Mathf.MoveTowards(verticalMoveSound.GetVolume(), 0f, Time.deltaTime * 3f));
 					verticalMoveSound.SetPitch (Mathf.MoveTowards (verticalMoveSound.GetPitch (), 0.8f, Time.deltaTime * 0.6f));
