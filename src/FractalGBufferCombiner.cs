@@ -80,7 +80,9 @@ public class FractalGBufferCombiner : MonoBehaviour {
     }
 
     void OnDisable() {
-        Player.instance.cameraEffects.BlitWithMaterial(false, null, 1);
+        if (Player.instance != null) {
+            Player.instance.cameraEffects.BlitWithMaterial(false, null, 1);
+        }
         PlayerCamera.forceAdaptiveVRDownsample = false;
     }
 
