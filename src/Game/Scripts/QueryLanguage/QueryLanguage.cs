@@ -35,7 +35,7 @@ namespace MFQueryLanguage
 				int component_start	= exp2.IndexOf('[');
 				int property_start	= exp2.IndexOf('.');
 
-				if (component_start < property_start && component_start != -1)
+				if (component_start != -1 && (component_start < property_start || property_start == -1))
 				{
 					PathItem pi = new PathItem(exp2.Substring(1, exp2.IndexOf(']') - 1), pis.Count-1, PathItemType.Component);
 					pis.Add( pi );
