@@ -41,8 +41,10 @@ public class HydroLiftController : MonoBehaviour, IPersistent {
 		liftUp = SaveManager.LoadPersistentBool("liftUp", ref data);
 		startFromTop = liftUp;
 		lift.SetPhase(liftUp == false ? 1 : 0);
-		topGate.SetPhase(liftUp == false ? 0 : 1);
-		bottomGate.SetPhase(liftUp == false ? 1 : 0);
+		if(topGate != null)
+			topGate.SetPhase(liftUp == false ? 0 : 1);
+		if(bottomGate != null)
+			bottomGate.SetPhase(liftUp == false ? 1 : 0);
 	}
 
 	public MonoBehaviour GetMonoBehaviour()
@@ -277,6 +279,7 @@ public class HydroLiftController : MonoBehaviour, IPersistent {
                 for (int i = 0; i < buttonLights.Length; i++)
                 {
                     buttonLights[i].intensity = Mathf.Lerp(buttonLights[i].intensity, startLightIntensity, Time.deltaTime * 2);
+                    if (buttonEmis[i] != null)
                     buttonEmis[i].material.SetColor("_EmissionColor", Color.white * Mathf.Max(buttonLights[i].intensity, 1f));
                 }
             }
@@ -301,7 +304,9 @@ public class HydroLiftController : MonoBehaviour, IPersistent {
 		}
 		lift.StopAnimating();
 		lift.SetPhase(liftUp == false ? 1 : 0);
-		topGate.SetPhase(liftUp == false ? 0 : 1);
-		bottomGate.SetPhase(liftUp == false ? 1 : 0);
+		if(topGate != null)
+			topGate.SetPhase(liftUp == false ? 0 : 1);
+		if(bottomGate != null)
+			bottomGate.SetPhase(liftUp == false ? 1 : 0);
     }
 }
