@@ -64,7 +64,12 @@ public class PolaroidPhoto : MonoBehaviour
     {
         string fileName = GetFileName(left);
 
-        byte[] texture = left ? pictureLeft.EncodeToPNG() : pictureRight.EncodeToPNG();
+        Texture2D picture = left ? pictureLeft : pictureRight;
+        if (picture == null) {
+            return;
+        }
+
+        byte[] texture = picture.EncodeToPNG();
 
         try {
             if (File.Exists(fileName)) {
@@ -99,7 +104,8 @@ public class PolaroidPhoto : MonoBehaviour
                     rendererRight.material.mainTexture = pictureRight;
                 }
             }
-        } catch (Exception) {
+        } catch (Exception e) {
+            Debug.LogError("Failed to load polaroid photo texture " + fileName + ": " + e);
             
         }
     }
