@@ -300,7 +300,7 @@ public class WallProjector : MonoBehaviour, IPersistent {
 
 	void SetScreen(int i, bool force = false)
 	{
-		if ((hasPower && !bay.isOpen) || force)
+		if ((hasPower && !bay.isOpen && screens[i].isEnabled) || force)
 		{
 			StopAudio();
 			screenIndex = i;
