@@ -70,10 +70,22 @@ public class WireBox : MonoBehaviour {
 		{
 			wire.SetConnected(Random.value < 0.5f);
 		}
-		if (CheckCombination())
+		if (MatchesCombination())
 		{
 			RandomizeWires();
 		}
+	}
+
+	bool MatchesCombination()
+	{
+		for (int i = 0; i < wires.Length; i++)
+		{
+			if (wires[i].connected != combination[i])
+			{
+				return false;
+			}
+		}
+		return true;
 	}
 
 	bool CheckCombination()
