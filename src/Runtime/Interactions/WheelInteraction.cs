@@ -90,6 +90,9 @@ public class WheelInteraction : NaturalInteraction, IPersistent {
 
     public void Load(Dictionary<string, string> data) {
         float newCompletion = SaveManager.LoadPersistentFloat("CompletionPercentage", ref data);
+        if(trigger == Trigger.Minimum) {
+            newCompletion = 1 - newCompletion;
+        }
 
         SetValue(newCompletion);
     }
@@ -157,20 +160,20 @@ public class WheelInteraction : NaturalInteraction, IPersistent {
 
         switch (trigger) {
             case Trigger.Maximum: {
-                    cumVal = Mathf.Lerp(minAngle, maxAngle, smoothedAngle / maxAngVal);
+                    cumVal = smoothedAngle - minAngle;
                 }
                 break;
             case Trigger.Minimum: {
-                    cumVal = Mathf.Lerp(maxAngle, minAngle, smoothedAngle / maxAngVal);
+                    cumVal = maxAngle - smoothedAngle;
                 }
                 break;
             default: {
-                    cumVal = Mathf.Lerp(minAngle, maxAngle, smoothedAngle / maxAngVal);
+                    cumVal = smoothedAngle - minAngle;
                 }
                 break;
         }
 
-        return (cumVal) / maxAngVal;
+        return Mathf.Clamp01(cumVal / maxAngVal);
     }
 
     public void CopyState(WheelInteraction other, float angleOffset = 0) {
@@ -375,7 +378,7 @@ public class WheelInteraction : NaturalInteraction, IPersistent {
             if(IsInteracting()) {
                 velocity = Mathf.MoveTowards(velocity, GetAngleChange() / Time.deltaTime, 800 * Time.deltaTime);
             }
-            else if(velocity > 0) {
+            else if(velocity != 0) {
                 velocity = Mathf.MoveTowards(velocity, 0, friction * Time.deltaTime);
                 cumulativeAngle += velocity * Time.deltaTime;
 
