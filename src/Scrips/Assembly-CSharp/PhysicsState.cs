@@ -44,6 +44,12 @@ public class PhysicsState : MonoBehaviour
 
         Dictionary<string, GameObject> physicsObjects = new Dictionary<string, GameObject>();
         this.FindPhysicsObjects(level, physicsObjects);
+        Dictionary<string, GameObject> physicsObjectsByPath = new Dictionary<string, GameObject>();
+        foreach (GameObject go in physicsObjects.Values)
+        {
+            string path = Utils.GetFullPathToObject(go, ".");
+            physicsObjectsByPath[path] = physicsObjectsByPath.ContainsKey(path) ? null : go;
+        }
         string data = string.Empty;
         if (File.Exists(filename))
         {
@@ -81,10 +87,15 @@ public class PhysicsState : MonoBehaviour
                         string goId = lineData[1];
                         Vector3 goPosition = this.StringToVector3(lineData[2]);
                         Vector3 goRotation = this.StringToVector3(lineData[3]);
-                        if (physicsObjects.ContainsKey(goId))
+                        GameObject target;
+                        if (!physicsObjects.TryGetValue(goId, out target))
                         {
-                            physicsObjects[goId].transform.position = goPosition;
-                            physicsObjects[goId].transform.eulerAngles = goRotation;
+                            physicsObjectsByPath.TryGetValue(lineData[0], out target);
+                        }
+                        if (target != null)
+                        {
+                            target.transform.position = goPosition;
+                            target.transform.eulerAngles = goRotation;
                         }
                     }
                 }
