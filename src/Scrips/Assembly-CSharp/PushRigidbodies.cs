@@ -14,11 +14,11 @@ public class PushRigidbodies : MonoBehaviour
         {
             if (other.GetComponent<Rigidbody>())
             {
-                other.GetComponent<Rigidbody>().AddForce(localForceToAdd, ForceMode.VelocityChange);
+                other.GetComponent<Rigidbody>().AddForce(transform.TransformDirection(localForceToAdd), ForceMode.VelocityChange);
             }
             else if (other.GetComponentInParent<Rigidbody>())
             {
-                other.GetComponentInParent<Rigidbody>().AddForce(localForceToAdd, ForceMode.VelocityChange);
+                other.GetComponentInParent<Rigidbody>().AddForce(transform.TransformDirection(localForceToAdd), ForceMode.VelocityChange);
             }
         }
     }
