@@ -45,7 +45,7 @@ public class SyncedAudioGroup : MonoBehaviour {
         {
             foreach( AudioSource s in sources )
             {
-                s.volume = 1.0f;
+                s.volume = volume;
                 s.Play();
             }
         }
