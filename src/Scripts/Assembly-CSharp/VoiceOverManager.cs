@@ -40,7 +40,7 @@ public class VoiceOverManager : Singleton< VoiceOverManager >
                 if( voQueue.Count > 0 )
                 {
                     //pull the next voiceover off the queue
-                    if (voQueue[0].sound == null || voQueue[0].go == null)
+                    if (voQueue[0].sound == null || (!ReferenceEquals(voQueue[0].go, null) && voQueue[0].go == null))
                     {
                         voQueue.RemoveAt(0);
                         return;
