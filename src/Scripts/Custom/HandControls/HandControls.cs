@@ -361,6 +361,7 @@ public class HandControls : Singleton<HandControls>
 				leftHandButtons.grabButton = SteamVR_Controller.Input(leftIndex).GetPress(Valve.VR.EVRButtonId.k_EButton_Grip);
 				leftHandButtons.grabValue = SteamVR_Controller.Input(leftIndex).GetAxis(Valve.VR.EVRButtonId.k_EButton_Grip).x;
 				leftHandButtons.grabButtonDown = SteamVR_Controller.Input(leftIndex).GetPressDown(Valve.VR.EVRButtonId.k_EButton_Grip);
+				leftHandButtons.grabButtonUp = SteamVR_Controller.Input(leftIndex).GetPressUp(Valve.VR.EVRButtonId.k_EButton_Grip);
 
 				leftHandButtons.actionButtonDown = SteamVR_Controller.Input(leftIndex).GetPressDown(Valve.VR.EVRButtonId.k_EButton_SteamVR_Trigger);
 				leftHandButtons.actionButton = SteamVR_Controller.Input(leftIndex).GetPress(Valve.VR.EVRButtonId.k_EButton_SteamVR_Trigger);
@@ -410,6 +411,7 @@ public class HandControls : Singleton<HandControls>
 				rightHandButtons.grabButton = SteamVR_Controller.Input(rightIndex).GetPress(Valve.VR.EVRButtonId.k_EButton_Grip);
 				rightHandButtons.grabValue = SteamVR_Controller.Input(rightIndex).GetAxis(Valve.VR.EVRButtonId.k_EButton_Grip).x;
 				rightHandButtons.grabButtonDown = SteamVR_Controller.Input(rightIndex).GetPressDown(Valve.VR.EVRButtonId.k_EButton_Grip);
+				rightHandButtons.grabButtonUp = SteamVR_Controller.Input(rightIndex).GetPressUp(Valve.VR.EVRButtonId.k_EButton_Grip);
 
 				rightHandButtons.actionButtonDown = SteamVR_Controller.Input(rightIndex).GetPressDown(Valve.VR.EVRButtonId.k_EButton_SteamVR_Trigger);
 				rightHandButtons.actionButton = SteamVR_Controller.Input(rightIndex).GetPress(Valve.VR.EVRButtonId.k_EButton_SteamVR_Trigger);
