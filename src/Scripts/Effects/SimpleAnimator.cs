@@ -198,7 +198,7 @@ public class SimpleAnimator : RoomBehaviour {
 			}
 			if (timer >= duration) {
 				if (loop == false) {
-                    animationPhase = (reverse == true || type == AnimationType.PING_PONG) ? 0 : 1;
+                    animationPhase = (reverse != (type == AnimationType.PING_PONG)) ? 0 : 1;
                     UpdateAnimation (animationPhase, 0, 0);
 					FinishAnimation();
 					return;
