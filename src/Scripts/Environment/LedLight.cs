@@ -93,7 +93,7 @@ public class LedLight : RoomBehaviour {
 
 		if (isOn && (DimensionManager.instance.currentDimension == DimensionManager.Dimension.LIGHT || !turnOffInDark))
 			SetOn();
-		else if (!wasOn)
+		else if (!wasOn || isOn)
 			SetOff();
 
 		DimensionManager.instance.AddDimensionChangeCallback(DimensionChanged);
@@ -258,7 +258,7 @@ public class LedLight : RoomBehaviour {
 				soundOn.Stop();
 				soundOn.Play();
 			}
-        } else
+        } else if (!isAnimatedOn)
         {
             if (connectedLight != null)
             {
@@ -375,6 +375,7 @@ public class LedLight : RoomBehaviour {
     public void SetMaterialColorBlock(string name, Color newColor)
     {
         MaterialPropertyBlock block = new MaterialPropertyBlock();
+        meshRenderer.GetPropertyBlock(block);
         block.SetColor(name, newColor);
         meshRenderer.SetPropertyBlock(block);
     }
