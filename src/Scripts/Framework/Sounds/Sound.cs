@@ -323,7 +323,15 @@ public class Sound : MonoBehaviour {
 
   void OnEnable() {    
     if(paused) {
-      Play();
+      if(soundRef != null && soundRef.IsPaused()) {
+        var pos = soundRef.GetPlaybackPos();
+        soundRef.Play();
+        soundRef.SetPlaybackPos(pos);
+        paused = false;
+      }
+      else {
+        Play();
+      }
     }
   }
   
