@@ -87,7 +87,7 @@ public class SoundArea : MonoBehaviour {
       else if (box.bounds.Contains(playerPosition)) {
         targetVol = 1f;
       }
-      else if ((distFromBox - fadeDistance) * (distFromBox - fadeDistance) < box.bounds.extents.sqrMagnitude) {
+      else if (distFromBox - fadeDistance < box.bounds.extents.magnitude) {
         float dist = Vector3.Distance(playerPosition, box.ClosestPointOnBounds(playerPosition));
         if (dist <= fadeDistance) {
           targetVol = Mathf.Clamp01(1 - (dist / fadeDistance));
@@ -96,15 +96,17 @@ public class SoundArea : MonoBehaviour {
     }
     else if (sphere != null) {
       float distFromSphere = Vector3.Distance(playerPosition, areaCollider.transform.position + areaCollider.transform.TransformVector(sphere.center));
+      Vector3 scale = areaCollider.transform.lossyScale;
+      float radius = sphere.radius * Mathf.Max(Mathf.Abs(scale.x), Mathf.Abs(scale.y), Mathf.Abs(scale.z));
 
-      if (silentAbove && playerPosition.y > areaCollider.transform.position.y + areaCollider.transform.TransformVector(sphere.center).y + sphere.radius) {
+      if (silentAbove && playerPosition.y > areaCollider.transform.position.y + areaCollider.transform.TransformVector(sphere.center).y + radius) {
         targetVol = 0f;
       }
-      else if (distFromSphere <= sphere.radius) {
+      else if (distFromSphere <= radius) {
         targetVol = 1f;
       }
-      else if (distFromSphere <= sphere.radius + fadeDistance) {
-        targetVol = Mathf.Clamp01(1 - (distFromSphere - sphere.radius) / fadeDistance);
+      else if (distFromSphere <= radius + fadeDistance) {
+        targetVol = Mathf.Clamp01(1 - (distFromSphere - radius) / fadeDistance);
       }
     }
 
