@@ -30,6 +30,7 @@ public class SoundBusDampener : MonoBehaviour {
   
   float targetDampening;
   int set = -1;
+  Coroutine fadeRoutine;
 
   bool hasBus = false;
 
@@ -90,6 +91,7 @@ public class SoundBusDampener : MonoBehaviour {
         var d = Distance(point);
         if(d < transitionDistance) {
           Sound.SetBusVolume(busName, Mathf.Lerp(originalVolume * busDampening, originalVolume, d / transitionDistance), this);
+          set = -1;
         }
         else {
           // quick fix bugfix
@@ -103,13 +105,13 @@ public class SoundBusDampener : MonoBehaviour {
   }
 
   public void SetDampeningTo(float dampening, float fadeTime = 0f) {
-    StopCoroutine("FadeDampening");
-    StartCoroutine(FadeDampening(dampening, fadeTime));
+    if (fadeRoutine != null) StopCoroutine(fadeRoutine);
+    fadeRoutine = StartCoroutine(FadeDampening(dampening, fadeTime));
   }
 
   public void SetDampeningToOriginal(float fadeTime = 0f) {
-    StopCoroutine("FadeDampening");
-    StartCoroutine(FadeDampening(originalDampening, fadeTime));
+    if (fadeRoutine != null) StopCoroutine(fadeRoutine);
+    fadeRoutine = StartCoroutine(FadeDampening(originalDampening, fadeTime));
   }
 
   IEnumerator FadeDampening(float to, float duration) {
