@@ -25,12 +25,18 @@ public class DemoStart : MonoBehaviour, IPersistent
 
 	public void Load(System.Collections.Generic.Dictionary<string, string> data)
 	{
-		if (!SaveManager.LoadPersistentBool("used", ref data))
+		used = SaveManager.LoadPersistentBool("used", ref data);
+		if (!used)
 		{
 			Reset();
 			
 			Player.instance.SetControls(false);
 			Player.instance.bodyRotator.SetLookDir((transform.position - Player.instance.transform.position).normalized);
+		}
+		else
+		{
+			for (int i = 0; i < transform.childCount; i++)
+				transform.GetChild(i).gameObject.SetActive(false);
 		}
 	}
 
@@ -54,7 +60,7 @@ public class DemoStart : MonoBehaviour, IPersistent
 
 	void Update()
 	{
-		if (cInput.GetButtonDown("Use"))
+		if (!used && cInput.GetButtonDown("Use"))
 			Use();
 		if (Input.GetKeyDown(KeyCode.End))
 			Application.LoadLevel(Application.loadedLevel);
