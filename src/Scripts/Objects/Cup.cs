@@ -132,7 +132,9 @@ public class Cup : AreaTracker
 				}
 				else if (triggerSphere != null)
 				{
-					remove = Vector3.Distance(carriedObjects[i].go.transform.position, triggerSphere.transform.position) >= triggerSphere.radius;
+					Vector3 scale = triggerSphere.transform.lossyScale;
+					float worldRadius = triggerSphere.radius * Mathf.Max(Mathf.Abs(scale.x), Mathf.Abs(scale.y), Mathf.Abs(scale.z));
+					remove = Vector3.Distance(carriedObjects[i].go.transform.position, triggerSphere.transform.TransformPoint(triggerSphere.center)) >= worldRadius;
 				}
 
 				if (Utils.IsParentInHierarchy(carriedObjects[i].go.transform, Player.instance.transform))
