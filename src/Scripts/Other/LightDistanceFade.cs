@@ -10,6 +10,7 @@ public class LightDistanceFade : MonoBehaviour
     public float endFadeDistance = 6.0f;
 
     float originalIntensity;
+    float appliedIntensity = -1f;
 
     bool ValidateTargetTransform()
     {
@@ -40,12 +41,14 @@ public class LightDistanceFade : MonoBehaviour
 
         Vector3 diff = targetTransform.position - transform.position;
         float dist = diff.magnitude;
-        originalIntensity = targetLight.intensity;
+        if (targetLight.intensity != appliedIntensity)
+            originalIntensity = targetLight.intensity;
 
         float fade = 1.0f - (dist - startFadeDistance) / (endFadeDistance - startFadeDistance);
         fade = Mathf.Clamp01(fade);
 
-        targetLight.intensity *= fade;
+        targetLight.intensity = originalIntensity * fade;
+        appliedIntensity = targetLight.intensity;
         targetLight.enabled = fade > 0.0f;
     }
 
