@@ -428,7 +428,7 @@ public class PlayerInteraction : DynamicObject, IInteractionHighlight
 						Crosshair.SetHandIconType(targetIcon);
 				}
 			}
-			else if(Player.instance.GetCarriedObject() != transform.gameObject && !usableWhenCarryingItem)
+			else if(Player.instance != null && Player.instance.GetCarriedObject() != transform.gameObject && !usableWhenCarryingItem)
 				highlightPower = 0f;
 
 			if(highlightPower > 0f || prevHighlightPower > 0f)
