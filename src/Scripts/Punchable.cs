@@ -28,7 +28,7 @@ public class Punchable : PlayerInteraction, IPersistent
 	{
 		Dictionary<string, string> r = new Dictionary<string, string>();
 
-		SaveManager.SavePersistentString("room", parentRoom.name, ref r);
+		SaveManager.SavePersistentString("room", GetParentRoomName(), ref r);
 		return r;
 	}
 
