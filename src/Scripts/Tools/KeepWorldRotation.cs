@@ -20,6 +20,6 @@ public class KeepWorldRotation : MonoBehaviour
 
     void SetRotation()
     {
-        transform.localRotation = srcTransform.rotation;
+        transform.rotation = srcTransform.rotation;
     }
 }
