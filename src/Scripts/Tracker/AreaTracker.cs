@@ -9,6 +9,11 @@ public class AreaTracker : MonoBehaviour {
 	public bool trackRigidbodies = true;
 
 	List<GameObject> stayingGameObjects;
+	bool physicsStepped;
+
+	void FixedUpdate() {
+		physicsStepped = true;
+	}
 
 	void Awake() {
 		if (trackOnStay) {
@@ -86,6 +91,10 @@ public class AreaTracker : MonoBehaviour {
 		if (stayingGameObjects == null) {
 			stayingGameObjects = new List<GameObject>();
 		}
+		if (!physicsStepped) {
+			return;
+		}
+		physicsStepped = false;
 		gameObjects.Clear();
 		for (int i = 0; i < stayingGameObjects.Count; i++) {
 			GameObject go = stayingGameObjects[i];
