@@ -11,7 +11,7 @@ public class ConstantRotation : MonoBehaviour {
 		if (rotateLocal) {
 			transform.Rotate(rotateVector, speed * Time.deltaTime, Space.Self);
 		} else {
-			transform.Rotate(rotateVector, speed * Time.deltaTime, Space.Self);
+			transform.Rotate(rotateVector, speed * Time.deltaTime, Space.World);
 		}
 	}
 }
