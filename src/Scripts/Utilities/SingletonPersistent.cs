@@ -11,7 +11,6 @@ public class SingletonPersistent<T> : MonoBehaviour where T : Component {
                     GameObject go = new GameObject();
                     go.hideFlags = HideFlags.HideAndDontSave;
                     _instance = go.AddComponent<T>();
-                    _instance.SendMessage("AdditionalCreation", go);
                 }
 			}
 			return _instance;
@@ -23,6 +22,8 @@ public class SingletonPersistent<T> : MonoBehaviour where T : Component {
         if (_instance == null) {
             _instance = this as T;
             _instance.SendMessage("AdditionalCreation", gameObject, SendMessageOptions.DontRequireReceiver);
+        } else if (_instance != this) {
+            Destroy(gameObject);
         }
     }
 
