@@ -48,7 +48,7 @@ public class SplineFollow : MonoBehaviour {
 				transform.position = pos;
 
 				if (oculusYAlwaysUp && Player.instance != null && Player.instance.GetCameraMode() != Player.CameraMode.SCREEN_CAMERA) {
-					transform.rotation = GetOculusRotation(Quaternion.identity);
+					transform.rotation = GetOculusRotation(rot);
 				} else {
 					transform.rotation = rot;
 				}
@@ -76,7 +76,7 @@ public class SplineFollow : MonoBehaviour {
 				float angDist = Quaternion.Angle(transform.rotation, rot) / 360f;
 				transform.position = Vector3.Lerp(transform.position, pos, 0.25f);
 				if (oculusYAlwaysUp && Player.instance != null && Player.instance.GetCameraMode() != Player.CameraMode.SCREEN_CAMERA) {
-					transform.rotation = GetOculusRotation(Quaternion.identity);
+					transform.rotation = GetOculusRotation(rot);
 				} else {
 					transform.rotation = Quaternion.Slerp(transform.rotation, rot, 0.5f * Mathf.Clamp01(angDist));
 				}
