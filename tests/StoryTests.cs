@@ -12,11 +12,12 @@ using Object = UnityEngine.Object;
 // A story scene as its file holds it: the start's managers (MasterAudio among them), player (with its breathing sound)
 // and menus, the helmet, the voice-over manager.
 static class StoryScene {
-	// Registers the scene `name` (player, menus, helmet, voice-overs, then `build`) and the start's scenes; loads it and runs two frames.
+	// Registers the scene `name` (player on a floor, menus, helmet, voice-overs, then `build`) and the start's scenes; loads it and runs two frames.
 	public static Player Load(string name, Action build = null) {
 		Scenes.RegisterAll();
 		Host.RegisterScene(name, () => {
 			Scenes.BuildGameScene(Vector3.zero);
+			Scenes.Add<BoxCollider>(Scenes.Go("Floor"), b => { b.center = new Vector3(0, -0.05f, 0); b.size = new Vector3(40, 0.1f, 40); });
 			build?.Invoke();
 		});
 		SceneManager.LoadScene(name);

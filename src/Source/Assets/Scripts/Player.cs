@@ -3198,9 +3198,9 @@ public class Player : MonoBehaviour {
         isThrowTutorialShown = splits[4].Equals("1");
         isSecondaryInteractionTutorialShown = splits[5].Equals("1");
         isInventoryTutorialShown = splits[6].Equals("1");
-        isLocalizeTutorialShown = splits[7].Equals("1");
-        isRotationReminderShown = splits[8].Equals("1");
-        isPlayerRifted = splits[9].Equals("1");
+        isLocalizeTutorialShown = splits.Length > 7 && splits[7].Equals("1");
+        isRotationReminderShown = splits.Length > 8 && splits[8].Equals("1");
+        isPlayerRifted = splits.Length > 9 && splits[9].Equals("1");
 
         // Reset state that isn't saved
         droppingObject = false;
@@ -3277,7 +3277,7 @@ public class Player : MonoBehaviour {
 
         Room currentRoom = GetCurrentRoom();
 
-        if (currentRoom.name == "Elevator Shaft") {
+        if (currentRoom != null && currentRoom.name == "Elevator Shaft") {
             if (deathType == DeathType.CAVE_PIT) {
                 StatsTracker.dieCave = true;
             }
@@ -3287,7 +3287,7 @@ public class Player : MonoBehaviour {
             }
         }
 
-        if (currentRoom.name == "Reactor") {
+        if (currentRoom != null && currentRoom.name == "Reactor") {
             StatsTracker.dieReactor = true;
         }
 
