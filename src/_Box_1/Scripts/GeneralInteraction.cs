@@ -568,10 +568,10 @@ public class GeneralInteraction : NaturalInteraction, IPersistent
 
     void FixedUpdate()
     {
-        if (!useFixedUpdate && stopped&& !Player.instance.IsInteracting())
+        if (!useFixedUpdate)
             return;
 
-        if (cumulativeValue != -prevCumulative)
+        if (cumulativeValue != prevCumulative)
         {
             var setTo = InteractionTransform.LerpTransform(origTransform, targetTransform, cumulativeValue);
             SetTransform(setTo);
