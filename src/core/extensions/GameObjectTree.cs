@@ -28,7 +28,7 @@ public class GameObjectTree
 
     public void Save(string path)
     {
-        XmlSerializer serializer = new XmlSerializer(typeof(Node));
+        XmlSerializer serializer = new XmlSerializer(typeof(GameObjectTree));
         TextWriter textWriter = new StreamWriter(path);
         serializer.Serialize(textWriter, this);
         textWriter.Close();
