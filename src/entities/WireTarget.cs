@@ -5,6 +5,7 @@ public class WireTarget : MonoBehaviour, IPersistent {
     public Transform targetPosition = null;
 
     bool reserved = false;
+    WireInteraction connectedWire = null;
     public GameObject messageObject = null;
     public string message = null;
     public WireInteraction initialConnectedWire = null;
@@ -46,6 +47,7 @@ public class WireTarget : MonoBehaviour, IPersistent {
     void Start() {
         if(initialConnectedWire != null) {
             initialConnectedWire.SetSlotTarget(targetPosition.position);
+            connectedWire = initialConnectedWire;
             reserved = true;
         }
     }
@@ -58,6 +60,7 @@ public class WireTarget : MonoBehaviour, IPersistent {
         if(!reserved && other.GetComponent<WireInteraction>() != null) {
             other.GetComponent<WireInteraction>().SetSlotTarget(targetPosition.position);
 
+            connectedWire = other.GetComponent<WireInteraction>();
             reserved = true;
 
             Sound.PlaySound("wire_puzzle_plug_cord", gameObject, 0.3f);
@@ -67,7 +70,9 @@ public class WireTarget : MonoBehaviour, IPersistent {
     }
 
     void OnTriggerExit(Collider other) {
-        if(other.GetComponent<WireInteraction>() != null) {
+        WireInteraction wire = other.GetComponent<WireInteraction>();
+        if(wire != null && (connectedWire == null || wire == connectedWire)) {
+            connectedWire = null;
             reserved = false;
 
             Sound.PlaySound("wire_puzzle_unplug_cord", gameObject, 0.3f);
