@@ -258,6 +258,8 @@ public class FirstPersonCharacter : MonoBehaviour {
 			}
 		} else {
 			Settings.SetInt("pollen_handcontrol_mode", (int)HandControlMode.none);
+			handControlMode = HandControlMode.none;
+			AttachCameraRig();
 			if (Singleton<VRMenuHelp>.instance != null) Singleton<VRMenuHelp>.instance.ShowHandOption(false);
 		}
 		if (isHandControls && (handControlMode == HandControlMode.teleport || handControlMode == HandControlMode.point)) {
