@@ -360,7 +360,7 @@ public class GeneralInteraction : NaturalInteraction, IPersistent
         if (gameObject.activeInHierarchy)
         {
             StopCoroutine("Animate");
-            StartCoroutine(Animate(to));
+            StartCoroutine("Animate", to);
         }
         else 
         {
