@@ -708,7 +708,7 @@ public class RiftItem : MonoBehaviour
 				fo.collectable.GetRigidBody().angularDrag = fo.originalAngularDrag;
 			}
 
-			StartCoroutine( DropStuffSlowly() );
+			StartCoroutine("DropStuffSlowly");
 		}
 			
 
