@@ -216,8 +216,8 @@ public class WallProjector : MonoBehaviour, IPersistent {
 	{
 		if (roomProbe != null && gameObject.activeSelf)
 		{
-			StopCoroutine(RoomProbeUpdate());
-			StartCoroutine(RoomProbeUpdate());
+			StopCoroutine("RoomProbeUpdate");
+			StartCoroutine("RoomProbeUpdate");
 		}
 		else return;
 	}
