@@ -122,7 +122,7 @@ public class Microwave : MonoBehaviour, IPersistent {
 			Sound.PlaySound("microwave_start", gameObject);
 			soundOn.Play();
 
-			StartCoroutine(CheckHeatedObjects());
+			StartCoroutine("CheckHeatedObjects");
 
 			bool spark = false;
 			foreach (GameObject gameObject in contentsTracker.gameObjects) {
@@ -200,7 +200,7 @@ public class Microwave : MonoBehaviour, IPersistent {
 				soundOn.Stop();
 			}
 
-			StopCoroutine(CheckHeatedObjects());
+			StopCoroutine("CheckHeatedObjects");
 			sparks.Stop();
 		}
 	}
