@@ -163,7 +163,8 @@ public class BaseExplosion : Singleton<BaseExplosion>
 						{
 							GameObject obj = Instantiate(prefab) as GameObject;
 							Utils.SetParent(obj.transform, Singleton<Helmet>.instance.transform, true, true, false);
-							SuffocationFluidLogic suffo = obj.GetComponent<SuffocationFluidLogic>() ?? obj.AddComponent<SuffocationFluidLogic>();
+							SuffocationFluidLogic suffo = obj.GetComponent<SuffocationFluidLogic>();
+							if (suffo == null) suffo = obj.AddComponent<SuffocationFluidLogic>();
 							if (suffo != null)
 								suffo.StartSuffocation();
 						}
