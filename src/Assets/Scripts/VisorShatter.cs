@@ -19,7 +19,7 @@ public class VisorShatter : Singleton<VisorShatter>
 
     public void AddShatter(float intensity = 1, bool firstHit = false)
     {
-        mr = mr ?? GetComponent<MeshRenderer>();
+        if (mr == null) mr = GetComponent<MeshRenderer>();
         if (mr == null)
         {
             return;
