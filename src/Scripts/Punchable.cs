@@ -76,7 +76,7 @@ public class Punchable : PlayerInteraction, IPersistent
 		if(!Application.isPlaying)
 			return;
 
-		if(IsPlayerTargeting())
+		if(Player.instance != null && IsPlayerTargeting())
 		{
 			if(transform.position.y > Player.instance.transform.position.y)
 			{
