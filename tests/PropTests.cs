@@ -280,6 +280,31 @@ public class PropTests : GameTest {
 	}
 
 	[Fact]
+	public void KnobTriggeredAtItsMinimumIsLoadedBackAtItsSavedAngle() {
+		WheelInteraction knob = null;
+		PropScene.Load(() => {
+			knob = PropScene.Add<WheelInteraction>("Knob");
+			knob.gameObject.AddComponent<BoxCollider>();
+			knob.rotationEulerAngles = Vector3.forward;
+			knob.minAngle = 30;
+			knob.maxAngle = 120;
+			knob.trigger = NaturalInteraction.Trigger.Minimum;
+			return new[] { knob.gameObject };
+		});
+		Host.RunFrames(2);
+		knob.SetValue(0.25f);
+		Host.RunSeconds(0.5f, 0.1f);
+		Assert.Equal(52.5f, knob.transform.localEulerAngles.z, 1);
+		Assert.Equal(0.75f, knob.GetCompletionPercentage(), 3);
+
+		Dictionary<string, string> data = knob.GetSaveData();
+		knob.SetValue(1);
+		knob.Load(data);
+		Host.RunSeconds(0.5f, 0.1f);
+		Assert.Equal(52.5f, knob.transform.localEulerAngles.z, 1);
+	}
+
+	[Fact]
 	public void ToiletFlushesAndEyeWashRuns() {
 		ToiletFlush toilet = null;
 		EyeWashStation eyeWash = null;
@@ -787,7 +812,7 @@ public class PropHoseDartsAndLabTests : GameTest {
 	public void DartSticksInAWallWithoutScoringAndTheWallLetsGoWhenItIsPickedUp() {
 		DartBoard board = null;
 		DartSurface wall = null;
-		Dart dart = null;
+		Dart dart = null, other = null;
 		PropScene.Load(() => {
 			board = PropScene.Add<DartBoard>("DartBoard");
 			board.gameObject.AddComponent<BoxCollider>().size = new Vector3(0.5f, 0.01f, 0.5f);
@@ -797,7 +822,9 @@ public class PropHoseDartsAndLabTests : GameTest {
 			wall.transform.position = new Vector3(2, 1, 0);
 			dart = PropScene.Item<Dart>("Dart");
 			dart.dartBoard = board;
-			return new[] { board.gameObject, dart.gameObject };
+			other = PropScene.Item<Dart>("OtherDart");
+			other.GetComponent<BoxCollider>().size = Vector3.one * 0.1f;
+			return new[] { board.gameObject, dart.gameObject, other.gameObject };
 		});
 		Host.RunFrames(2);
 		board.Load(new Dictionary<string, string> { ["totalScore"] = "11" });
@@ -828,6 +855,18 @@ public class PropHoseDartsAndLabTests : GameTest {
 		Throw();
 		Assert.Same(wall, dart.dartSurface);
 		Assert.Single(wall.darts);
+
+		// Two darts in the wall picked up within a second: it lets go of both.
+		other.transform.position = new Vector3(1.2f, 1, -0.15f);
+		other.GetComponent<Rigidbody>().velocity = Vector3.forward * 5;
+		Host.RunFrames(2);
+		Assert.Equal(2, wall.darts.Count);
+		dart.SendMessage("PickedUp");
+		other.SendMessage("PickedUp");
+		Host.RunSeconds(1.1f, 0.1f);
+		Assert.Empty(wall.darts);
+		Assert.Null(dart.dartSurface);
+		Assert.Null(other.dartSurface);
 	}
 
 	[Fact]

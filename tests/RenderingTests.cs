@@ -757,6 +757,16 @@ public class RenderingTests : GameTest {
 			Assert.InRange(q.mpb.GetFloat("_Scale"), 0.5f, 2f);
 			Assert.Equal(-30f, q.spawnPlayerPosition.z);
 		});
+
+		// Paused (time standing still) and resumed, the sand blows on.
+		Time.timeScale = 0f;
+		Host.RunFrames(3);
+		Time.timeScale = 1f;
+		Host.RunSeconds(1f, 0.1f);
+		Assert.All(sand.particles, q => {
+			Assert.InRange(q.position.x, -5f, 5f);
+			Assert.InRange(q.position.z, -5f, 5f);
+		});
 		Assert.True(Logged("SandParticles doesn't have Terrain attached"));
 		Assert.False(GameObject.Find("No Terrain").GetComponent<SandParticles>().enabled);
 	}

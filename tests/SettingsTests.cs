@@ -533,6 +533,12 @@ public class SettingsTests : GameTest {
 		foreach (string line in new[] { "pollen_graphicspreset=3", "pollen_texquality=2", "pollen_terrainquality=2", "pollen_texani=1", "pollen_pom=1", "pollen_antialias=3", "pollen_ssrr=0", "pollen_ao=2", "pollen_rtshadows=1", "pollen_lightshafts=2", "pollen_fluidquality=2", "pollen_tube_lights=1" })
 			Assert.Contains(line, cfg);
 
+		// Fluid quality, the last element, set to High: its right arrow takes no focus, so down from Area Lights keeps the focus there.
+		PlayerInteraction areaLights = SettingsScene.Element<OptionsToggle>(menu, "Area Lights").GetComponent<PlayerInteraction>();
+		MenuNavigation.keyFocus = areaLights;
+		SettingsScene.Tap(KeyCode.DownArrow);
+		Assert.Equal(areaLights, MenuNavigation.keyFocus);
+
 		// The VR preset, as the player asks for it in VR.
 		menu.UpdatePreset(4);
 		Assert.Equal(0f, QualitySettings.shadowDistance);
