@@ -303,6 +303,29 @@ public class InteractionTests : GameTest {
 	}
 
 	[Fact]
+	public void LeverFiringOnLetGoSendsItsMessageAndTurnsItselfOff() {
+		GeneralInteraction lever = null;
+		PlayerInteraction door = null;
+		InteractionScene.Load(() => {
+			InteractionScene.Menus();
+			door = Scenes.Add<PlayerInteraction>(InteractionScene.Box("Door", 6f));
+			Scenes.Add<InteractionEnabler>(door.gameObject, e => { e.interaction = door; e.enabledAtStart = false; });
+			var go = InteractionScene.Box("Lever", 1f);
+			lever = Scenes.Add<GeneralInteraction>(go, g => {
+				g.actionType = GeneralInteraction.ActionType.LeverVertical;
+				g.origTransform = g.targetTransform = GeneralInteraction.GetButtonTransform(go.transform);
+				g.trigger = NaturalInteraction.Trigger.StopInteraction;
+				g.disableWhenDone = true;
+				g.triggerMessages = new[] { new NaturalInteraction.TriggerMessage { go = door.gameObject, message = "EnableInteraction" } };
+			});
+		});
+		InteractionScene.Drag(lever, 10, i => Host.SetAxis("Mouse Y", 1f));
+		Assert.False(door.disabled);
+		Assert.False(lever.selectable);
+		Assert.False(lever.IsInteracting());
+	}
+
+	[Fact]
 	public void EachKindOfControlMovesWithMouseOrStick() {
 		LeverInteraction lever = null;
 		WheelInteraction wheel = null;

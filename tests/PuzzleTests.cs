@@ -311,6 +311,54 @@ public class PuzzleTests : GameTest {
 	}
 
 	[Fact]
+	public void WireBoxRandomizedAtStartStaysShutUntilSolved() {
+		WireBox box = null;
+		LedLight led = null;
+		PuzzleScene.Load(DimensionManager.Dimension.LIGHT, () => {
+			UnityEngine.Random.InitState(3);
+			box = PuzzleScene.Add<WireBox>("WireBox");
+			led = PuzzleScene.Led("Led");
+			box.targetObject = led.gameObject;
+			box.message = "Toggle";
+			box.randomizeAtStart = true;
+			box.combination = new[] { true };
+			WireBoxWire w = PuzzleScene.Add<WireBoxWire>("Wire", box.transform);
+			w.posAnimatorA = PuzzleScene.Add<AnimateLocalPosition>("EndA", w.transform);
+			w.posAnimatorB = PuzzleScene.Add<AnimateLocalPosition>("EndB", w.transform);
+			w.rotAnimatorA = w.posAnimatorA.gameObject.AddComponent<AnimateLocalRotation>();
+			w.rotAnimatorB = w.posAnimatorB.gameObject.AddComponent<AnimateLocalRotation>();
+			box.wires = new[] { w };
+			return new GameObject[0];
+		});
+		Assert.False(box.wires[0].connected);
+		Assert.False(led.isOn);
+		box.ToggleWire1();
+		Assert.True(led.isOn);
+	}
+
+	[Fact]
+	public void IntroOverlayDismissedOnceStaysGoneWhenLoaded() {
+		DemoStart intro = null;
+		PuzzleScene.Load(DimensionManager.Dimension.LIGHT, () => {
+			intro = PuzzleScene.Add<DemoStart>("DemoStart");
+			intro.darkSphere = GameObject.CreatePrimitive(PrimitiveType.Sphere).GetComponent<MeshRenderer>();
+			intro.darkSphere.transform.parent = intro.transform;
+			intro.infoQuad = GameObject.CreatePrimitive(PrimitiveType.Quad).transform;
+			intro.infoQuad.parent = intro.transform;
+			return new[] { intro.gameObject };
+		});
+		Host.SetKey(KeyCode.R, true);
+		Host.RunFrames(2);
+		Host.SetKey(KeyCode.R, false);
+		Host.RunSeconds(1.5f);
+		Assert.False(intro.darkSphere.gameObject.activeSelf);
+
+		PuzzleScene.Reload(PuzzleScene.Save());
+		Assert.False(intro.darkSphere.gameObject.activeSelf);
+		Assert.Equal("1", PuzzleScene.Save()["demostart"]["used"]);
+	}
+
+	[Fact]
 	public void DormLoosePanelDropsAfterTwoTapesArePickedUp() {
 		DormLoosePanel loose = null;
 		Collectable[] tapes = new Collectable[2];
@@ -654,6 +702,31 @@ public class PuzzleTests : GameTest {
 		Assert.True(trees.ParticlesReady());
 		Assert.True(portal.IsReady());
 		Assert.True(NoExceptions("HydroFoliageSynchronizer", "Room", "GPUTreeParticleRenderer"));
+	}
+
+	[Fact]
+	public void RoomActivatedBeforeItsAsyncStepStillBecomesReady() {
+		Room room = null;
+		RoomPortal portal = null;
+		PuzzleScene.Load(DimensionManager.Dimension.LIGHT, () => {
+			room = PuzzleScene.Add<Room>("Storage");
+			room.connectedPortals = new List<RoomPortal>();
+			room.transform.position = new Vector3(0, 0, 20);
+			GameObject door = new GameObject("StorageDoor");
+			door.SetActive(false);
+			door.transform.position = new Vector3(0, 0, 10);
+			portal = door.AddComponent<RoomPortal>();
+			portal.front = room;
+			portal.linkedRoomPortals = new List<RoomPortal>();
+			door.SetActive(true);
+			return new GameObject[0];
+		});
+		Host.RunFrames(2);
+		portal.PrepareForOpening();
+		portal.SetOpen(true);
+		Host.RunSeconds(1f);
+		Assert.True(room.IsActive());
+		Assert.True(portal.IsReady());
 	}
 
 	// The reactor's sounds and rods, and the control room with its crane, monitor, lights and door security console.
