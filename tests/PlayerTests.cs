@@ -227,6 +227,18 @@ public class PlayerTests : GameTest {
 	}
 
 	[Fact]
+	public void OutsideAnyRoomThePlayerTakesAnOlderSaveDiesAndRespawns() {
+		Player player = PlayerScene.Load(() => GameObject.Find("Floor").transform.SetParent(null));
+		Assert.Null(player.GetCurrentRoom());
+		player.ApplySaveData("0|1|0|1|1|1|1");
+		Assert.True(player.flashlight.GetEnabled());
+		player.TakeDamage(1f);
+		Assert.False(player.IsAlive());
+		Host.RunSeconds(7.5f, 0.1f);
+		Assert.True(player.IsAlive());
+	}
+
+	[Fact]
 	public void PushZonesPushSlowAndCarryThePlayer() {
 		PushPlayer push = null;
 		PushBackPlayer pushBack = null;

@@ -338,6 +338,18 @@ public class StoryTests : GameTest {
 	}
 
 	[Fact]
+	public void EntityFlightWithoutAFlowerStillLoadsSlitscan() {
+		LoadMain(() => {
+			var trigger = Scenes.Go("FlyTrigger");
+			Scenes.Add<BoxCollider>(trigger, b => { b.isTrigger = true; b.size = Vector3.one * 4; });
+			Scenes.Add<SplineWalker>(trigger);
+			Scenes.Add<EntityFly>(trigger, f => { f.initialWaitTime = 1f; f.flightTime = 3f; f.fadeTime = 1f; });
+		});
+		StoryScene.RunUntil(() => SceneManager.GetActiveScene().name == "Slitscan", 20f);
+		Assert.Equal("Slitscan", SceneManager.GetActiveScene().name);
+	}
+
+	[Fact]
 	public void EndDemoButtonShowsOnTheMainMenuOnceTheFlagIsSet() {
 		EndDemoButton button = null;
 		StoryScene.Load("TheRoom", () => {
