@@ -1,4 +1,4 @@
-// Tests of the base's objects (issue 10, jobs 5-8): the crane and its magnet, the cave lift, the GFC interlocker, scene helpers, lights and rigidbody helpers.
+// Tests of the base's objects: the crane and its magnet, the cave lift, the GFC interlocker, scene helpers, lights and rigidbody helpers.
 using System.Collections.Generic;
 using ParticlePlayground;
 using UnityEngine;

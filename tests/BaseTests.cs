@@ -1,4 +1,4 @@
-// Tests of the base (issue 10): doors, rooms, dimensions, triggers, lifts, animated objects, lights and rigidbody helpers.
+// Tests of the base: doors, rooms, dimensions, triggers, lifts, animated objects, lights and rigidbody helpers.
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,4 +1,4 @@
-// Tests of interaction (issue 9): aiming at and using an interaction; picking up, carrying, rotating and throwing a collectable; snapping it into a slot; the hold-and-drag controls; punching and kicking.
+// Tests of interaction: aiming at and using an interaction; picking up, carrying, rotating and throwing a collectable; snapping it into a slot; the hold-and-drag controls; punching and kicking.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -9,7 +9,7 @@ using UnityEngine.UI;
 using Xunit;
 using Object = UnityEngine.Object;
 
-// The scene the interaction jobs run in: the start's managers and player (with its crosshair), a room with its floor, the helmet, `build`'s objects,
+// The scene the interaction tests run in: the start's managers and player (with its crosshair), a room with its floor, the helmet, `build`'s objects,
 // and PersistentObjects listing the persistent ones (so the SaveManager inits them).
 static class InteractionScene {
 	public static Player Load(Action build = null, params string[] sounds) => Load("Interaction", build, sounds);

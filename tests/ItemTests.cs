@@ -1,4 +1,4 @@
-// Tests of carried items (issue 9): using a carried item, the inventory and quest items, reading a carried item and highlighting.
+// Tests of carried items: using a carried item, the inventory and quest items, reading a carried item and highlighting.
 using System;
 using System.Linq;
 using DarkTonic.MasterAudio;
@@ -7,7 +7,7 @@ using UnityEngine.SceneManagement;
 using Xunit;
 using Object = UnityEngine.Object;
 
-// The item jobs' scenes: InteractionScene's room and player, with an item one metre ahead that the player picks up.
+// The item tests' scenes: InteractionScene's room and player, with an item one metre ahead that the player picks up.
 static class ItemScene {
 	// An item one metre ahead, named after `U`, with `U` beside its Collectable (setup builds the use's parts); picked up (E), then used (R).
 	public static U CarryAndUse<U>(Action<GameObject, U> setup = null, params string[] sounds) where U : SecondaryUse {

@@ -1,4 +1,4 @@
-// Tests of the player (issue 8): movement, ladders and stairs, health and death, camera and VR modes, flashlight, eye tracking, helmet and hazards.
+// Tests of the player: movement, ladders and stairs, health and death, camera and VR modes, flashlight, eye tracking, helmet and hazards.
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -1,4 +1,4 @@
-// Tests of the minigames and props (issue 14): arcade cabinet, darts, gym, kitchen and bathroom, Polaroid, projectors, book covers, lab, garden hose.
+// Tests of the minigames and props: arcade cabinet, darts, gym, kitchen and bathroom, Polaroid, projectors, book covers, lab, garden hose.
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -1,4 +1,4 @@
-// Tests of the puzzles (issue 13): lab, hydroponics, drill, weather station, methane, wires, combination lock, reactor and typewriter.
+// Tests of the puzzles: lab, hydroponics, drill, weather station, methane, wires, combination lock, reactor and typewriter.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -13,7 +13,7 @@ static class PuzzleScene {
 	// objects; the save system (RoomManager, DimensionManager, PersistentObjects listing them, and the SaveManager the
 	// Manager Loader brings, awake before the rest as its clearing of the scene's registries needs) inits them;
 	// the player and the menus stand in the scene as in the start's Main scene.
-	// Saves are switched off in Pollen.cfg (the jobs here end in an autosave, which then only logs).
+	// Saves are switched off in Pollen.cfg (the tests here end in an autosave, which then only logs).
 	public static void Load(DimensionManager.Dimension dimension, Func<GameObject[]> build, params string[] sounds) {
 		Settings.SetBool(Settings.OPTION_DISABLE_SAVES, true);
 		Scenes.RegisterPrefabs();

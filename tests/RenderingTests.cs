@@ -1,4 +1,4 @@
-// Tests of the rendering effects (issue 16): camera effects, fractal worlds, GPU particles and foliage, water ripples, environment effects.
+// Tests of the rendering effects: camera effects, fractal worlds, GPU particles and foliage, water ripples, environment effects.
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;

@@ -1,4 +1,4 @@
-// Tests of issue 6: Settings in Pollen.cfg and the options menus (tabs, widgets, audio, display, graphics, gameplay, input, reset).
+// Tests of the settings in Pollen.cfg and the options menus (tabs, widgets, audio, display, graphics, gameplay, input, reset).
 using System;
 using System.IO;
 using I2.Loc;

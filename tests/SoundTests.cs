@@ -1,4 +1,4 @@
-// Tests of issue 11: sound playback over MasterAudio, ambient sound and music, object sounds, voice-overs and subtitles, tapes, comm station and intercom.
+// Tests of sound: playback over MasterAudio, ambient sound and music, object sounds, voice-overs and subtitles, tapes, comm station and intercom.
 using System;
 using DarkTonic.MasterAudio;
 using UnityEngine;

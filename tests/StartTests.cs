@@ -1,4 +1,4 @@
-// Tests of the start (issue 5): Boot runs through the logos, the intro video and the async load to the menu room's main menu.
+// Tests of the start: Boot runs through the logos, the intro video and the async load to the menu room's main menu.
 using System;
 using System.IO;
 using DarkTonic.MasterAudio;

@@ -1,4 +1,4 @@
-// Tests of issue 15: story sequences, scene changes, the finale and credits, achievements, statistics, tutorials, developer tools, the Oculus entitlement check.
+// Tests of the story: its sequences, scene changes, the finale and credits, achievements, statistics, tutorials, developer tools, the Oculus entitlement check.
 using System;
 using System.Collections.Generic;
 using System.IO;
