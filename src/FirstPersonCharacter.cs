@@ -710,11 +710,11 @@ public class FirstPersonCharacter : MonoBehaviour {
 	
 	private void OnPlayerLanded() {
 		inheritedVelocity = Vector3.zero;
-		if (timeInAir > 0.4f && vel.y < -2.5f * (-Physics.gravity.magnitude / -9.78f)) { //higher the character lands the harder sound it makes; harder to land = longer time in air
+		if (timeInAir > 0.4f && vel.y < -2.5f * (-Physics.gravity.magnitude / Gravity.EARTH_GRAVITY)) { //higher the character lands the harder sound it makes; harder to land = longer time in air
 			Player.instance.PlayLandSound();
 			//Vibration on land
 			if (Singleton<Vibration>.instance != null) Singleton<Vibration>.instance.Vibrate(0.4f, 0.4f, 0.2f);
-		} else if (timeInAir > 0.2f && vel.y < -0.3f * (-Physics.gravity.magnitude / -9.78f)) {
+		} else if (timeInAir > 0.2f && vel.y < -0.3f * (-Physics.gravity.magnitude / Gravity.EARTH_GRAVITY)) {
 			Player.instance.PlayFootStepSoundForFoot(Player.instance.lastStepSoundWasLeft, false, 1f);
 		}
 		if (!climbingLadders && !safeLandFromLadders) {
@@ -793,7 +793,7 @@ public class FirstPersonCharacter : MonoBehaviour {
 	 */
 	public void OnRigidbodyHit(Rigidbody rb) {
 		if (!rb.isKinematic || rb.GetComponent<RigidbodySleep>() != null) {
-			if (rb.mass <= 8 && rb.constraints == RigidbodyConstraints.None && rb.gameObject.layer != LayerMask.NameToLayer("DefaultOnlyCollision")) {
+			if (rb.mass <= Player.MAX_PUSHABLE_MASS && rb.constraints == RigidbodyConstraints.None && rb.gameObject.layer != LayerMask.NameToLayer("DefaultOnlyCollision")) {
 				PushRigidbody(rb);
 			}
 		}

@@ -114,8 +114,8 @@ public class CollectableSnapPosition : MonoBehaviour, IPersistent
 				snapping = false;
 				return;
 			}
-			snappedObject.transform.rotation = Quaternion.RotateTowards(snappedObject.transform.rotation, base.transform.rotation, 1099.5575f * Time.deltaTime);
-			snappedObject.transform.position = Vector3.MoveTowards(snappedObject.transform.position, base.transform.position, 2.5f * snapSettings.maxSnapDistance * Time.deltaTime);
+			snappedObject.transform.rotation = Quaternion.RotateTowards(snappedObject.transform.rotation, base.transform.rotation, SNAP_ROTATION_SPEED * Time.deltaTime);
+			snappedObject.transform.position = Vector3.MoveTowards(snappedObject.transform.position, base.transform.position, SNAP_MOVE_SPEED * snapSettings.maxSnapDistance * Time.deltaTime);
 			if (Vector3.Dot(snappedObject.transform.forward, base.transform.forward) > 0.99f && Vector3.Distance(snappedObject.transform.position, base.transform.position) < 0.03f)
 			{
 				snappedObject.transform.position = base.transform.position;
@@ -161,7 +161,7 @@ public class CollectableSnapPosition : MonoBehaviour, IPersistent
 						continue;
 					}
 					Vector3 velocity = component2.velocity;
-					if (velocity.magnitude < 0.5f && Vector3.Distance(collectable.transform.position, base.transform.position) < snapSettings.maxSnapDistance)
+					if (velocity.magnitude < SNAP_VELOCITY_LIMIT && Vector3.Distance(collectable.transform.position, base.transform.position) < snapSettings.maxSnapDistance)
 					{
 						Vector3 vector = (Player.instance.transform.position - base.transform.position).normalized;
 						if (Vector3.Dot(vector, Player.instance.transform.forward) < -0.85f)
@@ -240,7 +240,7 @@ public class CollectableSnapPosition : MonoBehaviour, IPersistent
 			component.detectCollisions = true;
 			Debug.Log("Released: " + snappedObject.transform.transform.name);
 			snappedObject = null;
-			deactiveTimer = 1.2f;
+			deactiveTimer = SNAP_DEACTIVE_TIME;
 			SendMessages(false);
 		}
 	}

@@ -24,7 +24,7 @@ public class Doorway : MonoBehaviour
 		if (animationTimer <= 0f)
 		{
 			open = !open;
-			animationTimer = 0.6f;
+			animationTimer = OPENCLOSETIME;
 		}
 	}
 
@@ -32,7 +32,7 @@ public class Doorway : MonoBehaviour
 	{
 		if (animationTimer > 0f)
 		{
-			float num = Mathf.SmoothStep(0f, 1f, 1f - animationTimer / 0.6f);
+			float num = Mathf.SmoothStep(0f, 1f, 1f - animationTimer / OPENCLOSETIME);
 			if (open)
 			{
 				doorObject.transform.position = doorClosedPos + (doorOpenPos - doorClosedPos) * num;

@@ -139,7 +139,7 @@ public class SuffocationFluidLogic : Singleton<SuffocationFluidLogic>
             {
                 t += Time.deltaTime;
             }
-            BreathingSound.SetExcitement(BreathingSound.instance.minExcitement + Mathf.Clamp01(t / (phase1Duration + phase2Duration)) * (8f- BreathingSound.instance.minExcitement));
+            BreathingSound.SetExcitement(BreathingSound.instance.minExcitement + Mathf.Clamp01(t / (phase1Duration + phase2Duration)) * (BreathingSound.MAX_EXCITEMENT - BreathingSound.instance.minExcitement));
         }
     }
 

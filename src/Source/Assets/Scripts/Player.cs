@@ -2868,7 +2868,7 @@ public class Player : MonoBehaviour {
                     riftItem.ResetObjectToOriginalLocation();
 				}
 
-				BreathingSound.SetExcitement (8);
+				BreathingSound.SetExcitement (BreathingSound.MAX_EXCITEMENT);
                 currentSubtitles.Clear();
                 Vibration.instance.Vibrate(1, 1, 2, 10);
 

@@ -89,12 +89,12 @@ public class BreathingSound : MonoBehaviour
 
 	public static void SetExcitement(float amount)
 	{
-		instance.excitement = Mathf.Clamp(amount, instance.minExcitement, 8f);
+		instance.excitement = Mathf.Clamp(amount, instance.minExcitement, MAX_EXCITEMENT);
 	}
 
 	public static void AddExcitement(float amount)
 	{
-		instance.excitement = Mathf.Min(instance.excitement + amount, 8f);
+		instance.excitement = Mathf.Min(instance.excitement + amount, MAX_EXCITEMENT);
 	}
 
 	public static void ClearExcitement()
@@ -285,6 +285,6 @@ public class BreathingSound : MonoBehaviour
 		float num = Mathf.Lerp(flDelayMin, flDelayMax, entityPresence);
 		float num2 = Mathf.Lerp(flModHZMin, flModHZMax, entityPresence);
 		float num3 = Mathf.Lerp(flModWidthMin, flModWidthMax, entityPresence);
-		return num + Mathf.Sin(time * 3.1415927f * 2f * num2) * num3;
+		return num + Mathf.Sin(time * Mathf.PI * 2f * num2) * num3;
 	}
 }

@@ -137,7 +137,7 @@ public class ReactorAudio : Singleton<ReactorAudio>
 		AnimateLocalPosition[] array = rodAnimators;
 		foreach (AnimateLocalPosition animateLocalPosition in array)
 		{
-			animateLocalPosition.duration = ((!fullPower) ? rodPowerOffDuration : 2.5f);
+			animateLocalPosition.duration = ((!fullPower) ? rodPowerOffDuration : FULL_POWER_ROD_ANIM_DURATION);
 		}
 	}
 }
