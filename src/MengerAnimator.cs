@@ -6,7 +6,7 @@ public class MengerAnimator : MonoBehaviour {
 
     void Start() {
         if (GetComponent<Renderer>() != null) {
-            mat = (Material)GetComponent<Renderer>().sharedMaterial;
+            mat = GetComponent<Renderer>().sharedMaterial;
         }
 
         if (mat != null) { StartCoroutine(Animator()); }

@@ -419,7 +419,7 @@ public class ArcadeGame : MonoBehaviour, IPersistent
 
                 for (int i = 0; i < inputDigitAmount; i++)
                 {
-                    inputDigits[i] = new InputDigit(alphabet[i], inputStart, inputEnd, 1 - (1f / (float)inputDigitAmount) * i);
+                    inputDigits[i] = new InputDigit(alphabet[i], inputStart, inputEnd, 1 - (1f / inputDigitAmount) * i);
                 }
 
                 currentInputDigit = inputDigitAmount - 1;

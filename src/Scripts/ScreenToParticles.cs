@@ -34,9 +34,9 @@ public class ScreenToParticles : MonoBehaviour
     {
         particleMaterial.SetPass(0);
 
-        particleMaterial.SetFloat("_Count", (float)particleCount);
-        particleMaterial.SetFloat("_Width", (float)rt.width);
-        particleMaterial.SetFloat("_Height", (float)rt.height);
+        particleMaterial.SetFloat("_Count", particleCount);
+        particleMaterial.SetFloat("_Width", rt.width);
+        particleMaterial.SetFloat("_Height", rt.height);
         particleMaterial.SetTexture("_RenderTex", rt);
 
         Graphics.DrawProcedural(MeshTopology.Quads, particleCount, 1);

@@ -193,7 +193,7 @@ public class TobiiInterface : Singleton<TobiiInterface>
 		}
 		else
 		{
-			meanPoint /= (float)meanCount;
+			meanPoint /= meanCount;
 		}
 		Vector3 v = new Vector3(meanPoint.x, meanPoint.y + (maxDist * 0.25f), Player.instance.GetActiveCamera().nearClipPlane * 2f);
 		m_point = Player.instance.GetActiveCamera().ScreenToWorldPoint(v);

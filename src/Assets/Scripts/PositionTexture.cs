@@ -90,7 +90,7 @@ public static class PositionTexture
 				inPoints[i] = Vector3.zero;
 				if (col.r > 0.2f)
 				{
-					var p = scale * (Vector3)GetPosition(x, y, size);
+					var p = scale * GetPosition(x, y, size);
 					p = GetPointWithRandom(rnd, p, scale);
 					inPoints[count] = p;
 					count++;

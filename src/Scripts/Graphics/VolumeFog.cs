@@ -81,7 +81,7 @@ public class VolumeFog : MonoBehaviour
     {
         if (blendMaterial == null)
         {
-            blendMaterial = new Material(Shader.Find("Custom/Hidden/Fog Blend")) as Material;	
+            blendMaterial = new Material(Shader.Find("Custom/Hidden/Fog Blend"));	
         }
 
         //calculate texel sizes and texture sizes

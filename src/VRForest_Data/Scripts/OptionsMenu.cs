@@ -313,7 +313,7 @@ public class OptionsMenu : Singleton<OptionsMenu>
                         {
                             if (lightBackup.ContainsKey(l))
                             {
-                                l.shadows = (LightShadows)lightBackup[l];
+                                l.shadows = lightBackup[l];
                             }
                         }
                         else

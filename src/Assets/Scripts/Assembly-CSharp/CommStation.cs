@@ -59,7 +59,7 @@ public class CommStation : Singleton<CommStation>, IPersistent
 					num2++;
 				}
 			}
-			this.ambientLight.intensity = num / (float)num2 * 0.8f;
+			this.ambientLight.intensity = num / num2 * 0.8f;
 			this.ambientLight.enabled = (this.ambientLight.intensity > 0f);
 		}
 	}
@@ -428,7 +428,7 @@ public class CommStation : Singleton<CommStation>, IPersistent
 		{
 			string truth = "The universe is a simulation";
 			this.screenText.text = string.Empty;
-			for (int i = 0; (float)i < 30f; i++)
+			for (int i = 0; i < 30; i++)
 			{
 				string text = string.Empty;
 				for (int j = 0; j < truth.Length; j++)

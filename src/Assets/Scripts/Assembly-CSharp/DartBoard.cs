@@ -108,7 +108,7 @@ public class DartBoard : MonoBehaviour, IPersistent
 		vector2.y = 0f;
 		float num = Vector3.Distance(vector2, vector);
 		float num2 = 360f - (180f + Mathf.Atan2(vector2.x - vector.x, vector2.z - vector.z) * 180f / Mathf.PI);
-		int num3 = (int)((num2 + 370f) % 360f * (float)this.scores.Length / 360f);
+		int num3 = (int)((num2 + 370f) % 360f * this.scores.Length / 360f);
 		int num4 = this.scores[num3];
 		bool flag = num > DartBoard.innerRadius && num < DartBoard.innerRadius + DartBoard.thickness;
 		bool flag2 = num > DartBoard.outerRadius && num < DartBoard.outerRadius + DartBoard.thickness;

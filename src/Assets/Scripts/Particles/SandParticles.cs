@@ -129,7 +129,7 @@ public class SandParticles : RoomItem
             particle.position += particle.speed * moveSpeed;
 
             // add some noise
-            float iOffset = ((float)i) * 0.0387f;
+            float iOffset = i * 0.0387f;
             particle.position += 0.01f * new Vector3(
                 0,
                 Mathf.Sin(iOffset * 1.11f + Time.time * 2.53f),

@@ -30,6 +30,6 @@ public class AudioDataAnimator : MonoBehaviour
 		{
 			num += Mathf.Abs(data[i]);
 		}
-		targetIntensity = num / (float)data.Length;
+		targetIntensity = num / data.Length;
 	}
 }
