@@ -156,16 +156,12 @@ public class Polaroid : MonoBehaviour, IPersistent
 
     private int ConvertTimeHour(float time)
     {
-        int hours = (int)(time / 60f / 60f % 24f);
-
-        return hours;
+        return (int)(time / 60f / 60f % 24f);
     }
 
     private int ConvertTimeMinute(float time)
     {
-        int minutes = (int)(time / 60f % 60f);
-
-        return minutes;
+        return (int)(time / 60f % 60f);
     }
 
     private Texture2D RenderPivot(Transform pivot)

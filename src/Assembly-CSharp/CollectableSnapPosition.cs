@@ -62,8 +62,7 @@ public class CollectableSnapPosition : MonoBehaviour, IPersistent
 					{
 						if (snapSettings.acceptAllWithSameName)
 						{
-							Collectable[] array2 = acceptedObjects;
-							foreach (Collectable collectable2 in array2)
+							foreach (Collectable collectable2 in acceptedObjects)
 							{
 								if (!(collectable2 == null) && collectable2.name.Equals(collectable.name))
 								{
@@ -142,8 +141,7 @@ public class CollectableSnapPosition : MonoBehaviour, IPersistent
 		}
 		else if (Player.instance.HasCarriedCollectable() && snappedObject == null && deactiveTimer == 0f)
 		{
-			Collectable[] array = acceptedObjects;
-			foreach (Collectable collectable in array)
+			foreach (Collectable collectable in acceptedObjects)
 			{
 				if (collectable == null)
 				{
@@ -185,8 +183,7 @@ public class CollectableSnapPosition : MonoBehaviour, IPersistent
 		{
 			return;
 		}
-		Collectable[] array = acceptedObjects;
-		foreach (Collectable collectable in array)
+		foreach (Collectable collectable in acceptedObjects)
 		{
 			if (!(Player.instance.HasCarriedCollectable(collectable) != collectable))
 			{

@@ -72,8 +72,7 @@ public class DoorInteraction : PlayerInteraction
 		}
 		if (sequenceCallbacks != null)
 		{
-			Sequence.Sequence[] array = sequenceCallbacks;
-			foreach (Sequence.Sequence s in array)
+			foreach (Sequence.Sequence s in sequenceCallbacks)
 			{
 				if (!(s == null) && s.enabled)
 				{
@@ -106,8 +105,7 @@ public class DoorInteraction : PlayerInteraction
 		animating = false;
 		if (sequenceCallbacks != null)
 		{
-			Sequence.Sequence[] array2 = sequenceCallbacks;
-			foreach (Sequence.Sequence s2 in array2)
+			foreach (Sequence.Sequence s2 in sequenceCallbacks)
 			{
 				if (!(s2 == null))
 				{

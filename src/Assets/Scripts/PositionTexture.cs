@@ -138,8 +138,7 @@ public static class PositionTexture
 
 	private static float ConvertToRange(float oldValue, float oldMin, float oldMax, float newMin, float newMax)
 	{
-		float toReturn = ((oldValue - oldMin) / (oldMax - oldMin)) * (newMax - newMin) + newMin;
-		return toReturn;
+		return ((oldValue - oldMin) / (oldMax - oldMin)) * (newMax - newMin) + newMin;
 	}
 
 	private static Vector3 GetPosition(int x, int y, int s)

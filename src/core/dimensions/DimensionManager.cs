@@ -168,8 +168,7 @@ public class DimensionManager : Singleton<DimensionManager>,IPersistent
     public static bool IsContainer(GameObject go)
     {
         Component[] components = go.GetComponents<Component>();
-        bool isContainer = (components.Length == 1 || go.GetComponent<WorldDimension>() != null);
-        return isContainer;
+        return (components.Length == 1 || go.GetComponent<WorldDimension>() != null);
     }
 
     public void AddDimensionChangeCallback(DimensionChangedCallback listener) {

@@ -319,13 +319,11 @@ public class CommStation : Singleton<CommStation>, IPersistent
 						waitTimer -= Time.deltaTime;
 					}
 				}
-				Text text2 = this.screenText;
-				text2.text += c;
+				this.screenText.text += c;
 				Sound.PlaySound("computer_screen_text", base.transform.position, 0.1f, null, null);
 				Sound.PlaySound("arcade_score", base.transform.position, 0.6f, new float?(10f), null);
 			}
-			Text text3 = this.screenText;
-			text3.text += '\n';
+			this.screenText.text += '\n';
 			waitTimer = 0.5f;
 			while (waitTimer > 0f)
 			{
@@ -366,13 +364,11 @@ public class CommStation : Singleton<CommStation>, IPersistent
 						waitTimer -= Time.deltaTime;
 					}
 				}
-				Text text5 = this.screenText;
-				text5.text += c;
+				this.screenText.text += c;
 				Sound.PlaySound("computer_screen_text", base.transform.position, 0.1f, null, null);
 				Sound.PlaySound("arcade_score", base.transform.position, 0.6f, new float?(10f), null);
 			}
-			Text text6 = this.screenText;
-			text6.text += '\n';
+			this.screenText.text += '\n';
 			waitTimer = 0.5f;
 			while (waitTimer > 0f)
 			{

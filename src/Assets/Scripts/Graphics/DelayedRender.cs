@@ -44,8 +44,7 @@ public class DelayedRender : MonoBehaviour {
     if (framePool.Count > 0) {
       return framePool.Dequeue();
     }
-    var rt = new RenderTexture(src.width, src.height, src.depth, src.format);
-    return rt;
+    return new RenderTexture(src.width, src.height, src.depth, src.format);
   }
 
   void OnRenderImage(RenderTexture src, RenderTexture dst) {

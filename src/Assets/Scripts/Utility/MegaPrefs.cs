@@ -130,8 +130,7 @@ public class MegaPrefs
 			return default(T);
 
 		try {
-			T value = (T)System.Convert.ChangeType(prefs[key], typeof(T));
-			return value;
+			return (T)System.Convert.ChangeType(prefs[key], typeof(T));
 		} catch (System.Exception ex) {
 			Debug.LogError("MegaPrefs failed to convert value to a type.\n" + ex.Message);
 		}

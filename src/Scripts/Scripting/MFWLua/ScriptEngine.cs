@@ -187,9 +187,7 @@ namespace LUAScriptEngine
         private string GetScriptFile(string filename)
         {
             string luadir = string.Format("{0}LUA/", Utils.GetDataPath());
-            string filepath = string.Format("{0}{1}.lua", luadir, filename);
-
-            return filepath;
+            return string.Format("{0}{1}.lua", luadir, filename);
         }
 
         public bool ScriptFileExists(string filename)

@@ -165,10 +165,9 @@ public class HydroponicsAmbientSounds : MonoBehaviour
 				}
 			}
 		}
-		RandomSounds[] array = randomSounds;
-		foreach (RandomSounds randomSounds in array)
+		foreach (RandomSounds sound in randomSounds)
 		{
-			randomSounds.SetVolume(soundArea.GetCurrentVolume());
+			sound.SetVolume(soundArea.GetCurrentVolume());
 		}
 		if (basicBg != null && basicBg.IsPlaying())
 		{
@@ -198,8 +197,7 @@ public class HydroponicsAmbientSounds : MonoBehaviour
 		{
 			basicBg.Play();
 		}
-		RandomSounds[] array = randomSounds;
-		foreach (RandomSounds obj in array)
+		foreach (RandomSounds obj in randomSounds)
 		{
 			obj.enabled = true;
 		}
@@ -223,8 +221,7 @@ public class HydroponicsAmbientSounds : MonoBehaviour
 		{
 			humidifierHigh.Stop();
 		}
-		RandomSounds[] array = randomSounds;
-		foreach (RandomSounds obj in array)
+		foreach (RandomSounds obj in randomSounds)
 		{
 			obj.enabled = false;
 		}

@@ -31,8 +31,7 @@ public class ReactorAudio : Singleton<ReactorAudio>
 		}
 		rodStartSound = rodAnimators[0].sound;
 		rodPowerOffDuration = rodAnimators[0].duration;
-		AnimateLocalPosition[] array = rodAnimators;
-		foreach (AnimateLocalPosition animateLocalPosition in array)
+		foreach (AnimateLocalPosition animateLocalPosition in rodAnimators)
 		{
 			animateLocalPosition.SetAnimationLoopAtMaxDelegate(ReactorRodAtMax);
 			animateLocalPosition.sound = string.Empty;
@@ -60,8 +59,7 @@ public class ReactorAudio : Singleton<ReactorAudio>
 		if ((magnitude < 10f && reactorHatch.GetAnimationPhase() > 0f) || corridorDoor.IsOpen())
 		{
 			Sound.PlaySound("reactor_rod_close", animator.transform.position);
-			AnimateLocalPosition[] array = rodAnimators;
-			foreach (AnimateLocalPosition animateLocalPosition in array)
+			foreach (AnimateLocalPosition animateLocalPosition in rodAnimators)
 			{
 				animateLocalPosition.sound = rodStartSound;
 			}
@@ -69,8 +67,7 @@ public class ReactorAudio : Singleton<ReactorAudio>
 		else if (magnitude < 15f)
 		{
 			Sound.PlaySound("reactor_rod_midway", animator.transform.position);
-			AnimateLocalPosition[] array = rodAnimators;
-			foreach (AnimateLocalPosition animateLocalPosition2 in array)
+			foreach (AnimateLocalPosition animateLocalPosition2 in rodAnimators)
 			{
 				animateLocalPosition2.sound = string.Empty;
 			}
@@ -78,8 +75,7 @@ public class ReactorAudio : Singleton<ReactorAudio>
 		else
 		{
 			Sound.PlaySound("reactor_rod_far", animator.transform.position);
-			AnimateLocalPosition[] array = rodAnimators;
-			foreach (AnimateLocalPosition animateLocalPosition3 in array)
+			foreach (AnimateLocalPosition animateLocalPosition3 in rodAnimators)
 			{
 				animateLocalPosition3.sound = string.Empty;
 			}
@@ -90,8 +86,7 @@ public class ReactorAudio : Singleton<ReactorAudio>
 	{
 		powerOnSounds[0].Play();
 		powerOnSounds[2].Play();
-		AnimateLocalPosition[] array = rodAnimators;
-		foreach (AnimateLocalPosition animateLocalPosition in array)
+		foreach (AnimateLocalPosition animateLocalPosition in rodAnimators)
 		{
 			animateLocalPosition.StopAnimating();
 		}
@@ -113,8 +108,7 @@ public class ReactorAudio : Singleton<ReactorAudio>
 		while (resetting)
 		{
 			bool allAtZero = true;
-			AnimateLocalPosition[] array = rodAnimators;
-			foreach (AnimateLocalPosition animateLocalPosition in array)
+			foreach (AnimateLocalPosition animateLocalPosition in rodAnimators)
 			{
 				animateLocalPosition.SetPhase(Mathf.MoveTowards(animateLocalPosition.GetAnimationPhase(), 0f, Time.deltaTime * 0.3f));
 				allAtZero = allAtZero && animateLocalPosition.GetAnimationPhase() == 0f;
@@ -124,8 +118,7 @@ public class ReactorAudio : Singleton<ReactorAudio>
 		}
 		hiss.Stop();
 		yield return new WaitForSeconds(4f);
-		AnimateLocalPosition[] array2 = rodAnimators;
-		foreach (AnimateLocalPosition animateLocalPosition2 in array2)
+		foreach (AnimateLocalPosition animateLocalPosition2 in rodAnimators)
 		{
 			animateLocalPosition2.duration = 2.5f;
 			animateLocalPosition2.StartAnimatingWithDelays();
@@ -134,8 +127,7 @@ public class ReactorAudio : Singleton<ReactorAudio>
 
 	public void SetRodAnimationDuration(bool fullPower)
 	{
-		AnimateLocalPosition[] array = rodAnimators;
-		foreach (AnimateLocalPosition animateLocalPosition in array)
+		foreach (AnimateLocalPosition animateLocalPosition in rodAnimators)
 		{
 			animateLocalPosition.duration = ((!fullPower) ? rodPowerOffDuration : FULL_POWER_ROD_ANIM_DURATION);
 		}
