@@ -238,14 +238,14 @@ public class FractalGBufferCombiner : MonoBehaviour {
             return;
         }
 
-        Camera renderer = camData.cam;
-        renderer.renderingPath = renderingPath;
-        UpdateCameraModes(Camera.current, renderer);
+        Camera bufferCamera = camData.cam;
+        bufferCamera.renderingPath = renderingPath;
+        UpdateCameraModes(Camera.current, bufferCamera);
 
         int layer = gameObject.layer;
         int soloLayer = LayerMask.NameToLayer("Solo Render");
         gameObject.layer = soloLayer;
-        renderer.cullingMask = 1 << soloLayer;
+        bufferCamera.cullingMask = 1 << soloLayer;
 
         #region Render Buffers
         if (GetComponent<Renderer>() != null) {
@@ -254,8 +254,8 @@ public class FractalGBufferCombiner : MonoBehaviour {
 
         //HACK: for some reason everything is still getting rendered
         //even if the layers have nothing in them??
-        renderer.SetTargetBuffers(camData.buffers, camData.tex1.depthBuffer);
-        renderer.Render();
+        bufferCamera.SetTargetBuffers(camData.buffers, camData.tex1.depthBuffer);
+        bufferCamera.Render();
 
         //pass in the cool info
         material.SetTexture("_MainTex", camData.tex1);

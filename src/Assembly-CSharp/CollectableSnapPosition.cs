@@ -153,16 +153,16 @@ public class CollectableSnapPosition : MonoBehaviour, IPersistent
 				}
 				if (Player.instance.GetHandControlMode() == FirstPersonCharacter.HandControlMode.none)
 				{
-					Rigidbody component2 = collectable.GetComponent<Rigidbody>();
-					if (!(component2 != null))
+					Rigidbody rb = collectable.GetComponent<Rigidbody>();
+					if (!(rb != null))
 					{
 						continue;
 					}
-					Vector3 velocity = component2.velocity;
+					Vector3 velocity = rb.velocity;
 					if (velocity.magnitude < SNAP_VELOCITY_LIMIT && Vector3.Distance(collectable.transform.position, base.transform.position) < snapSettings.maxSnapDistance)
 					{
-						Vector3 vector = (Player.instance.transform.position - base.transform.position).normalized;
-						if (Vector3.Dot(vector, Player.instance.transform.forward) < -0.85f)
+						Vector3 toPlayer = (Player.instance.transform.position - base.transform.position).normalized;
+						if (Vector3.Dot(toPlayer, Player.instance.transform.forward) < -0.85f)
 						{
 							Player.instance.targetedSnapPosition = this;
 						}

@@ -146,8 +146,8 @@ public class DoorInteraction : PlayerInteraction
 		if (Application.isPlaying && (backSideLocked || frontSideLocked))
 		{
 			Vector3 rhs = base.transform.position - Player.instance.transform.position;
-			bool num = Vector3.Dot(base.transform.up, rhs) > 0f;
-			if (backSideLocked && !num)
+			bool playerOnFrontSide = Vector3.Dot(base.transform.up, rhs) > 0f;
+			if (backSideLocked && !playerOnFrontSide)
 			{
 				disabled = true;
 			}
@@ -155,7 +155,7 @@ public class DoorInteraction : PlayerInteraction
 			{
 				disabled = false;
 			}
-			if (frontSideLocked && num)
+			if (frontSideLocked && playerOnFrontSide)
 			{
 				disabled = true;
 			}

@@ -19,10 +19,10 @@ public class ItemHighlightBase : MonoBehaviour
     {
         Vector3 position = transform.position;
         var quaternion = transform.rotation;
-        GameObject gameObject = UnityEngine.Object.Instantiate(Resources.Load("Prefabs/HighlightEffect"), position, quaternion) as GameObject;
+        GameObject highlight = UnityEngine.Object.Instantiate(Resources.Load("Prefabs/HighlightEffect"), position, quaternion) as GameObject;
 
 
-        gameObject.transform.parent = transform;
+        highlight.transform.parent = transform;
 
         var componentArray = GetComponentsInChildren<MeshFilter>();
 
@@ -32,30 +32,30 @@ public class ItemHighlightBase : MonoBehaviour
             {
                 var meshRenderer = component.gameObject.GetComponent<MeshRenderer>();
                 Mesh sharedMesh = component.sharedMesh;
-                CreateHighlightObject(component.gameObject, meshRenderer, sharedMesh, gameObject);
+                CreateHighlightObject(component.gameObject, meshRenderer, sharedMesh, highlight);
             }
         }
     }
 
-    private void CreateHighlightObject(GameObject itemGO, MeshRenderer renderer, Mesh mesh, GameObject highlighPrefab)
+    private void CreateHighlightObject(GameObject itemGO, MeshRenderer renderer, Mesh mesh, GameObject highlight)
     {
-        MeshFilter component1 = highlighPrefab.GetComponent<MeshFilter>();
-        MeshRenderer component2 = highlighPrefab.GetComponent<MeshRenderer>();
-        QuestItemHightlight component3 = highlighPrefab.GetComponent<QuestItemHightlight>();
+        MeshFilter meshFilter = highlight.GetComponent<MeshFilter>();
+        MeshRenderer meshRenderer = highlight.GetComponent<MeshRenderer>();
+        QuestItemHightlight questItemHighlight = highlight.GetComponent<QuestItemHightlight>();
         Material[] materialArray = new Material[renderer.materials.Length];
         float StartPos = UnityEngine.Random.Range(0f, 1f);
-        Material material = (Material)UnityEngine.Object.Instantiate(component3.m_mat);
+        Material material = (Material)UnityEngine.Object.Instantiate(questItemHighlight.m_mat);
         for (int index = 0; index < renderer.materials.Length; ++index)
         {
             material.SetFloat("_PhaseOffset", StartPos);
             materialArray[index] = material;
         }
-        component2.sharedMaterial = material;
-        component2.materials = materialArray;
-        component1.mesh = (Mesh)UnityEngine.Object.Instantiate(mesh);
-        highlighPrefab.transform.parent = itemGO.transform.parent;
-        highlighPrefab.transform.localPosition = itemGO.transform.localPosition;
-        highlighPrefab.transform.localRotation = itemGO.transform.localRotation;
-        highlighPrefab.transform.localScale = itemGO.transform.localScale;
+        meshRenderer.sharedMaterial = material;
+        meshRenderer.materials = materialArray;
+        meshFilter.mesh = (Mesh)UnityEngine.Object.Instantiate(mesh);
+        highlight.transform.parent = itemGO.transform.parent;
+        highlight.transform.localPosition = itemGO.transform.localPosition;
+        highlight.transform.localRotation = itemGO.transform.localRotation;
+        highlight.transform.localScale = itemGO.transform.localScale;
     }
 }

@@ -49,17 +49,17 @@ public class CommStation : Singleton<CommStation>, IPersistent
 		}
 		if (this.ambientLight != null)
 		{
-			float num = 0f;
-			int num2 = 0;
+			float totalIntensity = 0f;
+			int lightCount = 0;
 			for (int i = 0; i < this.roomLights.Length; i++)
 			{
 				if (this.roomLights[i] != null)
 				{
-					num += ((!this.roomLights[i].enabled) ? 0f : 1f) * this.roomLights[i].intensity;
-					num2++;
+					totalIntensity += ((!this.roomLights[i].enabled) ? 0f : 1f) * this.roomLights[i].intensity;
+					lightCount++;
 				}
 			}
-			this.ambientLight.intensity = num / num2 * 0.8f;
+			this.ambientLight.intensity = totalIntensity / lightCount * 0.8f;
 			this.ambientLight.enabled = (this.ambientLight.intensity > 0f);
 		}
 	}
@@ -67,9 +67,9 @@ public class CommStation : Singleton<CommStation>, IPersistent
 	private void OnDisable()
 	{
 		base.StopAllCoroutines();
-		if (this.twob != null)
+		if (this.wobSound != null)
 		{
-			this.twob.Stop();
+			this.wobSound.Stop();
 		}
 	}
 
@@ -90,11 +90,11 @@ public class CommStation : Singleton<CommStation>, IPersistent
 
 	public void PowerLever(float completionPercentage)
 	{
-		bool flag = completionPercentage == 1f;
-		if (flag != this.powerOn)
+		bool leverOn = completionPercentage == 1f;
+		if (leverOn != this.powerOn)
 		{
-			this.SetPowerOn(flag, true);
-			if (flag && this.state == CommStation.State.START)
+			this.SetPowerOn(leverOn, true);
+			if (leverOn && this.state == CommStation.State.START)
 			{
 				this.leverPopup.HidePermanently();
 				this.state = CommStation.State.POWER_ON;
@@ -151,13 +151,13 @@ public class CommStation : Singleton<CommStation>, IPersistent
 					this.muffledTitanAmbience.GetSoundRef().FadeIn(this.door1.duration);
 				}
 			}
-			else if (this.twob != null && !open)
+			else if (this.wobSound != null && !open)
 			{
-				this.twob.SetVolume(0f);
+				this.wobSound.SetVolume(0f);
 			}
-			else if (this.twob != null && open)
+			else if (this.wobSound != null && open)
 			{
-				this.twob.SetVolume(0.4f);
+				this.wobSound.SetVolume(0.4f);
 			}
 		}
 	}
@@ -248,8 +248,8 @@ public class CommStation : Singleton<CommStation>, IPersistent
 			for (int i = 0; i < array.Length; i++)
 			{
 				Light l = array[i];
-				float num = Vector3.Distance(l.transform.position, this.powerLever.transform.position);
-				if (d > num && num >= prevd)
+				float lightDist = Vector3.Distance(l.transform.position, this.powerLever.transform.position);
+				if (d > lightDist && lightDist >= prevd)
 				{
 					l.enabled = true;
 					base.StartCoroutine(this.FlickerLight(l));
@@ -416,7 +416,7 @@ public class CommStation : Singleton<CommStation>, IPersistent
 		yield return new WaitForSeconds(181f);
 		if (this.IsPlayerInside())
 		{
-			this.twob = Sound.PlaySound("wob", this.radioSoundPos.position, 0.4f, null, null);
+			this.wobSound = Sound.PlaySound("wob", this.radioSoundPos.position, 0.4f, null, null);
 		}
 		this.screenText.text = "Waves of Baikal was here";
 		yield return new WaitForSeconds(301f);
@@ -599,7 +599,7 @@ public class CommStation : Singleton<CommStation>, IPersistent
 
 	private const float CHAR_WRITE_INTERVAL = 0.04f;
 
-	private Sound.SoundRef twob = null;
+	private Sound.SoundRef wobSound = null;
 
 	private enum State
 	{

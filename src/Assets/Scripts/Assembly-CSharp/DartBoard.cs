@@ -102,46 +102,46 @@ public class DartBoard : MonoBehaviour, IPersistent
 
 	public int GetScore(Vector3 worldPos)
 	{
-		Vector3 vector = (Vector3)(base.transform.worldToLocalMatrix * (Vector4)base.transform.position) + new Vector3(0f, -0.03f, 0f);
-		Vector3 vector2 = base.transform.worldToLocalMatrix * worldPos;
-		vector.y = 0f;
-		vector2.y = 0f;
-		float num = Vector3.Distance(vector2, vector);
-		float num2 = 360f - (180f + Mathf.Atan2(vector2.x - vector.x, vector2.z - vector.z) * 180f / Mathf.PI);
-		int num3 = (int)((num2 + 370f) % 360f * this.scores.Length / 360f);
-		int num4 = this.scores[num3];
-		bool flag = num > DartBoard.innerRadius && num < DartBoard.innerRadius + DartBoard.thickness;
-		bool flag2 = num > DartBoard.outerRadius && num < DartBoard.outerRadius + DartBoard.thickness;
-		if (flag2)
+		Vector3 boardCenter = (Vector3)(base.transform.worldToLocalMatrix * (Vector4)base.transform.position) + new Vector3(0f, -0.03f, 0f);
+		Vector3 hitPos = base.transform.worldToLocalMatrix * worldPos;
+		boardCenter.y = 0f;
+		hitPos.y = 0f;
+		float distance = Vector3.Distance(hitPos, boardCenter);
+		float angle = 360f - (180f + Mathf.Atan2(hitPos.x - boardCenter.x, hitPos.z - boardCenter.z) * 180f / Mathf.PI);
+		int sector = (int)((angle + 370f) % 360f * this.scores.Length / 360f);
+		int score = this.scores[sector];
+		bool isTriple = distance > DartBoard.innerRadius && distance < DartBoard.innerRadius + DartBoard.thickness;
+		bool isDouble = distance > DartBoard.outerRadius && distance < DartBoard.outerRadius + DartBoard.thickness;
+		if (isDouble)
 		{
-			num4 *= 2;
+			score *= 2;
 		}
-		if (flag)
+		if (isTriple)
 		{
-			num4 *= 3;
+			score *= 3;
 		}
-		if (num < 0.0162f)
+		if (distance < 0.0162f)
 		{
-			num4 = 25;
+			score = 25;
 		}
-		if (num < DartBoard.thickness)
+		if (distance < DartBoard.thickness)
 		{
-			num4 = 50;
+			score = 50;
 		}
-		if (num >= DartBoard.outerRadius + DartBoard.thickness)
+		if (distance >= DartBoard.outerRadius + DartBoard.thickness)
 		{
-			num4 = 0;
+			score = 0;
 		}
 		Debug.Log(string.Concat(new object[]
 		{
 			"score=",
-			num4,
+			score,
 			" double=",
-			flag2,
+			isDouble,
 			" triple=",
-			flag
+			isTriple
 		}));
-		return num4;
+		return score;
 	}
 
 	public Text scoreText;

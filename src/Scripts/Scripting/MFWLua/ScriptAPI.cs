@@ -208,11 +208,11 @@ namespace LUAScriptEngine
                 return null;
             }
 
-            Component go = (Component)so.OriginalObject;
+            Component component = (Component)so.OriginalObject;
 
-            if (go.GetType() == typeof(Transform))
+            if (component.GetType() == typeof(Transform))
             {
-                Transform goTrans = (Transform)go;
+                Transform goTrans = (Transform)component;
 
                 if (index < goTrans.childCount)
                 {

@@ -61,26 +61,26 @@ public class AmbientSoundArea : MonoBehaviour
 			return;
 		}
 		AudioListener audioListener = Player.instance.GetAudioListener();
-		bool flag = boxCollider.bounds.Contains(audioListener.transform.position);
-		if (!flag && onlyStopAtForwardBound)
+		bool listenerInside = boxCollider.bounds.Contains(audioListener.transform.position);
+		if (!listenerInside && onlyStopAtForwardBound)
 		{
-			Vector3 vector = base.transform.position + base.transform.forward * boxCollider.bounds.extents.z;
-			if (Vector3.Dot(audioListener.transform.position - vector, base.transform.forward) < 0f)
+			Vector3 forwardBound = base.transform.position + base.transform.forward * boxCollider.bounds.extents.z;
+			if (Vector3.Dot(audioListener.transform.position - forwardBound, base.transform.forward) < 0f)
 			{
-				flag = true;
+				listenerInside = true;
 			}
 		}
-		if (flag)
+		if (listenerInside)
 		{
 			ambientBg.transform.position = audioListener.transform.position;
 			ambientBg.SetSpatialBlend(0f);
 		}
 		else
 		{
-			Vector3 vector2 = boxCollider.ClosestPointOnBounds(audioListener.transform.position);
-			float num = Vector3.Distance(audioListener.transform.position, vector2);
-			ambientBg.transform.position = vector2;
-			ambientBg.SetSpatialBlend(Mathf.Clamp01(num / 2f) * maxPanLevel);
+			Vector3 closestPoint = boxCollider.ClosestPointOnBounds(audioListener.transform.position);
+			float distance = Vector3.Distance(audioListener.transform.position, closestPoint);
+			ambientBg.transform.position = closestPoint;
+			ambientBg.SetSpatialBlend(Mathf.Clamp01(distance / 2f) * maxPanLevel);
 		}
 		if (enableDetails && !detailScheduled && detailSound != null && detailSound.Length > 0)
 		{

@@ -282,9 +282,9 @@ public class BreathingSound : MonoBehaviour
 
 	private float GetFlangerDelayAtTime(float time)
 	{
-		float num = Mathf.Lerp(flDelayMin, flDelayMax, entityPresence);
-		float num2 = Mathf.Lerp(flModHZMin, flModHZMax, entityPresence);
-		float num3 = Mathf.Lerp(flModWidthMin, flModWidthMax, entityPresence);
-		return num + Mathf.Sin(time * Mathf.PI * 2f * num2) * num3;
+		float delay = Mathf.Lerp(flDelayMin, flDelayMax, entityPresence);
+		float modHz = Mathf.Lerp(flModHZMin, flModHZMax, entityPresence);
+		float modWidth = Mathf.Lerp(flModWidthMin, flModWidthMax, entityPresence);
+		return delay + Mathf.Sin(time * Mathf.PI * 2f * modHz) * modWidth;
 	}
 }

@@ -35,24 +35,24 @@ public class EntityAudio : MonoBehaviour
 		bool loop = true;
 		while (loop)
 		{
-			float num = Mathf.Clamp01(t / 0.25f);
-			float num2 = Mathf.Clamp01(t / 3f);
+			float loop1Volume = Mathf.Clamp01(t / 0.25f);
+			float loop2Volume = Mathf.Clamp01(t / 3f);
 			if (fadeOut)
 			{
-				num = 1f - Mathf.Clamp01(t / 10f);
-				num2 = num;
-				if (num <= 0f)
+				loop1Volume = 1f - Mathf.Clamp01(t / 10f);
+				loop2Volume = loop1Volume;
+				if (loop1Volume <= 0f)
 				{
 					loop = false;
 				}
 			}
 			if ((bool)loop1)
 			{
-				loop1.volume = num;
+				loop1.volume = loop1Volume;
 			}
 			if ((bool)loop2)
 			{
-				loop2.volume = num2;
+				loop2.volume = loop2Volume;
 			}
 			yield return null;
 			t += Time.deltaTime;

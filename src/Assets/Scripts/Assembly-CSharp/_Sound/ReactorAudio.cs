@@ -53,9 +53,9 @@ public class ReactorAudio : Singleton<ReactorAudio>
 
 	public void ReactorRodAtMax(SimpleAnimator animator)
 	{
-		Vector3 vector = Player.instance.transform.position - center.position;
-		vector.y = 0f;
-		float magnitude = vector.magnitude;
+		Vector3 flatOffset = Player.instance.transform.position - center.position;
+		flatOffset.y = 0f;
+		float magnitude = flatOffset.magnitude;
 		if ((magnitude < 10f && reactorHatch.GetAnimationPhase() > 0f) || corridorDoor.IsOpen())
 		{
 			Sound.PlaySound("reactor_rod_close", animator.transform.position);
