@@ -50,6 +50,16 @@ static class PuzzleScene {
 		return door;
 	}
 
+	// A wire of a wire box, with the position and rotation animators of its two ends.
+	public static WireBoxWire Wire(string name, Transform box) {
+		WireBoxWire w = Add<WireBoxWire>(name, box);
+		w.posAnimatorA = Add<AnimateLocalPosition>("EndA", w.transform);
+		w.posAnimatorB = Add<AnimateLocalPosition>("EndB", w.transform);
+		w.rotAnimatorA = w.posAnimatorA.gameObject.AddComponent<AnimateLocalRotation>();
+		w.rotAnimatorB = w.posAnimatorB.gameObject.AddComponent<AnimateLocalRotation>();
+		return w;
+	}
+
 	// A collectable object (a small cube) lying at `position`.
 	public static Collectable Collectable(string name, Vector3 position) {
 		GameObject go = GameObject.CreatePrimitive(PrimitiveType.Cube);
@@ -281,12 +291,7 @@ public class PuzzleTests : GameTest {
 			box.combination = new[] { true, false, true };
 			box.wires = new WireBoxWire[3];
 			for (int i = 0; i < 3; i++) {
-				WireBoxWire w = PuzzleScene.Add<WireBoxWire>("Wire" + i, box.transform);
-				w.posAnimatorA = PuzzleScene.Add<AnimateLocalPosition>("EndA", w.transform);
-				w.posAnimatorB = PuzzleScene.Add<AnimateLocalPosition>("EndB", w.transform);
-				w.rotAnimatorA = w.posAnimatorA.gameObject.AddComponent<AnimateLocalRotation>();
-				w.rotAnimatorB = w.posAnimatorB.gameObject.AddComponent<AnimateLocalRotation>();
-				box.wires[i] = w;
+				box.wires[i] = PuzzleScene.Wire("Wire" + i, box.transform);
 				buttons[i] = PuzzleScene.Button("Button" + i, box.transform, NaturalInteraction.Trigger.Maximum, box.gameObject, "ToggleWire" + (i + 1));
 			}
 			return new GameObject[0];
@@ -322,12 +327,7 @@ public class PuzzleTests : GameTest {
 			box.message = "Toggle";
 			box.randomizeAtStart = true;
 			box.combination = new[] { true };
-			WireBoxWire w = PuzzleScene.Add<WireBoxWire>("Wire", box.transform);
-			w.posAnimatorA = PuzzleScene.Add<AnimateLocalPosition>("EndA", w.transform);
-			w.posAnimatorB = PuzzleScene.Add<AnimateLocalPosition>("EndB", w.transform);
-			w.rotAnimatorA = w.posAnimatorA.gameObject.AddComponent<AnimateLocalRotation>();
-			w.rotAnimatorB = w.posAnimatorB.gameObject.AddComponent<AnimateLocalRotation>();
-			box.wires = new[] { w };
+			box.wires = new[] { PuzzleScene.Wire("Wire", box.transform) };
 			return new GameObject[0];
 		});
 		Assert.False(box.wires[0].connected);
@@ -684,13 +684,7 @@ public class PuzzleTests : GameTest {
 			trees.gameObject.SetActive(false);
 			sync.gpuTreeParticleRenderer = trees;
 			go.SetActive(true);
-			GameObject door = new GameObject("HydroponicsDoor");
-			door.SetActive(false);
-			door.transform.position = new Vector3(0, 0, 10);
-			portal = door.AddComponent<RoomPortal>();
-			portal.front = room;
-			portal.linkedRoomPortals = new List<RoomPortal>();
-			door.SetActive(true);
+			portal = BaseScene.Portal(room, null);
 			return new GameObject[0];
 		});
 		Host.RunFrames(2);
@@ -712,13 +706,7 @@ public class PuzzleTests : GameTest {
 			room = PuzzleScene.Add<Room>("Storage");
 			room.connectedPortals = new List<RoomPortal>();
 			room.transform.position = new Vector3(0, 0, 20);
-			GameObject door = new GameObject("StorageDoor");
-			door.SetActive(false);
-			door.transform.position = new Vector3(0, 0, 10);
-			portal = door.AddComponent<RoomPortal>();
-			portal.front = room;
-			portal.linkedRoomPortals = new List<RoomPortal>();
-			door.SetActive(true);
+			portal = BaseScene.Portal(room, null);
 			return new GameObject[0];
 		});
 		Host.RunFrames(2);
