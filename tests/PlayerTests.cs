@@ -370,6 +370,15 @@ public class PlayerTests : GameTest {
 		Host.RunSeconds(1f);
 		Assert.True(tutorial.okButton.activeSelf);
 		Assert.False(tutorial.enabled);
+		// A hand shown while its controller rig has its models but no hand renderer yet: it shows the models, without an icon.
+		GameObject steamVRModel = Scenes.Go("SteamVR Model"), ovrModel = Scenes.Go("OVR Model");
+		steamVRModel.SetActive(false);
+		ovrModel.SetActive(false);
+		HandControls.instance.leftSteamVRButtons.steamVRControllerModel = steamVRModel;
+		HandControls.instance.leftOVRButtons.ovrControllerModel = ovrModel;
+		player.leftHand.gameObject.SetActive(true);
+		Host.Step(0.1f);
+		Assert.True(steamVRModel.activeSelf && ovrModel.activeSelf);
 
 		// The head in a wall: the camera's trigger sphere is told of it, and of leaving it.
 		var wall = Scenes.Add<BoxCollider>(Scenes.Go("Wall"));

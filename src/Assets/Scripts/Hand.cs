@@ -417,10 +417,10 @@ public class Hand : MonoBehaviour {
         else
             handRenderer = handID == 0 ? Singleton<HandControls>.instance.leftOVRButtons.handRenderer : Singleton<HandControls>.instance.rightOVRButtons.handRenderer;
 
-        handRenderer.enabled = false;
-
         if(handRenderer == null)
             return;
+
+        handRenderer.enabled = false;
 
 
         crosshairValue = Mathf.Clamp01(crosshairValue);
