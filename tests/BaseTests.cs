@@ -690,6 +690,27 @@ public class BaseTests : GameTest {
 		Assert.True(inner.closed && handle.handleInteraction.selectable);
 	}
 
+	// The airlock's inner hatch standing open when it is closed: the decontamination is skipped, and the hatch can still be used.
+	[Fact]
+	public void AirlockHatchClosedFromOpenSkipsTheDecontaminationAndStaysUsable() {
+		DoorInteraction hatch = null;
+		Sequence.AirlockDecontamination deco = null;
+		BaseScene.Load(new Vector3(0, 0.95f, 0), () => {
+			Room airlock = BaseScene.Room("Airlock", Vector3.zero);
+			hatch = Hatch("InnerDoor", airlock.transform, false);
+			deco = BaseScene.Add<Sequence.AirlockDecontamination>("Decontamination", airlock.transform);
+			deco.outdoorCollider = Scenes.Go("OutdoorBlocker", airlock.transform);
+			deco.outdoorCollider.SetActive(false);
+			deco.dimLights = new Light[0];
+			deco.reflectionProbe = BaseScene.Add<ReflectionProbe>("Probe", airlock.transform);
+			hatch.sequenceCallbacks = new Sequence.Sequence[] { deco };
+		});
+		hatch.SendMessage("PlayerInteraction");
+		Host.RunSeconds(1.5f, 0.1f);
+		Assert.True(hatch.closed && hatch.GetComponent<Collider>().enabled);
+		Assert.False(deco.outdoorCollider.activeSelf);
+	}
+
 	// A room entered through its enabler from behind wakes its behaviours, items and state flags; in the dark dimension
 	// the airlock follows the airlock dressing room, and back in the light it is put to sleep.
 	[Fact]

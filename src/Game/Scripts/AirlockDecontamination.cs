@@ -93,15 +93,15 @@ namespace Sequence
 			else
 				Debug.LogError("AirlockDecontamination cannot find suffocation effect.");
 
-			// Config the animation target.
-			if( caller.GetComponent<Collider>() != null )
-				caller.GetComponent<Collider>().enabled = false;
-
 			// Only play if door is closed.
 			// Door won't open anyway with invisible bug door behind.
 			DoorInteraction animI = caller.GetComponent<DoorInteraction>();
 			if( animI != null && !animI.closed )
 				yield break;
+
+			// Config the animation target.
+			if( caller.GetComponent<Collider>() != null )
+				caller.GetComponent<Collider>().enabled = false;
 
 			outdoorCollider.SetActive(true);
 			if( !outdoorDoor.closed )
