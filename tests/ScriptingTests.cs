@@ -87,12 +87,13 @@ public class ScriptingTests : GameTest {
 
 	[Fact]
 	public void BootsGlobalRunsMainsScriptWhenMainLoads() {
-		WriteScript("Main", "SetActive(GetGameObject(\"Lab\"), false)");
+		WriteScript("Main", "mainRuns = (mainRuns or 0) + 1 SetActive(GetGameObject(\"Lab\"), false)");
 		Scenes.RegisterAll();
 		SceneManager.LoadScene("Boot");
 		Host.Step(0.1f);
 		SceneManager.LoadScene("Main");
 		Assert.Null(GameObject.Find("Lab"));
+		Assert.Equal("1", ScriptEngine.GetInstace().RunScriptFromString("print(mainRuns)", true));
 		Assert.False(Logged("Exception"));
 	}
 

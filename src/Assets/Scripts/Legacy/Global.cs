@@ -95,13 +95,6 @@ public class Global : MonoBehaviour {
 		Debug.Log(toOutput.ToString());
 	}
 
-    void OnLevelWasLoaded(int level)
-    {
-        LUAScriptEngine.ScriptEngine sE = LUAScriptEngine.ScriptEngine.GetInstace();
-        string sceneName = SceneManager.GetActiveScene().name;
-        sE.RunScriptFromFile(sceneName);
-    }
-
     // Update is called once per frame
     void Update () {
         if (DebugInputManager.GetKeyDown(KeyCode.G, this, KeyCode.RightShift))
