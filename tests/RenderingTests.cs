@@ -824,6 +824,18 @@ public class RenderingTests : GameTest {
 		Assert.Equal(0f, item.sharedMaterial.GetFloat("_Fade"));
 	}
 
+	// A flashing item highlight: each of the item's meshes gets a copy of its own beside it, drawn with the highlight's material.
+	[Fact]
+	public void FlashingHighlightCopiesEachOfTheItemsMeshes() {
+		Scenes.RegisterPrefabs();
+		ItemHighlightBase item = EffectScene.Add<ItemHighlightBase>("Flask");
+		EffectScene.Mesh("Body", "Standard", item.transform).GetComponent<MeshFilter>().sharedMesh.name = "Body";
+		EffectScene.Mesh("Stopper", "Standard", item.transform).GetComponent<MeshFilter>().sharedMesh.name = "Stopper";
+		item.AddFlashingHighlight();
+		QuestItemHightlight[] highlights = item.GetComponentsInChildren<QuestItemHightlight>();
+		Assert.Equal(new[] { "Body(Clone)", "Stopper(Clone)" }, highlights.Select(h => h.GetComponent<MeshFilter>().sharedMesh.name).OrderBy(n => n));
+	}
+
 	[Fact]
 	public void MonitorShowsWhatItsCameraSees() {
 		Monitor monitor = null;
