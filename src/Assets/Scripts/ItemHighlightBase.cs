@@ -19,13 +19,14 @@ public class ItemHighlightBase : MonoBehaviour
     {
         Vector3 position = transform.position;
         var quaternion = transform.rotation;
+        Object highlightPrefab = Resources.Load("Prefabs/HighlightEffect");
         var componentArray = GetComponentsInChildren<MeshFilter>();
 
         foreach(var component in componentArray)
         {
             if (component != null)
             {
-                GameObject highlight = UnityEngine.Object.Instantiate(Resources.Load("Prefabs/HighlightEffect"), position, quaternion) as GameObject;
+                GameObject highlight = UnityEngine.Object.Instantiate(highlightPrefab, position, quaternion) as GameObject;
                 highlight.transform.parent = transform;
                 var meshRenderer = component.gameObject.GetComponent<MeshRenderer>();
                 Mesh sharedMesh = component.sharedMesh;
